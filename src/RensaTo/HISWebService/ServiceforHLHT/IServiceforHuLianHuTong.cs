@@ -1,0 +1,13 @@
+using System.ServiceModel;
+
+namespace HISWebService.ServiceforHLHT
+{
+    [ServiceContract]
+    public interface IServiceforHuLianHuTong
+    {
+        [OperationContract]
+        void DoWork();
+        [OperationContract]
+        string HIPMessageServer(string action,  string message);
+    }
+}

@@ -1,0 +1,9 @@
+namespace HISWebService.Message
+{
+    using System;
+
+    public class jsonMessageContetn
+    {
+        public String id = "";
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace HISWebService.NewARSWebService
+{
+    public class AddRegistrationLimitsRequest
+    {
+        public string SchedulingCode { get; set; }
+        public string SourceNumber { get; set; }
+        public List<RegisterResourcePoolListItem> RegisterResourcePoolList { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace HISWebService.NewARSWebService
+{
+    public class DropWatchScheduleRequest
+    {
+        public string SchedulingCode { get; set; }
+    }
+}

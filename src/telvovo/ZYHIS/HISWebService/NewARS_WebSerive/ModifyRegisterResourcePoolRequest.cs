@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace HISWebService.NewARSWebService
+{
+    public class ModifyRegisterResourcePoolRequest
+    {
+        public List<RegisterResourcePoolItem> RegisterResourcePoolList { get; set; }
+    }
+}

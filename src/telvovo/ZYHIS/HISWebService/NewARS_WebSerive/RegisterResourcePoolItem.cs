@@ -1,0 +1,11 @@
+namespace HISWebService.NewARSWebService
+{
+    public class RegisterResourcePoolItem
+    {
+        public string RegisterResourcePoolId { get; set; }
+        public string TimeDian { get; set; }
+        public string PoolStatus { get; set; }
+        public string PlatformCode { get; set; }
+        public string SerialNumber { get; set; }
+    }
+}
