@@ -1,0 +1,44 @@
+using ZYHISDAL;
+using ZYHISModel;
+using ZYUtilTools;
+
+namespace ZYHISBLLComm
+{
+    /// <summary>
+    /// 业务类基类：操作上下文 hisDataObj 与事务 transfer；未给 transfer 时语句立即生效
+    /// </summary>
+    public abstract class AbstractBLL
+    {
+        public HISDataObj hisDataObj;
+        public ITransfer transfer;
+
+        protected AbstractBLL()
+            : this(null, null)
+        {
+        }
+
+        protected AbstractBLL(HISDataObj hisDataObj)
+            : this(null, hisDataObj)
+        {
+        }
+
+        protected AbstractBLL(ITransfer transfer, HISDataObj hisDataObj)
+        {
+            this.transfer = transfer ?? new Transfer(false);
+            this.hisDataObj = hisDataObj;
+        }
+
+        /// <summary>
+        /// 取 DAL 接口 T 的实现，建在本对象的 transfer 上
+        /// </summary>
+        public T GetDALInstance<T>()
+        {
+            return GetDALInstance<T>(transfer);
+        }
+
+        public T GetDALInstance<T>(ITransfer transfer)
+        {
+            return ClassBuilder.GetInstance().GetClass<T>(transfer, hisDataObj);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+// 首次提交的 using 行所指、却不含任何类型的命名空间
+namespace ZYHISBLL
+{
+}
+
+namespace ZYCommon
+{
+}

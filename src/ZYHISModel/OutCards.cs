@@ -1,0 +1,9 @@
+namespace ZYHISModel
+{
+    /// <summary>
+    /// 门诊卡
+    /// </summary>
+    public class OutCards
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZYHISModel
+{
+    /// <summary>
+    /// 患者账户
+    /// </summary>
+    public class PatAccount
+    {
+    }
+}
