@@ -15,7 +15,9 @@ namespace HISWebService.Tests
     {
         protected TestDatabase()
         {
-            string file = Path.Combine(Path.GetTempPath(), "his-test-" + GetType().Name + "-" + Guid.NewGuid().ToString("N") + ".db");
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "db");
+            Directory.CreateDirectory(folder);
+            string file = Path.Combine(folder, GetType().Name + "-" + Guid.NewGuid().ToString("N") + ".db");
             Transfer.ConnectionString = "Data Source=" + file;
         }
 
