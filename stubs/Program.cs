@@ -14,6 +14,7 @@ namespace Stubs
         public static void Main(string[] args)
         {
             CrowdFunding.CrowdFundingServer.Start();
+            HuLianHuTong.HuLianHuTongServer.Start();
             Console.WriteLine("按 Ctrl+C 结束");
             Thread.Sleep(Timeout.Infinite);
         }

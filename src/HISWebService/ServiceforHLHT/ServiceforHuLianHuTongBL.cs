@@ -9,7 +9,7 @@ using ZYHISModel;
 using System.Xml;
 using ZYHISDAL;
 using HISWebService.ServiceforHLHT.DTO;
-using HISWebService.ServiceforHLHT.DTO.OtherTemplate;
+using static HISWebService.ServiceforHLHT.DTO.OtherTemplate;
 using ZYHISBLLComm;
 using System.Dynamic;
 using System.Reflection;
