@@ -29,6 +29,15 @@ namespace ZYHISBLLComm
         }
 
         /// <summary>
+        /// 操作上下文（同 hisDataObj）
+        /// </summary>
+        public HISDataObj HisDataObj
+        {
+            get { return hisDataObj; }
+            set { hisDataObj = value; }
+        }
+
+        /// <summary>
         /// 取 DAL 接口 T 的实现，建在本对象的 transfer 上
         /// </summary>
         public T GetDALInstance<T>()
