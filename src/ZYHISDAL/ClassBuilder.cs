@@ -21,6 +21,24 @@ namespace ZYHISDAL
         }
 
         /// <summary>
+        /// DAL 工厂（即本对象）
+        /// </summary>
+        public ClassBuilder Factory
+        {
+            get { return this; }
+        }
+
+        public T GetDALInstance<T>()
+        {
+            return GetClass<T>();
+        }
+
+        public T GetDALInstance<T>(ITransfer transfer)
+        {
+            return GetClass<T>(transfer);
+        }
+
+        /// <summary>
         /// 不带事务：每条语句立即生效
         /// </summary>
         public T GetClass<T>()

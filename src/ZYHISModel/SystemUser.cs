@@ -1,14 +1,47 @@
 namespace ZYHISModel
 {
     /// <summary>
-    /// 系统用户
+    /// 系统用户：用户在某院区某科室的一个角色账号（USERS_SYS），姓名等取自用户（USERS）
     /// </summary>
     public class SystemUser
     {
+        /// <summary>
+        /// 用户系统ID
+        /// </summary>
         public string UserSysId { get; set; }
+
+        /// <summary>
+        /// 用户ID
+        /// </summary>
+        public string UserId { get; set; }
+
+        /// <summary>
+        /// 用户代码（工号）
+        /// </summary>
+        public string UserCode { get; set; }
+
+        /// <summary>
+        /// 用户姓名
+        /// </summary>
+        public string UserName { get; set; }
 
         public string DeptId { get; set; }
 
         public string HospitalId { get; set; }
+
+        /// <summary>
+        /// 角色ID
+        /// </summary>
+        public int RoleId { get; set; }
+
+        /// <summary>
+        /// 职称ID
+        /// </summary>
+        public int PostTitleId { get; set; }
+
+        /// <summary>
+        /// 是否作废
+        /// </summary>
+        public bool IsInvalid { get; set; }
     }
 }

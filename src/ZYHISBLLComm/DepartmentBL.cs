@@ -1,0 +1,30 @@
+using ZYHISDAL.COMM;
+using ZYHISModel;
+using ZYUtilTools;
+
+namespace ZYHISBLLComm
+{
+    /// <summary>
+    /// 科室业务
+    /// </summary>
+    public class DepartmentBL : AbstractBLL, IDepartmentBL
+    {
+        public DepartmentBL(HISDataObj hisDataObj)
+            : base(hisDataObj)
+        {
+        }
+
+        public DepartmentBL(ITransfer transfer, HISDataObj hisDataObj)
+            : base(transfer, hisDataObj)
+        {
+        }
+
+        /// <summary>
+        /// 按科室ID取科室（含已作废的），没有时为 null
+        /// </summary>
+        public Department GetDepartmentById(string deptId)
+        {
+            return GetDALInstance<IDepartmentDAL>().SelectDepartmentById(deptId, true);
+        }
+    }
+}

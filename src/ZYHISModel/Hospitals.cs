@@ -1,0 +1,14 @@
+namespace ZYHISModel
+{
+    /// <summary>
+    /// 院区：表 HOSPITALS
+    /// </summary>
+    public class Hospitals
+    {
+        public string HospitalId { get; set; }
+
+        public string HospitalCode { get; set; }
+
+        public string HospitalName { get; set; }
+    }
+}

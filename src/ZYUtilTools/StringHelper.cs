@@ -1,0 +1,33 @@
+using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace ZYUtilTools
+{
+    /// <summary>
+    /// 字符串工具
+    /// </summary>
+    public static class StringHelper
+    {
+        /// <summary>
+        /// UTF-8 字节的 MD5，32 位大写十六进制
+        /// </summary>
+        public static string GetMD5String(string str)
+        {
+            using (MD5 md5 = MD5.Create())
+            {
+                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(str ?? ""));
+                return string.Concat(hash.Select(b => b.ToString("X2")));
+            }
+        }
+
+        /// <summary>
+        /// "a,b" → "'a','b'"
+        /// </summary>
+        public static string GetStrJoinSingleQuotesFromStr(string str, char separator)
+        {
+            return string.Join(",", str.Split(separator).Select(s => "'" + s.Trim() + "'"));
+        }
+    }
+}
