@@ -6,3 +6,23 @@ namespace ZYHISBLL
 namespace ZYCommon
 {
 }
+
+namespace ZYHISBLLComm.A_V4_HISService
+{
+}
+
+namespace ZYHISBLLComm.In
+{
+}
+
+namespace ZYHISBLLMZJH
+{
+}
+
+namespace ZYHISBLLZYGL
+{
+}
+
+namespace ZYHISBLLDRUG
+{
+}

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
+using ZYHISModel;
 using ZYUtilTools;
 
 namespace ZYHISDAL
@@ -21,6 +22,11 @@ namespace ZYHISDAL
         {
             this.transfer = transfer;
         }
+
+        /// <summary>
+        /// 调用方给的操作上下文
+        /// </summary>
+        public HISDataObj HisDataObj { get; set; }
 
         protected DataSet Query(string sql, params object[] args)
         {

@@ -1,9 +1,110 @@
+using System;
+
 namespace ZYHISModel
 {
     /// <summary>
-    /// 门诊患者
+    /// 门诊患者（表 OUT_PAT）
     /// </summary>
     public class OutPAT
     {
+        /// <summary>
+        /// 患者管理类型
+        /// </summary>
+        public enum PATIENT_MANAGETYPE
+        {
+            收费 = 1,
+            急诊 = 2
+        }
+
+        /// <summary>
+        /// 建档方式
+        /// </summary>
+        public enum CREATE_TYPE
+        {
+            华还白联线上挂号 = 3
+        }
+
+        public decimal OutPatId { get; set; }
+
+        /// <summary>
+        /// 门诊号（建档时取卡号）
+        /// </summary>
+        public string OutPatCode { get; set; }
+
+        public decimal OutCardId { get; set; }
+
+        public decimal PatAccountId { get; set; }
+
+        public string PatName { get; set; }
+
+        /// <summary>
+        /// 拼音首字母
+        /// </summary>
+        public string InputCode { get; set; }
+
+        /// <summary>
+        /// 全拼
+        /// </summary>
+        public string FullCode { get; set; }
+
+        public int TreatTimes { get; set; }
+
+        public string CertName { get; set; }
+
+        public string CertNo { get; set; }
+
+        public string Marry { get; set; }
+
+        public int Sex { get; set; }
+
+        public DateTime Birthdate { get; set; }
+
+        public string PatIdcard { get; set; }
+
+        public decimal AddressId { get; set; }
+
+        public string Postcode { get; set; }
+
+        public decimal CompanyId { get; set; }
+
+        public string Telphone { get; set; }
+
+        public int ChargeClassId { get; set; }
+
+        public int ProfessionId { get; set; }
+
+        public string CountryId { get; set; }
+
+        public string ProvinceId { get; set; }
+
+        public string CityId { get; set; }
+
+        public string TownId { get; set; }
+
+        public decimal NativePlaceId { get; set; }
+
+        public int NationId { get; set; }
+
+        public DateTime CreateTime { get; set; }
+
+        public string CreateOperatorId { get; set; }
+
+        public string CreateDeptId { get; set; }
+
+        public int CreateType { get; set; }
+
+        public int ManageType { get; set; }
+
+        public int PatTypeId { get; set; }
+
+        /// <summary>
+        /// 联系人
+        /// </summary>
+        public string PatContacts { get; set; }
+
+        /// <summary>
+        /// 就诊类别
+        /// </summary>
+        public string MEDICAL_TYPE_ID { get; set; }
     }
 }

@@ -23,6 +23,15 @@ namespace ZYUtilTools
         }
 
         /// <summary>
+        /// 列名转节点名：IN_PAT_ID → InPatId
+        /// </summary>
+        public static string ExchangeColNameToStr(string colName)
+        {
+            return string.Concat(colName.ToLowerInvariant().Split('_').Where(s => s != "")
+                .Select(s => char.ToUpperInvariant(s[0]) + s.Substring(1)));
+        }
+
+        /// <summary>
         /// "a,b" → "'a','b'"
         /// </summary>
         public static string GetStrJoinSingleQuotesFromStr(string str, char separator)

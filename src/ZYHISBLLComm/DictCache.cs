@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using System.Data;
+using ZYHISDAL;
+using ZYHISDAL.DICT;
+using ZYUtilTools;
+
+namespace ZYHISBLLComm
+{
+    /// <summary>
+    /// 字典缓存：每个库、每类字典第一次取时读整张字典表（表名为类别名的大写，如 COUNTRY），之后用内存中的
+    /// </summary>
+    public class DictCache
+    {
+        private static readonly Dictionary<string, DictCache> caches = new Dictionary<string, DictCache>();
+
+        /// <summary>
+        /// 字典数据
+        /// </summary>
+        public DataSet DataSet { get; private set; }
+
+        public static DictCache GetDictCache(HisDictType dictType)
+        {
+            string key = Transfer.ConnectionString + "|" + dictType;
+            lock (caches)
+            {
+                DictCache cache;
+                if (!caches.TryGetValue(key, out cache))
+                {
+                    IDictListDAL dal = ClassBuilder.GetInstance().GetClass<IDictListDAL>();
+                    cache = new DictCache { DataSet = dal.SelectDictTable(dictType.ToString().ToUpperInvariant()) };
+                    caches[key] = cache;
+                }
+                return cache;
+            }
+        }
+    }
+}

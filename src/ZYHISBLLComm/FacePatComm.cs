@@ -1,0 +1,40 @@
+using System;
+using System.Data;
+using ZYHISDAL.In;
+using ZYHISModel;
+using ZYUtilTools;
+
+namespace ZYHISBLLComm
+{
+    /// <summary>
+    /// 患者公共查询
+    /// </summary>
+    public class FacePatComm : AbstractBLL
+    {
+        public FacePatComm(HISDataObj hisDataObj)
+            : base(hisDataObj)
+        {
+        }
+
+        public FacePatComm(ITransfer transfer, HISDataObj hisDataObj)
+            : base(transfer, hisDataObj)
+        {
+        }
+
+        /// <summary>
+        /// 按入院ID、在院状态取住院患者信息
+        /// </summary>
+        public DataSet InPatInfoQueryByPatInHosId(string patInHosId, string patInStatus)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectInPatInfoByPatInHosId(Convert.ToDecimal(patInHosId), Convert.ToInt32(patInStatus));
+        }
+
+        /// <summary>
+        /// 按住院号（已加单引号、逗号连起）、在院状态取住院患者信息
+        /// </summary>
+        public DataSet InPatInfoQueryByPatInHosCode(string patInHosCodes, string patInStatus)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectInPatInfoByPatInHosCodes(patInHosCodes, Convert.ToInt32(patInStatus));
+        }
+    }
+}

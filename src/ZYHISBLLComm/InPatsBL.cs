@@ -1,0 +1,57 @@
+using ZYHISDAL.In;
+using ZYHISModel;
+using ZYUtilTools;
+
+namespace ZYHISBLLComm
+{
+    /// <summary>
+    /// 住院患者业务
+    /// </summary>
+    public class InPatsBL : AbstractBLL
+    {
+        public InPatsBL(ITransfer transfer, HISDataObj hisDataObj)
+            : base(transfer, hisDataObj)
+        {
+        }
+
+        public InPats GetInPats(decimal inPatId)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectInPats(inPatId);
+        }
+
+        /// <summary>
+        /// 按住院号取入院记录
+        /// </summary>
+        public PatInHospital GetPatInHosInfoByInHosCode(string patInHosCode)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectPatInHospitalByCode(patInHosCode);
+        }
+
+        /// <summary>
+        /// 取出院病案
+        /// </summary>
+        public PatInHospital GetPatOutHospital(decimal patInHosId)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectPatOutHospital(patInHosId);
+        }
+
+        /// <summary>
+        /// 修改住院患者；性别小于 0 时保留原性别
+        /// </summary>
+        public bool ModiInPats(ParamInPats param)
+        {
+            IInPatsDAL dal = GetDALInstance<IInPatsDAL>();
+            InPats model = param.InPatsModel;
+            if (model.Sex < 0)
+            {
+                InPats old = dal.SelectInPats(model.InPatId);
+                if (old == null)
+                {
+                    return false;
+                }
+                model.Sex = old.Sex;
+            }
+            return dal.UpdateInPats(model);
+        }
+    }
+}

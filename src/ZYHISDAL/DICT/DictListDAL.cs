@@ -1,0 +1,39 @@
+using System;
+using System.Data;
+using ZYUtilTools;
+
+namespace ZYHISDAL.DICT
+{
+    /// <summary>
+    /// 通用字典：表 X 的列为 X_ID、X_NAME（SEX、ADDRESS、NATION、NATIVE_PLACE、COUNTRY …）
+    /// </summary>
+    public class DictListDAL : AbstractDAL, IDictListDAL
+    {
+        public DictListDAL(ITransfer transfer)
+            : base(transfer)
+        {
+        }
+
+        public DataSet SelectAllSex()
+        {
+            return SelectDictTable("SEX");
+        }
+
+        public DataSet SelectDictTable(string tableName)
+        {
+            return Query("SELECT * FROM " + tableName + " ORDER BY " + tableName + "_ID");
+        }
+
+        public decimal SelectDictIdByName(string tableName, string name)
+        {
+            object id = Scalar("SELECT " + tableName + "_ID FROM " + tableName + " WHERE " + tableName + "_NAME = @p0 ORDER BY " + tableName + "_ID LIMIT 1", name);
+            return id == null ? decimal.MinusOne : Convert.ToDecimal(id);
+        }
+
+        public decimal InsertDictName(string tableName, string name)
+        {
+            Execute("INSERT INTO " + tableName + " (" + tableName + "_NAME) VALUES (@p0)", name);
+            return Convert.ToDecimal(Scalar("SELECT last_insert_rowid()"));
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System.Data;
+
+namespace ZYHISDAL.DICT
+{
+    /// <summary>
+    /// 通用字典
+    /// </summary>
+    public interface IDictListDAL
+    {
+        /// <summary>
+        /// 性别字典 SEX_ID、SEX_NAME
+        /// </summary>
+        DataSet SelectAllSex();
+
+        /// <summary>
+        /// 整张字典表（表名由调用方给定）
+        /// </summary>
+        DataSet SelectDictTable(string tableName);
+
+        /// <summary>
+        /// 字典表 tableName 中名称列 &lt;前缀&gt;_NAME 等于 name 的 &lt;前缀&gt;_ID，没有时为 -1
+        /// </summary>
+        decimal SelectDictIdByName(string tableName, string name);
+
+        /// <summary>
+        /// 在字典表 tableName 中加一个名称，返回新 ID
+        /// </summary>
+        decimal InsertDictName(string tableName, string name);
+    }
+}

@@ -1,0 +1,55 @@
+using System.Data;
+using ZYHISModel;
+
+namespace ZYHISDAL.In
+{
+    /// <summary>
+    /// 住院患者
+    /// </summary>
+    public interface IInPatsDAL
+    {
+        InPats SelectInPats(decimal inPatId);
+
+        bool UpdateInPats(InPats inPats);
+
+        /// <summary>
+        /// 按住院号取最近一次入院记录，没有时为 null
+        /// </summary>
+        PatInHospital SelectPatInHospitalByCode(string patInHosCode);
+
+        /// <summary>
+        /// 出院病案，没有时为 null
+        /// </summary>
+        PatInHospital SelectPatOutHospital(decimal patInHosId);
+
+        bool UpdatePatInHospital(PatInHospital patInHospital);
+
+        bool UpdatePatOutHospital(PatInHospital patInHospital);
+
+        /// <summary>
+        /// 住院患者信息（入院记录、患者、床位、科室、病区、费用…）：住院号、院区（空为不限）、是否带单病种("1")、
+        /// 患者类型是否取门诊患者的("1")、入院ID（-1 为不限）；最近的入院在前
+        /// </summary>
+        DataSet SelectPatInfo(string patInHosCode, string hospitalId, string isShowSingleDisease, string isPatTypeIdFromOutPats, decimal patInHosId);
+
+        /// <summary>
+        /// 门诊患者最近一次入院的住院号，没有时为 ""
+        /// </summary>
+        string SelectInPatHospitalCodeByOutPatId(decimal outPatId, string hospitalId);
+
+        /// <summary>
+        /// 设置日间手术标志；patInHosIds 以 ',' 分隔，每个都更新到才为 true
+        /// </summary>
+        bool UpdatePatInHosExtendedDaySurgery(string patInHosIds, int flagDaySurgery);
+
+        /// <summary>
+        /// 按入院ID、在院状态取住院患者信息
+        /// </summary>
+        DataSet SelectInPatInfoByPatInHosId(decimal patInHosId, int patInStatus);
+
+        /// <summary>
+        /// 按住院号（已加引号、逗号连起的串）、在院状态取住院患者信息
+        /// </summary>
+        DataSet SelectInPatInfoByPatInHosCodes(string quotedPatInHosCodes, int patInStatus);
+    }
+}

@@ -1,0 +1,107 @@
+using System;
+using System.Data;
+using System.Linq;
+using ZYHISModel;
+using ZYUtilTools;
+
+namespace ZYHISDAL.In
+{
+    /// <summary>
+    /// 住院患者（表 IN_PATS、PAT_IN_HOSPITAL、PAT_OUT_HOSPITAL、PAT_IN_HOS_EXTENDED）
+    /// </summary>
+    public class InPatsDAL : AbstractDAL, IInPatsDAL
+    {
+        /// <summary>
+        /// 住院患者信息的列（P 入院记录、I 住院患者、O 门诊患者）
+        /// </summary>
+        private const string PatInfoSql = "SELECT P.PAT_IN_HOS_ID, P.PAT_IN_HOS_CODE, P.IN_PAT_ID, I.IN_PAT_NAME, I.INPUT_CODE, I.TELPHONE, I.PAT_IDCARD,"
+            + " I.SEX, S.SEX_NAME, I.BIRTHDATE, P.PAT_AGE, I.ADDRESS_ID, A.ADDRESS_NAME, P.OUT_PAT_ID, O.OUT_PAT_CODE, P.HOSPITAL_ID, H.HOSPITAL_NAME,"
+            + " P.PAT_WARD_ID, W.WARD_NAME, P.BED_ID, B.BED_NO, B.ROOM_NO, B.BED_ORDER_NO, P.PAT_CLINIC_ID, D.DEPT_CODE, D.DEPT_NAME,"
+            + " P.CHARGE_CLASS_ID, C.CHARGE_CLASS_NAME, P.PAT_MAIN_DIAGNOSE_ID, G.DIAGNOSIS_CODE, G.DIAGNOSIS_NAME AS MAIN_DIAG_NAME, P.PAT_IN_TIME,"
+            + " P.PAT_IN_STATUS, P.PAT_IN_BED_STATUS, P.PAT_AGAIN_IN_TIMES, IFNULL(P.CLINICAL_PATHWAY_STATUS, 0) AS CLINICAL_PATHWAY_STATUS, P.CREATE_TIME,"
+            + " P.TOTAL_PREPAY, P.TOTAL_COSTS, P.TOTAL_PREPAY - P.TOTAL_COSTS AS PREPAY_LEFT{0}"
+            + " FROM PAT_IN_HOSPITAL P LEFT JOIN IN_PATS I ON I.IN_PAT_ID = P.IN_PAT_ID LEFT JOIN OUT_PAT O ON O.OUT_PAT_ID = P.OUT_PAT_ID"
+            + " LEFT JOIN SEX S ON S.SEX_ID = I.SEX LEFT JOIN ADDRESS A ON A.ADDRESS_ID = I.ADDRESS_ID LEFT JOIN HOSPITALS H ON H.HOSPITAL_ID = P.HOSPITAL_ID"
+            + " LEFT JOIN WARD W ON W.WARD_ID = P.PAT_WARD_ID LEFT JOIN BED B ON B.BED_ID = P.BED_ID LEFT JOIN DEPARTMENT D ON D.DEPT_ID = P.PAT_CLINIC_ID"
+            + " LEFT JOIN CHARGE_CLASS C ON C.CHARGE_CLASS_ID = P.CHARGE_CLASS_ID LEFT JOIN DIAGNOSIS G ON G.DIAGNOSIS_ID = P.PAT_MAIN_DIAGNOSE_ID";
+
+        public InPatsDAL(ITransfer transfer)
+            : base(transfer)
+        {
+        }
+
+        public InPats SelectInPats(decimal inPatId)
+        {
+            return First<InPats>(Query("SELECT * FROM IN_PATS WHERE IN_PAT_ID = @p0", inPatId));
+        }
+
+        public bool UpdateInPats(InPats inPats)
+        {
+            return Update("IN_PATS", inPats, "IN_PAT_ID");
+        }
+
+        public PatInHospital SelectPatInHospitalByCode(string patInHosCode)
+        {
+            return First<PatInHospital>(Query("SELECT * FROM PAT_IN_HOSPITAL WHERE PAT_IN_HOS_CODE = @p0 ORDER BY PAT_IN_HOS_ID DESC", patInHosCode));
+        }
+
+        public PatInHospital SelectPatOutHospital(decimal patInHosId)
+        {
+            return First<PatInHospital>(Query("SELECT * FROM PAT_OUT_HOSPITAL WHERE PAT_IN_HOS_ID = @p0", patInHosId));
+        }
+
+        public bool UpdatePatInHospital(PatInHospital patInHospital)
+        {
+            return Update("PAT_IN_HOSPITAL", patInHospital, "PAT_IN_HOS_ID");
+        }
+
+        public bool UpdatePatOutHospital(PatInHospital patInHospital)
+        {
+            return Update("PAT_OUT_HOSPITAL", patInHospital, "PAT_IN_HOS_ID");
+        }
+
+        public DataSet SelectPatInfo(string patInHosCode, string hospitalId, string isShowSingleDisease, string isPatTypeIdFromOutPats, decimal patInHosId)
+        {
+            string columns = (isPatTypeIdFromOutPats == "1" ? ", O.PAT_TYPE_ID" : ", P.PAT_TYPE_ID")
+                + (isShowSingleDisease == "1" ? ", P.SINGLE_DISEASE_NAME" : "");
+            string sql = string.Format(PatInfoSql, columns) + " WHERE P.PAT_IN_HOS_CODE = @p0";
+            if (!string.IsNullOrEmpty(hospitalId))
+            {
+                sql += " AND P.HOSPITAL_ID = @p1";
+            }
+            if (patInHosId > 0)
+            {
+                sql += " AND P.PAT_IN_HOS_ID = @p2";
+            }
+            return Query(sql + " ORDER BY P.PAT_IN_HOS_ID DESC", patInHosCode, hospitalId, patInHosId);
+        }
+
+        public string SelectInPatHospitalCodeByOutPatId(decimal outPatId, string hospitalId)
+        {
+            string sql = "SELECT PAT_IN_HOS_CODE FROM PAT_IN_HOSPITAL WHERE OUT_PAT_ID = @p0";
+            if (!string.IsNullOrEmpty(hospitalId))
+            {
+                sql += " AND HOSPITAL_ID = @p1";
+            }
+            return Convert.ToString(Scalar(sql + " ORDER BY PAT_IN_HOS_ID DESC LIMIT 1", outPatId, hospitalId));
+        }
+
+        public bool UpdatePatInHosExtendedDaySurgery(string patInHosIds, int flagDaySurgery)
+        {
+            decimal[] ids = patInHosIds.Split(',').Select(id => Convert.ToDecimal(id.Trim())).ToArray();
+            int count = Execute("UPDATE PAT_IN_HOS_EXTENDED SET FLAG_DAY_SURGERY = @p0 WHERE PAT_IN_HOS_ID IN (" + string.Join(",", ids) + ")", flagDaySurgery);
+            return count == ids.Distinct().Count();
+        }
+
+        public DataSet SelectInPatInfoByPatInHosId(decimal patInHosId, int patInStatus)
+        {
+            return Query(string.Format(PatInfoSql, "") + " WHERE P.PAT_IN_HOS_ID = @p0 AND P.PAT_IN_STATUS = @p1", patInHosId, patInStatus);
+        }
+
+        public DataSet SelectInPatInfoByPatInHosCodes(string quotedPatInHosCodes, int patInStatus)
+        {
+            return Query(string.Format(PatInfoSql, "") + " WHERE P.PAT_IN_HOS_CODE IN (" + quotedPatInHosCodes + ") AND P.PAT_IN_STATUS = @p0"
+                + " ORDER BY P.PAT_IN_HOS_ID", patInStatus);
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using ZYHISModel;
+
+namespace ZYHISDAL.Out
+{
+    /// <summary>
+    /// 门诊卡
+    /// </summary>
+    public interface IOutCardsDAL
+    {
+        /// <summary>
+        /// 按卡号、卡类型、卡状态取卡，没有时为 null
+        /// </summary>
+        OutCards SelectOutCards(string outCardNo, int cardType, int cardStatus);
+
+        bool InsertOutCards(OutCards outCards);
+    }
+}

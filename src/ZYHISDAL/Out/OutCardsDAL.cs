@@ -1,0 +1,27 @@
+using ZYHISModel;
+using ZYUtilTools;
+
+namespace ZYHISDAL.Out
+{
+    /// <summary>
+    /// 门诊卡（表 OUT_CARDS）
+    /// </summary>
+    public class OutCardsDAL : AbstractDAL, IOutCardsDAL
+    {
+        public OutCardsDAL(ITransfer transfer)
+            : base(transfer)
+        {
+        }
+
+        public OutCards SelectOutCards(string outCardNo, int cardType, int cardStatus)
+        {
+            return First<OutCards>(Query("SELECT * FROM OUT_CARDS WHERE OUT_CARD_NO = @p0 AND CARD_TYPE = @p1 AND CARD_STATUS = @p2 ORDER BY OUT_CARD_ID DESC",
+                outCardNo, cardType, cardStatus));
+        }
+
+        public bool InsertOutCards(OutCards outCards)
+        {
+            return Insert("OUT_CARDS", outCards) > 0;
+        }
+    }
+}

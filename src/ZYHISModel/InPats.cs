@@ -1,0 +1,70 @@
+using System;
+
+namespace ZYHISModel
+{
+    /// <summary>
+    /// 住院患者基本信息（表 IN_PATS）
+    /// </summary>
+    public class InPats
+    {
+        public decimal InPatId { get; set; }
+
+        public int Sex { get; set; }
+
+        public DateTime Birthdate { get; set; }
+
+        public string Age { get; set; }
+
+        public string PatIdcard { get; set; }
+
+        /// <summary>
+        /// 证件类型
+        /// </summary>
+        public int CertId { get; set; }
+
+        public string CountryId { get; set; }
+
+        public string ProvinceId { get; set; }
+
+        public string CityId { get; set; }
+
+        public string TownId { get; set; }
+
+        /// <summary>
+        /// 籍贯
+        /// </summary>
+        public decimal NativePlaceId { get; set; }
+
+        public string NativeTownId { get; set; }
+
+        public int NationId { get; set; }
+
+        public int ProfessionId { get; set; }
+
+        public string Marriage { get; set; }
+
+        /// <summary>
+        /// 现住址
+        /// </summary>
+        public decimal AddressId { get; set; }
+
+        public string Telphone { get; set; }
+
+        public string Postcode { get; set; }
+
+        /// <summary>
+        /// 户籍地址
+        /// </summary>
+        public decimal ResidenceAddressId { get; set; }
+
+        public decimal CompanyId { get; set; }
+
+        public string CompanyProvinceId { get; set; }
+
+        public string CompanyCityId { get; set; }
+
+        public string CompanyTownId { get; set; }
+
+        public string CompanyPhone { get; set; }
+    }
+}
