@@ -65,7 +65,7 @@ namespace HISWebService.Tests.PatSetting
         }
 
         [Fact]
-        public void GetOutPatIdFindsThePatientByCardOrIdCard()
+        public void GetOutPatIdTakesTheCardBeforeTheIdCard()
         {
             Patient(5, "C005", idCard: "110");
             Patient(6, "C006", idCard: "220");
