@@ -22,6 +22,14 @@ namespace ZYHISBLLComm
         }
 
         /// <summary>
+        /// 按ID取有效的门诊患者（带性别名称），没有时为 null
+        /// </summary>
+        public OutPAT GetSingleOutPATById(decimal outPatId)
+        {
+            return GetDALInstance<ZYHISDAL.Out.IOutPatDAL>().SelectOutPat(outPatId, 0);
+        }
+
+        /// <summary>
         /// 按入院ID、在院状态取住院患者信息
         /// </summary>
         public DataSet InPatInfoQueryByPatInHosId(string patInHosId, string patInStatus)

@@ -26,3 +26,11 @@ namespace ZYHISBLLZYGL
 namespace ZYHISBLLDRUG
 {
 }
+
+namespace ZYHISBLLHSZ
+{
+}
+
+namespace ZYHISBLLZYGL.Out
+{
+}

@@ -106,5 +106,15 @@ namespace ZYHISModel
         /// 就诊类别
         /// </summary>
         public string MEDICAL_TYPE_ID { get; set; }
+
+        /// <summary>
+        /// 性别名称（查询时带出）
+        /// </summary>
+        public string SexName { get; set; }
+
+        /// <summary>
+        /// 自助终端（百灵）患者
+        /// </summary>
+        public bool IsCybeNix { get; set; }
     }
 }

@@ -35,5 +35,11 @@ namespace ZYHISDAL.DICT
             Execute("INSERT INTO " + tableName + " (" + tableName + "_NAME) VALUES (@p0)", name);
             return Convert.ToDecimal(Scalar("SELECT last_insert_rowid()"));
         }
+
+        public int SelectAllPaytype(int sysUsageId)
+        {
+            object id = Scalar("SELECT PAY_TYPE_ID FROM PAY_TYPE WHERE SYS_USAGE_ID = @p0 AND FLAG_INVALID = 0 ORDER BY PAY_TYPE_ID LIMIT 1", sysUsageId);
+            return id == null ? -1 : Convert.ToInt32(id);
+        }
     }
 }

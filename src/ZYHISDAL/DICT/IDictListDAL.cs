@@ -26,5 +26,10 @@ namespace ZYHISDAL.DICT
         /// 在字典表 tableName 中加一个名称，返回新 ID
         /// </summary>
         decimal InsertDictName(string tableName, string name);
+
+        /// <summary>
+        /// 系统用途为 sysUsageId 的有效支付方式ID，没有时为 -1
+        /// </summary>
+        int SelectAllPaytype(int sysUsageId);
     }
 }

@@ -18,7 +18,7 @@ namespace ZYHISDAL.Out
 
         public OutPAT SelectOutPat(decimal outPatId, int flagInvalid)
         {
-            return First<OutPAT>(Query("SELECT * FROM OUT_PAT WHERE OUT_PAT_ID = @p0 AND FLAG_INVALID = @p1", outPatId, flagInvalid));
+            return First<OutPAT>(Query("SELECT O.*, X.SEX_NAME FROM OUT_PAT O LEFT JOIN SEX X ON X.SEX_ID = O.SEX WHERE O.OUT_PAT_ID = @p0 AND O.FLAG_INVALID = @p1", outPatId, flagInvalid));
         }
 
         public decimal SelectOutPatIdByIDCard(string idCardNo)

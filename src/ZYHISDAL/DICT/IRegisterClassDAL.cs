@@ -1,0 +1,15 @@
+using System.Data;
+
+namespace ZYHISDAL.DICT
+{
+    /// <summary>
+    /// 挂号类别（表 REGISTER_CLASS）
+    /// </summary>
+    public interface IRegisterClassDAL
+    {
+        /// <summary>
+        /// 作废标志为 flagInvalid（"0" 有效）的挂号类别，按序号排
+        /// </summary>
+        DataSet SelectRegisterClass(string flagInvalid);
+    }
+}

@@ -1,0 +1,19 @@
+using System.Data;
+using ZYUtilTools;
+
+namespace ZYHISDAL.DICT
+{
+    public class RegisterClassDAL : AbstractDAL, IRegisterClassDAL
+    {
+        public RegisterClassDAL(ITransfer transfer)
+            : base(transfer)
+        {
+        }
+
+        public DataSet SelectRegisterClass(string flagInvalid)
+        {
+            return Query("SELECT REGISTER_CLASS_ID, REGISTER_CLASS_NAME, PRICE_FIRST, PRICE_SECOND, ORDER_NO, FLAG_INVALID FROM REGISTER_CLASS"
+                + " WHERE FLAG_INVALID = @p0 ORDER BY ORDER_NO", flagInvalid);
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Data;
+using ZYUtilTools;
+
+namespace ZYHISDAL.Out
+{
+    public class RegisterDAL : AbstractDAL, IRegisterDAL
+    {
+        public RegisterDAL(ITransfer transfer)
+            : base(transfer)
+        {
+        }
+
+        public DataSet GetTimeDianByTimeIdANDWatchId(string timeDianId, string watchScheduleUniqueId)
+        {
+            return Query("SELECT P.REGISTER_RESOURCE_POOL_ID, P.POOL_STATUS, P.SERIAL_NUMBER, P.TIME_DIAN, S.CYCLE_ID"
+                + " FROM REGISTER_RESOURCE_POOL P JOIN OUT_WATCH_SCHEDULE_NEW S ON S.WATCH_SCHEDULE_UNIQUE_ID = P.WATCH_SCHEDULE_ID"
+                + " WHERE P.REGISTER_RESOURCE_POOL_ID = @p0 AND P.WATCH_SCHEDULE_ID = @p1",
+                timeDianId, watchScheduleUniqueId);
+        }
+
+        public int SelectRegisterCount(decimal outPatId, string docId, DateTime registerDate)
+        {
+            return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM REGISTER WHERE OUT_PAT_ID = @p0 AND DOC_ID = @p1 AND date(REGISTER_TIME) = date(@p2) AND FLAG_INVALID = 0",
+                outPatId, docId, registerDate));
+        }
+    }
+}
