@@ -320,9 +320,9 @@ namespace HISWebService.User
                     sb.Append("</DeptFlagRegister>");
                     sb.Append("</UserInfo>");
                 }
-                sb.Append("</Users></root>");
+                sb.Append("</Users>");
             }
-
+            sb.Append("</root>");
             return sb.ToString();
         }
         /// <summary>
@@ -369,8 +369,9 @@ namespace HISWebService.User
                     sb.Append("</BefHospitalId>");
                     sb.Append("</HospitalInfo>");
                 }
-                sb.Append("</Hospitals></root>");
+                sb.Append("</Hospitals>");
             }
+            sb.Append("</root>");
             return sb.ToString();
         }
         /// <summary>
@@ -841,7 +842,7 @@ namespace HISWebService.User
                 userInfoReturn.list = null;
             }
 
-            return ZYUtilTools.Newtonsoft.Json.JsonConvert.SerializeObject(userInfoReturn);
+            return Newtonsoft.Json.JsonConvert.SerializeObject(userInfoReturn);
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace ZYHISBLLComm.DICT
     /// <summary>
     /// 拼音：GB2312 一级汉字按拼音排序，按各音节第一个字的区位码即可查出读音；二级汉字、符号不取码，字母数字原样
     /// </summary>
-    public static class PYUtil
+    public class PYUtil
     {
         /// <summary>
         /// 各音节第一个一级汉字的 GB2312 码（高字节×256+低字节）与音节
@@ -78,6 +78,15 @@ namespace ZYHISBLLComm.DICT
                 }
             }
             return new[] { full.ToString(), first.ToString() };
+        }
+
+        /// <summary>
+        /// 全拼（键）与拼音首字母（值）一对；均为大写
+        /// </summary>
+        public static IDictionary<string, string> GetCodeByChar(string text)
+        {
+            string[] codes = GetCodeByString(text);
+            return new Dictionary<string, string> { { codes[0], codes[1] } };
         }
 
         private static string Spell(char c)
