@@ -34,3 +34,7 @@ namespace ZYHISBLLHSZ
 namespace ZYHISBLLZYGL.Out
 {
 }
+
+namespace ZYHISBLLHSZ.Dict
+{
+}

@@ -43,5 +43,30 @@ namespace ZYHISModel
         /// 是否作废
         /// </summary>
         public bool IsInvalid { get; set; }
+
+        /// <summary>
+        /// 处方权（列 FLAG_PRESCRIBE）
+        /// </summary>
+        public bool IsPrescribe { get; set; }
+
+        /// <summary>
+        /// 西药处方权（列 FLAG_WEST_PRESCRIBE）
+        /// </summary>
+        public bool IsWestPrescribe { get; set; }
+
+        /// <summary>
+        /// 中草药处方权（列 FLAG_CY_PRESCRIBE）
+        /// </summary>
+        public bool IsCyPrescribe { get; set; }
+
+        /// <summary>
+        /// 中成药处方权（列 FLAG_TRAD_PRESCRIBE）
+        /// </summary>
+        public bool IsTradPrescribe { get; set; }
+
+        /// <summary>
+        /// 抗肿瘤药物使用级别
+        /// </summary>
+        public int AntiCancerLevel { get; set; }
     }
 }

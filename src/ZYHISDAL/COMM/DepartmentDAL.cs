@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
 using ZYHISModel;
 using ZYUtilTools;
 
@@ -16,6 +19,20 @@ namespace ZYHISDAL.COMM
         public Department SelectDepartmentById(string deptId, bool containInvalid)
         {
             return First<Department>(Query("SELECT * FROM DEPARTMENT WHERE DEPT_ID = @p0 AND (@p1 = 1 OR FLAG_INVALID = 0)", deptId, containInvalid));
+        }
+
+        public DataSet SelectDeptMainForWebService(string inputCode, string deptClassIds, string hospitalId)
+        {
+            List<object> args = new List<object> { inputCode ?? "", hospitalId ?? "" };
+            string sql = "SELECT * FROM DEPARTMENT WHERE (@p0 = '' OR INPUT_CODE LIKE @p0 || '%' OR DEPT_NAME LIKE '%' || @p0 || '%')"
+                + " AND (@p1 = '' OR HOSPITAL_ID = @p1)";
+            string[] classIds = (deptClassIds ?? "").Split(new[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries);
+            if (classIds.Length > 0)
+            {
+                sql += " AND DEPT_CLASS_ID IN (" + string.Join(",", classIds.Select((c, i) => "@p" + (i + 2))) + ")";
+                args.AddRange(classIds.Select(c => c.Trim()));
+            }
+            return Query(sql + " ORDER BY ORDER_NO, DEPT_ID", args.ToArray());
         }
     }
 }

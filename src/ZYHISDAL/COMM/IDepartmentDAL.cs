@@ -1,3 +1,4 @@
+using System.Data;
 using ZYHISModel;
 
 namespace ZYHISDAL.COMM
@@ -11,5 +12,10 @@ namespace ZYHISDAL.COMM
         /// 按科室ID取科室；containInvalid 为 false 时只取有效科室，没有时为 null
         /// </summary>
         Department SelectDepartmentById(string deptId, bool containInvalid);
+
+        /// <summary>
+        /// 对外接口的科室查询：inputCode 为输入码开头或名称包含，deptClassIds 为逗号分隔的科室类别，hospitalId 为院区；为空时不限
+        /// </summary>
+        DataSet SelectDeptMainForWebService(string inputCode, string deptClassIds, string hospitalId);
     }
 }

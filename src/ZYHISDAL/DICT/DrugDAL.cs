@@ -18,5 +18,10 @@ namespace ZYHISDAL.DICT
                 + " AND (@p1 = '' OR D.INPUT_CODE LIKE @p1 || '%' OR D.DRUG_NAME LIKE '%' || @p1 || '%') ORDER BY D.DRUG_CODE";
             return Query(sql, useType, inputCode ?? "");
         }
+
+        public string SelectCustomClassificationId(decimal drugId)
+        {
+            return (Scalar("SELECT CUSTOM_CLASSIFICATION_ID FROM DRUG WHERE DRUG_ID = @p0", drugId) ?? "").ToString();
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Data;
 using ZYHISModel.DICT;
 using ZYUtilTools;
 
@@ -13,6 +14,12 @@ namespace ZYHISDAL.DICT
         public Frequencies SelectFrequenciesByID(decimal frequencyId)
         {
             return First<Frequencies>(Query("SELECT * FROM FREQUENCIES WHERE FREQUENCY_ID = @p0", frequencyId));
+        }
+
+        public DataSet SelectFrequencies(string inputCode, int topNum)
+        {
+            return Query("SELECT * FROM FREQUENCIES WHERE INPUT_CODE LIKE @p0 || '%' OR FREQUENCY_NAME LIKE '%' || @p0 || '%'"
+                + " ORDER BY ORDER_NO, FREQUENCY_ID LIMIT @p1", inputCode ?? "", topNum);
         }
     }
 }

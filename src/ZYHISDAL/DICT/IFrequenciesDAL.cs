@@ -1,3 +1,4 @@
+using System.Data;
 using ZYHISModel.DICT;
 
 namespace ZYHISDAL.DICT
@@ -11,5 +12,10 @@ namespace ZYHISDAL.DICT
         /// 按频次ID取频次，没有时为 null
         /// </summary>
         Frequencies SelectFrequenciesByID(decimal frequencyId);
+
+        /// <summary>
+        /// 输入码开头或名称包含 inputCode 的频次，按序号取前 topNum 条
+        /// </summary>
+        DataSet SelectFrequencies(string inputCode, int topNum);
     }
 }

@@ -1,0 +1,25 @@
+using ZYHISDAL.COMM;
+using ZYHISModel;
+using ZYHISModel.COMM;
+
+namespace ZYHISBLLComm
+{
+    /// <summary>
+    /// 用户公共信息
+    /// </summary>
+    public class FaceUserComm : AbstractBLL
+    {
+        public FaceUserComm(HISDataObj hisDataObj)
+            : base(hisDataObj)
+        {
+        }
+
+        /// <summary>
+        /// 用户的扩展信息，没有时为 null
+        /// </summary>
+        public SystemUserExtended GetOneUserSysExtendedByUserSysId(string userSysId)
+        {
+            return GetDALInstance<ISystemUserExtendedDAL>().SelectSystemUserExtended(userSysId);
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using ZYHISModel.Order;
+using ZYUtilTools;
+
+namespace ZYHISDAL.Order
+{
+    public class OrderChargeSelectDAL : AbstractDAL, IOrderChargeSelectDAL
+    {
+        public OrderChargeSelectDAL(ITransfer transfer)
+            : base(transfer)
+        {
+        }
+
+        public DataSet SelectOrdersInfoForMzysz(ParamDocOrderSelect param, string hospitalId)
+        {
+            //@p0 输入码 @p1/@p2 收费类型范围 @p3 收费类型 @p4 性别 @p5 是否区分院区 @p6 院区
+            List<object> args = new List<object> { param.InputCode ?? "", param.BeginChargeType, param.EndChargeType,
+                param.ChargeTypeOrOrderClass, param.patSexId, param.IsOpenGroupHospital, hospitalId ?? "" };
+            string type = " AND (@p2 <= 0 OR {0} BETWEEN @p1 AND @p2) AND (@p3 <= 0 OR {0} = @p3)";
+            string sql = "SELECT O.ORDER_ID AS ID, O.ORDERS_NAME AS NAME, O.PRICE, O.ORDER_UNIT_NAME AS UNIT, O.SPEC, O.INPUT_CODE AS INPUT_CODE,"
+                + " IFNULL(O.ORDER_TYPE, 0) AS CHARGE_TYPE, -1 AS DRUG_ID, O.EXE_DEPT_ID, E.DEPT_NAME AS DeptName, NULL AS STOCK_VIRTUAL,"
+                + " 0 AS FLAG_WARNING, 1 AS AMOUNT_PER_PACKAGE, '' AS MIN_PACKAGE_NAME, -1 AS ANTICANCER_LEVEL, '' AS CUSTOM_CLASSIFICATION_ID,"
+                + " IFNULL(O.NETWORKING_PAT_CLASS_ID_STR, '') AS NETWORKING_PAT_CLASS_ID_STR, IFNULL(O.NETWORKING_ITEM_MEMO, '') AS NETWORKING_ITEM_MEMO,"
+                + " '' AS CHARGE_TYPE_NAME, '' AS ZFBL, '' AS IsNetItem, '' AS LIMIT_MEMO"
+                + " FROM DICT_ORDERS O LEFT JOIN DEPARTMENT E ON E.DEPT_ID = O.EXE_DEPT_ID"
+                + " WHERE O.FLAG_INVALID = 0 AND (O.INPUT_CODE LIKE @p0 || '%' OR O.ORDERS_NAME LIKE @p0 || '%')"
+                + string.Format(type, "O.ORDER_TYPE")
+                + " AND (@p4 <= 0 OR IFNULL(O.LIMIT_SEX_ID, -1) IN (-1, @p4)) AND (@p5 = 0 OR O.HOSPITAL_ID = @p6)";
+            List<string> pharmacies = (param.PharmacyIdStr ?? "").Split(',').Select(p => p.Trim(' ', '\'')).Where(p => p != "" && p != "-1").ToList();
+            if (pharmacies.Count > 0)
+            {
+                sql += " UNION ALL SELECT D.DRUG_ID, D.DRUG_NAME, D.RETAIL_PRICE, D.MAX_MEASURE_UNIT_NAME, D.DRUG_SPEC, D.INPUT_CODE,"
+                    + " D.CHARGE_TYPE, D.DRUG_ID, S.DEPT_ID, E.DEPT_NAME, S.STOCK_VIRTUAL,"
+                    + " CASE WHEN S.STOCK_VIRTUAL <= IFNULL(S.STOCK_LOWER_LIMIT, 0) THEN 1 ELSE 0 END, IFNULL(D.AMOUNT_PER_PACKAGE, 1),"
+                    + " IFNULL(D.MEASURE_UNIT_NAME, ''), IFNULL(D.ANTICANCER_LEVEL, -1), IFNULL(D.CUSTOM_CLASSIFICATION_ID, ''),"
+                    + " IFNULL(D.NETWORKING_PAT_CLASS_ID_STR, ''), IFNULL(D.NETWORKING_ITEM_MEMO, ''), '', '', '', ''"
+                    + " FROM DRUG D JOIN DRUG_STOCK S ON S.DRUG_ID = D.DRUG_ID LEFT JOIN DEPARTMENT E ON E.DEPT_ID = S.DEPT_ID"
+                    + " WHERE D.FLAG_INVALID = 0 AND (D.INPUT_CODE LIKE @p0 || '%' OR D.DRUG_NAME LIKE @p0 || '%')"
+                    + string.Format(type, "D.CHARGE_TYPE")
+                    + " AND (@p5 = 0 OR E.HOSPITAL_ID = @p6)"
+                    + " AND S.DEPT_ID IN (" + string.Join(",", pharmacies.Select((p, i) => "@p" + (i + 7))) + ")";
+                args.AddRange(pharmacies);
+            }
+            return Query(sql + " ORDER BY INPUT_CODE, ID", args.ToArray());
+        }
+    }
+}
