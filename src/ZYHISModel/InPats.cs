@@ -9,6 +9,8 @@ namespace ZYHISModel
     {
         public decimal InPatId { get; set; }
 
+        public string InPatName { get; set; }
+
         public int Sex { get; set; }
 
         public DateTime Birthdate { get; set; }

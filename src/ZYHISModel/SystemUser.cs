@@ -68,5 +68,29 @@ namespace ZYHISModel
         /// 抗肿瘤药物使用级别
         /// </summary>
         public int AntiCancerLevel { get; set; }
+
+        /// <summary>
+        /// 角色名称
+        /// </summary>
+        public string roleName { get; set; }
+
+        /// <summary>
+        /// 科室名称
+        /// </summary>
+        public string deptName { get; set; }
+
+        /// <summary>
+        /// 系统用户所属的用户（职工）：用户ID、工号、姓名、职称
+        /// </summary>
+        public static explicit operator User(SystemUser systemUser)
+        {
+            return systemUser == null ? null : new User
+            {
+                UserId = systemUser.UserId,
+                UserCode = systemUser.UserCode,
+                UserName = systemUser.UserName,
+                PostTitleId = systemUser.PostTitleId
+            };
+        }
     }
 }

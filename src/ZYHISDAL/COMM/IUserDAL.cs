@@ -39,5 +39,10 @@ namespace ZYHISDAL.COMM
         /// 有效用户对外展示的资料（职称、级别、照片、简介、专长、列支与挂号科室）
         /// </summary>
         DataSet SelectUserInfoForThirdPartSystem();
+
+        /// <summary>
+        /// 系统用户所属的用户；isInvalid 为 -1 时不论是否作废，没有时为 null
+        /// </summary>
+        User SelectUserByUserSysId(string userSysId, int isInvalid);
     }
 }

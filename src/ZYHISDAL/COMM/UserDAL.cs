@@ -70,5 +70,11 @@ namespace ZYHISDAL.COMM
                 + " LEFT JOIN USER_LEVEL_DICT L ON L.USER_LEVEL = U.USER_LEVEL LEFT JOIN DEPARTMENT A ON A.DEPT_ID = U.ACCOUNTS_DEPT_ID"
                 + " LEFT JOIN DEPARTMENT B ON B.DEPT_ID = U.SECONDARY_DEPT_ID WHERE U.FLAG_INVALID = 0 ORDER BY U.USER_CODE");
         }
+
+        public User SelectUserByUserSysId(string userSysId, int isInvalid)
+        {
+            return First<User>(Query(UserSql + " WHERE USER_ID = (SELECT USER_ID FROM USERS_SYS WHERE USER_SYS_ID = @p0) AND (@p1 = -1 OR FLAG_INVALID = @p1)",
+                userSysId, isInvalid));
+        }
     }
 }

@@ -51,5 +51,10 @@ namespace ZYHISDAL.In
         /// 按住院号（已加引号、逗号连起的串）、在院状态取住院患者信息
         /// </summary>
         DataSet SelectInPatInfoByPatInHosCodes(string quotedPatInHosCodes, int patInStatus);
+
+        /// <summary>
+        /// 住院患者最近一次出院的卡号（OUT_CARD_NO）、姓名（IN_PAT_NAME）、出院诊断（PAT_LEAVE_DIAGNOSE_ID）
+        /// </summary>
+        DataSet SelectOutHosCardNoOrInfoForInPatId(decimal inPatId);
     }
 }

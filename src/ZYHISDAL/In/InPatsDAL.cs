@@ -103,5 +103,12 @@ namespace ZYHISDAL.In
             return Query(string.Format(PatInfoSql, "") + " WHERE P.PAT_IN_HOS_CODE IN (" + quotedPatInHosCodes + ") AND P.PAT_IN_STATUS = @p0"
                 + " ORDER BY P.PAT_IN_HOS_ID", patInStatus);
         }
+
+        public DataSet SelectOutHosCardNoOrInfoForInPatId(decimal inPatId)
+        {
+            return Query("SELECT (SELECT C.OUT_CARD_NO FROM OUT_CARDS C WHERE C.OUT_PAT_ID = I.OUT_PAT_ID AND C.CARD_STATUS = 0 ORDER BY C.OUT_CARD_ID DESC LIMIT 1) AS OUT_CARD_NO,"
+                + " I.IN_PAT_NAME, O.PAT_LEAVE_DIAGNOSE_ID FROM IN_PATS I JOIN PAT_OUT_HOSPITAL O ON O.IN_PAT_ID = I.IN_PAT_ID"
+                + " WHERE I.IN_PAT_ID = @p0 ORDER BY O.PAT_IN_TIME DESC LIMIT 1", inPatId);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using ZYHISModel;
 
 namespace ZYHISDAL.Out
 {
@@ -17,5 +18,11 @@ namespace ZYHISDAL.Out
         /// 患者某日挂该医生的有效号数
         /// </summary>
         int SelectRegisterCount(decimal outPatId, string docId, DateTime registerDate);
+
+
+        /// <summary>
+        /// 按挂号ID取挂号记录，没有时为 null
+        /// </summary>
+        RegisterInfo SelectRegisterById(decimal registerId);
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using ZYHISModel;
 using ZYUtilTools;
 
 namespace ZYHISDAL.Out
@@ -23,6 +24,12 @@ namespace ZYHISDAL.Out
         {
             return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM REGISTER WHERE OUT_PAT_ID = @p0 AND DOC_ID = @p1 AND date(REGISTER_TIME) = date(@p2) AND FLAG_INVALID = 0",
                 outPatId, docId, registerDate));
+        }
+
+
+        public RegisterInfo SelectRegisterById(decimal registerId)
+        {
+            return First<RegisterInfo>(Query("SELECT * FROM REGISTER WHERE REGISTER_ID = @p0", registerId));
         }
     }
 }

@@ -1,0 +1,31 @@
+using ZYHISBLLComm;
+using ZYHISDAL.Out;
+using ZYHISModel;
+using ZYUtilTools;
+
+namespace ZYHISBLLMZYSZ.Register
+{
+    /// <summary>
+    /// 门诊医生站：患者挂号业务
+    /// </summary>
+    public class PatRegisterBL : AbstractBLL
+    {
+        public PatRegisterBL(HISDataObj hisDataObj)
+            : base(hisDataObj)
+        {
+        }
+
+        public PatRegisterBL(ITransfer transfer, HISDataObj hisDataObj)
+            : base(transfer, hisDataObj)
+        {
+        }
+
+        /// <summary>
+        /// 按挂号ID取挂号记录，没有时为 null
+        /// </summary>
+        public RegisterInfo GetRegister(decimal registerId)
+        {
+            return GetDALInstance<IRegisterDAL>().SelectRegisterById(registerId);
+        }
+    }
+}
