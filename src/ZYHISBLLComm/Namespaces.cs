@@ -38,3 +38,7 @@ namespace ZYHISBLLZYGL.Out
 namespace ZYHISBLLHSZ.Dict
 {
 }
+
+namespace ZYHISBLLComm.Order
+{
+}

@@ -1,0 +1,24 @@
+namespace ZYHISBLLDRUG
+{
+    /// <summary>
+    /// 门诊发药的参数
+    /// </summary>
+    public class ParamSendDrugOut
+    {
+        public string PharmacyId { get; set; }
+
+        /// <summary>
+        /// 发药人
+        /// </summary>
+        public string SenderId { get; set; }
+
+        public decimal OutPatId { get; set; }
+
+        /// <summary>
+        /// 0 按患者 1 按单据（发票）
+        /// </summary>
+        public int QueryType { get; set; }
+
+        public decimal InvoiceId { get; set; }
+    }
+}

@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+using System.Data;
+using ZYHISModel;
+
+namespace ZYHISDAL.Drug
+{
+    /// <summary>
+    /// 门诊发药：发药请求（PHARMACY_OUT_REQ）与发药单（OUT_PHARMACY、OUT_PHARMACY_DETAIL）
+    /// </summary>
+    public interface IPharmacyOutReqDAL
+    {
+        /// <summary>
+        /// 药房的待发请求；outPatId、invoiceId、prescriptionType 为空时不作条件
+        /// </summary>
+        IList<PharmacyOutReq> SelectPharmacyOutReq(string pharmacyId, string outPatId, string invoiceId, string prescriptionType);
+
+        bool DeletePharmacyOutReq(decimal reqId);
+
+        /// <summary>
+        /// 写一张发票的发药单，返回发药单ID
+        /// </summary>
+        decimal InsertOutPharmacy(PharmacyOutReq req, string senderId, int workStationId, System.DateTime sendTime, string hospitalId);
+
+        bool InsertOutPharmacyDetail(decimal outPharmacyId, decimal drugChargeId, decimal stockId, decimal quantity, decimal price);
+
+        /// <summary>
+        /// 发票（逗号相隔）的发药单：INVOICE_ID、PRESCRIPTION_TYPE
+        /// </summary>
+        DataSet SelectOutPharmacyByInvoice(string invoiceIds);
+
+        /// <summary>
+        /// 药房某工作站发出、处方未打印的发药单
+        /// </summary>
+        DataSet SelectUnprintedOutPharmacy(string pharmacyId, int workStationId);
+
+        bool UpdateOutPharmacyPrinted(decimal outPharmacyId);
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+
+namespace ZYHISModel
+{
+    /// <summary>
+    /// 发药明细（表 DISPENSE_DETAIL）：一批一行，退药为负数
+    /// </summary>
+    public class DispenseDetail
+    {
+        public decimal DispenseDetailId { get; set; }
+
+        public decimal DispenseId { get; set; }
+
+        public decimal ReqId { get; set; }
+
+        public decimal PatInHosId { get; set; }
+
+        public decimal InPatId { get; set; }
+
+        public decimal InOrderId { get; set; }
+
+        public decimal DrugChargeId { get; set; }
+
+        public decimal StockId { get; set; }
+
+        public decimal Quantity { get; set; }
+
+        public decimal RefundQuantity { get; set; }
+
+        public decimal Price { get; set; }
+
+        public decimal InBillId { get; set; }
+
+        public DateTime CreateTime { get; set; }
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+
+namespace ZYHISModel
+{
+    /// <summary>
+    /// 住院发药请求（表 DISPENSE_REQ）
+    /// </summary>
+    public class DispenseReq
+    {
+        public decimal ReqId { get; set; }
+
+        public decimal ReqMainId { get; set; }
+
+        public decimal PatInHosId { get; set; }
+
+        public decimal InPatId { get; set; }
+
+        public decimal InOrderId { get; set; }
+
+        public int OrderType { get; set; }
+
+        public decimal DispenseClassId { get; set; }
+
+        public string PharmacyId { get; set; }
+
+        public string WardId { get; set; }
+
+        public string NurseDeptId { get; set; }
+
+        public string ClinicDeptId { get; set; }
+
+        public decimal DrugChargeId { get; set; }
+
+        public decimal Quantity { get; set; }
+
+        public DateTime ReqTime { get; set; }
+
+        public string FailReason { get; set; }
+
+        public string HospitalId { get; set; }
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+
+namespace ZYHISModel
+{
+    /// <summary>
+    /// 门诊发药请求（表 PHARMACY_OUT_REQ）
+    /// </summary>
+    public class PharmacyOutReq
+    {
+        public decimal ReqId { get; set; }
+
+        public decimal InvoiceId { get; set; }
+
+        public decimal OutPatId { get; set; }
+
+        public string PharmacyId { get; set; }
+
+        public decimal DrugChargeId { get; set; }
+
+        public decimal Quantity { get; set; }
+
+        public string PrescriptionType { get; set; }
+
+        public DateTime ReqTime { get; set; }
+    }
+}
