@@ -44,5 +44,13 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<IInPatsDAL>().SelectInPatInfoByPatInHosCodes(patInHosCodes, Convert.ToInt32(patInStatus));
         }
+
+        /// <summary>
+        /// 按入院ID取入院记录，没有时为 null
+        /// </summary>
+        public PatInHospital GetPatInHospital(decimal patInHosId)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectPatInHospital(patInHosId);
+        }
     }
 }

@@ -56,5 +56,15 @@ namespace ZYHISDAL.In
         /// 住院患者最近一次出院的卡号（OUT_CARD_NO）、姓名（IN_PAT_NAME）、出院诊断（PAT_LEAVE_DIAGNOSE_ID）
         /// </summary>
         DataSet SelectOutHosCardNoOrInfoForInPatId(decimal inPatId);
+
+        /// <summary>
+        /// 按入院ID取入院记录，没有时为 null
+        /// </summary>
+        PatInHospital SelectPatInHospital(decimal patInHosId);
+
+        /// <summary>
+        /// 门诊患者最近一次的入院记录（0 或 1 行）
+        /// </summary>
+        DataSet SelectTopInPatInfoByOutPatId(decimal outPatId);
     }
 }

@@ -110,5 +110,15 @@ namespace ZYHISDAL.In
                 + " I.IN_PAT_NAME, O.PAT_LEAVE_DIAGNOSE_ID FROM IN_PATS I JOIN PAT_OUT_HOSPITAL O ON O.IN_PAT_ID = I.IN_PAT_ID"
                 + " WHERE I.IN_PAT_ID = @p0 ORDER BY O.PAT_IN_TIME DESC LIMIT 1", inPatId);
         }
+
+        public PatInHospital SelectPatInHospital(decimal patInHosId)
+        {
+            return First<PatInHospital>(Query("SELECT * FROM PAT_IN_HOSPITAL WHERE PAT_IN_HOS_ID = @p0", patInHosId));
+        }
+
+        public DataSet SelectTopInPatInfoByOutPatId(decimal outPatId)
+        {
+            return Query("SELECT * FROM PAT_IN_HOSPITAL WHERE OUT_PAT_ID = @p0 ORDER BY PAT_IN_HOS_ID DESC LIMIT 1", outPatId);
+        }
     }
 }

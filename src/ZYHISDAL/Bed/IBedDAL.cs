@@ -1,0 +1,55 @@
+using System.Data;
+using ZYHISModel.Bed;
+using ZYHISModel.Event;
+
+namespace ZYHISDAL.Bed
+{
+    /// <summary>
+    /// 床位
+    /// </summary>
+    public interface IBedDAL
+    {
+        /// <summary>
+        /// 病区中床号为 bedNo 的未作废床位
+        /// </summary>
+        DataSet SelectBedInfosByBedNumInvlid(string bedNo, string wardId);
+
+        /// <summary>
+        /// 按ID取床位，没有时为 null
+        /// </summary>
+        ZYHISModel.Bed.Bed SelectBedById(decimal bedId);
+
+        bool InsertBedInfo(ZYHISModel.Bed.Bed bed);
+
+        /// <summary>
+        /// 写入床位特殊配置
+        /// </summary>
+        bool InsertBedSpecialInfo(decimal bedId, string specialInfo);
+
+        bool InsretBedMaintenanceLog(BedMaintenanceLog log);
+
+        /// <summary>
+        /// 设置床位作废标志（0 启用）
+        /// </summary>
+        bool InvalidBedInfo(decimal bedId, int flagInvalid);
+
+        /// <summary>
+        /// 入院记录的床位与在床状态
+        /// </summary>
+        bool UpdateInPatBedNo(decimal patInHosId, decimal bedId, int patInBedStatus);
+
+        bool InsertBedUseRecord(BedUseRecord record);
+
+        /// <summary>
+        /// 床位状态与占用的入院ID
+        /// </summary>
+        bool UpdateBedStatus(decimal bedId, int bedStatus, decimal bedPatInId);
+
+        /// <summary>
+        /// 医养床位对应的 HIS 床位，没有时为 null
+        /// </summary>
+        HisBedVsYyBed SelectHisVsYyBed(string yyBedId);
+
+        bool InsertHisVsYyBed(HisBedVsYyBed hisBedVsYyBed);
+    }
+}
