@@ -65,7 +65,7 @@ namespace ZYHISModel
         public bool IsTradPrescribe { get; set; }
 
         /// <summary>
-        /// 抗肿瘤药物使用级别
+        /// 抗肿瘤药物使用级别（列 ANTICANCER_LEVEL）
         /// </summary>
         public int AntiCancerLevel { get; set; }
 

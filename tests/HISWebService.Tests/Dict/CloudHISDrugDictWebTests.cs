@@ -85,7 +85,7 @@ namespace HISWebService.Tests.Dict
             JObject drug = (JObject)Assert.Single(Items(XElement.Parse(service.GetDrugTableInfo("<root><DrugId>2</DrugId></root>"))));
 
             Assert.Equal("阿奇霉素片", (string)drug["DRUG_NAME"]);
-            Assert.Equal(false, (bool)drug["FLAG_ANTIBIOTIC"]);
+            Assert.False((bool)drug["FLAG_ANTIBIOTIC"]);
         }
 
         [Fact]
@@ -94,7 +94,7 @@ namespace HISWebService.Tests.Dict
             JObject spec = (JObject)Assert.Single(Items(XElement.Parse(service.GetDrugSpecTableInfo("<root><DrugId>14</DrugId></root>"))));
 
             Assert.Equal("0.5g*6片", (string)spec["DRUG_SPEC"]);
-            Assert.Equal(true, (bool)spec["FLAG_INVALID"]);
+            Assert.True((bool)spec["FLAG_INVALID"]);
         }
 
         [Theory]
