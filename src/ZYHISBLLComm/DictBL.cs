@@ -11,6 +11,11 @@ namespace ZYHISBLLComm
     /// </summary>
     public class DictBL : AbstractBLL
     {
+        public DictBL(HISDataObj hisDataObj)
+            : base(hisDataObj)
+        {
+        }
+
         public DictBL(ITransfer transfer, HISDataObj hisDataObj)
             : base(transfer, hisDataObj)
         {
@@ -30,6 +35,14 @@ namespace ZYHISBLLComm
         public decimal AddNativePlace(string nativePlaceName)
         {
             return AddDictName("NATIVE_PLACE", nativePlaceName);
+        }
+
+        /// <summary>
+        /// 单位ID（没有时新加，类别 0）
+        /// </summary>
+        public decimal AddCompany(string companyName)
+        {
+            return AddCompany(companyName, 0);
         }
 
         /// <summary>

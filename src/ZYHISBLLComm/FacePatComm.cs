@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using ZYHISDAL.In;
+using ZYHISDAL.Out;
 using ZYHISModel;
 using ZYUtilTools;
 
@@ -51,6 +52,14 @@ namespace ZYHISBLLComm
         public PatInHospital GetPatInHospital(decimal patInHosId)
         {
             return GetDALInstance<IInPatsDAL>().SelectPatInHospital(patInHosId);
+        }
+
+        /// <summary>
+        /// 按卡号、卡类型取正常卡，没有时为 null
+        /// </summary>
+        public OutCards GetOutCards(string outCardNo, int cardType)
+        {
+            return GetDALInstance<IOutCardsDAL>().SelectOutCards(outCardNo, cardType, 0);
         }
     }
 }

@@ -42,3 +42,15 @@ namespace ZYHISBLLHSZ.Dict
 namespace ZYHISBLLComm.Order
 {
 }
+
+namespace ZYHISBLLComm.INTERFACE
+{
+}
+
+namespace ZYHISBLLComm.Registers
+{
+}
+
+namespace ZYHISBLLComm.InPatManage
+{
+}

@@ -30,5 +30,10 @@ namespace ZYHISModel
         public string CreateOperatorId { get; set; }
 
         public DateTime CreateTime { get; set; }
+
+        /// <summary>
+        /// 主卡（存于 FLAG_MASTER_CARD）
+        /// </summary>
+        public bool IsMasterCard { get; set; }
     }
 }

@@ -116,5 +116,15 @@ namespace ZYHISModel
         /// 自助终端（百灵）患者
         /// </summary>
         public bool IsCybeNix { get; set; }
+
+        /// <summary>
+        /// 建档所用卡的卡类型（写入 OUT_CARDS）
+        /// </summary>
+        public int CardType { get; set; }
+
+        /// <summary>
+        /// 费别名称
+        /// </summary>
+        public string ChargeClassName { get; set; }
     }
 }

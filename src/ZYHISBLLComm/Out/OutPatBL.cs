@@ -189,5 +189,13 @@ namespace ZYHISBLLComm.Out
             }
             return outPat;
         }
+
+        /// <summary>
+        /// 身份证号为 idCardNo 的有效患者的正常卡
+        /// </summary>
+        public DataSet GetCardListByPatIdCardNo(string idCardNo)
+        {
+            return GetDALInstance<IOutCardsDAL>().SelectCardListByPatIdCardNo(idCardNo);
+        }
     }
 }

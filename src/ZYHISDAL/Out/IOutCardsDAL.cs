@@ -1,3 +1,4 @@
+using System.Data;
 using ZYHISModel;
 
 namespace ZYHISDAL.Out
@@ -13,5 +14,10 @@ namespace ZYHISDAL.Out
         OutCards SelectOutCards(string outCardNo, int cardType, int cardStatus);
 
         bool InsertOutCards(OutCards outCards);
+
+        /// <summary>
+        /// 身份证号为 idCardNo 的有效患者的正常卡（OUT_CARD_NO、OUT_PAT_ID、CREATE_TIME …）
+        /// </summary>
+        DataSet SelectCardListByPatIdCardNo(string idCardNo);
     }
 }

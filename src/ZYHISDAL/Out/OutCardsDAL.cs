@@ -1,3 +1,4 @@
+using System.Data;
 using ZYHISModel;
 using ZYUtilTools;
 
@@ -21,7 +22,13 @@ namespace ZYHISDAL.Out
 
         public bool InsertOutCards(OutCards outCards)
         {
-            return Insert("OUT_CARDS", outCards) > 0;
+            return Insert("OUT_CARDS", outCards, "FLAG_MASTER_CARD", outCards.IsMasterCard) > 0;
+        }
+
+        public DataSet SelectCardListByPatIdCardNo(string idCardNo)
+        {
+            return Query("SELECT C.* FROM OUT_CARDS C JOIN OUT_PAT P ON P.OUT_PAT_ID = C.OUT_PAT_ID"
+                + " WHERE P.PAT_IDCARD = @p0 AND P.FLAG_INVALID = 0 AND C.CARD_STATUS = 0", idCardNo);
         }
     }
 }
