@@ -15,7 +15,7 @@ using ZYUtilTools;
 
 namespace HISWebService.LabInterface
 {
-    public class LabBll: ZYHISBLLComm.AbstractBLL
+    public partial class LabBll: ZYHISBLLComm.AbstractBLL
     {
         /// <summary>
         /// 获取当日有无医嘱

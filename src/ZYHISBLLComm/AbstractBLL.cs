@@ -1,4 +1,5 @@
 using ZYHISDAL;
+using ZYHISDAL.DICT;
 using ZYHISModel;
 using ZYUtilTools;
 
@@ -48,6 +49,30 @@ namespace ZYHISBLLComm
         public T GetDALInstance<T>(ITransfer transfer)
         {
             return ClassBuilder.GetInstance().GetClass<T>(transfer, hisDataObj);
+        }
+    
+
+        /// <summary>
+        /// 按系统用户ID取系统用户，没有时为 null
+        /// </summary>
+        public SystemUser GetSysUser(string systemUserId)
+        {
+            return new SystemUserBL(transfer, hisDataObj).GetSystemUserById(systemUserId);
+        }
+
+        /// <summary>
+        /// 某类通用字典
+        /// </summary>
+        public IDictDAL GetDict(HisDictType dictType)
+        {
+            return GetDict(dictType, transfer);
+        }
+
+        public IDictDAL GetDict(HisDictType dictType, ITransfer transfer)
+        {
+            IDictDAL dal = GetDALInstance<IDictDAL>(transfer);
+            dal.DictType = dictType;
+            return dal;
         }
     }
 }

@@ -1,17 +1,25 @@
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
+using ZYHISBLLComm.Order;
 using ZYHISDAL.Order;
 using ZYHISModel;
+using ZYUtilTools;
 
 namespace ZYHISBLLComm
 {
     /// <summary>
     /// 住院医嘱管理门面：医嘱执行后的发药请求
     /// </summary>
-    public class FaceInOrderManage : AbstractBLL
+    public class FaceInOrderManage : AbstractOrderExecBL
     {
         public FaceInOrderManage(HISDataObj hisDataObj)
             : base(hisDataObj)
+        {
+        }
+
+        public FaceInOrderManage(ITransfer transfer, HISDataObj hisDataObj)
+            : base(transfer, hisDataObj)
         {
         }
 
@@ -39,6 +47,62 @@ namespace ZYHISBLLComm
         public DataTable GetInOrderSendDrugFailInfo(IList<decimal> reqIds)
         {
             return GetDALInstance<IDispenseDAL>().SelectDispenseReqFailInfo(string.Join(",", reqIds)).Tables[0];
+        }
+
+        /// <summary>
+        /// 写入当日的医嘱预执行计划
+        /// </summary>
+        public override bool AddOrderPreExecByInOrderFrequency(ParamOrderPreExecPlan param)
+        {
+            return GetDALInstance<IInOrderDAL>().InsertOrderPreExec(param.PatInHosId, StringHelper.GetStrJoinFromList(param.IdList, ","), param.StandardDate) > 0;
+        }
+
+        /// <summary>
+        /// 在 tf 事务中执行患者的正式医嘱：计费、置已执行（7）、写跟踪（111）与当日预执行计划；成功返回 ""，否则返回原因
+        /// </summary>
+        public string NurseExecLongInOrdersById(ParamOrderExec param, ITransfer tf)
+        {
+            FaceInOrderManage exec = new FaceInOrderManage(tf, hisDataObj);
+            InOrderBL inOrderBL = new InOrderBL(tf, hisDataObj);
+            FaceChargeComm faceCharge = new FaceChargeComm(tf, hisDataObj);
+            IInOrderDAL inOrderDAL = GetDALInstance<IInOrderDAL>(tf);
+            string ids = StringHelper.GetStrJoinFromList(param.OrderIdList, ",");
+            foreach (decimal patInHosId in param.HosIdList)
+            {
+                IList<InOrder> orders = inOrderDAL.SelectInOrdersByIds(patInHosId, ids);
+                if (orders.Count == 0)
+                {
+                    continue;
+                }
+                string message = inOrderBL.CheckCureOrderIsInvalid(orders, "0");
+                if (message != "")
+                {
+                    return message;
+                }
+                string patIds = StringHelper.GetStrJoinFromList(orders.Select(o => o.InOrderId), ",");
+                string errCode = "";
+                if (!faceCharge.AddInBillRecord(inOrderBL.CreateInBillRecordForExecCureOrder(orders, ref errCode, "0")))
+                {
+                    return "写入费用记录失败！";
+                }
+                if (!inOrderBL.ModiInOrderStatusForNurseExec(patInHosId, patIds, 7, -1, decimal.MinusOne, 0, ""))
+                {
+                    return "更新医嘱状态失败！";
+                }
+                if (!GetDALInstance<IOrderTrackDAL>(tf).InsertOrderTrackByInOrderIdStr(patIds, 111, ""))
+                {
+                    return "写入医嘱跟踪记录失败！";
+                }
+                ParamOrderPreExecPlan plan = new ParamOrderPreExecPlan();
+                plan.PatInHosId = patInHosId;
+                plan.IdList = orders.Select(o => o.InOrderId).ToList();
+                plan.StandardDate = hisDataObj.DateTimeNow.Date;
+                if (!exec.AddOrderPreExecByInOrderFrequency(plan))
+                {
+                    return "写入医嘱预执行计划失败！";
+                }
+            }
+            return "";
         }
     }
 }

@@ -1,8 +1,11 @@
 using System;
 using System.Data;
+using ZYHISDAL.Bed;
+using ZYHISDAL.Charge;
 using ZYHISDAL.In;
 using ZYHISDAL.Out;
 using ZYHISModel;
+using ZYHISModel.Bed;
 using ZYUtilTools;
 
 namespace ZYHISBLLComm
@@ -60,6 +63,40 @@ namespace ZYHISBLLComm
         public OutCards GetOutCards(string outCardNo, int cardType)
         {
             return GetDALInstance<IOutCardsDAL>().SelectOutCards(outCardNo, cardType, 0);
+        }
+
+        /// <summary>
+        /// 按住院号查住院病人基本信息
+        /// </summary>
+        public DataSet InPatInfoQuery(string patInHosCode)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectPatInfo(patInHosCode, "", "0", "0", 0);
+        }
+
+        /// <summary>
+        /// “[床号]床 姓名”
+        /// </summary>
+        public string GetInPatBedNoAndNameByHosId(decimal patInHosId)
+        {
+            PatInHospital pat = GetPatInHospital(patInHosId);
+            Bed bed = pat == null ? null : GetDALInstance<IBedDAL>().SelectBedById(pat.BedId);
+            return "[" + (bed == null ? "无" : bed.BedNo) + "]床 " + GetDALInstance<IInPatsDAL>().SelectInPatNameByHosId(patInHosId);
+        }
+
+        /// <summary>
+        /// 按费用记录重算患者费用合计（预交金余额 = 预交金合计 − 费用合计）
+        /// </summary>
+        public bool ModiInPatPrepayLeftById(decimal patInHosId)
+        {
+            return GetDALInstance<IChargeDAL>().UpdatePatInHosCostsByBills(patInHosId);
+        }
+
+        /// <summary>
+        /// 患者某状态（"0" 在院）的婴儿
+        /// </summary>
+        public DataSet GetInPatsBabyDs(decimal patInHosId, string babyStatus)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectInPatsBabyDs(patInHosId, babyStatus);
         }
     }
 }

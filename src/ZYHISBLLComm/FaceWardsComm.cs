@@ -50,5 +50,14 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<IWardDAL>().SelectWardSpecial(wardId);
         }
+    
+
+        /// <summary>
+        /// 床位，没有时为 null
+        /// </summary>
+        public Bed GetBedInfoById(decimal bedId)
+        {
+            return GetDALInstance<IBedDAL>().SelectBedById(bedId);
+        }
     }
 }

@@ -9,6 +9,11 @@ namespace ZYHISBLLComm
     /// </summary>
     public class InPatsBL : AbstractBLL
     {
+        public InPatsBL(HISDataObj hisDataObj)
+            : base(hisDataObj)
+        {
+        }
+
         public InPatsBL(ITransfer transfer, HISDataObj hisDataObj)
             : base(transfer, hisDataObj)
         {
@@ -52,6 +57,39 @@ namespace ZYHISBLLComm
                 model.Sex = old.Sex;
             }
             return dal.UpdateInPats(model);
+        }
+    
+
+        /// <summary>
+        /// 在院记录，没有时为 null
+        /// </summary>
+        public PatInHospital GetPatInHospital(decimal patInHosId)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectPatInHospital(patInHosId);
+        }
+
+        /// <summary>
+        /// 住院患者姓名
+        /// </summary>
+        public string GetInPatNameByHosId(decimal patInHosId)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectInPatNameByHosId(patInHosId);
+        }
+
+        /// <summary>
+        /// 住院扩展信息，没有时按未搁置
+        /// </summary>
+        public PatInHosExtended GetPatInHosExtended(decimal patInHosId)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectPatInHosExtended(patInHosId) ?? new PatInHosExtended { PatInHosId = patInHosId };
+        }
+
+        /// <summary>
+        /// 按特殊医嘱改患者病情（2 病危 3 病重）
+        /// </summary>
+        public bool ModiInHosExtendedByPat(decimal patInHosId, int patCondition)
+        {
+            return GetDALInstance<IInPatsDAL>().UpdatePatCondition(patInHosId, patCondition);
         }
     }
 }

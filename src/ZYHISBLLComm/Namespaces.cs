@@ -54,3 +54,47 @@ namespace ZYHISBLLComm.Registers
 namespace ZYHISBLLComm.InPatManage
 {
 }
+
+namespace ZYHISBLLComm.FaceNetWorking.ServiceBLL
+{
+}
+
+namespace ZYHISBLLComm.Patient
+{
+}
+
+namespace ZYHISDAL.Lis
+{
+}
+
+namespace ZYHISDAL.MZYS
+{
+}
+
+namespace ZYHISDAL.OUTPatients
+{
+}
+
+namespace ZYHISModel.Dict
+{
+}
+
+namespace ZYHISModel.InPatient
+{
+}
+
+namespace ZYHISModel.Lab
+{
+}
+
+namespace ZYHISModel.Oper
+{
+}
+
+namespace ZYHISModel.Pharmacy
+{
+}
+
+namespace ZYHISModel.Pla
+{
+}

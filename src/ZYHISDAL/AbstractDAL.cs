@@ -76,6 +76,10 @@ namespace ZYHISDAL
             foreach (PropertyInfo p in typeof(T).GetProperties().Where(p => p.CanWrite))
             {
                 string column = ColumnName(p.Name);
+                if (!row.Table.Columns.Contains(column))
+                {
+                    column = FlagColumn(column);
+                }
                 if (row.Table.Columns.Contains(column) && row[column] != DBNull.Value)
                 {
                     Type type = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
@@ -100,6 +104,23 @@ namespace ZYHISDAL
         }
 
         /// <summary>
+        /// 布尔属性 IsXxx 存于 FLAG_XXX 列（IS_INVALID → FLAG_INVALID），其他列名不变
+        /// </summary>
+        public static string FlagColumn(string column)
+        {
+            return column.StartsWith("IS_") ? "FLAG_" + column.Substring(3) : column;
+        }
+
+        /// <summary>
+        /// 逗号分隔的 ID 串（可带单引号）转为 SQL 的 IN 列表，每项按数值解析
+        /// </summary>
+        protected static string IdList(string ids)
+        {
+            return string.Join(",", ids.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(s => decimal.Parse(s.Trim().Trim('\'')).ToString(System.Globalization.CultureInfo.InvariantCulture)));
+        }
+
+        /// <summary>
         /// PatId → PAT_ID，IDCardNo → ID_CARD_NO
         /// </summary>
         public static string ColumnName(string property)
@@ -114,6 +135,10 @@ namespace ZYHISDAL
             foreach (PropertyInfo p in model.GetType().GetProperties())
             {
                 string column = ColumnName(p.Name);
+                if (!tableColumns.Contains(column))
+                {
+                    column = FlagColumn(column);
+                }
                 object value = p.GetValue(model);
                 //自增主键为空或不大于 0 时由库生成
                 bool newKey = tableColumns.Contains("*" + column) && (value == null || (!(value is string) && Convert.ToDecimal(value) <= 0));

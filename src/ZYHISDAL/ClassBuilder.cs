@@ -59,11 +59,14 @@ namespace ZYHISDAL
                 transfer = new Transfer(false);
             }
             ConstructorInfo withData = type.GetConstructor(new[] { typeof(ITransfer), typeof(HISDataObj) });
-            if (withData != null)
+            object instance = withData != null ? withData.Invoke(new object[] { transfer, hisDataObj }) : Activator.CreateInstance(type, transfer);
+            //DAL 带上调用方的操作上下文
+            AbstractDAL dal = instance as AbstractDAL;
+            if (dal != null && dal.HisDataObj == null)
             {
-                return (T)withData.Invoke(new object[] { transfer, hisDataObj });
+                dal.HisDataObj = hisDataObj;
             }
-            return (T)Activator.CreateInstance(type, transfer);
+            return (T)instance;
         }
 
         private Type Implementation(Type contract)

@@ -20,5 +20,11 @@ namespace ZYHISModel
         public string PackageUnitName { get; set; }
 
         public decimal Price { get; set; }
+    
+
+        /// <summary>
+        /// 药品ID（取自规格）
+        /// </summary>
+        public decimal DrugId { get; set; }
     }
 }

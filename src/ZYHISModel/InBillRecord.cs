@@ -32,5 +32,11 @@ namespace ZYHISModel
         public DateTime CreateTime { get; set; }
 
         public string HospitalId { get; set; }
+    
+
+        /// <summary>
+        /// 计价项目名称
+        /// </summary>
+        public string ChargePriceName { get; set; }
     }
 }

@@ -68,5 +68,11 @@ namespace ZYHISModel
         public string CompanyTownId { get; set; }
 
         public string CompanyPhone { get; set; }
+    
+
+        /// <summary>
+        /// 费别
+        /// </summary>
+        public int ChargeClassId { get; set; }
     }
 }

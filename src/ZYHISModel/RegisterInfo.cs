@@ -93,5 +93,18 @@ namespace ZYHISModel
         /// 挂号费发票，-1 未收费
         /// </summary>
         public decimal InvoiceId { get; set; }
+    
+
+        public bool IsInvalid { get; set; }
+
+        /// <summary>
+        /// 记账时间
+        /// </summary>
+        public DateTime TallyTime { get; set; }
+
+        /// <summary>
+        /// 是否已收费
+        /// </summary>
+        public bool IsCharge { get; set; }
     }
 }

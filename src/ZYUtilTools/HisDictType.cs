@@ -9,6 +9,7 @@ namespace ZYUtilTools
         Province,
         City,
         Town,
-        Profession
+        Profession,
+        Price_计量单位
     }
 }

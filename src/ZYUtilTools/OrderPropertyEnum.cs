@@ -11,6 +11,26 @@ namespace ZYUtilTools
         LONG_ORDER = 1,
 
         /// <summary>
+        /// 标准（药品）医嘱
+        /// </summary>
+        STANDARD = 1,
+
+        /// <summary>
+        /// 临时（非药品）医嘱
+        /// </summary>
+        TEMPORARY = 2,
+
+        /// <summary>
+        /// 费用检查时：长期医嘱执行
+        /// </summary>
+        LongTime = 3,
+
+        /// <summary>
+        /// 费用检查时：直接计费
+        /// </summary>
+        计费 = 4,
+
+        /// <summary>
         /// 评估项目（材料）
         /// </summary>
         EvaluateItem = 20

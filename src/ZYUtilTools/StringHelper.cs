@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
@@ -34,6 +35,14 @@ namespace ZYUtilTools
         /// <summary>
         /// "a,b" → "'a','b'"
         /// </summary>
+        /// <summary>
+        /// 把列表各项用分隔符连成串
+        /// </summary>
+        public static string GetStrJoinFromList<T>(IEnumerable<T> list, string separator)
+        {
+            return string.Join(separator, list);
+        }
+
         public static string GetStrJoinSingleQuotesFromStr(string str, char separator)
         {
             return string.Join(",", str.Split(separator).Select(s => "'" + s.Trim() + "'"));

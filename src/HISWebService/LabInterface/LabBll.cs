@@ -233,7 +233,7 @@ namespace HISWebService.LabInterface
                         
                         docOrder.FirstExeTime = 0;
                         docOrder.FrequencyId = frequencyId;
-                        docOrder.HospitalId = (decimal)hisDataObj.HospitalId;
+                        docOrder.HospitalId = hisDataObj.HospitalId;
                         docOrder.InPatId = patInhos.InPatId;
                         docOrder.InsertTime = InsertTime;
                         docOrder.InsertTimeSys = dateTimeNow;

@@ -21,5 +21,22 @@ namespace ZYHISBLLComm.DICT
         {
             return GetDALInstance<INetWorkingPatClassDAL>().SelectNetWorkingPatClass(netWorkingPatClassId);
         }
+    
+
+        /// <summary>
+        /// 诊疗项目（itemType 2，itemCode 为医嘱ID）或药品（itemType 1，itemCode 为药品编码）的费别非联网自负比例，未设置时为 100
+        /// </summary>
+        public decimal GetChargeClassNotNetWorkSelfBurdenRatioCure(int chargeClassId, int patType, decimal inPatId, int itemType, string itemCode)
+        {
+            return GetDALInstance<INetWorkingPatClassDAL>().SelectSelfBurdenRatio(chargeClassId, patType, itemType, itemCode) ?? 100;
+        }
+
+        /// <summary>
+        /// 计价项目（itemCode 为计价编码）的费别非联网自负比例，未设置时为 100
+        /// </summary>
+        public decimal GetChargeClassNotNetWorkSelfBurdenRatio(int chargeClassId, int patType, decimal inPatId, int itemType, string itemCode)
+        {
+            return GetDALInstance<INetWorkingPatClassDAL>().SelectSelfBurdenRatio(chargeClassId, patType, itemType, itemCode) ?? 100;
+        }
     }
 }

@@ -26,5 +26,14 @@ namespace ZYHISBLLComm.Wards
         {
             return GetDALInstance<IWardDAL>().SelectWardById(wardId);
         }
+    
+
+        /// <summary>
+        /// 科室所属的病区，没有时为 null
+        /// </summary>
+        public Ward GetWardByUnitDeptId(string deptId)
+        {
+            return GetDALInstance<IWardDAL>().SelectWardByUnitDeptId(deptId);
+        }
     }
 }

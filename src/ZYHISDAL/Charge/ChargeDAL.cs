@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
 using ZYHISModel;
 using ZYUtilTools;
 
@@ -30,6 +32,37 @@ namespace ZYHISDAL.Charge
         public bool UpdatePatInHosCosts(decimal patInHosId, decimal amount)
         {
             return Execute("UPDATE PAT_IN_HOSPITAL SET TOTAL_COSTS = IFNULL(TOTAL_COSTS, 0) + @p1 WHERE PAT_IN_HOS_ID = @p0", patInHosId, amount) > 0;
+        }
+    
+
+        public DataSet SelectInBillRecordByOrderIds(IList<decimal> patInHosIds, IList<decimal> inOrderIds)
+        {
+            return Query("SELECT * FROM IN_BILL_RECORD WHERE PAT_IN_HOS_ID IN (" + IdList(StringHelper.GetStrJoinFromList(patInHosIds, ","))
+                + ") AND IN_ORDER_ID IN (" + IdList(StringHelper.GetStrJoinFromList(inOrderIds, ",")) + ") ORDER BY IN_BILL_ID");
+        }
+
+        public bool UpdatePatInHosCostsByBills(decimal patInHosId)
+        {
+            return Execute("UPDATE PAT_IN_HOSPITAL SET TOTAL_COSTS = (SELECT IFNULL(SUM(B.AMOUNT), 0) FROM IN_BILL_RECORD B WHERE B.PAT_IN_HOS_ID = @p0)"
+                + " WHERE PAT_IN_HOS_ID = @p0", patInHosId) > 0;
+        }
+
+        public decimal SelectUnbilledOrderTotal(decimal patInHosId)
+        {
+            return Convert.ToDecimal(Scalar("SELECT IFNULL(SUM(O.PRICE * O.GET_QUANTITY), 0) FROM IN_ORDER O WHERE O.PAT_IN_HOS_ID = @p0 AND O.ORDER_STATUS <> 0"
+                + " AND NOT EXISTS (SELECT 1 FROM IN_BILL_RECORD B WHERE B.IN_ORDER_ID = O.IN_ORDER_ID)", patInHosId));
+        }
+
+        public decimal SelectInOrderTotal(decimal patInHosId, string inOrderIds)
+        {
+            return Convert.ToDecimal(Scalar("SELECT IFNULL(SUM(PRICE * GET_QUANTITY), 0) FROM IN_ORDER WHERE PAT_IN_HOS_ID = @p0 AND IN_ORDER_ID IN ("
+                + IdList(inOrderIds) + ")", patInHosId));
+        }
+
+        public decimal SelectDocOrderTotal(decimal patInHosId, string orderMainIds)
+        {
+            return Convert.ToDecimal(Scalar("SELECT IFNULL(SUM(PRICE * QUANTITY), 0) FROM DOC_ORDER WHERE PAT_IN_HOS_ID = @p0 AND FLAG_INVALID = 0"
+                + " AND ORDER_MAIN_ID IN (" + IdList(orderMainIds) + ")", patInHosId));
         }
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Data;
 using ZYHISModel;
 
 namespace ZYHISDAL.Charge
@@ -26,5 +28,28 @@ namespace ZYHISDAL.Charge
         /// 患者费用合计加上 amount
         /// </summary>
         bool UpdatePatInHosCosts(decimal patInHosId, decimal amount);
+    
+
+        DataSet SelectInBillRecordByOrderIds(IList<decimal> patInHosIds, IList<decimal> inOrderIds);
+
+        /// <summary>
+        /// 按费用记录重算患者的费用合计
+        /// </summary>
+        bool UpdatePatInHosCostsByBills(decimal patInHosId);
+
+        /// <summary>
+        /// 患者未作废、尚未记账的正式医嘱金额合计
+        /// </summary>
+        decimal SelectUnbilledOrderTotal(decimal patInHosId);
+
+        /// <summary>
+        /// 指定正式医嘱的金额合计
+        /// </summary>
+        decimal SelectInOrderTotal(decimal patInHosId, string inOrderIds);
+
+        /// <summary>
+        /// 指定主医嘱中医生医嘱的金额合计
+        /// </summary>
+        decimal SelectDocOrderTotal(decimal patInHosId, string orderMainIds);
     }
 }

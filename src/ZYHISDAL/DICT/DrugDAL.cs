@@ -1,4 +1,7 @@
+using System;
 using System.Data;
+using ZYHISModel;
+using ZYHISModel.DICT;
 using ZYUtilTools;
 
 namespace ZYHISDAL.DICT
@@ -22,6 +25,26 @@ namespace ZYHISDAL.DICT
         public string SelectCustomClassificationId(decimal drugId)
         {
             return (Scalar("SELECT CUSTOM_CLASSIFICATION_ID FROM DRUG WHERE DRUG_ID = @p0", drugId) ?? "").ToString();
+        }
+    
+
+        public DrugPrice SelectDrugPriceById(decimal drugPriceId)
+        {
+            return First<DrugPrice>(Query("SELECT P.*, S.DRUG_ID FROM DRUG_PRICE P LEFT JOIN DRUG_SPEC S ON S.DRUG_SPEC_ID = P.DRUG_SPEC_ID"
+                + " WHERE P.DRUG_PRICE_ID = @p0", drugPriceId));
+        }
+
+        public DrugInfo SelectDrugById(decimal drugId)
+        {
+            return First<DrugInfo>(Query("SELECT * FROM DRUG WHERE DRUG_ID = @p0", drugId));
+        }
+
+        public decimal SelectNewDrugPrice(int chargeType, decimal drugSpecId, string deptId)
+        {
+            object price = Scalar("SELECT CASE WHEN @p1 = 1 THEN (SELECT P.PRICE FROM DRUG_PRICE P WHERE P.DRUG_SPEC_ID = S.DRUG_SPEC_ID"
+                + " ORDER BY P.DRUG_PRICE_ID DESC LIMIT 1) ELSE S.RETAIL_PRICE END FROM DRUG_SPEC S WHERE S.DRUG_SPEC_ID = @p0"
+                + " AND (IFNULL(S.SHARE_DEPT_ID, '') = '' OR S.SHARE_DEPT_ID = @p2)", drugSpecId, chargeType, deptId);
+            return price == null || price == DBNull.Value ? decimal.MinusOne : Convert.ToDecimal(price);
         }
     }
 }

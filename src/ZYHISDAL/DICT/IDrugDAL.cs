@@ -1,4 +1,6 @@
 using System.Data;
+using ZYHISModel;
+using ZYHISModel.DICT;
 
 namespace ZYHISDAL.DICT
 {
@@ -16,5 +18,21 @@ namespace ZYHISDAL.DICT
         /// 药品的自定义分类ID，没有时为 ""
         /// </summary>
         string SelectCustomClassificationId(decimal drugId);
+    
+
+        /// <summary>
+        /// 药品价格（药品医嘱的计价ID），含规格所属药品，没有时为 null
+        /// </summary>
+        DrugPrice SelectDrugPriceById(decimal drugPriceId);
+
+        /// <summary>
+        /// 药品字典信息，没有时为 null
+        /// </summary>
+        DrugInfo SelectDrugById(decimal drugId);
+
+        /// <summary>
+        /// 规格的当前价格：chargeType 1 取药品价格，其他取规格零售价；只取与科室共享的规格，没有时为 -1
+        /// </summary>
+        decimal SelectNewDrugPrice(int chargeType, decimal drugSpecId, string deptId);
     }
 }

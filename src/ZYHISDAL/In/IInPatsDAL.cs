@@ -66,5 +66,33 @@ namespace ZYHISDAL.In
         /// 门诊患者最近一次的入院记录（0 或 1 行）
         /// </summary>
         DataSet SelectTopInPatInfoByOutPatId(decimal outPatId);
+    
+
+        string SelectInPatNameByHosId(decimal patInHosId);
+
+        /// <summary>
+        /// 住院扩展信息，没有时为 null
+        /// </summary>
+        PatInHosExtended SelectPatInHosExtended(decimal patInHosId);
+
+        /// <summary>
+        /// 置患者病情（2 病危 3 病重）
+        /// </summary>
+        bool UpdatePatCondition(decimal patInHosId, int patCondition);
+
+        /// <summary>
+        /// 写在院记录日志（logType 2 修改主诊断）
+        /// </summary>
+        bool AddPatInHospitalLog(PatInHospital patInHospital, int logType);
+
+        /// <summary>
+        /// 患者某状态（0 在院）的婴儿
+        /// </summary>
+        DataSet SelectInPatsBabyDs(decimal patInHosId, string babyStatus);
+
+        /// <summary>
+        /// 首页单病种取主诊断名称
+        /// </summary>
+        bool UpdateSingleDiseaseName(decimal patInHosId);
     }
 }

@@ -32,7 +32,9 @@ namespace ZYHISDAL.In
 
         public InPats SelectInPats(decimal inPatId)
         {
-            return First<InPats>(Query("SELECT * FROM IN_PATS WHERE IN_PAT_ID = @p0", inPatId));
+            //费别取本次住院的在院记录
+            return First<InPats>(Query("SELECT I.*, (SELECT P.CHARGE_CLASS_ID FROM PAT_IN_HOSPITAL P WHERE P.IN_PAT_ID = I.IN_PAT_ID"
+                + " ORDER BY P.PAT_IN_HOS_ID DESC LIMIT 1) AS CHARGE_CLASS_ID FROM IN_PATS I WHERE I.IN_PAT_ID = @p0", inPatId));
         }
 
         public bool UpdateInPats(InPats inPats)
@@ -119,6 +121,42 @@ namespace ZYHISDAL.In
         public DataSet SelectTopInPatInfoByOutPatId(decimal outPatId)
         {
             return Query("SELECT * FROM PAT_IN_HOSPITAL WHERE OUT_PAT_ID = @p0 ORDER BY PAT_IN_HOS_ID DESC LIMIT 1", outPatId);
+        }
+    
+
+        public string SelectInPatNameByHosId(decimal patInHosId)
+        {
+            return Convert.ToString(Scalar("SELECT I.IN_PAT_NAME FROM PAT_IN_HOSPITAL P JOIN IN_PATS I ON I.IN_PAT_ID = P.IN_PAT_ID WHERE P.PAT_IN_HOS_ID = @p0",
+                patInHosId));
+        }
+
+        public PatInHosExtended SelectPatInHosExtended(decimal patInHosId)
+        {
+            return First<PatInHosExtended>(Query("SELECT * FROM PAT_IN_HOS_EXTENDED WHERE PAT_IN_HOS_ID = @p0", patInHosId));
+        }
+
+        public bool UpdatePatCondition(decimal patInHosId, int patCondition)
+        {
+            Execute("INSERT OR IGNORE INTO PAT_IN_HOS_EXTENDED (PAT_IN_HOS_ID) VALUES (@p0)", patInHosId);
+            return Execute("UPDATE PAT_IN_HOS_EXTENDED SET PAT_CONDITION = @p1 WHERE PAT_IN_HOS_ID = @p0", patInHosId, patCondition) > 0;
+        }
+
+        public bool AddPatInHospitalLog(PatInHospital patInHospital, int logType)
+        {
+            return Execute("INSERT INTO PAT_IN_HOSPITAL_LOG (PAT_IN_HOS_ID, LOG_TYPE, PAT_MAIN_DIAGNOSE_ID, OPERATOR_ID, LOG_TIME)"
+                + " VALUES (@p0, @p1, @p2, @p3, datetime('now','localtime'))", patInHospital.PatInHosId, logType, patInHospital.PatMainDiagnoseId,
+                HisDataObj == null ? null : HisDataObj.UserSysId) > 0;
+        }
+
+        public DataSet SelectInPatsBabyDs(decimal patInHosId, string babyStatus)
+        {
+            return Query("SELECT * FROM PAT_IN_BABY WHERE PAT_IN_HOS_ID = @p0 AND BABY_STATUS = @p1 ORDER BY BABY_ID", patInHosId, babyStatus);
+        }
+
+        public bool UpdateSingleDiseaseName(decimal patInHosId)
+        {
+            return Execute("UPDATE PAT_IN_HOSPITAL SET SINGLE_DISEASE_NAME = (SELECT G.DIAGNOSIS_NAME FROM DIAGNOSIS G WHERE G.DIAGNOSIS_ID = PAT_MAIN_DIAGNOSE_ID)"
+                + " WHERE PAT_IN_HOS_ID = @p0", patInHosId) > 0;
         }
     }
 }

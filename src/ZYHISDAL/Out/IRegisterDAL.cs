@@ -24,5 +24,8 @@ namespace ZYHISDAL.Out
         /// 按挂号ID取挂号记录，没有时为 null
         /// </summary>
         RegisterInfo SelectRegisterById(decimal registerId);
+    
+
+        bool InsertRegister(RegisterInfo registerInfo);
     }
 }

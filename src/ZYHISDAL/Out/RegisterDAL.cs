@@ -31,5 +31,11 @@ namespace ZYHISDAL.Out
         {
             return First<RegisterInfo>(Query("SELECT * FROM REGISTER WHERE REGISTER_ID = @p0", registerId));
         }
+    
+
+        public bool InsertRegister(RegisterInfo registerInfo)
+        {
+            return Insert("REGISTER", registerInfo) > 0;
+        }
     }
 }

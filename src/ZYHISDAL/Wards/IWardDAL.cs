@@ -22,5 +22,11 @@ namespace ZYHISDAL.Wards
         /// 病区收治限制，没有时为 null
         /// </summary>
         WardSpecial SelectWardSpecial(string wardId);
+    
+
+        /// <summary>
+        /// 科室所属的病区，没有时为 null
+        /// </summary>
+        Ward SelectWardByUnitDeptId(string deptId);
     }
 }

@@ -26,5 +26,11 @@ namespace ZYHISDAL.Wards
         {
             return First<WardSpecial>(Query("SELECT * FROM WARD_SPECIAL WHERE WARD_ID = @p0", wardId));
         }
+    
+
+        public Ward SelectWardByUnitDeptId(string deptId)
+        {
+            return First<Ward>(Query("SELECT * FROM WARD WHERE UNIT_DEPT_ID = @p0 ORDER BY WARD_ID", deptId));
+        }
     }
 }

@@ -16,7 +16,7 @@ using ZYHISModel.COMM;
 
 namespace HISWebService.LabInterface
 {
-    public class LabBll : AbstractBLL
+    public partial class LabBll : AbstractBLL
     {
 
               public string DrugInDocOrderForGroup(decimal PatInHosId, string OrderDocId, string OrderDeptId, int OrderStatus, string InValue)

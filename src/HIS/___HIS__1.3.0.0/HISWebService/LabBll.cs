@@ -12,7 +12,7 @@ using ZYHISModel;
 
 namespace HISWebService.LabInterface
 {
-    public class LabBll : AbstractBLL
+    public partial class LabBll : AbstractBLL
     {
         /// <summary>
         /// 医生工作站-医嘱录入-急性化验删除

@@ -17,7 +17,7 @@ namespace HISWebService.LabInterface
     /// <summary>
     /// 检验模块业务处理类
     /// </summary>
-    public class LabBll : AbstractBLL
+    public partial class LabBll : AbstractBLL
     {
         #region 临床住院
 

@@ -8,15 +8,15 @@ using ZYHISBLLComm.Order;
 using ZYHISBLLComm.Patient;
 using ZYHISDAL;
 using ZYHISDAL.Clinic;
-using OBLALINModel;
-using OBLALINModel.Bed;
-using OBLALINModel.Clinic;
-using OBLALINModel.COMM;
-using OBLALINModel.DICT;
-using PelteTix;
+using ZYHISModel;
+using ZYHISModel.Bed;
+using ZYHISModel.Clinic;
+using ZYHISModel.COMM;
+using ZYHISModel.DICT;
+using ZYUtilTools;
 namespace HISWebService.LabInterface
 {
-    public class LabBll : AbstractBLL
+    public partial class LabBll : AbstractBLL
     {      
          public string DrugInDocOrder(decimal PatInHosId, string OrderDocId, string OrderDeptId, int OrderStatus, string InValue)
         {

@@ -14,7 +14,7 @@ using ZYHISDAL.OUTPatients;
 using ZYHISDAL.Clinic;
 namespace HISWebService.LabInterface
 {
-    public class LabBll : AbstractBLL
+    public partial class LabBll : AbstractBLL
     {
         public string LabInDocOrders(decimal PatInHosId, string OrderDocId, string OrderDeptId, int OrderStatus, string InValue)
         {

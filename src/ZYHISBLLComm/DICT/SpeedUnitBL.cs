@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using ZYHISDAL.DICT;
+using ZYHISModel;
+
+namespace ZYHISBLLComm.DICT
+{
+    /// <summary>
+    /// 滴速单位
+    /// </summary>
+    public class SpeedUnitBL : AbstractBLL
+    {
+        public SpeedUnitBL(HISDataObj hisDataObj)
+            : base(hisDataObj)
+        {
+        }
+
+        /// <summary>
+        /// 全部滴速单位：名称 → 换算值
+        /// </summary>
+        public Dictionary<string, decimal> GetAllSpeedUnit()
+        {
+            Dictionary<string, decimal> units = new Dictionary<string, decimal>();
+            foreach (DataRow row in GetDALInstance<ISpeedUnitDAL>().SelectSpeedUnits().Tables[0].Rows)
+            {
+                units[row["SPEED_UNIT_NAME"].ToString()] = Convert.ToDecimal(row["PARAM_VALUE"]);
+            }
+            return units;
+        }
+
+        /// <summary>
+        /// 滴速文本（如 “40滴/分”）所用的单位，没有时为 ""
+        /// </summary>
+        public string GetUnitBySpeedText(string speedText)
+        {
+            foreach (string unit in GetAllSpeedUnit().Keys)
+            {
+                if (speedText.EndsWith(unit))
+                {
+                    return unit;
+                }
+            }
+            return "";
+        }
+    }
+}

@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using ZYHISModel;
+using ZYUtilTools;
+
+namespace ZYHISDAL.Order
+{
+    public class MainOrderDAL : AbstractDAL, IMainOrderDAL
+    {
+        public MainOrderDAL(ITransfer transfer)
+            : base(transfer)
+        {
+        }
+
+        public MainOrders SelectMainOrder(decimal mainOrderId)
+        {
+            return First<MainOrders>(Query("SELECT * FROM MAIN_ORDERS WHERE MAIN_ORDER_ID = @p0", mainOrderId));
+        }
+
+        public IList<MainOrders> SelectMainOrders(string mainOrderIds, int prescriptionStatus)
+        {
+            return ToList<MainOrders>(Query("SELECT * FROM MAIN_ORDERS WHERE FLAG_INVALID = 0 AND MAIN_ORDER_ID IN (" + IdList(mainOrderIds) + ")"
+                + " AND (@p0 < 0 OR PRESCRIPTION_STATUS = @p0) ORDER BY MAIN_ORDER_ID", prescriptionStatus));
+        }
+
+        public IList<decimal> SelectMainOrderIdListForPrescriptionStatus(decimal patId, string presCode, int prescriptionStatus)
+        {
+            return Query("SELECT MAIN_ORDER_ID FROM MAIN_ORDERS WHERE PAT_ID = @p0 AND PRES_CODE = @p1 AND PRESCRIPTION_STATUS = @p2 AND FLAG_INVALID = 0",
+                patId, presCode, prescriptionStatus).Tables[0].Rows.Cast<DataRow>().Select(r => Convert.ToDecimal(r[0])).ToList();
+        }
+
+        public DataSet SelectMainOrdersDsByMainOrderid(decimal patId, string mainOrderIds)
+        {
+            return Query("SELECT * FROM MAIN_ORDERS WHERE PAT_ID = @p0 AND MAIN_ORDER_ID IN (" + IdList(mainOrderIds) + ")", patId);
+        }
+
+        public int UpdateOrderStatusExtendByInvoiceDetailId(string invoiceDetailIds, int trackType, string operatorId, string deptId)
+        {
+            int count = Execute("UPDATE MAIN_ORDERS SET ORDER_STATUS_EXTEND = @p0, EXTEND_OPERATOR_ID = @p1, EXTEND_DEPT_ID = @p2"
+                + " WHERE INVOICE_DETAIL_ID IN (" + IdList(invoiceDetailIds) + ")", trackType, operatorId, deptId);
+            return count > 0 ? 1 : 2;
+        }
+
+        public int SelectTodayOrderCount(decimal patId, decimal orderId, DateTime today)
+        {
+            return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM MAIN_ORDERS WHERE PAT_ID = @p0 AND ORDER_ID = @p1 AND FLAG_INVALID = 0"
+                + " AND date(CREATE_TIME) = date(@p2)", patId, orderId, today));
+        }
+
+        public int UpdateRequestForm(decimal mainOrderId, decimal requestFormId, int requestType)
+        {
+            return Execute("UPDATE MAIN_ORDERS SET REQUEST_FORM_ID = @p1, REQUEST_TYPE = @p2 WHERE MAIN_ORDER_ID = @p0", mainOrderId, requestFormId, requestType);
+        }
+
+        public DataTable SelectMainOrdersNoRequestForm(decimal patId, string presCode, string mainOrderIds, int requestKind)
+        {
+            return Query("SELECT * FROM MAIN_ORDERS WHERE PAT_ID = @p0 AND PRES_CODE = @p1 AND REQUEST_KIND = @p2 AND IFNULL(REQUEST_FORM_ID, -1) <= 0"
+                + " AND FLAG_INVALID = 0 AND MAIN_ORDER_ID IN (" + IdList(mainOrderIds) + ")", patId, presCode, requestKind).Tables[0].Copy();
+        }
+
+        public bool UpdateDiagnoseNames(string mainOrderIds, string diagnoseNames)
+        {
+            return Execute("UPDATE MAIN_ORDERS SET DIAGNOSE_NAMES = @p0 WHERE MAIN_ORDER_ID IN (" + IdList(mainOrderIds) + ")", diagnoseNames) > 0;
+        }
+
+        public IList<decimal> SignPrescription(decimal patId, string presCode, string docId, DateTime signTime)
+        {
+            IList<decimal> ids = SelectMainOrderIdListForPrescriptionStatus(patId, presCode, -1);
+            Execute("UPDATE MAIN_ORDERS SET PRESCRIPTION_STATUS = 1 WHERE PAT_ID = @p0 AND PRES_CODE = @p1 AND PRESCRIPTION_STATUS = -1 AND FLAG_INVALID = 0",
+                patId, presCode);
+            Execute("INSERT OR IGNORE INTO OUT_PRESCRIPTION_INFO (PRES_CODE, PAT_ID) VALUES (@p0, @p1)", presCode, patId);
+            Execute("UPDATE OUT_PRESCRIPTION_INFO SET PRESCRIPTION_STATUS = 1, SIGN_DOC_ID = @p1, SIGN_TIME = @p2 WHERE PRES_CODE = @p0", presCode, docId, signTime);
+            return ids;
+        }
+
+        public bool UpdatePrescriptionDiagnosis(string quotedPresCodes, OutPrescriptionInfo info)
+        {
+            string codes = string.Join(",", quotedPresCodes.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(c => c.Trim().Trim('\'')));
+            if (codes == "")
+            {
+                return true;
+            }
+            Execute("UPDATE OUT_PRESCRIPTION_INFO SET DIAGNOSE_ID_WEST_MED = @p1, DIAGNOSE_NAME_WEST_MED = @p2, OTHER_DIAGNOSE_IDS = @p3, OTHER_DIAGNOSE_NAMES = @p4"
+                + " WHERE instr(',' || @p0 || ',', ',' || PRES_CODE || ',') > 0", codes, info.DiagnoseIdWestMed, info.DiagnoseNameWestMed,
+                info.OtherDiagnoseIds, info.OtherDiagnoseNames);
+            return true;
+        }
+
+        public bool SavePatPresCode(decimal outPatId, string presCode, DateTime createTime)
+        {
+            return Execute("INSERT OR REPLACE INTO OUT_PRES_CODE (OUT_PAT_ID, PRES_CODE, CREATE_TIME) VALUES (@p0, @p1, @p2)", outPatId, presCode, createTime) > 0;
+        }
+    }
+}

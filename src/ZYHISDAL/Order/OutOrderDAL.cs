@@ -1,0 +1,12 @@
+using ZYUtilTools;
+
+namespace ZYHISDAL.Order
+{
+    public class OutOrderDAL : AbstractDAL, IOutOrderDAL
+    {
+        public OutOrderDAL(ITransfer transfer)
+            : base(transfer)
+        {
+        }
+    }
+}

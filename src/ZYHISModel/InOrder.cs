@@ -1,0 +1,185 @@
+using System;
+
+namespace ZYHISModel
+{
+    /// <summary>
+    /// 正式医嘱（护士转抄、计费执行的住院医嘱，表 IN_ORDER；扩展信息在 InOrderExtendModel）
+    /// </summary>
+    public class InOrder
+    {
+        public InOrder()
+        {
+            InOrderExtendModel = new InOrderExtend();
+        }
+
+        public decimal InOrderId { get; set; }
+
+        public decimal PatInHosId { get; set; }
+
+        public string HospitalId { get; set; }
+
+        public decimal InPatId { get; set; }
+
+        public decimal OrderMainId { get; set; }
+
+        public bool IsDerive { get; set; }
+
+        public string OrderCode { get; set; }
+
+        public decimal DocOrderId { get; set; }
+
+        public int OrderNo { get; set; }
+
+        public decimal ChargePrice { get; set; }
+
+        public decimal DrugProduceId { get; set; }
+
+        public string Spec { get; set; }
+
+        public int OrderClass { get; set; }
+
+        public string OrderClassName { get; set; }
+
+        public int OrderSpecial { get; set; }
+
+        public int OrderType { get; set; }
+
+        public int OrderProp { get; set; }
+
+        public int OrderSource { get; set; }
+
+        public string OrderName { get; set; }
+
+        public string OrderText { get; set; }
+
+        public decimal Price { get; set; }
+
+        public decimal Dosage { get; set; }
+
+        public string DosageUnit { get; set; }
+
+        public int UsageId { get; set; }
+
+        public int FrequencyId { get; set; }
+
+        public decimal GetQuantity { get; set; }
+
+        public string GetUnit { get; set; }
+
+        public DateTime InsertTime { get; set; }
+
+        public DateTime InsertTimeSys { get; set; }
+
+        public DateTime StartTime { get; set; }
+
+        public DateTime EndTime { get; set; }
+
+        public decimal Duration { get; set; }
+
+        public int DurationIntervalTimespanId { get; set; }
+
+        public string OrderDeptId { get; set; }
+
+        public string OrderDocId { get; set; }
+
+        public int OrderStatus { get; set; }
+
+        public string StopDeptId { get; set; }
+
+        public string StopDocId { get; set; }
+
+        public DateTime StopTime { get; set; }
+
+        public DateTime StopTimeSys { get; set; }
+
+        public DateTime NurseStopTime { get; set; }
+
+        public DateTime NurseStopTimeSys { get; set; }
+
+        public int BillingType { get; set; }
+
+        public string NurseDeptId { get; set; }
+
+        public string NurseId { get; set; }
+
+        public string StopNurseDeptId { get; set; }
+
+        public string StopNurseId { get; set; }
+
+        public decimal BabyId { get; set; }
+
+        public DateTime LastExecTime { get; set; }
+
+        public DateTime LastBillTime { get; set; }
+
+        public string WardId { get; set; }
+
+        public string SignNurseId { get; set; }
+
+        public string ExecNurseId { get; set; }
+
+        public int SpecialStatus { get; set; }
+
+        public string Memo { get; set; }
+
+        public decimal Speed { get; set; }
+
+        public string SpeedText { get; set; }
+
+        public decimal RelationOrderMainId { get; set; }
+
+        public int ExecTimes { get; set; }
+
+        public int DispenseStatus { get; set; }
+
+        public int SpecialType { get; set; }
+
+        public bool IsTakemed { get; set; }
+
+        public bool IsContinued { get; set; }
+
+        public bool IsNoncom { get; set; }
+
+        public bool IsStatus1 { get; set; }
+
+        public bool IsStatus2 { get; set; }
+
+        public bool IsStatus3 { get; set; }
+
+        public bool IsStatus4 { get; set; }
+
+        public bool IsStatus5 { get; set; }
+
+        public int Pairs { get; set; }
+
+        public string ExeDeptId { get; set; }
+
+        public int DispenseId { get; set; }
+
+        public int DrugSelectType { get; set; }
+
+        public int DispenseTimes { get; set; }
+
+        public int UsagesForHerbalId { get; set; }
+
+        public int SkinTest { get; set; }
+
+        public int SkinTestTypeId { get; set; }
+
+        public bool IsSub { get; set; }
+
+        public bool IsSuper { get; set; }
+
+        public decimal ParentChargeId { get; set; }
+
+        public decimal SelfBurdenRatio { get; set; }
+
+        public int ChargeClassId { get; set; }
+
+        public decimal SurgeryInformId { get; set; }
+
+        public string ExeDocId { get; set; }
+
+        public InOrderExtend InOrderExtendModel { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZYHISModel
+{
+    /// <summary>
+    /// 门诊医嘱明细（表 OUT_ORDERS）
+    /// </summary>
+    public class OutOrders
+    {
+    }
+}
