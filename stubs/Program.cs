@@ -15,6 +15,7 @@ namespace Stubs
         {
             CrowdFunding.CrowdFundingServer.Start();
             HuLianHuTong.HuLianHuTongServer.Start();
+            SelriNex.SelriNexServer.Start();
             Console.WriteLine("按 Ctrl+C 结束");
             Thread.Sleep(Timeout.Infinite);
         }
