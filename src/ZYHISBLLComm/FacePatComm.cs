@@ -98,5 +98,21 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<IInPatsDAL>().SelectInPatsBabyDs(patInHosId, babyStatus);
         }
+
+        /// <summary>
+        /// 住院扩展信息，没有时为 null
+        /// </summary>
+        public PatInHosExtended GetPatInHosExtended(decimal patInHosId)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectPatInHosExtended(patInHosId);
+        }
+
+        /// <summary>
+        /// 按入院ID取住院患者信息（出生日期、电话、床位、科室…）
+        /// </summary>
+        public DataSet GetInPatInfoById(decimal patInHosId)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectInPatInfoById(patInHosId);
+        }
     }
 }

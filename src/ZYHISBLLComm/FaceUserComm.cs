@@ -21,5 +21,13 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<ISystemUserExtendedDAL>().SelectSystemUserExtended(userSysId);
         }
+
+        /// <summary>
+        /// 系统用户（姓名、所属科室或病区、院区、作废标志），没有时为 null
+        /// </summary>
+        public SystemUser GetSystemUserByIdWithFullInfo(string userSysId)
+        {
+            return GetDALInstance<ISystemUserDAL>().SelectSystemUserById(userSysId);
+        }
     }
 }

@@ -91,5 +91,40 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<IInPatsDAL>().UpdatePatCondition(patInHosId, patCondition);
         }
+
+        /// <summary>
+        /// 门诊患者最近的住院患者记录，没有住过院时为 null
+        /// </summary>
+        public InPats GetInPatsByOutPatId(decimal outPatId)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectInPatsByOutPatId(outPatId);
+        }
+
+        /// <summary>
+        /// 安床后更新住院扩展信息：搁置标志、护理等级
+        /// </summary>
+        public bool ModiPatInHospitalExetendForSetBed(decimal patInHosId, int flageShelve, int nursingClass)
+        {
+            return GetDALInstance<IInPatsDAL>().UpdatePatInHosExtendedForSetBed(patInHosId, flageShelve, nursingClass);
+        }
+
+        /// <summary>
+        /// 在院或已出院患者的入院记录，都没有时为 null
+        /// </summary>
+        public PatInHospital GetAllHosPatByHosId(decimal patInHosId)
+        {
+            IInPatsDAL dal = GetDALInstance<IInPatsDAL>();
+            return dal.SelectPatInHospital(patInHosId) ?? dal.SelectPatOutHospital(patInHosId);
+        }
+
+        /// <summary>
+        /// 在院或已出院患者的姓名，没有时为 ""
+        /// </summary>
+        public string GetAllHosPatNameByHosId(decimal patInHosId)
+        {
+            PatInHospital patInHospital = GetAllHosPatByHosId(patInHosId);
+            InPats inPats = patInHospital == null ? null : GetInPats(patInHospital.InPatId);
+            return inPats == null ? "" : inPats.InPatName;
+        }
     }
 }

@@ -14,5 +14,25 @@ namespace ZYHISModel
         public string PatInOtherDiagnoseIdSecond { get; set; }
 
         public string PatInOtherDiagnoseIdThird { get; set; }
+
+        /// <summary>
+        /// 第一责任医师
+        /// </summary>
+        public string ChiefDocId { get; set; }
+
+        /// <summary>
+        /// 管床（主治）医师
+        /// </summary>
+        public string PatInChargeDocId { get; set; }
+
+        /// <summary>
+        /// 住院医师
+        /// </summary>
+        public string InHosDocId { get; set; }
+
+        /// <summary>
+        /// 管床护士
+        /// </summary>
+        public string ManageBedNurseId { get; set; }
     }
 }

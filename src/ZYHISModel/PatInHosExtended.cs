@@ -8,5 +8,15 @@ namespace ZYHISModel
         public decimal PatInHosId { get; set; }
 
         public bool FlageShelve { get; set; }
+
+        /// <summary>
+        /// 病情：2 病危 3 病重
+        /// </summary>
+        public int PatCondition { get; set; }
+
+        /// <summary>
+        /// 护理等级
+        /// </summary>
+        public int NursingClass { get; set; }
     }
 }

@@ -5,7 +5,7 @@ using System.Xml;
 using System.Data;
 using ZYHISModel;
 using ZYHISBLLComm;
-using ZYHISDAL;
+using ZYHISDAL.DICT;
 using ZYUtilTools;
 
 namespace HISWebService.EMR

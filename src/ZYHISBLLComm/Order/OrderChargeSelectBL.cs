@@ -51,5 +51,21 @@ namespace ZYHISBLLComm.Order
                 .Select(s => s.Split(':').Select(p => p.Trim()).ToArray())
                 .FirstOrDefault(p => p[0] == classId.Trim());
         }
+
+        /// <summary>
+        /// 按输入码查药品规格；exeDeptIds 为带单引号的药房列表，不为空时只取这些药房有库存的；topNum 为最多条数
+        /// </summary>
+        public DataSet DrugOrderSelectionDrugSpec(string inputCode, string exeDeptIds, string topNum)
+        {
+            return GetDALInstance<IOrderChargeSelectDAL>().SelectDrugSpecByInputCode(inputCode, exeDeptIds, int.Parse(topNum));
+        }
+
+        /// <summary>
+        /// 按输入码查诊疗收费项目；exeDeptIds 为带单引号的执行科室列表，不为空时只取这些科室执行的；topNum 为最多条数
+        /// </summary>
+        public DataSet ChargeOrderSelection(string inputCode, string exeDeptIds, string topNum)
+        {
+            return GetDALInstance<IOrderChargeSelectDAL>().SelectChargeOrderByInputCode(inputCode, exeDeptIds, int.Parse(topNum));
+        }
     }
 }

@@ -32,6 +32,14 @@ namespace ZYHISBLLComm.Out
         /// <summary>
         /// 按ID取有效患者，没有时为 null
         /// </summary>
+        public OutPAT GetOutPat(decimal outPatId)
+        {
+            return GetOutPat(outPatId, 0);
+        }
+
+        /// <summary>
+        /// 按ID取有效患者，没有时为 null
+        /// </summary>
         public OutPAT GetSingleOutPATById(decimal outPatId)
         {
             return GetOutPat(outPatId, 0);

@@ -1,3 +1,4 @@
+using System.Data;
 using ZYHISDAL.In;
 using ZYHISModel;
 using ZYUtilTools;
@@ -30,6 +31,14 @@ namespace ZYHISBLLComm.Wards
         {
             patClinican.PatInHosId = patInHosId;
             return GetDALInstance<IPatClinicanDAL>().SavePatClinican(patClinican);
+        }
+
+        /// <summary>
+        /// 患者本次住院的三级检诊（经治医师）
+        /// </summary>
+        public DataSet GetPatClinicInfoListByHosIdAndPatId(decimal patInHosId, decimal inPatId)
+        {
+            return GetDALInstance<IPatClinicanDAL>().SelectPatClinicInfoList(patInHosId, inPatId);
         }
     }
 }

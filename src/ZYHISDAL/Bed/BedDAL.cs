@@ -1,4 +1,5 @@
 using System.Data;
+using ZYHISModel;
 using ZYHISModel.Bed;
 using ZYHISModel.Event;
 using ZYUtilTools;
@@ -68,6 +69,11 @@ namespace ZYHISDAL.Bed
         public bool InsertHisVsYyBed(HisBedVsYyBed hisBedVsYyBed)
         {
             return Insert("HIS_BED_VS_YY_BED", hisBedVsYyBed) > 0;
+        }
+
+        public DataTable SelectInHosDocByBedId(decimal bedId)
+        {
+            return Query("SELECT BED_ID, IN_HOS_DOC_ID FROM BED WHERE BED_ID = @p0", bedId).Tables[0];
         }
     }
 }

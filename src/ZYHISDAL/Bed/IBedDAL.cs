@@ -1,4 +1,5 @@
 using System.Data;
+using ZYHISModel;
 using ZYHISModel.Bed;
 using ZYHISModel.Event;
 
@@ -51,5 +52,10 @@ namespace ZYHISDAL.Bed
         HisBedVsYyBed SelectHisVsYyBed(string yyBedId);
 
         bool InsertHisVsYyBed(HisBedVsYyBed hisBedVsYyBed);
+
+        /// <summary>
+        /// 床位指派的住院医师（IN_HOS_DOC_ID），没有该床位时无行
+        /// </summary>
+        DataTable SelectInHosDocByBedId(decimal bedId);
     }
 }

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using ZYHISModel.COMM;
 using ZYUtilTools;
 
@@ -17,27 +19,44 @@ namespace ZYHISDAL.COMM
             return messageRecord.MessageId > 0;
         }
 
-        public DataSet SelectMessageRecord(int messageClassId, string statusList, string beginTime, string endTime, string contentIdVarchar, string deptId, string userSysId)
+        public DataSet SelectMessageRecord(int messageClassId, string statusList, string deptIds, string sourceDeptIds, string contentIdVarchar, string deptId, string userSysId)
         {
-            string sql = "SELECT * FROM MESSAGE_RECORD WHERE MESSAGE_CLASS_ID = @p0 AND MESSAGE_STATUS IN (" + IdList(statusList) + ")"
-                + " AND MESSAGE_CONTENT_ID_VARCHAR = @p1";
-            if (!string.IsNullOrEmpty(beginTime))
-            {
-                sql += " AND CREATE_TIME >= @p2";
-            }
-            if (!string.IsNullOrEmpty(endTime))
-            {
-                sql += " AND CREATE_TIME <= @p3";
-            }
+            List<object> args = new List<object> { messageClassId, contentIdVarchar };
+            string sql = "SELECT * FROM MESSAGE_RECORD WHERE MESSAGE_CLASS_ID = @p0 AND MESSAGE_CONTENT_ID_VARCHAR = @p1"
+                + In("MESSAGE_STATUS", statusList, args) + In("DEPT_ID", deptIds, args) + In("SOURCE_DEPT", sourceDeptIds, args);
             if (!string.IsNullOrEmpty(deptId) && deptId != "0")
             {
-                sql += " AND DEPT_ID = @p4";
+                args.Add(deptId);
+                sql += " AND DEPT_ID = @p" + (args.Count - 1);
             }
             if (!string.IsNullOrEmpty(userSysId) && userSysId != "0")
             {
-                sql += " AND USER_SYS_ID = @p5";
+                args.Add(userSysId);
+                sql += " AND USER_SYS_ID = @p" + (args.Count - 1);
             }
-            return Query(sql + " ORDER BY MESSAGE_ID", messageClassId, contentIdVarchar, beginTime, endTime, deptId, userSysId);
+            return Query(sql + " ORDER BY MESSAGE_ID", args.ToArray());
+        }
+
+        public int UpdateMessageRecordStatus(int messageClassId, string deptId, string contentIdVarchar, string statusList, string newStatus)
+        {
+            List<object> args = new List<object> { messageClassId, deptId, contentIdVarchar, newStatus };
+            return Execute("UPDATE MESSAGE_RECORD SET MESSAGE_STATUS = @p3 WHERE MESSAGE_CLASS_ID = @p0 AND DEPT_ID = @p1"
+                + " AND MESSAGE_CONTENT_ID_VARCHAR = @p2" + In("MESSAGE_STATUS", statusList, args), args.ToArray());
+        }
+
+        /// <summary>
+        /// " AND 列 IN (@pN, …)"，列表为空时为 ""；值去掉单引号后加到 args
+        /// </summary>
+        private static string In(string column, string list, List<object> args)
+        {
+            List<string> values = (list ?? "").Split(',').Select(v => v.Trim().Trim('\'')).Where(v => v != "").ToList();
+            if (values.Count == 0)
+            {
+                return "";
+            }
+            int start = args.Count;
+            args.AddRange(values);
+            return " AND " + column + " IN (" + string.Join(",", values.Select((v, i) => "@p" + (start + i))) + ")";
         }
     }
 }

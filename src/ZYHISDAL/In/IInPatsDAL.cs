@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using ZYHISModel;
 
@@ -94,5 +95,40 @@ namespace ZYHISDAL.In
         /// 首页单病种取主诊断名称
         /// </summary>
         bool UpdateSingleDiseaseName(decimal patInHosId);
+
+        /// <summary>
+        /// 门诊患者最近的住院患者记录，没有时为 null
+        /// </summary>
+        InPats SelectInPatsByOutPatId(decimal outPatId);
+
+        /// <summary>
+        /// 按入院ID取住院患者信息（不限在院状态）
+        /// </summary>
+        DataSet SelectInPatInfoById(decimal patInHosId);
+
+        /// <summary>
+        /// 在床状态（PAT_IN_BED_STATUS：0 未安床 1 在床 2 包床），没有该入院记录时为 -1
+        /// </summary>
+        int SelectPatInBedStatus(decimal patInHosId);
+
+        /// <summary>
+        /// 入院记录的在院科室与主治医生
+        /// </summary>
+        bool UpdatePatInHosClinic(decimal patInHosId, string patClinicId, string patInChargeDocId);
+
+        /// <summary>
+        /// 安床后住院扩展信息的搁置标志与护理等级
+        /// </summary>
+        bool UpdatePatInHosExtendedForSetBed(decimal patInHosId, int flageShelve, int nursingClass);
+
+        /// <summary>
+        /// 首次安床时间，没有安过床时为 null
+        /// </summary>
+        DateTime? SelectSetBedTime(decimal patInHosId);
+
+        /// <summary>
+        /// 记下首次安床时间
+        /// </summary>
+        bool UpdateSetBedTime(decimal patInHosId, DateTime setBedTime);
     }
 }

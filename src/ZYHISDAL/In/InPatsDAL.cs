@@ -158,5 +158,44 @@ namespace ZYHISDAL.In
             return Execute("UPDATE PAT_IN_HOSPITAL SET SINGLE_DISEASE_NAME = (SELECT G.DIAGNOSIS_NAME FROM DIAGNOSIS G WHERE G.DIAGNOSIS_ID = PAT_MAIN_DIAGNOSE_ID)"
                 + " WHERE PAT_IN_HOS_ID = @p0", patInHosId) > 0;
         }
+
+        public InPats SelectInPatsByOutPatId(decimal outPatId)
+        {
+            return First<InPats>(Query("SELECT * FROM IN_PATS WHERE OUT_PAT_ID = @p0 ORDER BY IN_PAT_ID DESC", outPatId));
+        }
+
+        public DataSet SelectInPatInfoById(decimal patInHosId)
+        {
+            return Query(string.Format(PatInfoSql, "") + " WHERE P.PAT_IN_HOS_ID = @p0", patInHosId);
+        }
+
+        public int SelectPatInBedStatus(decimal patInHosId)
+        {
+            object status = Scalar("SELECT IFNULL(PAT_IN_BED_STATUS, 0) FROM PAT_IN_HOSPITAL WHERE PAT_IN_HOS_ID = @p0", patInHosId);
+            return status == null ? -1 : Convert.ToInt32(status);
+        }
+
+        public bool UpdatePatInHosClinic(decimal patInHosId, string patClinicId, string patInChargeDocId)
+        {
+            return Execute("UPDATE PAT_IN_HOSPITAL SET PAT_CLINIC_ID = @p1, PAT_IN_CHARGE_DOC_ID = @p2 WHERE PAT_IN_HOS_ID = @p0",
+                patInHosId, patClinicId, patInChargeDocId) > 0;
+        }
+
+        public bool UpdatePatInHosExtendedForSetBed(decimal patInHosId, int flageShelve, int nursingClass)
+        {
+            return Execute("UPDATE PAT_IN_HOS_EXTENDED SET FLAGE_SHELVE = @p1, NURSING_CLASS = @p2 WHERE PAT_IN_HOS_ID = @p0",
+                patInHosId, flageShelve, nursingClass) > 0;
+        }
+
+        public DateTime? SelectSetBedTime(decimal patInHosId)
+        {
+            object time = Scalar("SELECT SET_BED_TIME FROM PAT_IN_HOSPITAL WHERE PAT_IN_HOS_ID = @p0", patInHosId);
+            return time == null || time == DBNull.Value ? (DateTime?)null : Convert.ToDateTime(time);
+        }
+
+        public bool UpdateSetBedTime(decimal patInHosId, DateTime setBedTime)
+        {
+            return Execute("UPDATE PAT_IN_HOSPITAL SET SET_BED_TIME = @p1 WHERE PAT_IN_HOS_ID = @p0", patInHosId, setBedTime) > 0;
+        }
     }
 }

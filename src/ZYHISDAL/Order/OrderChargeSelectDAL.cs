@@ -45,5 +45,47 @@ namespace ZYHISDAL.Order
             }
             return Query(sql + " ORDER BY INPUT_CODE, ID", args.ToArray());
         }
+
+        public DataSet SelectDrugSpecByInputCode(string inputCode, string quotedDeptIds, int topNum)
+        {
+            List<object> args = new List<object> { inputCode ?? "", topNum };
+            string stock = DeptIn("S.DEPT_ID", quotedDeptIds, args);
+            string sql = "SELECT P.DRUG_SPEC_ID AS ItemId, D.DRUG_ID AS DrugId, D.DRUG_NAME AS ItemName, D.CHARGE_TYPE AS ItemClass, D.INPUT_CODE AS InputCode,"
+                + " IFNULL(P.DRUG_SPEC, D.DRUG_SPEC) AS ItemSpec, D.DRUG_FORM_NAME AS DrugFormName, D.DRUG_FORM_ID AS DrugFormId,"
+                + " IFNULL(P.RETAIL_PRICE, D.RETAIL_PRICE) AS UnitPrice, IFNULL(P.MEASURE_UNIT_NAME, D.MEASURE_UNIT_NAME) AS MinPackageUnitName,"
+                + " D.MAX_MEASURE_UNIT_NAME AS PackageUnitName, IFNULL(P.AMOUNT_PER_PACKAGE, D.AMOUNT_PER_PACKAGE) AS AmountPerPackage,"
+                + (stock == "" ? " NULL AS ExeDeptId, NULL AS StockVirtual" : " S.DEPT_ID AS ExeDeptId, S.STOCK_VIRTUAL AS StockVirtual")
+                + " FROM DRUG_SPEC P JOIN DRUG D ON D.DRUG_ID = P.DRUG_ID"
+                + (stock == "" ? "" : " JOIN DRUG_STOCK S ON S.DRUG_ID = D.DRUG_ID" + stock)
+                + " WHERE P.FLAG_INVALID = 0 AND D.FLAG_INVALID = 0 AND (D.INPUT_CODE LIKE @p0 || '%' OR D.DRUG_NAME LIKE '%' || @p0 || '%')"
+                + " ORDER BY D.INPUT_CODE, P.DRUG_SPEC_ID LIMIT @p1";
+            return Query(sql, args.ToArray());
+        }
+
+        public DataSet SelectChargeOrderByInputCode(string inputCode, string quotedDeptIds, int topNum)
+        {
+            List<object> args = new List<object> { inputCode ?? "", topNum };
+            string sql = "SELECT O.ORDER_ID AS ItemId, O.ORDERS_NAME AS ItemName, O.ORDER_TYPE AS ItemClass, O.INPUT_CODE AS InputCode, O.SPEC AS ItemSpec,"
+                + " O.PRICE AS UnitPrice, O.ORDER_UNIT_NAME AS Unit, O.EXE_DEPT_ID AS ExeDeptId, E.DEPT_NAME AS ExeDeptName"
+                + " FROM DICT_ORDERS O LEFT JOIN DEPARTMENT E ON E.DEPT_ID = O.EXE_DEPT_ID"
+                + " WHERE O.FLAG_INVALID = 0 AND (O.INPUT_CODE LIKE @p0 || '%' OR O.ORDERS_NAME LIKE '%' || @p0 || '%')"
+                + DeptIn("O.EXE_DEPT_ID", quotedDeptIds, args) + " ORDER BY O.INPUT_CODE, O.ORDER_ID LIMIT @p1";
+            return Query(sql, args.ToArray());
+        }
+
+        /// <summary>
+        /// " AND 列 IN (@pN, …)"，科室列表为空时为 ""；科室ID去掉单引号后加到 args
+        /// </summary>
+        private static string DeptIn(string column, string quotedDeptIds, List<object> args)
+        {
+            List<string> ids = (quotedDeptIds ?? "").Split(',').Select(p => p.Trim(' ', '\'')).Where(p => p != "").ToList();
+            if (ids.Count == 0)
+            {
+                return "";
+            }
+            int start = args.Count;
+            args.AddRange(ids);
+            return " AND " + column + " IN (" + string.Join(",", ids.Select((p, i) => "@p" + (start + i))) + ")";
+        }
     }
 }

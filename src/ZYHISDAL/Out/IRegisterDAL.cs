@@ -27,5 +27,10 @@ namespace ZYHISDAL.Out
     
 
         bool InsertRegister(RegisterInfo registerInfo);
+
+        /// <summary>
+        /// 挂号记录的门诊病历书写状态；docId 为 null 时不改写病历的医生
+        /// </summary>
+        bool UpdateRegisterIsWriteEmr(decimal registerId, decimal outPatId, int isWritedEmr, string docId);
     }
 }

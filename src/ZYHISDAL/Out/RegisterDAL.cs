@@ -37,5 +37,11 @@ namespace ZYHISDAL.Out
         {
             return Insert("REGISTER", registerInfo) > 0;
         }
+
+        public bool UpdateRegisterIsWriteEmr(decimal registerId, decimal outPatId, int isWritedEmr, string docId)
+        {
+            return Execute("UPDATE REGISTER SET IS_WRITED_EMR = @p2, EMR_DOC_ID = IFNULL(@p3, EMR_DOC_ID) WHERE REGISTER_ID = @p0 AND OUT_PAT_ID = @p1",
+                registerId, outPatId, isWritedEmr, docId) > 0;
+        }
     }
 }

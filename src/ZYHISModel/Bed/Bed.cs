@@ -56,5 +56,10 @@ namespace ZYHISModel.Bed
         public bool IsAddbed { get; set; }
 
         public bool IsInvalid { get; set; }
+
+        /// <summary>
+        /// 床位指派的住院医师
+        /// </summary>
+        public string InHosDocId { get; set; }
     }
 }

@@ -1,6 +1,6 @@
 using System;
 
-namespace ZYHISModel.Event
+namespace ZYHISModel
 {
     /// <summary>
     /// 床位使用记录（表 BED_USE_RECORD）
@@ -26,6 +26,9 @@ namespace ZYHISModel.Event
 
         public int EventTypeId { get; set; }
 
+        /// <summary>
+        /// 1 安床 2 婴儿安床；换床时为换床类型
+        /// </summary>
         public int OperateTypeId { get; set; }
 
         public string OperatorId { get; set; }
