@@ -1,3 +1,5 @@
+using System;
+
 namespace ZYHISModel
 {
     /// <summary>
@@ -16,6 +18,10 @@ namespace ZYHISModel
         public int PackageUnitId { get; set; }
 
         public string BatchNo { get; set; }
+
+        public DateTime ExpireDate { get; set; }
+
+        public decimal PurchasePrice { get; set; }
 
         public decimal Quantity { get; set; }
     }

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
+using System.Text.RegularExpressions;
 using ZYHISModel;
 using ZYHISModel.DICT;
 using ZYUtilTools;
@@ -45,6 +48,51 @@ namespace ZYHISDAL.DICT
                 + " ORDER BY P.DRUG_PRICE_ID DESC LIMIT 1) ELSE S.RETAIL_PRICE END FROM DRUG_SPEC S WHERE S.DRUG_SPEC_ID = @p0"
                 + " AND (IFNULL(S.SHARE_DEPT_ID, '') = '' OR S.SHARE_DEPT_ID = @p2)", drugSpecId, chargeType, deptId);
             return price == null || price == DBNull.Value ? decimal.MinusOne : Convert.ToDecimal(price);
+        }
+
+        public DataSet SelectFirms(string code)
+        {
+            return Query("SELECT * FROM FIRM WHERE FLAG_INVALID = 0 AND (@p0 = '' OR INPUT_CODE LIKE @p0 || '%' OR FIRM_NAME LIKE '%' || @p0 || '%') ORDER BY INPUT_CODE", code ?? "");
+        }
+
+        public DataSet SelectProducAreas(string code)
+        {
+            return Query("SELECT * FROM PRODUC_AREA WHERE @p0 = '' OR INPUT_CODE LIKE @p0 || '%' OR PRODUC_AREA_NAME LIKE '%' || @p0 || '%' ORDER BY INPUT_CODE", code ?? "");
+        }
+
+        public DataSet SelectDrugSpecs(string code)
+        {
+            return Query("SELECT S.*, D.DRUG_CODE, D.DRUG_NAME, D.INPUT_CODE FROM DRUG_SPEC S JOIN DRUG D ON D.DRUG_ID = S.DRUG_ID"
+                + " WHERE S.FLAG_INVALID = 0 AND D.FLAG_INVALID = 0 AND (@p0 = '' OR D.INPUT_CODE LIKE @p0 || '%' OR D.DRUG_NAME LIKE '%' || @p0 || '%')"
+                + " ORDER BY D.INPUT_CODE, S.DRUG_SPEC_ID", code ?? "");
+        }
+
+        public decimal InsertRecord(string table, System.Xml.XmlNode fields)
+        {
+            return Insert(table, new object(), Pairs(fields));
+        }
+
+        public bool UpdateRecord(string table, string keyColumn, System.Xml.XmlNode fields)
+        {
+            return Update(table, new object(), keyColumn, Pairs(fields));
+        }
+
+        /// <summary>
+        /// 子节点 → 列名、值（空为 NULL）；节点名只能是字母数字
+        /// </summary>
+        private static object[] Pairs(System.Xml.XmlNode fields)
+        {
+            List<object> pairs = new List<object>();
+            foreach (System.Xml.XmlElement field in fields.ChildNodes.OfType<System.Xml.XmlElement>())
+            {
+                if (!Regex.IsMatch(field.Name, "^[A-Za-z][A-Za-z0-9]*$"))
+                {
+                    throw new ExecptionCustom("字段名 " + field.Name + " 不对！");
+                }
+                pairs.Add(ColumnName(field.Name));
+                pairs.Add(field.InnerText == "" ? null : field.InnerText);
+            }
+            return pairs.ToArray();
         }
     }
 }

@@ -34,5 +34,30 @@ namespace ZYHISDAL.DICT
         /// 规格的当前价格：chargeType 1 取药品价格，其他取规格零售价；只取与科室共享的规格，没有时为 -1
         /// </summary>
         decimal SelectNewDrugPrice(int chargeType, decimal drugSpecId, string deptId);
+
+        /// <summary>
+        /// 有效的生产厂家，code 为输入码或名称（空为全部）
+        /// </summary>
+        DataSet SelectFirms(string code);
+
+        /// <summary>
+        /// 产地，code 为输入码或名称（空为全部）
+        /// </summary>
+        DataSet SelectProducAreas(string code);
+
+        /// <summary>
+        /// 有效的药品规格（带药品编码、名称），code 为药品输入码或名称（空为全部）
+        /// </summary>
+        DataSet SelectDrugSpecs(string code);
+
+        /// <summary>
+        /// 药品字典类表（DRUG、DRUG_SPEC、FIRM、PRODUC_AREA）按 XML 子节点（属性名，如 DrugName）写一行，返回新行ID
+        /// </summary>
+        decimal InsertRecord(string table, System.Xml.XmlNode fields);
+
+        /// <summary>
+        /// 同 InsertRecord，按主键列改子节点给出的列；没有这一行时为 false
+        /// </summary>
+        bool UpdateRecord(string table, string keyColumn, System.Xml.XmlNode fields);
     }
 }

@@ -14,5 +14,24 @@ namespace ZYHISDAL.Drug
         {
             return First<DrugPrice>(Query("SELECT * FROM DRUG_PRICE WHERE DRUG_PRICE_ID = @p0", drugPriceId));
         }
+
+        public bool UpdateDrugPrice(decimal drugPriceId, decimal price)
+        {
+            return Execute("UPDATE DRUG_PRICE SET PRICE = @p1 WHERE DRUG_PRICE_ID = @p0", drugPriceId, price) > 0;
+        }
+
+        public bool InsertDrugPriceAdjust(decimal drugPriceId, string deptId, decimal oldPrice, decimal newPrice, decimal stockQuantity, string operatorId, System.DateTime adjustTime)
+        {
+            return Execute("INSERT INTO DRUG_PRICE_ADJUST (DRUG_PRICE_ID, DEPT_ID, OLD_PRICE, NEW_PRICE, STOCK_QUANTITY, OPERATOR_ID, ADJUST_TIME)"
+                + " VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)", drugPriceId, deptId, oldPrice, newPrice, stockQuantity, operatorId, adjustTime) > 0;
+        }
+
+        public int InsertDrugPriceForStock()
+        {
+            return Execute("INSERT INTO DRUG_PRICE (DRUG_SPEC_ID, CHARGE_CODE, CHARGE_NAME, SPEC, PACKAGE_UNIT_ID, PACKAGE_UNIT_NAME, PRICE)"
+                + " SELECT DISTINCT K.DRUG_STOCK_ID_SPEC, D.DRUG_CODE, D.DRUG_NAME, S.DRUG_SPEC, K.PACKAGE_UNIT_ID, S.MEASURE_UNIT_NAME, S.RETAIL_PRICE"
+                + " FROM PHARMACY_DRUG_STOCK K JOIN DRUG_SPEC S ON S.DRUG_SPEC_ID = K.DRUG_STOCK_ID_SPEC JOIN DRUG D ON D.DRUG_ID = S.DRUG_ID"
+                + " WHERE K.QUANTITY > 0 AND NOT EXISTS (SELECT 1 FROM DRUG_PRICE P WHERE P.DRUG_SPEC_ID = K.DRUG_STOCK_ID_SPEC AND P.PACKAGE_UNIT_ID = K.PACKAGE_UNIT_ID)");
+        }
     }
 }

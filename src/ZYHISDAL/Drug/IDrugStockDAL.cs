@@ -27,5 +27,20 @@ namespace ZYHISDAL.Drug
         bool UpdateDrugStockQuantity(decimal id, decimal change);
 
         decimal InsertDrugStock(PharmacyDrugStock stock);
+
+        /// <summary>
+        /// 科室虚库存（DRUG_STOCK.STOCK_VIRTUAL，按规格所属药品）加上 change，没有时新建
+        /// </summary>
+        bool UpdateStockVirtual(string deptId, decimal drugSpecId, decimal change);
+
+        /// <summary>
+        /// 库存批次，drugSpecIds、deptIds 为逗号相隔，空为不限
+        /// </summary>
+        DataSet SelectInventory(string drugSpecIds, string deptIds);
+
+        /// <summary>
+        /// 某规格药品合计不少于 quantity 的药房：DEPT_ID、DEPT_NAME
+        /// </summary>
+        DataSet SelectPharmacyHolding(decimal drugSpecId, decimal quantity);
     }
 }
