@@ -16,6 +16,7 @@ namespace Stubs
             CrowdFunding.CrowdFundingServer.Start();
             HuLianHuTong.HuLianHuTongServer.Start();
             SelriNex.SelriNexServer.Start();
+            CybeNix.CybeNixServer.Start();
             Console.WriteLine("按 Ctrl+C 结束");
             Thread.Sleep(Timeout.Infinite);
         }

@@ -3,9 +3,12 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
 using System.Threading;
 using System.Xml.Linq;
+using ZYUtilTools;
 
 namespace HISWebService
 {
@@ -38,11 +41,80 @@ namespace HISWebService
                 {
                     host.Description.Behaviors.Add(new ServiceMetadataBehavior { HttpGetEnabled = true });
                 }
+                host.Description.Behaviors.Add(new EndOfCallBehavior());
                 host.Open();
                 hosts.Add(host);
                 Console.WriteLine(address);
             }
             return hosts;
+        }
+    }
+
+    /// <summary>
+    /// 每次调用结束后回滚本线程上被丢下的事务（见 Transfer.RollbackAbandoned）
+    /// </summary>
+    public class EndOfCallBehavior : IServiceBehavior, IOperationInvoker
+    {
+        private readonly IOperationInvoker inner;
+
+        public EndOfCallBehavior()
+        {
+        }
+
+        private EndOfCallBehavior(IOperationInvoker inner)
+        {
+            this.inner = inner;
+        }
+
+        public bool IsSynchronous
+        {
+            get { return true; }
+        }
+
+        public void ApplyDispatchBehavior(ServiceDescription description, ServiceHostBase host)
+        {
+            foreach (ChannelDispatcher channel in host.ChannelDispatchers.OfType<ChannelDispatcher>())
+            {
+                foreach (DispatchOperation operation in channel.Endpoints.SelectMany(e => e.DispatchRuntime.Operations))
+                {
+                    operation.Invoker = new EndOfCallBehavior(operation.Invoker);
+                }
+            }
+        }
+
+        public void AddBindingParameters(ServiceDescription description, ServiceHostBase host, System.Collections.ObjectModel.Collection<ServiceEndpoint> endpoints, BindingParameterCollection parameters)
+        {
+        }
+
+        public void Validate(ServiceDescription description, ServiceHostBase host)
+        {
+        }
+
+        public object[] AllocateInputs()
+        {
+            return inner.AllocateInputs();
+        }
+
+        public object Invoke(object instance, object[] inputs, out object[] outputs)
+        {
+            try
+            {
+                return inner.Invoke(instance, inputs, out outputs);
+            }
+            finally
+            {
+                Transfer.RollbackAbandoned();
+            }
+        }
+
+        public IAsyncResult InvokeBegin(object instance, object[] inputs, AsyncCallback callback, object state)
+        {
+            return inner.InvokeBegin(instance, inputs, callback, state);
+        }
+
+        public object InvokeEnd(object instance, out object[] outputs, IAsyncResult result)
+        {
+            return inner.InvokeEnd(instance, out outputs, result);
         }
     }
 }

@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using ZYHISDAL.Charge;
+using ZYHISDAL.Out;
 using ZYHISModel;
+using ZYHISModel.Charge;
 using ZYUtilTools;
 
 namespace ZYHISBLLComm
@@ -11,6 +14,11 @@ namespace ZYHISBLLComm
     /// </summary>
     public class FaceChargeComm : AbstractBLL
     {
+        public FaceChargeComm(HISDataObj hisDataObj)
+            : base(hisDataObj)
+        {
+        }
+
         public FaceChargeComm(ITransfer transfer, HISDataObj hisDataObj)
             : base(transfer, hisDataObj)
         {
@@ -40,6 +48,70 @@ namespace ZYHISBLLComm
         public DataSet GetInBillRecordByOrderIds(IList<decimal> patInHosIds, IList<decimal> inOrderIds)
         {
             return GetDALInstance<IChargeDAL>().SelectInBillRecordByOrderIds(patInHosIds, inOrderIds);
+        }
+
+        /// <summary>
+        /// 申请退费：每条发票明细（须是该患者的、所在发票未退）申请的数量加上已在申请中的不超过其数量；
+        /// 全部合格才写入申请，并按体检组合项目（COL1）归集明细。不合格时 Error 说明原因，返回 false
+        /// </summary>
+        public bool RefundRequestForCharge(ReqBackCostParam param)
+        {
+            if (param.InvoiceAryy.Count == 0)
+            {
+                param.Error = "所申请的费用明细id为空！";
+                return false;
+            }
+            IChargeDAL chargeDAL = GetDALInstance<IChargeDAL>();
+            IOutRefundReqDAL reqDAL = GetDALInstance<IOutRefundReqDAL>();
+            Dictionary<decimal, string> physical = new Dictionary<decimal, string>();
+            foreach (KeyValuePair<decimal, decimal> item in param.InvoiceAryy)
+            {
+                DataTable detail = chargeDAL.SelectInvoiceDetailInfoByInvoiceDetailId(item.Key).Tables[0];
+                if (detail.Rows.Count == 0 || Convert.ToDecimal(detail.Rows[0]["OUT_PAT_ID"]) != param.PatId)
+                {
+                    param.Error = "费用明细" + item.Key + "不是该患者的费用";
+                    return false;
+                }
+                if (Convert.ToInt32(detail.Rows[0]["INVOICE_STATUS"]) != 0)
+                {
+                    param.Error = "费用明细" + item.Key + "所在发票已退费";
+                    return false;
+                }
+                decimal requested = reqDAL.SelectReqQuantityByInvoiceDetailId(item.Key);
+                if (item.Value <= 0 || item.Value + requested > Convert.ToDecimal(detail.Rows[0]["QUANTITY"]))
+                {
+                    param.Error = "费用明细" + item.Key + "申请退费数量超出可退数量";
+                    return false;
+                }
+                string col1 = Convert.ToString(detail.Rows[0]["COL1"]);
+                decimal combId = string.IsNullOrWhiteSpace(col1) ? -1 : Convert.ToDecimal(col1);
+                physical[combId] = physical.ContainsKey(combId) ? physical[combId] + "," + item.Key : item.Key.ToString();
+            }
+            foreach (KeyValuePair<decimal, decimal> item in param.InvoiceAryy)
+            {
+                reqDAL.InsertOutRefundReq(item.Key, param.PatId, param.CardId, item.Value, hisDataObj.UserSysId, hisDataObj.DeptId, hisDataObj.HospitalId);
+            }
+            param.PhysicalArray = physical;
+            return true;
+        }
+
+        /// <summary>
+        /// 取消患者发票明细申请中的退费申请；一条也没有取消时 Error 说明，返回 false
+        /// </summary>
+        public bool CancelRefundRequest(ReqBackCostParam param)
+        {
+            int cancelled = 0;
+            IOutRefundReqDAL reqDAL = GetDALInstance<IOutRefundReqDAL>();
+            foreach (decimal invoiceDetailId in param.InvoiceAryy.Keys)
+            {
+                cancelled += reqDAL.CancelOutRefundReqByInvoiceDetailId(invoiceDetailId, param.PatId, hisDataObj.UserSysId);
+            }
+            if (cancelled == 0)
+            {
+                param.Error = "没有申请中的退费";
+                return false;
+            }
+            return true;
         }
     }
 }

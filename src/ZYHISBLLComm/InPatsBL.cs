@@ -1,3 +1,4 @@
+using System.Data;
 using ZYHISDAL.In;
 using ZYHISModel;
 using ZYUtilTools;
@@ -125,6 +126,14 @@ namespace ZYHISBLLComm
             PatInHospital patInHospital = GetAllHosPatByHosId(patInHosId);
             InPats inPats = patInHospital == null ? null : GetInPats(patInHospital.InPatId);
             return inPats == null ? "" : inPats.InPatName;
+        }
+
+        /// <summary>
+        /// 入院记录及患者姓名、性别（患者信息视图）
+        /// </summary>
+        public DataSet GetPatInInfoViewByPatInHosId(string patInHosId)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectPatInInfoViewByPatInHosId(patInHosId);
         }
     }
 }

@@ -98,3 +98,51 @@ namespace ZYHISModel.Pharmacy
 namespace ZYHISModel.Pla
 {
 }
+
+namespace ZYHISModel.Order
+{
+}
+
+namespace ZYHISModel.InHos.ZYInHosVO
+{
+}
+
+namespace ZYHISModel.Diagnose
+{
+}
+
+namespace ZYHISModel.ZYLogEntity
+{
+}
+
+namespace ZYHISBLLAdmin.DICT
+{
+}
+
+namespace ZYHISBLLMZSK.REFINV
+{
+}
+
+namespace ZYHISBLLZYGL.InHos
+{
+}
+
+namespace ZYHISBLLZYGL.Exchange
+{
+}
+
+namespace ZYHISBLLZYGL.Nursing
+{
+}
+
+namespace ZYHISBLLZYGL.HealthMedical
+{
+}
+
+namespace ZYHISBLLDRUG.OutDrug
+{
+}
+
+namespace ZYHISBLLMZYSZ.InHos.Card
+{
+}

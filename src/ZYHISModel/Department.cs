@@ -17,5 +17,10 @@ namespace ZYHISModel
         public int DeptClassId { get; set; }
 
         public string HospitalId { get; set; }
+
+        /// <summary>
+        /// 科室位置
+        /// </summary>
+        public string DeptAddress { get; set; }
     }
 }

@@ -21,6 +21,8 @@ namespace ZYUtilTools
         private static string connectionString;
         private static readonly HashSet<string> created = new HashSet<string>();
         private static int savepointSeed;
+        [ThreadStatic]
+        private static int openSavepoints;
         private string savepoint;
 
         public Transfer()
@@ -70,6 +72,7 @@ namespace ZYUtilTools
                         connection.Dispose();
                     }
                     connection = new SqliteConnection(cs + ";Enlist=False");
+                    openSavepoints = 0;
                     connection.Open();
                     Run(connection, "PRAGMA busy_timeout=10000;");
                     lock (created)
@@ -95,6 +98,7 @@ namespace ZYUtilTools
             {
                 savepoint = "T" + Interlocked.Increment(ref savepointSeed);
                 Run(Connection, "SAVEPOINT " + savepoint);
+                openSavepoints++;
             }
         }
 
@@ -127,6 +131,7 @@ namespace ZYUtilTools
             finally
             {
                 savepoint = null;
+                openSavepoints = Math.Max(0, openSavepoints - 1);
             }
         }
 
@@ -144,6 +149,19 @@ namespace ZYUtilTools
             {
             }
             savepoint = null;
+            openSavepoints = Math.Max(0, openSavepoints - 1);
+        }
+
+        /// <summary>
+        /// 一次调用结束时：本线程上既未提交也未回滚（被丢下）的保存点一并回滚，如同丢下的事务随连接关闭而回滚
+        /// </summary>
+        public static void RollbackAbandoned()
+        {
+            if (openSavepoints > 0 && connection != null)
+            {
+                Run(connection, "ROLLBACK");
+            }
+            openSavepoints = 0;
         }
 
         public DataSet ExecuteDataSet(string sql, params object[] args)

@@ -192,8 +192,9 @@ namespace HISWebService.Charge
                     sb.Append(@"</ChargePriceChildInfo>");
                     sb.Append(@"</ChargePriceInfo>");
                 }
-                sb.Append(@"</ChargePrice></root>");
+                sb.Append(@"</ChargePrice>");
             }
+            sb.Append(@"</root>");
             return sb.ToString();
         }
 

@@ -1,5 +1,7 @@
 using ZYHISDAL.Charge;
 using ZYHISModel;
+using ZYHISModel.COMM;
+using ZYUtilTools;
 
 namespace ZYHISBLLComm.CardPayment
 {
@@ -13,12 +15,25 @@ namespace ZYHISBLLComm.CardPayment
         {
         }
 
+        public PatAccountBL(ITransfer transfer, HISDataObj hisDataObj)
+            : base(transfer, hisDataObj)
+        {
+        }
+
         /// <summary>
         /// 患者虚拟账户（应急充值）余额
         /// </summary>
         public decimal GetVirtualPatBalanceAccountById(decimal outPatId)
         {
             return GetDALInstance<IPatAccountDAL>().SelectVirtualBalance(outPatId);
+        }
+
+        /// <summary>
+        /// 门诊患者的账户，没有时为 null
+        /// </summary>
+        public PatAccount GetPatAccount(decimal outPatId)
+        {
+            return GetDALInstance<IPatAccountDAL>().SelectPatAccountByOutPatId(outPatId);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Data;
 using ZYHISModel;
 
 namespace ZYHISDAL.COMM
@@ -11,5 +12,15 @@ namespace ZYHISDAL.COMM
         /// 按ID取计价项目，没有时为 null
         /// </summary>
         ChargePrice SelectChargePriceById(decimal chargeId);
+
+        /// <summary>
+        /// 按名称（含）、简拼或编码（开头）查院区的计价项目及其各类项目名称、执行科室名称；isAll 为 "1" 时含作废的
+        /// </summary>
+        DataSet SelectChargPriceDsForWebService(string inputCode, string hospitalId, string isAll);
+
+        /// <summary>
+        /// 主计价项目（ID 逗号分隔）的子项目：CHARGE_PRICE_ID、CHILD_PRICE_ID、CHARGE_NAME、CHILD_PRICE、CHILD_AMOUNT
+        /// </summary>
+        DataSet SelectChargeChildPriceDs(string chargeIds);
     }
 }

@@ -64,5 +64,19 @@ namespace ZYHISDAL.Charge
             return Convert.ToDecimal(Scalar("SELECT IFNULL(SUM(PRICE * QUANTITY), 0) FROM DOC_ORDER WHERE PAT_IN_HOS_ID = @p0 AND FLAG_INVALID = 0"
                 + " AND ORDER_MAIN_ID IN (" + IdList(orderMainIds) + ")", patInHosId));
         }
+
+        public DataSet SelectInvoiceDetailInfoByInvoiceDetailId(decimal invoiceDetailId)
+        {
+            return Query("SELECT D.*, M.INVOICE_STATUS FROM OUT_CHARGE_CURE D JOIN OUT_CHARGE_MAIN M ON M.INVOICE_ID = D.INVOICE_ID"
+                + " WHERE D.INVOICE_DETAIL_ID = @p0", invoiceDetailId);
+        }
+
+        public DataSet SelectInBillRecordByInOrderId(string inOrderIds)
+        {
+            return Query("SELECT B.IN_BILL_ID, B.IN_ORDER_ID, B.CHARGE_PRICE_ID, P.CHARGE_NAME AS CHARGE_PRICE_NAME, B.PRICE, B.QUANTITY, B.AMOUNT,"
+                + " CAST(IFNULL(B.PREFER_AMOUNT, 0) AS REAL) AS PREFER_AMOUNT,"
+                + " CAST(IFNULL(B.GET_AMOUNT, B.AMOUNT - IFNULL(B.PREFER_AMOUNT, 0)) AS REAL) AS GET_AMOUNT FROM IN_BILL_RECORD B LEFT JOIN CHARGE_PRICE P ON P.CHARGE_ID = B.CHARGE_PRICE_ID"
+                + " WHERE instr(',' || @p0 || ',', ',' || B.IN_ORDER_ID || ',') > 0 ORDER BY B.IN_BILL_ID", inOrderIds);
+        }
     }
 }

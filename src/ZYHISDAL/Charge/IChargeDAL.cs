@@ -51,5 +51,15 @@ namespace ZYHISDAL.Charge
         /// 指定主医嘱中医生医嘱的金额合计
         /// </summary>
         decimal SelectDocOrderTotal(decimal patInHosId, string orderMainIds);
+
+        /// <summary>
+        /// 门诊发票明细（OUT_CHARGE_CURE 的列）及其发票状态 INVOICE_STATUS
+        /// </summary>
+        DataSet SelectInvoiceDetailInfoByInvoiceDetailId(decimal invoiceDetailId);
+
+        /// <summary>
+        /// 住院医嘱（ID 逗号分隔）的费用记录：IN_BILL_ID、IN_ORDER_ID、CHARGE_PRICE_ID、CHARGE_PRICE_NAME、PRICE、QUANTITY、AMOUNT、PREFER_AMOUNT、GET_AMOUNT（空时为金额减优惠）
+        /// </summary>
+        DataSet SelectInBillRecordByInOrderId(string inOrderIds);
     }
 }

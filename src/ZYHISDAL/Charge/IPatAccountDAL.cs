@@ -1,3 +1,5 @@
+using ZYHISModel.COMM;
+
 namespace ZYHISDAL.Charge
 {
     /// <summary>
@@ -14,5 +16,15 @@ namespace ZYHISDAL.Charge
         /// 患者虚拟账户（应急充值）余额合计
         /// </summary>
         decimal SelectVirtualBalance(decimal outPatId);
+
+        /// <summary>
+        /// 门诊患者的账户，没有时为 null
+        /// </summary>
+        PatAccount SelectPatAccountByOutPatId(decimal outPatId);
+
+        /// <summary>
+        /// 账户余额加上 amount（支出为负），记一条收支记录（amountType：3 消费），返回记录ID
+        /// </summary>
+        decimal AddPatAccountAmount(PatAccount patAccount, decimal cardId, decimal amount, int amountType, decimal invoiceId, string operatorId);
     }
 }

@@ -1,10 +1,11 @@
 using System;
+using ZYHISModel.COMM;
 using ZYUtilTools;
 
 namespace ZYHISDAL.Charge
 {
     /// <summary>
-    /// 患者账户（表 PAT_ACCOUNT）
+    /// 患者账户（表 PAT_ACCOUNT）及其收支记录（PAT_ACCOUNT_RECORDS，BALANCE 为记账后的余额）
     /// </summary>
     public class PatAccountDAL : AbstractDAL, IPatAccountDAL
     {
@@ -21,6 +22,20 @@ namespace ZYHISDAL.Charge
         public decimal SelectVirtualBalance(decimal outPatId)
         {
             return Convert.ToDecimal(Scalar("SELECT IFNULL(SUM(VIRTUAL_BALANCE), 0) FROM PAT_ACCOUNT WHERE OUT_PAT_ID = @p0", outPatId));
+        }
+
+        public PatAccount SelectPatAccountByOutPatId(decimal outPatId)
+        {
+            return First<PatAccount>(Query("SELECT * FROM PAT_ACCOUNT WHERE OUT_PAT_ID = @p0 ORDER BY PAT_ACCOUNT_ID", outPatId));
+        }
+
+        public decimal AddPatAccountAmount(PatAccount patAccount, decimal cardId, decimal amount, int amountType, decimal invoiceId, string operatorId)
+        {
+            Execute("UPDATE PAT_ACCOUNT SET BALANCE = ROUND(BALANCE + @p1, 2) WHERE PAT_ACCOUNT_ID = @p0", patAccount.PatAccountId, amount);
+            Execute("INSERT INTO PAT_ACCOUNT_RECORDS (PAT_ACCOUNT_ID, OUT_PAT_ID, CARD_ID, AMOUNT, AMOUNT_TYPE, BALANCE, INVOICE_ID, OPERATOR_ID, CREATE_TIME)"
+                + " SELECT PAT_ACCOUNT_ID, OUT_PAT_ID, @p1, @p2, @p3, BALANCE, @p4, @p5, datetime('now','localtime') FROM PAT_ACCOUNT WHERE PAT_ACCOUNT_ID = @p0",
+                patAccount.PatAccountId, cardId, amount, amountType, invoiceId, operatorId);
+            return Convert.ToDecimal(Scalar("SELECT last_insert_rowid()"));
         }
     }
 }

@@ -130,5 +130,10 @@ namespace ZYHISDAL.In
         /// 记下首次安床时间
         /// </summary>
         bool UpdateSetBedTime(decimal patInHosId, DateTime setBedTime);
+
+        /// <summary>
+        /// 入院记录（PAT_IN_HOSPITAL 的列）及患者姓名 IN_PAT_NAME、性别 SEX_NAME
+        /// </summary>
+        DataSet SelectPatInInfoViewByPatInHosId(string patInHosId);
     }
 }

@@ -197,5 +197,11 @@ namespace ZYHISDAL.In
         {
             return Execute("UPDATE PAT_IN_HOSPITAL SET SET_BED_TIME = @p1 WHERE PAT_IN_HOS_ID = @p0", patInHosId, setBedTime) > 0;
         }
+
+        public DataSet SelectPatInInfoViewByPatInHosId(string patInHosId)
+        {
+            return Query("SELECT P.*, I.IN_PAT_NAME, S.SEX_NAME FROM PAT_IN_HOSPITAL P JOIN IN_PATS I ON I.IN_PAT_ID = P.IN_PAT_ID"
+                + " LEFT JOIN SEX S ON S.SEX_ID = I.SEX WHERE P.PAT_IN_HOS_ID = @p0", patInHosId);
+        }
     }
 }

@@ -16,6 +16,11 @@ namespace ZYHISDAL.Out
         OutPAT SelectOutPat(decimal outPatId, int flagInvalid);
 
         /// <summary>
+        /// 按ID取患者（含已作废的），没有时为 null
+        /// </summary>
+        OutPAT SelectOutPatByOPID(decimal outPatId);
+
+        /// <summary>
         /// 按身份证号取最近建档的有效患者ID，没有时为 -1
         /// </summary>
         decimal SelectOutPatIdByIDCard(string idCardNo);

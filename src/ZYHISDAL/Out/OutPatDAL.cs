@@ -21,6 +21,11 @@ namespace ZYHISDAL.Out
             return First<OutPAT>(Query("SELECT O.*, X.SEX_NAME FROM OUT_PAT O LEFT JOIN SEX X ON X.SEX_ID = O.SEX WHERE O.OUT_PAT_ID = @p0 AND O.FLAG_INVALID = @p1", outPatId, flagInvalid));
         }
 
+        public OutPAT SelectOutPatByOPID(decimal outPatId)
+        {
+            return First<OutPAT>(Query("SELECT O.*, X.SEX_NAME FROM OUT_PAT O LEFT JOIN SEX X ON X.SEX_ID = O.SEX WHERE O.OUT_PAT_ID = @p0", outPatId));
+        }
+
         public decimal SelectOutPatIdByIDCard(string idCardNo)
         {
             object id = Scalar("SELECT OUT_PAT_ID FROM OUT_PAT WHERE PAT_IDCARD = @p0 AND FLAG_INVALID = 0 ORDER BY OUT_PAT_ID DESC LIMIT 1", idCardNo);

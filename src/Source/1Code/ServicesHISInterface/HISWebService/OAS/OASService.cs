@@ -6,8 +6,8 @@ using ZYHISBLLComm;
 using ZYHISDAL;
 using ZYHISDAL.Charge;
 using ZYHISDAL.DICT;
-using OBLALINModel;
-using PelteTix;
+using ZYHISModel;
+using ZYUtilTools;
 
 namespace HISWebService.OAS
 {
@@ -24,7 +24,7 @@ namespace HISWebService.OAS
             StringBuilder returnsb = new StringBuilder();
             returnsb.Append("<?xml version=\"1.0\" encoding=\"utf-8\" standalone=\"yes\" ?><root>");
             decimal patInHosId = -1;
-            PelteTix.Transfer transfer = new PelteTix.Transfer();
+            Transfer transfer = new Transfer();
             InSurgeryReq surgeryReq = new InSurgeryReq();
             InSurgeryInform surgeryInfo = new InSurgeryInform();
             try
@@ -47,7 +47,7 @@ namespace HISWebService.OAS
                 {
                     throw new Exception("没有获取到对应的患者信息");
                 }
-                OBLALINModel.SystemUser docUser = userBLL.GetSystemUserById(patInfo.Tables[0].Rows[0]["PAT_IN_CHARGE_DOC_ID"].ToString());
+                ZYHISModel.SystemUser docUser = userBLL.GetSystemUserById(patInfo.Tables[0].Rows[0]["PAT_IN_CHARGE_DOC_ID"].ToString());
                 if (docUser != null)
                 {
                     hisDataObj.DeptId = docUser.DeptId;
@@ -166,7 +166,7 @@ namespace HISWebService.OAS
         {
             StringBuilder returnsb = new StringBuilder();
             returnsb.Append("<?xml version=\"1.0\" encoding=\"utf-8\" standalone=\"yes\" ?><root>");
-            PelteTix.Transfer transfer = new PelteTix.Transfer();
+            Transfer transfer = new Transfer();
             InSurgeryReq surgeryReq = new InSurgeryReq();
             InSurgeryInform surgeryInfo = new InSurgeryInform();
             try
@@ -257,7 +257,7 @@ namespace HISWebService.OAS
         {
             StringBuilder returnsb = new StringBuilder();
             returnsb.Append("<?xml version=\"1.0\" encoding=\"utf-8\" standalone=\"yes\" ?><root>");
-            PelteTix.Transfer transfer = new PelteTix.Transfer();
+            Transfer transfer = new Transfer();
             InSurgeryReq surgeryReq = new InSurgeryReq();
             InSurgeryInform surgeryInfo = new InSurgeryInform();
             int status = 0;

@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+using ZYHISDAL.Out;
+using ZYHISModel;
+using ZYUtilTools;
+
+namespace ZYHISBLLComm
+{
+    /// <summary>
+    /// 门诊计费：临时收费的保存与查询
+    /// </summary>
+    public class FaceOutFee : AbstractBLL
+    {
+        /// <summary>
+        /// 体检的收费类型（ID1）
+        /// </summary>
+        private const decimal HealthExamId1 = 11;
+
+        public FaceOutFee(ITransfer transfer, HISDataObj hisDataObj)
+            : base(transfer, hisDataObj)
+        {
+        }
+
+        /// <summary>
+        /// 保存一条临时收费，回填其 AutoId
+        /// </summary>
+        public bool SaveOutOrderChargeTmp(OutOrderChargeTmp chargeTmp)
+        {
+            chargeTmp.AutoId = GetDALInstance<IOutOrderChargeTmpDAL>().InsertOutOrderChargeTmp(chargeTmp);
+            return chargeTmp.AutoId > 0;
+        }
+
+        /// <summary>
+        /// 患者未收费的体检临时收费
+        /// </summary>
+        public IList<OutOrderChargeTmp> GetHealthExamOutOrderChargeTmpByPatId(decimal patId)
+        {
+            return GetDALInstance<IOutOrderChargeTmpDAL>().SelectOutOrderChargeTmpsByPatId(patId, HealthExamId1);
+        }
+    }
+}

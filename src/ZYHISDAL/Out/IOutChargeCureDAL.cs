@@ -1,0 +1,20 @@
+using ZYHISModel;
+
+namespace ZYHISDAL.Out
+{
+    /// <summary>
+    /// 门诊发票明细（OUT_CHARGE_CURE）
+    /// </summary>
+    public interface IOutChargeCureDAL
+    {
+        /// <summary>
+        /// 写入发票明细，返回明细ID
+        /// </summary>
+        decimal InsertOutChargeCure(OutChargeCure outChargeCure);
+
+        /// <summary>
+        /// 改发票明细（ID 逗号分隔）的执行状态；有改到的行为 true
+        /// </summary>
+        bool UpdateFlagExecByInvoiceDetailIds(string invoiceDetailIds, bool flagExec);
+    }
+}

@@ -1,0 +1,47 @@
+using System.Data;
+using ZYHISModel;
+
+namespace ZYHISDAL.Out
+{
+    /// <summary>
+    /// 门诊发票（OUT_CHARGE_MAIN）及其支付（OUT_CHARGE_PAY）
+    /// </summary>
+    public interface IOutChargeMainDAL
+    {
+        /// <summary>
+        /// 写入发票，返回发票ID
+        /// </summary>
+        decimal InsertOutChargeMain(OutChargeMain outChargeMain);
+
+        /// <summary>
+        /// 记发票的一笔支付（支付方式见 OUT_CHARGE_PAY）
+        /// </summary>
+        bool InsertOutChargePay(decimal invoiceId, int payTypeId, decimal amount);
+
+        /// <summary>
+        /// 发票明细（ID 逗号分隔）所在的发票：INVOICE_DETAIL_ID、INVOICE_ID
+        /// </summary>
+        DataSet SelectInvoiceDeaInfoByIdList(string invoiceDetailIds);
+
+        /// <summary>
+        /// 患者在院区的某收费类型、组合项目的正常发票明细：OUT_PAT_ID、COL1、INVOICE_DETAIL_ID
+        /// </summary>
+        DataSet GetInvoiceInfo(decimal outPatId, decimal id1, string col1, string hospitalId);
+
+        /// <summary>
+        /// 发票（ID 逗号分隔）的明细：INVOICE_DETAIL_ID、IS_REFUND_INVOICE（所在发票已退为 1）、
+        /// NEW_INVOICE_DETAIL_ID（退费后重开的余额发票中对应的明细，没有为 0）
+        /// </summary>
+        DataSet SelectNewInvoiceDetailInfoByInvoiceId(string invoiceIds);
+
+        /// <summary>
+        /// 同上，重开的明细按发票整合日志（INVOICE_ID_LOG）在整合后的发票（ID 逗号分隔）中找
+        /// </summary>
+        DataSet SelectNewInvoiceDetailInfoByInvoiceIdMerge(string invoiceIds, string mergedInvoiceIds);
+
+        /// <summary>
+        /// 由发票（ID 逗号分隔）的明细退出的负明细：INVOICE_DETAIL_ID
+        /// </summary>
+        DataSet SelectRefundInvoiceDetailInfoByInvoiceId(string invoiceIds);
+    }
+}

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using ZYHISModel;
+
+namespace ZYHISDAL.Out
+{
+    /// <summary>
+    /// 门诊临时收费（OUT_ORDER_CHARGE_TMP）
+    /// </summary>
+    public interface IOutOrderChargeTmpDAL
+    {
+        /// <summary>
+        /// 写入一条临时收费，返回其 AUTO_ID
+        /// </summary>
+        decimal InsertOutOrderChargeTmp(OutOrderChargeTmp chargeTmp);
+
+        /// <summary>
+        /// 患者某收费类型（ID1）的有效临时收费
+        /// </summary>
+        IList<OutOrderChargeTmp> SelectOutOrderChargeTmpsByPatId(decimal patId, decimal id1);
+
+        /// <summary>
+        /// 按 AUTO_ID 取临时收费，没有时为 null
+        /// </summary>
+        OutOrderChargeTmp SelectOutOrderChargeTmpById(decimal autoId);
+
+        /// <summary>
+        /// 删去已转为发票明细的临时收费
+        /// </summary>
+        bool DeleteOutOrderChargeTmpById(decimal autoId);
+
+        /// <summary>
+        /// 作废患者在院区的某收费类型（ID1）的临时收费；有删去的行为 true
+        /// </summary>
+        bool DeleteOutOrderChargeTmpsByPatId(decimal patId, string id1, string hospitalId);
+
+        /// <summary>
+        /// 作废患者在院区的指定（AUTO_ID 逗号分隔）临时收费；有删去的行为 true
+        /// </summary>
+        bool DeleteOutOrderChargeTmpsByPatId_ByAutoId(decimal patId, string autoIds, string hospitalId);
+    }
+}

@@ -1,0 +1,17 @@
+namespace ZYHISModel.COMM
+{
+    /// <summary>
+    /// 患者账户（表 PAT_ACCOUNT）：门诊卡的预交金余额
+    /// </summary>
+    public class PatAccount
+    {
+        public decimal PatAccountId { get; set; }
+
+        public decimal OutPatId { get; set; }
+
+        /// <summary>
+        /// 余额
+        /// </summary>
+        public decimal Balance { get; set; }
+    }
+}

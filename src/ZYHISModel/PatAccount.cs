@@ -1,9 +1,0 @@
-namespace ZYHISModel
-{
-    /// <summary>
-    /// 患者账户
-    /// </summary>
-    public class PatAccount
-    {
-    }
-}
