@@ -114,5 +114,22 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<IInPatsDAL>().SelectInPatInfoById(patInHosId);
         }
+
+        public InPats GetInPats(decimal inPatId)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectInPats(inPatId);
+        }
+
+        /// <summary>
+        /// 系统设置的预交金下限（按病区、费别，没有设置为 0）；有担保人时为 0
+        /// </summary>
+        public decimal GetPrepayLimitBySysConfig(ParamPrepayLimit param)
+        {
+            if (!string.IsNullOrEmpty(param.QuaranteeId))
+            {
+                return 0;
+            }
+            return System.Math.Max(0, GetDALInstance<IInPatsDAL>().SelectPrepayLimit(param.WardId, param.ChargeClassId));
+        }
     }
 }

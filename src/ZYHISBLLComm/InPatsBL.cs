@@ -135,5 +135,29 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<IInPatsDAL>().SelectPatInInfoViewByPatInHosId(patInHosId);
         }
+
+        /// <summary>
+        /// 门诊患者最近一次入院的住院号，没有时为 ""
+        /// </summary>
+        public string GetInPatHosCodeByOutPatID(decimal outPatId)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectInPatHospitalCodeByOutPatId(outPatId, "");
+        }
+
+        /// <summary>
+        /// 住院号的各次入院信息（patInHosId 为 -1 时不限），最近的在前
+        /// </summary>
+        public System.Data.DataSet GetPatAllInfoByCode(string patInHosCode, decimal patInHosId)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectPatInfo(patInHosCode, "", "0", "0", patInHosId);
+        }
+
+        /// <summary>
+        /// 住院患者在 [from, to] 内的入院次数；timeType 1 按入院时间，其余按登记时间
+        /// </summary>
+        public decimal GetPatInTimes(decimal inPatId, int timeType, System.DateTime from, System.DateTime to)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectPatInTimes(inPatId, timeType, from, to);
+        }
     }
 }

@@ -115,6 +115,38 @@ namespace ZYHISModel.ZYLogEntity
 {
 }
 
+namespace ZYHISBLLComm.Ris
+{
+}
+
+namespace ZYHISBLLComm.Reg
+{
+}
+
+namespace ZYHISBLLComm.Lis
+{
+}
+
+namespace ZYHISBLLComm.OP
+{
+}
+
+namespace ZYHISBLLComm.Card
+{
+}
+
+namespace ZYHISBLLZYGL.REP
+{
+}
+
+namespace ZYHISBLLZYGL.DAL
+{
+}
+
+namespace ZYHISBLLAdmin.Ent
+{
+}
+
 namespace ZYHISBLLAdmin.DICT
 {
 }
@@ -144,5 +176,17 @@ namespace ZYHISBLLDRUG.OutDrug
 }
 
 namespace ZYHISBLLMZYSZ.InHos.Card
+{
+}
+
+namespace ZYHISBLLMZYSZ.DICT
+{
+}
+
+namespace ZYHISBLLMZYSZ.DCT
+{
+}
+
+namespace RestSharp.Extensions.MonoHttp
 {
 }

@@ -74,5 +74,63 @@ namespace ZYHISModel
         /// 费别
         /// </summary>
         public int ChargeClassId { get; set; }
+
+        public decimal OutPatId { get; set; }
+
+        public string SexName { get; set; }
+
+        public string InputCode { get; set; }
+
+        public string FullCode { get; set; }
+
+        /// <summary>
+        /// 作废（存于 FLAG_INVALID）
+        /// </summary>
+        public bool IsInvalid { get; set; }
+
+        /// <summary>
+        /// 1 在院
+        /// </summary>
+        public int InHosStatus { get; set; }
+
+        /// <summary>
+        /// 病人来源
+        /// </summary>
+        public string PatientSourceClass { get; set; }
+
+        public string CompanyAddress { get; set; }
+
+        public string HomeTel { get; set; }
+
+        /// <summary>
+        /// 证件号
+        /// </summary>
+        public string CertNo { get; set; }
+
+        /// <summary>
+        /// 第二职业
+        /// </summary>
+        public int SecProfessionId { get; set; }
+
+        public string DadName { get; set; }
+
+        public int DadAge { get; set; }
+
+        public string DadIdc { get; set; }
+
+        public string DadTelPhone { get; set; }
+
+        public string MomName { get; set; }
+
+        public int MomAge { get; set; }
+
+        public string MomIdc { get; set; }
+
+        public string MomTelPhone { get; set; }
+
+        /// <summary>
+        /// 治疗（住院）次数
+        /// </summary>
+        public int TreatTimes { get; set; }
     }
 }

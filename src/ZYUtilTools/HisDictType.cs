@@ -10,6 +10,7 @@ namespace ZYUtilTools
         City,
         Town,
         Profession,
-        Price_计量单位
+        Price_计量单位,
+        Sex
     }
 }

@@ -47,5 +47,13 @@ namespace ZYUtilTools
         {
             return string.Join(",", str.Split(separator).Select(s => "'" + s.Trim() + "'"));
         }
+
+        /// <summary>
+        /// 去掉引号、尖括号、与号、反斜杠和控制字符；null 为 ""
+        /// </summary>
+        public static string DelSpecialCharFromString(string str)
+        {
+            return str == null ? "" : new string(str.Where(c => "'\"<>&\\".IndexOf(c) < 0 && !char.IsControl(c)).ToArray());
+        }
     }
 }

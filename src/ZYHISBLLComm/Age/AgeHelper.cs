@@ -33,5 +33,18 @@ namespace ZYHISBLLComm.Age
             }
             return Math.Max(0, (int)span.TotalHours) + "时";
         }
+
+        /// <summary>
+        /// 同三参数的年龄；记为岁时岁数限在 minYears 至 maxYears 之间
+        /// </summary>
+        public static string GetAge(string ageRule, DateTime birthDate, DateTime atTime, int minYears, int maxYears)
+        {
+            string age = GetAge(ageRule, birthDate, atTime);
+            if (!age.EndsWith("岁"))
+            {
+                return age;
+            }
+            return Math.Min(maxYears, Math.Max(minYears, int.Parse(age.TrimEnd('岁')))) + "岁";
+        }
     }
 }

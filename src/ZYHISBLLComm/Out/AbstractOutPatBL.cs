@@ -72,5 +72,13 @@ namespace ZYHISBLLComm.Out
             }
             return GetDALInstance<IOutCardsDAL>().InsertOutCards(outCards);
         }
+
+        /// <summary>
+        /// 有效门诊患者的入院所需信息，没有时为空表
+        /// </summary>
+        public DataTable LoadOutPatByOutPatIdNew(decimal outPatId)
+        {
+            return GetDALInstance<IOutPatDAL>().SelectOutPatByOutPatIdNew(outPatId);
+        }
     }
 }

@@ -11,7 +11,8 @@ namespace ZYHISDAL.DICT
         /// </summary>
         private static readonly Dictionary<HisDictType, string> tables = new Dictionary<HisDictType, string>
         {
-            { HisDictType.Price_计量单位, "MEASURE_UNIT" }
+            { HisDictType.Price_计量单位, "MEASURE_UNIT" },
+            { HisDictType.Sex, "SEX" }
         };
 
         public DictDAL(ITransfer transfer)

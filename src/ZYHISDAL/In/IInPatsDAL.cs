@@ -135,5 +135,53 @@ namespace ZYHISDAL.In
         /// 入院记录（PAT_IN_HOSPITAL 的列）及患者姓名 IN_PAT_NAME、性别 SEX_NAME
         /// </summary>
         DataSet SelectPatInInfoViewByPatInHosId(string patInHosId);
+
+        /// <summary>
+        /// 住院患者在 [from, to] 内的入院次数；timeType 1 按入院时间，其余按登记时间
+        /// </summary>
+        decimal SelectPatInTimes(decimal inPatId, int timeType, DateTime from, DateTime to);
+
+        /// <summary>
+        /// 住院患者在院（PAT_IN_STATUS 1）的入院记录数
+        /// </summary>
+        int SelectInHospitalCount(decimal inPatId);
+
+        /// <summary>
+        /// 住院患者的出院病案数
+        /// </summary>
+        int SelectOutHospitalCount(decimal inPatId);
+
+        /// <summary>
+        /// 住院号的出院病案数
+        /// </summary>
+        int SelectOutHospitalCountByCode(string patInHosCode);
+
+        /// <summary>
+        /// 住院号的入院记录数
+        /// </summary>
+        int SelectPatInHospitalCountByCode(string patInHosCode);
+
+        /// <summary>
+        /// 住院患者变更日志中记下的最大治疗次数，没有为 0
+        /// </summary>
+        int SelectInPatChangeLogTreatTimes(decimal inPatId);
+
+        bool InsertInPatChangeLog(decimal inPatId, int treatTimes, string operatorId, DateTime changeTime);
+
+        bool InsertInPats(InPats inPats);
+
+        bool InsertPatInHospital(PatInHospital patInHospital, decimal outPatId);
+
+        bool InsertPatInHosExtended(PatInHosExtended patInHosExtended);
+
+        /// <summary>
+        /// 病区、费别的预交金下限（病区 '' 或费别 -1 的为通用设置，具体的优先），没有时为 -1
+        /// </summary>
+        decimal SelectPrepayLimit(string wardId, int chargeClassId);
+
+        /// <summary>
+        /// 执行入院前检查语句，返回其第一行第一列
+        /// </summary>
+        object ExecCheckSql(string sql, params object[] args);
     }
 }

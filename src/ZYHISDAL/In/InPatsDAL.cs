@@ -203,5 +203,69 @@ namespace ZYHISDAL.In
             return Query("SELECT P.*, I.IN_PAT_NAME, S.SEX_NAME FROM PAT_IN_HOSPITAL P JOIN IN_PATS I ON I.IN_PAT_ID = P.IN_PAT_ID"
                 + " LEFT JOIN SEX S ON S.SEX_ID = I.SEX WHERE P.PAT_IN_HOS_ID = @p0", patInHosId);
         }
+
+        public decimal SelectPatInTimes(decimal inPatId, int timeType, DateTime from, DateTime to)
+        {
+            string column = timeType == 1 ? "PAT_IN_TIME" : "CREATE_TIME";
+            return Convert.ToDecimal(Scalar("SELECT COUNT(*) FROM PAT_IN_HOSPITAL WHERE IN_PAT_ID = @p0 AND " + column + " BETWEEN @p1 AND @p2", inPatId, from, to));
+        }
+
+        public int SelectInHospitalCount(decimal inPatId)
+        {
+            return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM PAT_IN_HOSPITAL WHERE IN_PAT_ID = @p0 AND PAT_IN_STATUS = 1", inPatId));
+        }
+
+        public int SelectOutHospitalCount(decimal inPatId)
+        {
+            return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM PAT_OUT_HOSPITAL WHERE IN_PAT_ID = @p0", inPatId));
+        }
+
+        public int SelectOutHospitalCountByCode(string patInHosCode)
+        {
+            return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM PAT_OUT_HOSPITAL WHERE PAT_IN_HOS_CODE = @p0", patInHosCode));
+        }
+
+        public int SelectPatInHospitalCountByCode(string patInHosCode)
+        {
+            return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM PAT_IN_HOSPITAL WHERE PAT_IN_HOS_CODE = @p0", patInHosCode));
+        }
+
+        public int SelectInPatChangeLogTreatTimes(decimal inPatId)
+        {
+            return Convert.ToInt32(Scalar("SELECT IFNULL(MAX(TREAT_TIMES), 0) FROM IN_PATS_CHANGE_LOG WHERE IN_PAT_ID = @p0", inPatId));
+        }
+
+        public bool InsertInPatChangeLog(decimal inPatId, int treatTimes, string operatorId, DateTime changeTime)
+        {
+            return Execute("INSERT INTO IN_PATS_CHANGE_LOG (IN_PAT_ID, TREAT_TIMES, OPERATOR_ID, CHANGE_TIME) VALUES (@p0, @p1, @p2, @p3)",
+                inPatId, treatTimes, operatorId, changeTime) > 0;
+        }
+
+        public bool InsertInPats(InPats inPats)
+        {
+            return Insert("IN_PATS", inPats) > 0;
+        }
+
+        public bool InsertPatInHospital(PatInHospital patInHospital, decimal outPatId)
+        {
+            return Insert("PAT_IN_HOSPITAL", patInHospital, "OUT_PAT_ID", outPatId) > 0;
+        }
+
+        public bool InsertPatInHosExtended(PatInHosExtended patInHosExtended)
+        {
+            return Insert("PAT_IN_HOS_EXTENDED", patInHosExtended) > 0;
+        }
+
+        public decimal SelectPrepayLimit(string wardId, int chargeClassId)
+        {
+            object limit = Scalar("SELECT PREPAY_LIMIT FROM PREPAY_LIMIT WHERE (WARD_ID = @p0 OR WARD_ID = '') AND (CHARGE_CLASS_ID = @p1 OR CHARGE_CLASS_ID = -1)"
+                + " ORDER BY (WARD_ID = '') + (CHARGE_CLASS_ID = -1) LIMIT 1", wardId, chargeClassId);
+            return limit == null || limit == DBNull.Value ? decimal.MinusOne : Convert.ToDecimal(limit);
+        }
+
+        public object ExecCheckSql(string sql, params object[] args)
+        {
+            return Scalar(sql, args);
+        }
     }
 }

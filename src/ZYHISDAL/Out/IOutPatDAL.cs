@@ -68,5 +68,10 @@ namespace ZYHISDAL.Out
         /// 记自助接口调用日志：入参、出参、操作员、方法名、说明
         /// </summary>
         bool InsertSelfServicelog(string inValue, string outValue, string userSysId, string methodName, string memo);
+
+        /// <summary>
+        /// 有效门诊患者的入院所需信息（列名同属性名：OutPatName、Sex、SexName、Birthdate 为 yyyy-MM-dd HH:mm:ss …），0 或 1 行
+        /// </summary>
+        DataTable SelectOutPatByOutPatIdNew(decimal outPatId);
     }
 }

@@ -148,5 +148,20 @@ namespace ZYHISDAL.Out
             return Execute("INSERT INTO SELF_SERVICE_LOG (IN_VALUE, OUT_VALUE, USER_SYS_ID, METHOD_NAME, MEMO, CREATE_TIME) VALUES (@p0, @p1, @p2, @p3, @p4, datetime('now','localtime'))",
                 inValue, outValue, userSysId, methodName, memo) > 0;
         }
+
+        public DataTable SelectOutPatByOutPatIdNew(decimal outPatId)
+        {
+            return Query("SELECT O.PAT_NAME AS OutPatName, IFNULL(O.SEX, -1) AS Sex, S.SEX_NAME AS SexName, strftime('%Y-%m-%d %H:%M:%S', O.BIRTHDATE) AS Birthdate,"
+                + " O.INPUT_CODE AS InputCode, O.FULL_CODE AS FullCode, IFNULL(O.CHARGE_CLASS_ID, -1) AS ChargeClassId, IFNULL(O.PROFESSION_ID, -1) AS ProfessionId,"
+                + " O.MARRY AS Marry, O.PATIENT_SOURCE_CLASS AS PatientSourceClass, IFNULL(O.ADDRESS_ID, -1) AS AddressId, IFNULL(O.COMPANY_ID, -1) AS CompanyId,"
+                + " O.POSTCODE AS Postcode, O.TELPHONE AS Telphone, O.HOME_TEL AS HomeTel, O.PAT_IDCARD AS PatIdcard, O.COUNTRY_ID AS CountryId,"
+                + " O.PROVINCE_ID AS ProvinceId, O.CITY_ID AS CityId, O.TOWN_ID AS TownId, IFNULL(O.NATIVE_PLACE_ID, -1) AS NativePlaceId,"
+                + " IFNULL(O.NATION_ID, -1) AS NationId, O.CERT_NO AS CertNo, IFNULL(O.CERT_ID, -1) AS CertId, IFNULL(O.SEC_PROFESSION_ID, -1) AS SecProfessionId,"
+                + " O.NATIVE_TOWN_ID AS NativeTownId, O.DAD_NAME AS DadName, IFNULL(O.DAD_AGE, 0) AS DadAge, O.DAD_IDC AS DadIdc, O.DAD_TEL_PHONE AS DadTelPhone,"
+                + " O.MOM_NAME AS MomName, IFNULL(O.MOM_AGE, 0) AS MomAge, O.MOM_IDC AS MomIdc, O.MOM_TEL_PHONE AS MomTelPhone, O.PAT_CONTACTS AS PatContacts,"
+                + " O.PAT_CONTACTS_ADDRESS AS PatContactsAddressName, O.PAT_CONTACTS_TEL_PHONE AS PatContactsTelPhone,"
+                + " O.PAT_CONTACTS_RELATION AS PatContactsRelationName, IFNULL(O.PAT_TYPE_ID, -1) AS PatTypeId"
+                + " FROM OUT_PAT O LEFT JOIN SEX S ON S.SEX_ID = O.SEX WHERE O.OUT_PAT_ID = @p0 AND O.FLAG_INVALID = 0", outPatId).Tables[0];
+        }
     }
 }

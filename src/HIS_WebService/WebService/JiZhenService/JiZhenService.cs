@@ -48,7 +48,7 @@ namespace HISWebService.JiZhenService
                 ISystemUserBL userBL = new SystemUserBL(transfer, hisDataObj);
                 if (hisDataObj == null)
                 {
-                    hisDataObj = new global::ZYHISModel.HISDataObj(global::ZYUtilTools.LocDataBaseInfo.GetDataBaseNow());
+                    hisDataObj = new global::ZYHISModel.HISDataObj(global::HISWebService.LocDataBaseInfo.GetDataBaseNow());
                     hisDataObj.UserSysId = sysUserId;
                     user = userBL.GetSystemUserById(sysUserId);
                     if (user != null)
@@ -124,7 +124,7 @@ namespace HISWebService.JiZhenService
                     inpatModel.ProvinceId = dtOutPat.Rows[0]["ProvinceId"].ToString();
                     inpatModel.CityId = dtOutPat.Rows[0]["CityId"].ToString();
                     inpatModel.TownId = dtOutPat.Rows[0]["TownId"].ToString();
-                    inpatModel.NativePlaceId = dtOutPat.Rows[0]["NativePlaceId"].ToString();
+                    inpatModel.NativePlaceId = decimal.Parse(dtOutPat.Rows[0]["NativePlaceId"].ToString());
                     inpatModel.NationId = int.Parse(dtOutPat.Rows[0]["NationId"].ToString());
                     inpatModel.CertNo = dtOutPat.Rows[0]["CertNo"].ToString();
                     inpatModel.CertId = int.Parse(dtOutPat.Rows[0]["CertId"].ToString());
