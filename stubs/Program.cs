@@ -17,6 +17,7 @@ namespace Stubs
             HuLianHuTong.HuLianHuTongServer.Start();
             SelriNex.SelriNexServer.Start();
             CybeNix.CybeNixServer.Start();
+            RemoteConsultation.RemoteConsultationServer.Start();
             Console.WriteLine("按 Ctrl+C 结束");
             Thread.Sleep(Timeout.Infinite);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Configuration;
 using System.Linq;
 using System.ServiceModel;
@@ -9,6 +10,7 @@ using System.ServiceModel.Dispatcher;
 using System.Threading;
 using System.Xml.Linq;
 using ZYUtilTools;
+using System.Xml.Schema;
 
 namespace HISWebService
 {
@@ -43,10 +45,39 @@ namespace HISWebService
                 }
                 host.Description.Behaviors.Add(new EndOfCallBehavior());
                 host.Open();
+                DropSchemasWithoutNamespace(host);
                 hosts.Add(host);
                 Console.WriteLine(address);
             }
             return hosts;
+        }
+
+        /// <summary>
+        /// Mono 的 ?wsdl 按目标命名空间登记各架构，DataSet 的架构没有命名空间，登记即出错：
+        /// 去掉这样的架构和指向它的 import（DataSet 结果按 anyType 描述）
+        /// </summary>
+        private static void DropSchemasWithoutNamespace(ServiceHost host)
+        {
+            ServiceMetadataExtension metadata = host.Extensions.Find<ServiceMetadataExtension>();
+            if (metadata == null || metadata.Metadata == null)
+            {
+                return;
+            }
+            Collection<MetadataSection> sections = metadata.Metadata.MetadataSections;
+            foreach (MetadataSection section in sections.Where(s => s.Metadata is XmlSchema && ((XmlSchema)s.Metadata).TargetNamespace == null).ToList())
+            {
+                sections.Remove(section);
+            }
+            foreach (System.Web.Services.Description.ServiceDescription wsdl in sections.Select(s => s.Metadata).OfType<System.Web.Services.Description.ServiceDescription>())
+            {
+                foreach (XmlSchema schema in wsdl.Types.Schemas)
+                {
+                    foreach (XmlSchemaImport import in schema.Includes.OfType<XmlSchemaImport>().Where(i => i.Namespace == null).ToList())
+                    {
+                        schema.Includes.Remove(import);
+                    }
+                }
+            }
         }
     }
 

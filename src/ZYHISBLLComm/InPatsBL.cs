@@ -1,6 +1,8 @@
 using System.Data;
+using ZYHISDAL.COMM;
 using ZYHISDAL.In;
 using ZYHISModel;
+using ZYHISModel.Message;
 using ZYUtilTools;
 
 namespace ZYHISBLLComm
@@ -158,6 +160,14 @@ namespace ZYHISBLLComm
         public decimal GetPatInTimes(decimal inPatId, int timeType, System.DateTime from, System.DateTime to)
         {
             return GetDALInstance<IInPatsDAL>().SelectPatInTimes(inPatId, timeType, from, to);
+        }
+
+        /// <summary>
+        /// 写入待发手机短信
+        /// </summary>
+        public bool AddPhoneMessageRecord(PhoneMessageModel phoneMessage)
+        {
+            return GetDALInstance<IPhoneMessageDAL>().InsertPhoneMessage(phoneMessage);
         }
     }
 }

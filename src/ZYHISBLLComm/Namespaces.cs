@@ -190,3 +190,23 @@ namespace ZYHISBLLMZYSZ.DCT
 namespace RestSharp.Extensions.MonoHttp
 {
 }
+
+namespace ZYHISBLLComm.Message
+{
+}
+
+namespace ZYHISBLLComm.OUT
+{
+}
+
+namespace ZYHISBLLComm.OUT.QMSBLL
+{
+}
+
+namespace ZYHISBLLComm.ZYSketch.ZYSketchBLL
+{
+}
+
+namespace ZYHISModel.OUT.QMS
+{
+}
