@@ -113,5 +113,13 @@ namespace ZYHISBLLComm
             }
             return true;
         }
+
+        /// <summary>
+        /// 是否挂号 VIP 患者：患者有效的挂号中，挂号费发票含此发票明细的挂号类别是 VIP
+        /// </summary>
+        public bool CheckOutPatIsVip(string invoiceDetailId, string outPatId)
+        {
+            return GetDALInstance<IRegisterDAL>().SelectVipRegisterCountByInvoiceDetailId(Convert.ToDecimal(invoiceDetailId), Convert.ToDecimal(outPatId)) > 0;
+        }
     }
 }

@@ -15,10 +15,6 @@ namespace ZYHISBLLComm.In
 {
 }
 
-namespace ZYHISBLLMZJH
-{
-}
-
 namespace ZYHISBLLZYGL
 {
 }

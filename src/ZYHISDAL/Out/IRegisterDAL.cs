@@ -32,5 +32,10 @@ namespace ZYHISDAL.Out
         /// 挂号记录的门诊病历书写状态；docId 为 null 时不改写病历的医生
         /// </summary>
         bool UpdateRegisterIsWriteEmr(decimal registerId, decimal outPatId, int isWritedEmr, string docId);
+
+        /// <summary>
+        /// 患者有效的挂号中，挂号费发票含此发票明细、且挂号类别为 VIP 的个数
+        /// </summary>
+        int SelectVipRegisterCountByInvoiceDetailId(decimal invoiceDetailId, decimal outPatId);
     }
 }

@@ -43,5 +43,12 @@ namespace ZYHISDAL.Out
             return Execute("UPDATE REGISTER SET IS_WRITED_EMR = @p2, EMR_DOC_ID = IFNULL(@p3, EMR_DOC_ID) WHERE REGISTER_ID = @p0 AND OUT_PAT_ID = @p1",
                 registerId, outPatId, isWritedEmr, docId) > 0;
         }
+
+        public int SelectVipRegisterCountByInvoiceDetailId(decimal invoiceDetailId, decimal outPatId)
+        {
+            return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM REGISTER R JOIN OUT_CHARGE_CURE D ON D.INVOICE_ID = R.INVOICE_ID"
+                + " JOIN REGISTER_CLASS C ON C.REGISTER_CLASS_ID = R.REGISTER_CLASS_ID"
+                + " WHERE D.INVOICE_DETAIL_ID = @p0 AND R.OUT_PAT_ID = @p1 AND R.FLAG_INVALID = 0 AND C.FLAG_VIP = 1", invoiceDetailId, outPatId));
+        }
     }
 }
