@@ -19,5 +19,20 @@ namespace ZYHISDAL.Out
         /// 身份证号为 idCardNo 的有效患者的正常卡（OUT_CARD_NO、OUT_PAT_ID、CREATE_TIME …）
         /// </summary>
         DataSet SelectCardListByPatIdCardNo(string idCardNo);
+
+        /// <summary>
+        /// 按卡号、卡类型取身份证号为 patIdCardNo 的有效患者的正常卡，没有时为 null
+        /// </summary>
+        OutCards SelectOutCards(string outCardNo, int cardType, string patIdCardNo);
+
+        /// <summary>
+        /// 按卡ID取卡，没有时为 null
+        /// </summary>
+        OutCards SelectOutCardsById(decimal outCardId);
+
+        /// <summary>
+        /// 改卡状态（0 正常 2 已换卡）；患者的当前卡为原卡时改指 newOutCardId（不大于 0 时不改）
+        /// </summary>
+        bool UpdateCardStatus(decimal outCardId, int cardStatus, decimal newOutCardId);
     }
 }

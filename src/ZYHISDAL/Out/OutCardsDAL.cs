@@ -30,5 +30,26 @@ namespace ZYHISDAL.Out
             return Query("SELECT C.* FROM OUT_CARDS C JOIN OUT_PAT P ON P.OUT_PAT_ID = C.OUT_PAT_ID"
                 + " WHERE P.PAT_IDCARD = @p0 AND P.FLAG_INVALID = 0 AND C.CARD_STATUS = 0", idCardNo);
         }
+
+        public OutCards SelectOutCards(string outCardNo, int cardType, string patIdCardNo)
+        {
+            return First<OutCards>(Query("SELECT C.* FROM OUT_CARDS C JOIN OUT_PAT P ON P.OUT_PAT_ID = C.OUT_PAT_ID"
+                + " WHERE C.OUT_CARD_NO = @p0 AND C.CARD_TYPE = @p1 AND P.PAT_IDCARD = @p2 AND P.FLAG_INVALID = 0 AND C.CARD_STATUS = 0",
+                outCardNo, cardType, patIdCardNo));
+        }
+
+        public OutCards SelectOutCardsById(decimal outCardId)
+        {
+            return First<OutCards>(Query("SELECT * FROM OUT_CARDS WHERE OUT_CARD_ID = @p0", outCardId));
+        }
+
+        public bool UpdateCardStatus(decimal outCardId, int cardStatus, decimal newOutCardId)
+        {
+            if (newOutCardId > 0)
+            {
+                Execute("UPDATE OUT_PAT SET OUT_CARD_ID = @p1 WHERE OUT_CARD_ID = @p0", outCardId, newOutCardId);
+            }
+            return Execute("UPDATE OUT_CARDS SET CARD_STATUS = @p1 WHERE OUT_CARD_ID = @p0", outCardId, cardStatus) > 0;
+        }
     }
 }
