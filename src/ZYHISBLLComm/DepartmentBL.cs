@@ -26,5 +26,13 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<IDepartmentDAL>().SelectDepartmentById(deptId, true);
         }
+
+        /// <summary>
+        /// 科室的门诊特性（诊断类型等），没有时为 null
+        /// </summary>
+        public OutDeptSpecial GetOutDeptSpecial(string deptId)
+        {
+            return GetDALInstance<IDepartmentDAL>().SelectOutDeptSpecial(deptId);
+        }
     }
 }

@@ -7,7 +7,7 @@ using ZYUtilTools;
 namespace ZYHISBLLComm
 {
     /// <summary>
-    /// 字典缓存：每个库、每类字典第一次取时读整张字典表（表名为类别名的大写，如 COUNTRY），之后用内存中的
+    /// 字典缓存：每个库、每类字典第一次取时读整张字典表（表名为类别名的大写，如 COUNTRY；各类诊断字典为 DIAGNOSIS），之后用内存中的
     /// </summary>
     public class DictCache
     {
@@ -27,10 +27,24 @@ namespace ZYHISBLLComm
                 if (!caches.TryGetValue(key, out cache))
                 {
                     IDictListDAL dal = ClassBuilder.GetInstance().GetClass<IDictListDAL>();
-                    cache = new DictCache { DataSet = dal.SelectDictTable(dictType.ToString().ToUpperInvariant()) };
+                    cache = new DictCache { DataSet = dal.SelectDictTable(TableName(dictType)) };
                     caches[key] = cache;
                 }
                 return cache;
+            }
+        }
+
+        private static string TableName(HisDictType dictType)
+        {
+            switch (dictType)
+            {
+                case HisDictType.PublicDiseaseDictionary:
+                case HisDictType.DictDiag:
+                case HisDictType.ZPBH_CNMED_XIE_XML:
+                case HisDictType.MZ_ZD_CODE:
+                    return "DIAGNOSIS";
+                default:
+                    return dictType.ToString().ToUpperInvariant();
             }
         }
     }

@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using ZYHISDAL.Drug;
 using ZYHISDAL.Order;
+using ZYHISDAL.Out;
 using ZYHISModel;
 using ZYUtilTools;
 
@@ -66,6 +69,74 @@ namespace ZYHISBLLComm
                 ds.Tables.Add(table);
             }
             return ds;
+        }
+
+        /// <summary>
+        /// 医生取消（作废）患者的主医嘱：有不存在、已作废或已收费的医嘱时不取消，errorMsg 为原因
+        /// </summary>
+        public bool MainOrderStopByDoc(decimal patId, IList<decimal> mainOrderIds, ref string errorMsg)
+        {
+            string ids = string.Join(",", mainOrderIds);
+            if (!CanRemove(GetDALInstance<IMainOrderDAL>().SelectMainOrders(ids, -1).Where(m => m.PatId == patId).Count(), mainOrderIds.Count, ids, ref errorMsg))
+            {
+                return false;
+            }
+            RemoveChargeTmps(ids);
+            GetDALInstance<IOutOrderDAL>().InvalidOutOrders(ids);
+            return GetDALInstance<IMainOrderDAL>().InvalidMainOrders(ids, hisDataObj.UserSysId, hisDataObj.DeptId, hisDataObj.DateTimeNow);
+        }
+
+        /// <summary>
+        /// 删去患者某卡下的主医嘱及其明细；有不存在、已作废或已收费的医嘱时不删
+        /// </summary>
+        public bool DropMainOrdersById(decimal patId, decimal cardId, IList<decimal> mainOrderIds)
+        {
+            string ids = string.Join(",", mainOrderIds);
+            string errorMsg = "";
+            int count = GetDALInstance<IMainOrderDAL>().SelectMainOrders(ids, -1).Where(m => m.PatId == patId && m.CardId == cardId).Count();
+            if (!CanRemove(count, mainOrderIds.Count, ids, ref errorMsg))
+            {
+                return false;
+            }
+            RemoveChargeTmps(ids);
+            GetDALInstance<IOutOrderDAL>().DeleteOutOrders(ids);
+            return GetDALInstance<IMainOrderDAL>().DeleteMainOrders(ids);
+        }
+
+        /// <summary>
+        /// 医嘱都有效且未收费时才可取消或删除
+        /// </summary>
+        private bool CanRemove(int validCount, int count, string ids, ref string errorMsg)
+        {
+            if (validCount != count)
+            {
+                errorMsg = "医嘱不存在或已作废";
+                return false;
+            }
+            if (GetDALInstance<IOutOrderDAL>().SelectChargedCount(ids) > 0)
+            {
+                errorMsg = "医嘱已收费";
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// 删去主医嘱明细转入的临时收费，药品退回所扣的科室虚库存
+        /// </summary>
+        private void RemoveChargeTmps(string mainOrderIds)
+        {
+            IList<OutOrders> outOrders = GetDALInstance<IOutOrderDAL>().SelectOutOrdersByMainOrderIds(mainOrderIds);
+            IOutOrderChargeTmpDAL tmpDAL = GetDALInstance<IOutOrderChargeTmpDAL>();
+            foreach (OutOrderChargeTmp tmp in tmpDAL.SelectOutOrderChargeTmpsByOrderIds(string.Join(",", outOrders.Select(o => o.OutOrderId))))
+            {
+                if (tmp.IsStore)
+                {
+                    OutOrders o = outOrders.First(x => x.OutOrderId == tmp.OrderId);
+                    GetDALInstance<IDrugStockDAL>().UpdateStockVirtual(o.ExeDeptId, o.DrugProduceId, tmp.Quantity);
+                }
+                tmpDAL.DeleteOutOrderChargeTmpById(tmp.AutoId);
+            }
         }
     }
 }

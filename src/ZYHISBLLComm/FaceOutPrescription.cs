@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
 using ZYHISBLLComm.Order;
+using ZYHISBLLComm.Out;
 using ZYHISDAL.Order;
 using ZYHISModel;
 using ZYUtilTools;
@@ -11,6 +13,11 @@ namespace ZYHISBLLComm
     /// </summary>
     public class FaceOutPrescription : AbstractBLL
     {
+        public FaceOutPrescription(HISDataObj hisDataObj)
+            : base(hisDataObj)
+        {
+        }
+
         public FaceOutPrescription(ITransfer transfer, HISDataObj hisDataObj)
             : base(transfer, hisDataObj)
         {
@@ -35,6 +42,68 @@ namespace ZYHISBLLComm
         public bool ModifyOutPrescriptionInfoDiagnosis(string quotedPresCodes, OutPrescriptionInfo info)
         {
             return GetDALInstance<IMainOrderDAL>().UpdatePrescriptionDiagnosis(quotedPresCodes, info);
+        }
+
+        /// <summary>
+        /// 保存处方，返回处方号
+        /// </summary>
+        public string SaveOutPrescription(ParamMainOrders param)
+        {
+            return new OutPrescriptionBL(transfer, hisDataObj).SaveOutPrescription(param, "1");
+        }
+
+        /// <summary>
+        /// 签名前检查，可签名时为 ""，否则为原因
+        /// </summary>
+        public string ProcessSpBeforeSign(decimal patId, string presCode, ref string[] result)
+        {
+            new OutPrescriptionBL(transfer, hisDataObj).ProcessSpBeforeSign(patId, presCode, ref result);
+            return result[0] == "OK" ? "" : result[1];
+        }
+
+        /// <summary>
+        /// 签名前检查后签名处方，成功时为 ""，否则为原因
+        /// </summary>
+        public string PrescriptionSign(decimal patId, decimal registerId, string presCode, string prescriptionType, ref string errorMsg, string signSource,
+            decimal docRegisterId, ref List<decimal> chargeTmpIds, string isEmergency, string isPrint, bool isAutoSend)
+        {
+            OutPrescriptionBL bl = new OutPrescriptionBL(transfer, hisDataObj);
+            string[] result = new string[2];
+            bl.ProcessSpBeforeSign(patId, presCode, ref result);
+            if (result[0] != "OK")
+            {
+                return result[1];
+            }
+            return bl.PrescriptionSign(patId, registerId, presCode, prescriptionType, ref errorMsg, signSource, docRegisterId, false, ref chargeTmpIds,
+                isEmergency, isPrint, isAutoSend) ? "" : errorMsg;
+        }
+
+        /// <summary>
+        /// 医生取消处方：作废其全部医嘱与处方，成功时为 ""，否则为原因
+        /// </summary>
+        public string PrescriptionStopByDoc(decimal patId, string presCode)
+        {
+            IMainOrderDAL dal = GetDALInstance<IMainOrderDAL>();
+            IList<decimal> ids = dal.SelectMainOrderIdListByPresCode(patId, presCode);
+            if (ids.Count == 0)
+            {
+                return "处方[" + presCode + "]没有可取消的医嘱";
+            }
+            string errorMsg = "";
+            if (!new FaceMainOrder(transfer, hisDataObj).MainOrderStopByDoc(patId, ids, ref errorMsg))
+            {
+                return errorMsg;
+            }
+            dal.InvalidPrescription(presCode);
+            return "";
+        }
+
+        /// <summary>
+        /// 回更处方状态，成功时为 ""，否则为原因
+        /// </summary>
+        public string UpdateOutPresInfoStatus(string presCode, int newStatus)
+        {
+            return GetDALInstance<IMainOrderDAL>().UpdatePrescriptionStatus(presCode, newStatus) ? "" : "处方[" + presCode + "]不存在";
         }
     }
 }

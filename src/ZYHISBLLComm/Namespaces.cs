@@ -206,3 +206,143 @@ namespace ZYHISBLLComm.ZYSketch.ZYSketchBLL
 namespace ZYHISModel.OUT.QMS
 {
 }
+
+namespace HISWebService.Common
+{
+}
+
+namespace ZYHISBLLComm.Admin
+{
+}
+
+namespace ZYHISBLLComm.Common
+{
+}
+
+namespace ZYHISBLLComm.Delegate
+{
+}
+
+namespace ZYHISBLLComm.GOVAPPROVED
+{
+}
+
+namespace ZYHISBLLComm.Hcsq
+{
+}
+
+namespace ZYHISBLLComm.MainPatient
+{
+}
+
+namespace ZYHISBLLComm.MakeSerial
+{
+}
+
+namespace ZYHISBLLComm.OptManage
+{
+}
+
+namespace ZYHISBLLComm.Pa
+{
+}
+
+namespace ZYHISBLLComm.Re
+{
+}
+
+namespace ZYHISBLLComm.SignOrder
+{
+}
+
+namespace ZYHISBLLComm.SystemConfig
+{
+}
+
+namespace ZYHISBLLComm.Triage
+{
+}
+
+namespace ZYHISDAL.Admin
+{
+}
+
+namespace ZYHISDAL.Common
+{
+}
+
+namespace ZYHISDAL.DAL.COMM.BASE
+{
+}
+
+namespace ZYHISDAL.DAL.Rkm
+{
+}
+
+namespace ZYHISDAL.DAL.TSJ
+{
+}
+
+namespace ZYHISDAL.Diagnose
+{
+}
+
+namespace ZYHISDAL.Hcsq
+{
+}
+
+namespace ZYHISDAL.IO
+{
+}
+
+namespace ZYHISDAL.Inpatient.ChargeInfo
+{
+}
+
+namespace ZYHISDAL.Insurance
+{
+}
+
+namespace ZYHISDAL.Login.Comm
+{
+}
+
+namespace ZYHISDAL.MakeSerial
+{
+}
+
+namespace ZYHISDAL.Triage
+{
+}
+
+namespace ZYHISModel.Admin
+{
+}
+
+namespace ZYHISModel.Context
+{
+}
+
+namespace ZYHISModel.Hospitalization
+{
+}
+
+namespace ZYHISModel.IO
+{
+}
+
+namespace ZYHISModel.Portal
+{
+}
+
+namespace ZYHISModel.SignOrder
+{
+}
+
+namespace ZYHISModel.ViewModel
+{
+}
+
+namespace ZYUtilTools.Encrypt
+{
+}

@@ -5,7 +5,7 @@ namespace ZYHISModel
     /// <summary>
     /// 门诊患者（表 OUT_PAT）
     /// </summary>
-    public class OutPAT
+    public class OutPAT : AbstractPAT
     {
         /// <summary>
         /// 患者管理类型
@@ -68,8 +68,6 @@ namespace ZYHISModel
         public decimal CompanyId { get; set; }
 
         public string Telphone { get; set; }
-
-        public int ChargeClassId { get; set; }
 
         public int ProfessionId { get; set; }
 

@@ -1,10 +1,40 @@
+using System;
+
 namespace ZYHISModel
 {
     /// <summary>
-    /// 门诊处方信息（表 OUT_PRESCRIPTION_INFO）的诊断部分
+    /// 门诊处方信息（表 OUT_PRESCRIPTION_INFO）：处方头与其诊断（主诊断为 DiagnoseIdWestMed，其余为 OtherDiagnoseIds）
     /// </summary>
     public class OutPrescriptionInfo
     {
+        public string PresCode { get; set; }
+
+        public decimal PatId { get; set; }
+
+        public decimal CardId { get; set; }
+
+        public decimal RegisterId { get; set; }
+
+        public decimal DocRegisterId { get; set; }
+
+        /// <summary>
+        /// 西药处方、中药处方、医疗医嘱
+        /// </summary>
+        public string PrescriptionType { get; set; }
+
+        /// <summary>
+        /// -1 未签名 1 已签名，其他为回更的状态
+        /// </summary>
+        public int PrescriptionStatus { get; set; }
+
+        public string PresCustomClassId { get; set; }
+
+        public string PrescriptionMemo { get; set; }
+
+        public DateTime SufferData { get; set; }
+
+        public int PrintCount { get; set; }
+
         public decimal DiagnoseIdWestMed { get; set; }
 
         public string DiagnoseNameWestMed { get; set; }
@@ -12,5 +42,29 @@ namespace ZYHISModel
         public string OtherDiagnoseIds { get; set; }
 
         public string OtherDiagnoseNames { get; set; }
+
+        public decimal DiagnoseIdChinMed { get; set; }
+
+        public string DiagnoseNameChinMed { get; set; }
+
+        public decimal SymptomId { get; set; }
+
+        public string SymptomName { get; set; }
+
+        public string DiseaseSummary { get; set; }
+
+        public string AgentName { get; set; }
+
+        public string AgentIDCard { get; set; }
+
+        public string DocSysId { get; set; }
+
+        public string DeptId { get; set; }
+
+        public string HospitalId { get; set; }
+
+        public DateTime CreateTime { get; set; }
+
+        public bool IsInvalid { get; set; }
     }
 }

@@ -70,6 +70,11 @@ namespace ZYHISModel
         public int AntiCancerLevel { get; set; }
 
         /// <summary>
+        /// 开药的库存方式（如 "1-按产地"，取 - 前的编号）
+        /// </summary>
+        public string SelectDrugType { get; set; }
+
+        /// <summary>
         /// 角色名称
         /// </summary>
         public string roleName { get; set; }

@@ -11,6 +11,19 @@ namespace ZYUtilTools
         Town,
         Profession,
         Price_计量单位,
-        Sex
+        Sex,
+
+        /// <summary>
+        /// 诊断字典（以下四类均为表 DIAGNOSIS）
+        /// </summary>
+        PublicDiseaseDictionary,
+        DictDiag,
+        ZPBH_CNMED_XIE_XML,
+        MZ_ZD_CODE,
+
+        /// <summary>
+        /// 处方笺（表 RECIPE）
+        /// </summary>
+        RECIPE
     }
 }

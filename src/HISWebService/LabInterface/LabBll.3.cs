@@ -36,7 +36,7 @@ using ZYHISDAL.DAL.Rkm;
 
 namespace HISWebService.LabInterface
 {
-    public class LabBll: AbstractBLL
+    public partial class LabBll: AbstractBLL
     {
 
          public string LabOutOrderForOrderDictGroup(decimal OutPatId, decimal CardId, decimal RegisterId, string OrderDocId, int OrderStatus, string InValue)

@@ -17,7 +17,7 @@ using ZYHISDAL.IO;
 
 namespace HISWebService.LabInterface
 {
-    public class LabBll : AbstractBLL
+    public partial class LabBll : AbstractBLL
     {
         #region 写入检验医嘱
 

@@ -17,5 +17,10 @@ namespace ZYHISBLLComm.Order
         {
             return new FaceInOrderManage(transfer, hisDataObj);
         }
+
+        public static AbstractOutOrderBL GetInstanceOfAbstractOutOrderBL(ITransfer transfer, HISDataObj hisDataObj)
+        {
+            return new OutOrderBL(transfer, hisDataObj);
+        }
     }
 }

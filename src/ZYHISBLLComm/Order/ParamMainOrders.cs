@@ -30,5 +30,46 @@ namespace ZYHISBLLComm.Order
         public string SymptomName { get; set; }
 
         public int SaveType { get; set; }
+
+        public int PrintCount { get; set; }
+
+        /// <summary>
+        /// 自定义处方类别，-1 为无
+        /// </summary>
+        public string PresCustomClassId { get; set; }
+
+        /// <summary>
+        /// 病情摘要
+        /// </summary>
+        public string DiseaseSummary { get; set; }
+
+        /// <summary>
+        /// 中医诊断
+        /// </summary>
+        public Dictionary<decimal, string> ChinaDiagnose { get; set; }
+
+        /// <summary>
+        /// 是否把诊断记入处方（第三方调用时为 false）
+        /// </summary>
+        public bool IsNeedSaveDiagnosis { get; set; }
+
+        /// <summary>
+        /// 医嘱沿用传入的组号
+        /// </summary>
+        public bool IsUseOldOrderMainId { get; set; }
+
+        /// <summary>
+        /// 代办人姓名、身份证号
+        /// </summary>
+        public string AgentName { get; set; }
+
+        public string AgentIDCard { get; set; }
+
+        public IList<OutPrescriptionOintmentSide> ListOintmentSides { get; set; }
+
+        /// <summary>
+        /// 处方的医生接诊记录（保存处方时取自第一条医嘱）
+        /// </summary>
+        public decimal DocRegisterId { get; set; }
     }
 }

@@ -36,5 +36,11 @@ namespace ZYHISDAL.COMM
                 + " FROM CHARGE_PRICE_CHILD C JOIN CHARGE_PRICE P ON P.CHARGE_ID = C.CHILD_PRICE_ID"
                 + " WHERE instr(',' || @p0 || ',', ',' || C.CHARGE_PRICE_ID || ',') > 0 ORDER BY C.CHARGE_PRICE_ID, C.CHILD_PRICE_ID", chargeIds);
         }
+
+        public DataSet SelectChargePriceByOrderId(decimal orderId)
+        {
+            return Query("SELECT P.*, V.QUANTITY FROM ORDER_VS_CHARGE V JOIN CHARGE_PRICE P ON P.CHARGE_ID = V.CHARGE_ID"
+                + " WHERE V.ORDER_ID = @p0 AND P.FLAG_INVALID = 0 ORDER BY P.CHARGE_ID", orderId);
+        }
     }
 }

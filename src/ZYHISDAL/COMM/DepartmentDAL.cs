@@ -34,5 +34,10 @@ namespace ZYHISDAL.COMM
             }
             return Query(sql + " ORDER BY ORDER_NO, DEPT_ID", args.ToArray());
         }
+
+        public OutDeptSpecial SelectOutDeptSpecial(string deptId)
+        {
+            return First<OutDeptSpecial>(Query("SELECT * FROM OUT_DEPT_SPECIAL WHERE DEPT_ID = @p0", deptId));
+        }
     }
 }

@@ -22,5 +22,10 @@ namespace ZYHISDAL.COMM
         /// 主计价项目（ID 逗号分隔）的子项目：CHARGE_PRICE_ID、CHILD_PRICE_ID、CHARGE_NAME、CHILD_PRICE、CHILD_AMOUNT
         /// </summary>
         DataSet SelectChargeChildPriceDs(string chargeIds);
+
+        /// <summary>
+        /// 医嘱项目对应的计价项目：计价项目各列，QUANTITY 为每单位医嘱的数量
+        /// </summary>
+        DataSet SelectChargePriceByOrderId(decimal orderId);
     }
 }

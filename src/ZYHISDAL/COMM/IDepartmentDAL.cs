@@ -17,5 +17,10 @@ namespace ZYHISDAL.COMM
         /// 对外接口的科室查询：inputCode 为输入码开头或名称包含，deptClassIds 为逗号分隔的科室类别，hospitalId 为院区；为空时不限
         /// </summary>
         DataSet SelectDeptMainForWebService(string inputCode, string deptClassIds, string hospitalId);
+
+        /// <summary>
+        /// 科室的门诊特性，没有时为 null
+        /// </summary>
+        OutDeptSpecial SelectOutDeptSpecial(string deptId);
     }
 }

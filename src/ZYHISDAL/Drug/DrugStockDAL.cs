@@ -58,5 +58,33 @@ namespace ZYHISDAL.Drug
                 + " WHERE D.DEPT_CLASS_ID = 4 AND S.DRUG_STOCK_ID_SPEC = @p0 GROUP BY S.DEPT_ID, D.DEPT_NAME HAVING SUM(S.QUANTITY) >= @p1 ORDER BY S.DEPT_ID",
                 drugSpecId, quantity);
         }
+
+        /// <summary>
+        /// 开药信息的列：药品编码、名称、收费类型、包装单位、剂量单位与换算
+        /// </summary>
+        private const string DrugColumns = "SELECT D.DRUG_CODE, D.DRUG_NAME, D.CHARGE_TYPE, D.MEASURE_UNIT_NAME AS DOSE_UNIT_NAME,"
+            + " IFNULL(D.DOSE_PER_UNIT, 1) AS DOSE_PER_UNIT, IFNULL(S.AMOUNT_PER_PACKAGE, 1) AS AMOUNT_PER_PACKAGE, ";
+
+        public DrugStockFirmInfo SelectDrugStockFirmInfoForLABService(string deptId, decimal drugProduceId, decimal drugPriceId)
+        {
+            return First<DrugStockFirmInfo>(Query(DrugColumns + "P.PRICE, IFNULL(P.SPEC, S.DRUG_SPEC) AS PACKAGE_SPEC, P.PACKAGE_UNIT_NAME AS PACKAGE_UNIT"
+                + " FROM DRUG_PRICE P JOIN DRUG_SPEC S ON S.DRUG_SPEC_ID = P.DRUG_SPEC_ID JOIN DRUG D ON D.DRUG_ID = S.DRUG_ID"
+                + " JOIN DRUG_STOCK K ON K.DEPT_ID = @p0 AND K.DRUG_ID = D.DRUG_ID WHERE S.DRUG_SPEC_ID = @p1 AND P.DRUG_PRICE_ID = @p2 AND S.FLAG_INVALID = 0",
+                deptId, drugProduceId, drugPriceId));
+        }
+
+        public DrugStockSpecInfo SelectDrugStockInfoSpec(string deptId, decimal drugProduceId)
+        {
+            return First<DrugStockSpecInfo>(Query(DrugColumns + "S.RETAIL_PRICE AS CURRENT_PRICE, S.DRUG_SPEC AS PACKAGE_SPEC, S.MEASURE_UNIT_NAME AS PACKAGE_UNIT,"
+                + " K.STOCK_VIRTUAL FROM DRUG_SPEC S JOIN DRUG D ON D.DRUG_ID = S.DRUG_ID JOIN DRUG_STOCK K ON K.DEPT_ID = @p0 AND K.DRUG_ID = D.DRUG_ID"
+                + " WHERE S.DRUG_SPEC_ID = @p1 AND S.FLAG_INVALID = 0", deptId, drugProduceId));
+        }
+
+        public DrugStorageInfo SelectDrugStorageInfo(string deptId, decimal drugProduceId)
+        {
+            return First<DrugStorageInfo>(Query(DrugColumns + "S.RETAIL_PRICE AS CURRENT_PRICE, S.DRUG_SPEC AS PACKAGE_SPEC, S.MEASURE_UNIT_NAME AS PACKAGE_UNIT"
+                + " FROM PHARMACY_DRUG_STOCK B JOIN DRUG_SPEC S ON S.DRUG_SPEC_ID = B.DRUG_STOCK_ID_SPEC JOIN DRUG D ON D.DRUG_ID = S.DRUG_ID"
+                + " WHERE B.DEPT_ID = @p0 AND S.DRUG_SPEC_ID = @p1 AND B.QUANTITY > 0 AND S.FLAG_INVALID = 0 LIMIT 1", deptId, drugProduceId));
+        }
     }
 }

@@ -42,5 +42,20 @@ namespace ZYHISDAL.Drug
         /// 某规格药品合计不少于 quantity 的药房：DEPT_ID、DEPT_NAME
         /// </summary>
         DataSet SelectPharmacyHolding(decimal drugSpecId, decimal quantity);
+
+        /// <summary>
+        /// 科室备有（DRUG_STOCK）的规格（drugProduceId 为药品规格ID）按药品价格开药的信息，没有时为 null
+        /// </summary>
+        DrugStockFirmInfo SelectDrugStockFirmInfoForLABService(string deptId, decimal drugProduceId, decimal drugPriceId);
+
+        /// <summary>
+        /// 科室备有的规格按规格零售价开药的信息（含科室虚库存），没有时为 null
+        /// </summary>
+        DrugStockSpecInfo SelectDrugStockInfoSpec(string deptId, decimal drugProduceId);
+
+        /// <summary>
+        /// 科室有库存批次（PHARMACY_DRUG_STOCK）的规格按零售价开药的信息，没有时为 null
+        /// </summary>
+        DrugStorageInfo SelectDrugStorageInfo(string deptId, decimal drugProduceId);
     }
 }

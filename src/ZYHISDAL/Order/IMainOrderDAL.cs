@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using ZYHISModel;
+using ZYHISModel.Order;
 
 namespace ZYHISDAL.Order
 {
@@ -24,6 +25,11 @@ namespace ZYHISDAL.Order
         /// 患者某处方中某签名状态（-1 未签名）的主医嘱ID
         /// </summary>
         IList<decimal> SelectMainOrderIdListForPrescriptionStatus(decimal patId, string presCode, int prescriptionStatus);
+
+        /// <summary>
+        /// 患者某处方中有效的主医嘱ID
+        /// </summary>
+        IList<decimal> SelectMainOrderIdListByPresCode(decimal patId, string presCode);
 
         DataSet SelectMainOrdersDsByMainOrderid(decimal patId, string mainOrderIds);
 
@@ -57,5 +63,38 @@ namespace ZYHISDAL.Order
         /// 患者当前的处方号
         /// </summary>
         bool SavePatPresCode(decimal outPatId, string presCode, DateTime createTime);
+
+        /// <summary>
+        /// 患者某卡下主医嘱的最大序号，没有时为 0
+        /// </summary>
+        decimal SelectMaxMainOrderNo(decimal patId, decimal cardId);
+
+        bool InsertMainOrder(MainOrders mainOrders);
+
+        bool InsertMainOrdersVsTooth(MainOrdersVsTooth tooth);
+
+        /// <summary>
+        /// 牙位图（DENTAL_POSITION），没有时为 ""
+        /// </summary>
+        string SelectDentalPositionImg(string toothId);
+
+        bool InsertOutPrescriptionInfo(OutPrescriptionInfo info);
+
+        /// <summary>
+        /// 改处方状态，没有这张处方时为 false
+        /// </summary>
+        bool UpdatePrescriptionStatus(string presCode, int prescriptionStatus);
+
+        bool InvalidPrescription(string presCode);
+
+        /// <summary>
+        /// 作废主医嘱并记停止人
+        /// </summary>
+        bool InvalidMainOrders(string mainOrderIds, string stopDocId, string stopDeptId, DateTime stopTime);
+
+        /// <summary>
+        /// 删去主医嘱及其牙位
+        /// </summary>
+        bool DeleteMainOrders(string mainOrderIds);
     }
 }

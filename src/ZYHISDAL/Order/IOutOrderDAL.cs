@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using ZYHISModel;
+
 namespace ZYHISDAL.Order
 {
     /// <summary>
@@ -5,5 +8,25 @@ namespace ZYHISDAL.Order
     /// </summary>
     public interface IOutOrderDAL
     {
+        /// <summary>
+        /// 患者某卡下明细的最大序号，没有时为 0
+        /// </summary>
+        decimal SelectMaxOutOrderNo(decimal patId, decimal cardId);
+
+        bool InsertOutOrders(OutOrders outOrders);
+
+        /// <summary>
+        /// 主医嘱（ID 逗号分隔）的有效明细
+        /// </summary>
+        IList<OutOrders> SelectOutOrdersByMainOrderIds(string mainOrderIds);
+
+        /// <summary>
+        /// 主医嘱的明细中已开发票（OUT_CHARGE_CURE）的条数
+        /// </summary>
+        int SelectChargedCount(string mainOrderIds);
+
+        bool InvalidOutOrders(string mainOrderIds);
+
+        bool DeleteOutOrders(string mainOrderIds);
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using ZYHISModel;
+using ZYHISModel.Order;
 using ZYUtilTools;
 
 namespace ZYHISDAL.Order
@@ -29,6 +30,12 @@ namespace ZYHISDAL.Order
         {
             return Query("SELECT MAIN_ORDER_ID FROM MAIN_ORDERS WHERE PAT_ID = @p0 AND PRES_CODE = @p1 AND PRESCRIPTION_STATUS = @p2 AND FLAG_INVALID = 0",
                 patId, presCode, prescriptionStatus).Tables[0].Rows.Cast<DataRow>().Select(r => Convert.ToDecimal(r[0])).ToList();
+        }
+
+        public IList<decimal> SelectMainOrderIdListByPresCode(decimal patId, string presCode)
+        {
+            return Query("SELECT MAIN_ORDER_ID FROM MAIN_ORDERS WHERE PAT_ID = @p0 AND PRES_CODE = @p1 AND FLAG_INVALID = 0 ORDER BY MAIN_ORDER_ID",
+                patId, presCode).Tables[0].Rows.Cast<DataRow>().Select(r => Convert.ToDecimal(r[0])).ToList();
         }
 
         public DataSet SelectMainOrdersDsByMainOrderid(decimal patId, string mainOrderIds)
@@ -91,6 +98,54 @@ namespace ZYHISDAL.Order
         public bool SavePatPresCode(decimal outPatId, string presCode, DateTime createTime)
         {
             return Execute("INSERT OR REPLACE INTO OUT_PRES_CODE (OUT_PAT_ID, PRES_CODE, CREATE_TIME) VALUES (@p0, @p1, @p2)", outPatId, presCode, createTime) > 0;
+        }
+
+        public decimal SelectMaxMainOrderNo(decimal patId, decimal cardId)
+        {
+            return Convert.ToDecimal(Scalar("SELECT IFNULL(MAX(MAIN_ORDER_NO), 0) FROM MAIN_ORDERS WHERE PAT_ID = @p0 AND CARD_ID = @p1", patId, cardId));
+        }
+
+        public bool InsertMainOrder(MainOrders mainOrders)
+        {
+            return Insert("MAIN_ORDERS", mainOrders) > 0;
+        }
+
+        public bool InsertMainOrdersVsTooth(MainOrdersVsTooth tooth)
+        {
+            return Insert("MAIN_ORDERS_VS_TOOTH", tooth) > 0;
+        }
+
+        public string SelectDentalPositionImg(string toothId)
+        {
+            return Convert.ToString(Scalar("SELECT TOOTH_IMG FROM DENTAL_POSITION WHERE TOOTH_ID = @p0", toothId));
+        }
+
+        public bool InsertOutPrescriptionInfo(OutPrescriptionInfo info)
+        {
+            Insert("OUT_PRESCRIPTION_INFO", info);
+            return true;
+        }
+
+        public bool UpdatePrescriptionStatus(string presCode, int prescriptionStatus)
+        {
+            return Execute("UPDATE OUT_PRESCRIPTION_INFO SET PRESCRIPTION_STATUS = @p1 WHERE PRES_CODE = @p0", presCode, prescriptionStatus) > 0;
+        }
+
+        public bool InvalidPrescription(string presCode)
+        {
+            return Execute("UPDATE OUT_PRESCRIPTION_INFO SET FLAG_INVALID = 1 WHERE PRES_CODE = @p0", presCode) > 0;
+        }
+
+        public bool InvalidMainOrders(string mainOrderIds, string stopDocId, string stopDeptId, DateTime stopTime)
+        {
+            return Execute("UPDATE MAIN_ORDERS SET FLAG_INVALID = 1, STOP_DOC_ID = @p0, STOP_DEPT_ID = @p1, STOP_TIME = @p2 WHERE MAIN_ORDER_ID IN ("
+                + IdList(mainOrderIds) + ")", stopDocId, stopDeptId, stopTime) > 0;
+        }
+
+        public bool DeleteMainOrders(string mainOrderIds)
+        {
+            Execute("DELETE FROM MAIN_ORDERS_VS_TOOTH WHERE MAIN_ORDER_ID IN (" + IdList(mainOrderIds) + ")");
+            return Execute("DELETE FROM MAIN_ORDERS WHERE MAIN_ORDER_ID IN (" + IdList(mainOrderIds) + ")") > 0;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data;
 using ZYHISModel;
 
 namespace ZYHISDAL.Out
@@ -37,5 +38,15 @@ namespace ZYHISDAL.Out
         /// 作废患者在院区的指定（AUTO_ID 逗号分隔）临时收费；有删去的行为 true
         /// </summary>
         bool DeleteOutOrderChargeTmpsByPatId_ByAutoId(decimal patId, string autoIds, string hospitalId);
+
+        /// <summary>
+        /// 门诊医嘱明细（ORDER_ID 为 OUT_ORDER_ID，逗号分隔）转入的临时收费
+        /// </summary>
+        IList<OutOrderChargeTmp> SelectOutOrderChargeTmpsByOrderIds(string orderIds);
+
+        /// <summary>
+        /// 指定（AUTO_ID 逗号分隔）的临时收费；presCode 不为空时只取该处方的
+        /// </summary>
+        DataSet SelectOutOrderChargeTmpDs(string autoIds, string presCode);
     }
 }

@@ -12,5 +12,17 @@ namespace ZYHISDAL.Out
         /// 一次挂号下的诊断，后下的在前
         /// </summary>
         IList<OutPatDiagnose> SelectOutPatDiagnoseByRegisterId(decimal registerId);
+
+        /// <summary>
+        /// 一次挂号下某医生的诊断（最后下的），没有时为 null
+        /// </summary>
+        OutPatDiagnose SelectOutPatDiagnoseByRegisterId(decimal registerId, string docId);
+
+        /// <summary>
+        /// 写入诊断，extra 为另给的 列名、值 对；返回新行的 AUTO_ID
+        /// </summary>
+        decimal InsertOutPatDiagnose(OutPatDiagnose diagnose, params object[] extra);
+
+        bool UpdateOutPatDiagnose(OutPatDiagnose diagnose, params object[] extra);
     }
 }

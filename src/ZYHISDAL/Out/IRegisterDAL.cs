@@ -37,5 +37,15 @@ namespace ZYHISDAL.Out
         /// 患者有效的挂号中，挂号费发票含此发票明细、且挂号类别为 VIP 的个数
         /// </summary>
         int SelectVipRegisterCountByInvoiceDetailId(decimal invoiceDetailId, decimal outPatId);
+
+        /// <summary>
+        /// 正常（状态 0）的挂号记录改为某状态
+        /// </summary>
+        bool UpdateRegisterStatus(decimal registerId, int registerStatus);
+
+        /// <summary>
+        /// 医生看诊时改初诊标志，registerClassId 大于 0 时改挂号类别
+        /// </summary>
+        bool UpdateRegisterForDiagnose(decimal registerId, bool isFirst, int registerClassId);
     }
 }

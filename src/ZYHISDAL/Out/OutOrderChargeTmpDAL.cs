@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data;
 using ZYHISModel;
 using ZYUtilTools;
 
@@ -43,6 +44,17 @@ namespace ZYHISDAL.Out
         {
             return Execute("DELETE FROM OUT_ORDER_CHARGE_TMP WHERE PAT_ID = @p0 AND HOSPITAL_ID = @p2"
                 + " AND instr(',' || @p1 || ',', ',' || AUTO_ID || ',') > 0", patId, autoIds, hospitalId) > 0;
+        }
+
+        public IList<OutOrderChargeTmp> SelectOutOrderChargeTmpsByOrderIds(string orderIds)
+        {
+            return ToList<OutOrderChargeTmp>(Query("SELECT * FROM OUT_ORDER_CHARGE_TMP WHERE instr(',' || @p0 || ',', ',' || ORDER_ID || ',') > 0 ORDER BY AUTO_ID", orderIds));
+        }
+
+        public DataSet SelectOutOrderChargeTmpDs(string autoIds, string presCode)
+        {
+            return Query("SELECT * FROM OUT_ORDER_CHARGE_TMP WHERE instr(',' || @p0 || ',', ',' || AUTO_ID || ',') > 0 AND (@p1 = '' OR PRES_CODE = @p1)"
+                + " ORDER BY AUTO_ID", autoIds, presCode);
         }
     }
 }

@@ -18,5 +18,20 @@ namespace ZYHISDAL.Out
         {
             return ToList<OutPatDiagnose>(Query("SELECT * FROM OUT_PAT_DIAGNOSE WHERE REGISTER_ID = @p0 ORDER BY AUTO_ID DESC", registerId));
         }
+
+        public OutPatDiagnose SelectOutPatDiagnoseByRegisterId(decimal registerId, string docId)
+        {
+            return First<OutPatDiagnose>(Query("SELECT * FROM OUT_PAT_DIAGNOSE WHERE REGISTER_ID = @p0 AND DOC_ID = @p1 ORDER BY AUTO_ID DESC LIMIT 1", registerId, docId));
+        }
+
+        public decimal InsertOutPatDiagnose(OutPatDiagnose diagnose, params object[] extra)
+        {
+            return Insert("OUT_PAT_DIAGNOSE", diagnose, extra);
+        }
+
+        public bool UpdateOutPatDiagnose(OutPatDiagnose diagnose, params object[] extra)
+        {
+            return Update("OUT_PAT_DIAGNOSE", diagnose, "AUTO_ID", extra);
+        }
     }
 }

@@ -50,5 +50,16 @@ namespace ZYHISDAL.Out
                 + " JOIN REGISTER_CLASS C ON C.REGISTER_CLASS_ID = R.REGISTER_CLASS_ID"
                 + " WHERE D.INVOICE_DETAIL_ID = @p0 AND R.OUT_PAT_ID = @p1 AND R.FLAG_INVALID = 0 AND C.FLAG_VIP = 1", invoiceDetailId, outPatId));
         }
+
+        public bool UpdateRegisterStatus(decimal registerId, int registerStatus)
+        {
+            return Execute("UPDATE REGISTER SET REGISTER_STATUS = @p1 WHERE REGISTER_ID = @p0 AND REGISTER_STATUS = 0", registerId, registerStatus) > 0;
+        }
+
+        public bool UpdateRegisterForDiagnose(decimal registerId, bool isFirst, int registerClassId)
+        {
+            return Execute("UPDATE REGISTER SET FLAG_FIRST = @p1, REGISTER_CLASS_ID = CASE WHEN @p2 > 0 THEN @p2 ELSE REGISTER_CLASS_ID END WHERE REGISTER_ID = @p0",
+                registerId, isFirst, registerClassId) > 0;
+        }
     }
 }

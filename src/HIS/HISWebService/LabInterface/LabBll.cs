@@ -25,7 +25,7 @@ namespace HISWebService.LabInterface
     /// <summary>
     /// 检验业务逻辑层
     /// </summary>
-    public class LabBll : AbstractBLL
+    public partial class LabBll : AbstractBLL
     {
         /// <summary>
         /// 直接写处方表

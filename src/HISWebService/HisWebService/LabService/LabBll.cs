@@ -894,7 +894,7 @@ namespace HISWebService.LabInterface
                         Result = PrescriptionSignres;
                     }
                 }
-
+                transfer.ExecuteAll();
 
             }
             catch (Exception ex)

@@ -1,0 +1,37 @@
+namespace ZYHISModel
+{
+    /// <summary>
+    /// 按药品规格开药时的药品与科室库存
+    /// </summary>
+    public class DrugStockSpecInfo
+    {
+        public string DrugCode { get; set; }
+
+        public string DrugName { get; set; }
+
+        public int ChargeType { get; set; }
+
+        public decimal CurrentPrice { get; set; }
+
+        public string PackageSpec { get; set; }
+
+        public string PackageUnit { get; set; }
+
+        public string DoseUnitName { get; set; }
+
+        /// <summary>
+        /// 每最小单位的剂量
+        /// </summary>
+        public decimal DosePerUnit { get; set; }
+
+        /// <summary>
+        /// 每包装的最小单位数
+        /// </summary>
+        public decimal AmountPerPackage { get; set; }
+
+        /// <summary>
+        /// 科室虚库存（包装单位）
+        /// </summary>
+        public decimal StockVirtual { get; set; }
+    }
+}
