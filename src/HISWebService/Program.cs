@@ -2,12 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Configuration;
+using System.IO;
 using System.Linq;
+using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using System.Threading;
+using System.Web.Hosting;
 using System.Xml.Linq;
 using ZYUtilTools;
 using System.Xml.Schema;
@@ -22,10 +25,59 @@ namespace HISWebService
     {
         public static void Main(string[] args)
         {
-            List<ServiceHost> hosts = Open(ConfigurationManager.AppSettings["Port"] ?? "8733");
+            string port = ConfigurationManager.AppSettings["Port"] ?? "8733";
+            List<ServiceHost> hosts = Open(port);
+            HttpListener pages = OpenPages(port, Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/')));
             Console.WriteLine("按 Ctrl+C 结束");
             Thread.Sleep(Timeout.Infinite);
             GC.KeepAlive(hosts);
+            GC.KeepAlive(pages);
+        }
+
+        /// <summary>
+        /// 页面：站点 root（web.config 在此，本程序在其 bin 中）的 web.config 中 httpHandlers 所列的每个页面
+        /// 在 http://127.0.0.1:端口/页面 应答，由 ASP.NET 运行时在站点的应用程序域中处理；页面用本程序的库
+        /// </summary>
+        public static HttpListener OpenPages(string port, string root)
+        {
+            PageHost pageHost = (PageHost)ApplicationHost.CreateApplicationHost(typeof(PageHost), "/", root);
+            HttpListener listener = new HttpListener();
+            foreach (XElement handler in XDocument.Load(Path.Combine(root, "web.config")).Descendants("httpHandlers").Elements("add"))
+            {
+                //与 ServiceHost 同一端口：同样监听所有地址，两者共用一个端点
+                listener.Prefixes.Add("http://*:" + port + "/" + (string)handler.Attribute("path") + "/");
+                Console.WriteLine("http://127.0.0.1:" + port + "/" + (string)handler.Attribute("path"));
+            }
+            listener.Start();
+            new Thread(() => ServePages(listener, pageHost)) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        private static void ServePages(HttpListener listener, PageHost pageHost)
+        {
+            while (true)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    //已关闭
+                    return;
+                }
+                MemoryStream body = new MemoryStream();
+                context.Request.InputStream.CopyTo(body);
+                int status;
+                string type;
+                byte[] answer = pageHost.Process(context.Request.HttpMethod, context.Request.Url.AbsolutePath.TrimStart('/'),
+                    context.Request.Url.Query.TrimStart('?'), context.Request.ContentType, body.ToArray(), Transfer.ConnectionString, out status, out type);
+                context.Response.StatusCode = status;
+                context.Response.ContentType = type;
+                context.Response.OutputStream.Write(answer, 0, answer.Length);
+                context.Response.Close();
+            }
         }
 
         public static List<ServiceHost> Open(string port)

@@ -9,6 +9,13 @@ namespace ZYUtilTools
         Province,
         City,
         Town,
+        /// <summary>
+        /// 国家、省、市、县区的另一写法（同一字典）
+        /// </summary>
+        COUNTRY = Country,
+        PROVINCE = Province,
+        CITY = City,
+        TOWN = Town,
         Profession,
         Price_计量单位,
         Sex,

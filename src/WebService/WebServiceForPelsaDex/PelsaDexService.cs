@@ -10,7 +10,7 @@ namespace HISWebService.WebServiceForPelsaDex
     /// <summary>
     /// 医保接口
     /// </summary>
-    public class PelsaDexBLL : ZYHISBLLComm.AbstractBLL
+    public partial class PelsaDexBLL : ZYHISBLLComm.AbstractBLL
     {
         #region 返回转诊的挂号号码
         /// <summary>
@@ -80,7 +80,7 @@ namespace HISWebService.WebServiceForPelsaDex
                 #region 获取医院模型
                 if (this.hisDataObj == null)
                 {
-                    this.hisDataObj = new ZYHISModel.HISDataObj(ZYCommon.LocDataBaseInfo.GetDataBaseNow());
+                    this.hisDataObj = new ZYHISModel.HISDataObj(LocDataBaseInfo.GetDataBaseNow());
                 }
                 this.hisDataObj.UserSysId = operatorID;
                 ZYHISModel.SystemUser operatorInfo = this.GetSysUser(operatorID);

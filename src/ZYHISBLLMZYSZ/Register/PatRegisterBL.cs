@@ -1,6 +1,7 @@
 using ZYHISBLLComm;
 using ZYHISDAL.Out;
 using ZYHISModel;
+using ZYHISModel.OUT;
 using ZYUtilTools;
 
 namespace ZYHISBLLMZYSZ.Register
@@ -26,6 +27,14 @@ namespace ZYHISBLLMZYSZ.Register
         public RegisterInfo GetRegister(decimal registerId)
         {
             return GetDALInstance<IRegisterDAL>().SelectRegisterById(registerId);
+        }
+
+        /// <summary>
+        /// 写入门诊转科记录
+        /// </summary>
+        public bool AddReferralRecord(ReferralRecord referralRecord)
+        {
+            return GetDALInstance<IReferralRecordDAL>().InsertReferralRecord(referralRecord);
         }
     }
 }

@@ -90,7 +90,7 @@ namespace HISWebService.CybeNixService
                     string inJsonStr = HttpJsonTools.HttpJsonHelper.GetStringFromRequest(Request, true);
 
                     HttpJsonTools.HttpWebRequestHelper webRequest = new HttpJsonTools.HttpWebRequestHelper("");
-                    ApplyInHosInfo inValue = webRequest.Send<ApplyInHosInfo>(inJsonStr);
+                    ApplyInHosInfo inValue = HttpJsonTools.JsonHelper.DeserializeJsonToObject<ApplyInHosInfo>(inJsonStr);
 
                     ApplyInHosResult createResult = this.ApplicationhospitalizedAdd(inValue);
                     //返回请求结果
