@@ -18,6 +18,9 @@ namespace Stubs
             SelriNex.SelriNexServer.Start();
             CybeNix.CybeNixServer.Start();
             RemoteConsultation.RemoteConsultationServer.Start();
+            WangYi.WangYiServer.Start();
+            Lis.LisServer.Start();
+            ZYPF.ZYPFServer.Start();
             Console.WriteLine("按 Ctrl+C 结束");
             Thread.Sleep(Timeout.Infinite);
         }

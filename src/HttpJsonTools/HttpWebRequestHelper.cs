@@ -22,6 +22,14 @@ namespace HttpJsonTools
         /// </summary>
         public T Send<T>(object data)
         {
+            return JsonConvert.DeserializeObject<T>(Send(data));
+        }
+
+        /// <summary>
+        /// 把 data 以 JSON POST 到地址，返回应答文本
+        /// </summary>
+        public string Send(object data)
+        {
             byte[] body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(data));
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "POST";
@@ -34,7 +42,7 @@ namespace HttpJsonTools
             using (WebResponse response = request.GetResponse())
             using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
             {
-                return JsonConvert.DeserializeObject<T>(reader.ReadToEnd());
+                return reader.ReadToEnd();
             }
         }
     }

@@ -14,5 +14,13 @@ namespace HttpJsonTools
         {
             return JsonConvert.DeserializeObject<T>(json);
         }
+
+        /// <summary>
+        /// 对象转为 JSON 文本
+        /// </summary>
+        public static string SerializeObject(object obj)
+        {
+            return JsonConvert.SerializeObject(obj);
+        }
     }
 }

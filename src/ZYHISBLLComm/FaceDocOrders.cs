@@ -243,5 +243,31 @@ namespace ZYHISBLLComm
             string text = Convert.ToString(value);
             return text == "" ? decimal.MinusOne : Convert.ToDecimal(text);
         }
+
+        /// <summary>
+        /// 患者（母婴不限）是否有这些特殊医嘱（如出院医嘱 "10001,10011,10012"）
+        /// </summary>
+        public bool IsHaveSpecilOrders(decimal patInHosId, string orderSpecials)
+        {
+            return GetDALInstance<IDocOrderDAL>().SelectSpecialOrderCount(patInHosId, orderSpecials, null) > 0;
+        }
+
+        /// <summary>
+        /// 母亲本人是否有这些特殊医嘱
+        /// </summary>
+        public bool IsHaveSpecilOrdersForParents(decimal patInHosId, string orderSpecials)
+        {
+            return GetDALInstance<IDocOrderDAL>().SelectSpecialOrderCount(patInHosId, orderSpecials, -1) > 0;
+        }
+
+        /// <summary>
+        /// 在院的每个婴儿是否都有这些特殊医嘱
+        /// </summary>
+        public bool IsHaveSpecilOrdersForBaby(decimal patInHosId, string orderSpecials)
+        {
+            IDocOrderDAL dal = GetDALInstance<IDocOrderDAL>();
+            return GetDALInstance<ZYHISDAL.In.IInPatsDAL>().SelectInPatsBabyDs(patInHosId, "0").Tables[0].Rows.Cast<DataRow>()
+                .All(r => dal.SelectSpecialOrderCount(patInHosId, orderSpecials, Convert.ToDecimal(r["BABY_ID"])) > 0);
+        }
     }
 }

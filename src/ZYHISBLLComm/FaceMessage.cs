@@ -129,5 +129,13 @@ namespace ZYHISBLLComm
         {
             return (idList ?? "").Split(',').Where(v => v.Trim() != "").Select(v => decimal.Parse(v.Trim())).Distinct().Count();
         }
+
+        /// <summary>
+        /// 白联平台的一条消息模板（TITLE、MESSAGE_CONTENT、ACCEPT_MARK）
+        /// </summary>
+        public DataSet GetCybeNixMessageById(decimal messageId)
+        {
+            return GetDALInstance<IMessageRecordDAL>().SelectCybeNixMessage(messageId);
+        }
     }
 }

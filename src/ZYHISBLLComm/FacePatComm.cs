@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using ZYHISDAL.Bed;
 using ZYHISDAL.Charge;
 using ZYHISDAL.In;
@@ -130,6 +131,87 @@ namespace ZYHISBLLComm
                 return 0;
             }
             return System.Math.Max(0, GetDALInstance<IInPatsDAL>().SelectPrepayLimit(param.WardId, param.ChargeClassId));
+        }
+
+        /// <summary>
+        /// 出院时间不早于 fromTime 的最近一次预约出院的出院时间，没有时为 ""
+        /// </summary>
+        public string GetPreLeaveRecordDate(decimal patInHosId, string fromTime)
+        {
+            return GetDALInstance<IOutHospitalDAL>().SelectLastPreLeaveTime(patInHosId, Convert.ToDateTime(fromTime));
+        }
+
+        /// <summary>
+        /// 已入仓未出仓的静配输液标签
+        /// </summary>
+        public DataSet GetPatInfusionLable(decimal patInHosId)
+        {
+            return GetDALInstance<IOutHospitalDAL>().SelectInfusionLables(patInHosId);
+        }
+
+        /// <summary>
+        /// 预约出院前的检查：出院时间之后还有费用时不能出院（返回 "fail"）；出院时间前还有未执行的医嘱执行记录时提示（返回 "ok"）。
+        /// messages 为以分号隔开的原因或提示
+        /// </summary>
+        public string RunStoreBeforeDoOutHospitalBook(decimal inPatId, string wardId, decimal patInHosId, ref string messages, DateTime leaveTime)
+        {
+            IOutHospitalDAL dal = GetDALInstance<IOutHospitalDAL>();
+            int bills = dal.SelectBillsAfter(patInHosId, leaveTime).Tables[0].Rows.Count;
+            if (bills > 0)
+            {
+                messages = "出院时间之后还有" + bills + "笔费用，请先处理;";
+                return "fail";
+            }
+            messages = string.Concat(dal.SelectNotExecRecordsBefore(patInHosId, leaveTime).Tables[0].Rows.Cast<DataRow>()
+                .Select(r => "医嘱【" + r["ORDER_NAME"] + "】" + Convert.ToDateTime(r["FREQUENCY_TIME"]).ToString("MM-dd HH:mm") + "未执行;"));
+            return "ok";
+        }
+
+        /// <summary>
+        /// 预约出院：按设置检查未停长期医嘱（"1"）、未计费临时医嘱（"2"）、未完成退药（"3"），其余医嘱大类（typeNames 以外）有未发出的发药请求时为 "7"；
+        /// 然后删去 typeNames 大类未发出的发药请求，患者改为预约出院（2001）、写入出院信息（失败 "4"）、写预约出院记录（失败 "5"），删去患者的未读提示。成功为 ""
+        /// </summary>
+        public string ExecReqOutHospital(PatInHosExtended extended, string typeNames, PreLeaveRecord preLeaveRecord, string isMustStopLongOrder,
+            string isLimitNotChargeTempOrder, string isLimitNoRefundBill, ref string err)
+        {
+            decimal patInHosId = extended.PatInHosId;
+            IOutHospitalDAL check = GetDALInstance<IOutHospitalDAL>();
+            if (isMustStopLongOrder == "1" && check.SelectNotStoppedLongOrderCount(patInHosId) > 0)
+            {
+                return "1";
+            }
+            if (isLimitNotChargeTempOrder == "1" && check.SelectNotChargedTempOrderCount(patInHosId) > 0)
+            {
+                return "2";
+            }
+            if (isLimitNoRefundBill == "1" && check.SelectApplyingRefundCount(patInHosId) > 0)
+            {
+                return "3";
+            }
+            if (check.SelectDispenseReqCount(patInHosId, typeNames, false) > 0)
+            {
+                return "7";
+            }
+            ITransfer tran = new Transfer();
+            IOutHospitalDAL dal = GetDALInstance<IOutHospitalDAL>(tran);
+            try
+            {
+                dal.DeleteDispenseReq(patInHosId, typeNames);
+                string code = !dal.UpdatePatStatus(patInHosId, 2001) || !dal.SavePatInHosExtended(extended) ? "4"
+                    : !dal.InsertPreLeaveRecord(preLeaveRecord) ? "5" : "";
+                if (code == "")
+                {
+                    dal.DeletePatMessages(patInHosId);
+                }
+                tran.LastOperationSuccess = code == "";
+                tran.ExecuteAll();
+                return code;
+            }
+            catch
+            {
+                tran.RollbackTran();
+                throw;
+            }
         }
     }
 }

@@ -223,5 +223,55 @@ namespace ZYHISBLLComm
             }
             return bed.BedStatus != 0 ? "目标床位不是空床！" : "";
         }
+
+        /// <summary>
+        /// 床位（带床位级别名称 BED_CLASS_NAME）；wardId 不大于 0 时不限病区，bedId 可为ID串
+        /// </summary>
+        public DataSet GetBedsInfoFromSingleWardByBedId(int wardId, string bedId)
+        {
+            return GetDALInstance<IBedDAL>().SelectBedsByIds(wardId > 0 ? wardId.ToString() : "", bedId);
+        }
+
+        /// <summary>
+        /// 床位的费用设置
+        /// </summary>
+        public DataSet GetBedChargeConfig(int bedId)
+        {
+            return GetDALInstance<IBedDAL>().SelectBedChargeConfig(bedId);
+        }
+
+        public bool AddBedChargeConfig(BedChargeConfig config)
+        {
+            return GetDALInstance<IBedDAL>().InsertBedChargeConfig(config);
+        }
+
+        /// <summary>
+        /// 改费用设置的在床、包床、启用收费标志
+        /// </summary>
+        public bool ModiBedChargeConfigForUse(BedChargeConfig config)
+        {
+            return GetDALInstance<IBedDAL>().UpdateBedChargeConfigFlags(config);
+        }
+
+        public bool DelBedChargeConfigForUse(decimal autoId, int bedId)
+        {
+            return GetDALInstance<IBedDAL>().DeleteBedChargeConfig(autoId, bedId);
+        }
+
+        /// <summary>
+        /// 是否有未完成的转科
+        /// </summary>
+        public bool OutExistsChangeRecordNoComplete(decimal patInHosId)
+        {
+            return GetDALInstance<IOutHospitalDAL>().ExistsChangeRecordNoComplete(patInHosId, 1);
+        }
+
+        /// <summary>
+        /// 是否有未完成的转病区（不转科）
+        /// </summary>
+        public bool ExistsOnlyChangeRecordNoComplete(decimal patInHosId)
+        {
+            return GetDALInstance<IOutHospitalDAL>().ExistsChangeRecordNoComplete(patInHosId, 2);
+        }
     }
 }

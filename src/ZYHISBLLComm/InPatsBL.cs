@@ -169,5 +169,37 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<IPhoneMessageDAL>().InsertPhoneMessage(phoneMessage);
         }
+
+        /// <summary>
+        /// 是否须采集证件（联网登记的患者须采集）
+        /// </summary>
+        public bool CheckInPatIsCertificates(decimal patInHosId, decimal inPatId)
+        {
+            return CheckInPatIsNetworkRegByPatIdOrHosId(patInHosId, inPatId);
+        }
+
+        /// <summary>
+        /// 本次入院采集的证件（AUDIT_STATE 0 未审核）
+        /// </summary>
+        public DataSet GetAllPatCertificatesByPatInHosId(decimal patInHosId, decimal inPatId)
+        {
+            return GetDALInstance<IOutHospitalDAL>().SelectPatCertificates(patInHosId, inPatId);
+        }
+
+        /// <summary>
+        /// 是否已联网登记；patInHosId 不大于 0 时按住院患者最近一次入院
+        /// </summary>
+        public bool CheckInPatIsNetworkRegByPatIdOrHosId(decimal patInHosId, decimal inPatId)
+        {
+            return GetDALInstance<IOutHospitalDAL>().SelectIsNetworkReg(patInHosId, inPatId);
+        }
+
+        /// <summary>
+        /// 入院患者的门诊卡号（OUT_CARD_NO）与姓名（IN_PAT_NAME），当前卡在前
+        /// </summary>
+        public DataSet GetOutCardsByPatId(decimal patInHosId)
+        {
+            return GetDALInstance<IOutHospitalDAL>().SelectOutCardsByPatInHosId(patInHosId);
+        }
     }
 }

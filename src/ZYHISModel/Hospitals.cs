@@ -10,5 +10,10 @@ namespace ZYHISModel
         public string HospitalCode { get; set; }
 
         public string HospitalName { get; set; }
+
+        /// <summary>
+        /// 院区在网医平台的编码
+        /// </summary>
+        public string HospitalCodeWangyi { get; set; }
     }
 }

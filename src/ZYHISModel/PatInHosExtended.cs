@@ -93,5 +93,17 @@ namespace ZYHISModel
         /// 入院病区
         /// </summary>
         public string PatInWardId { get; set; }
+
+        public decimal InPatId { get; set; }
+
+        /// <summary>
+        /// 首次预约出院的出院时间
+        /// </summary>
+        public DateTime FirstPatLeaveOrderLeaveTime { get; set; }
+
+        /// <summary>
+        /// 首次出院结算时间
+        /// </summary>
+        public DateTime FirstPatLeaveSettleTime { get; set; }
     }
 }

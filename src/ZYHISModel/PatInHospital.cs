@@ -109,6 +109,11 @@ namespace ZYHISModel
         public int PatStatus { get; set; }
 
         /// <summary>
+        /// 已申请中间结算
+        /// </summary>
+        public bool FlagCanMiddleSettle { get; set; }
+
+        /// <summary>
         /// 病人来源
         /// </summary>
         public string PatientSourceClass { get; set; }

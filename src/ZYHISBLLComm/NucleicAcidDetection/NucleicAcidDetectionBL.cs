@@ -1,6 +1,7 @@
 using System.Data;
 using ZYHISDAL.COMM;
 using ZYHISModel;
+using ZYHISModel.IN;
 
 namespace ZYHISBLLComm.NucleicAcidDetection
 {
@@ -28,6 +29,14 @@ namespace ZYHISBLLComm.NucleicAcidDetection
         public bool AddNucleicAcidDetectionZY(NucleicAcidDetectionZY model)
         {
             return GetDALInstance<INucleicAcidDetectionDAL>().InsertNucleicAcidDetectionZY(model);
+        }
+
+        /// <summary>
+        /// 住院患者（入院ID串）的核酸检测，最近的在前；caregiversId 不大于 0 时连同各陪护人的，barCode 为空不限
+        /// </summary>
+        public DataSet GetNucleicAcidDetectionZY(string patInHosIds, decimal caregiversId, string barCode)
+        {
+            return GetDALInstance<INucleicAcidDetectionDAL>().SelectNucleicAcidDetectionZY(patInHosIds, caregiversId, barCode);
         }
     }
 }

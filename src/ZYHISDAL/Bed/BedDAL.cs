@@ -75,5 +75,35 @@ namespace ZYHISDAL.Bed
         {
             return Query("SELECT BED_ID, IN_HOS_DOC_ID FROM BED WHERE BED_ID = @p0", bedId).Tables[0];
         }
+
+        public DataSet SelectBedsByIds(string wardId, string bedIds)
+        {
+            return Query("SELECT B.*, C.BED_CLASS_NAME FROM BED B LEFT JOIN BED_CLASS C ON C.BED_CLASS_ID = B.BED_CLASS_ID"
+                + " WHERE B.BED_ID IN (" + IdList(bedIds) + ") AND (@p0 = '' OR B.WARD_ID = @p0) ORDER BY B.BED_ORDER_NO, B.BED_ID", wardId ?? "");
+        }
+
+        public DataSet SelectBedChargeConfig(decimal bedId)
+        {
+            return Query("SELECT G.AUTO_ID, G.BED_ID, G.CHARGE_PRICE_ID, G.PRICE, CAST(G.FLAG_IN AS INTEGER) AS FLAG_IN, CAST(G.FLAG_CONTRACT AS INTEGER) AS FLAG_CONTRACT,"
+                + " CAST(G.FLAG_BEGIN_CHARGE AS INTEGER) AS FLAG_BEGIN_CHARGE, B.BED_NO, P.CHARGE_CODE, P.CHARGE_NAME FROM BED_CHARGE_CONFIG G JOIN BED B ON B.BED_ID = G.BED_ID"
+                + " LEFT JOIN CHARGE_PRICE P ON P.CHARGE_ID = G.CHARGE_PRICE_ID WHERE G.BED_ID = @p0 ORDER BY G.AUTO_ID", bedId);
+        }
+
+        public bool InsertBedChargeConfig(BedChargeConfig config)
+        {
+            config.AutoId = Insert("BED_CHARGE_CONFIG", config);
+            return config.AutoId > 0;
+        }
+
+        public bool UpdateBedChargeConfigFlags(BedChargeConfig config)
+        {
+            return Execute("UPDATE BED_CHARGE_CONFIG SET FLAG_IN = @p2, FLAG_CONTRACT = @p3, FLAG_BEGIN_CHARGE = @p4 WHERE AUTO_ID = @p0 AND BED_ID = @p1",
+                config.AutoId, config.BedId, config.IsIn, config.IsContract, config.IsBeginCharge) > 0;
+        }
+
+        public bool DeleteBedChargeConfig(decimal autoId, decimal bedId)
+        {
+            return Execute("DELETE FROM BED_CHARGE_CONFIG WHERE AUTO_ID = @p0 AND BED_ID = @p1", autoId, bedId) > 0;
+        }
     }
 }

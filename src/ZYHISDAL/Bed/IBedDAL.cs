@@ -57,5 +57,24 @@ namespace ZYHISDAL.Bed
         /// 床位指派的住院医师（IN_HOS_DOC_ID），没有该床位时无行
         /// </summary>
         DataTable SelectInHosDocByBedId(decimal bedId);
+
+        /// <summary>
+        /// 床位（带床位级别名称）；wardId 为空时不限病区，bedIds 为床位ID串
+        /// </summary>
+        DataSet SelectBedsByIds(string wardId, string bedIds);
+
+        /// <summary>
+        /// 床位的费用设置（带床号、计价项目编码与名称）
+        /// </summary>
+        DataSet SelectBedChargeConfig(decimal bedId);
+
+        bool InsertBedChargeConfig(BedChargeConfig config);
+
+        /// <summary>
+        /// 改费用设置的在床、包床、启用收费标志
+        /// </summary>
+        bool UpdateBedChargeConfigFlags(BedChargeConfig config);
+
+        bool DeleteBedChargeConfig(decimal autoId, decimal bedId);
     }
 }

@@ -47,5 +47,10 @@ namespace ZYHISDAL.COMM
         /// 把 ID 列表中状态为 oldStatus（空为不限）的提示信息改为 newStatus，记阅读人；expire 时同时人工置为失效。返回改了的条数
         /// </summary>
         int UpdateMessageRecordStatusByIds(string idList, string oldStatus, string newStatus, string reader, DateTime readTime, bool expire);
+
+        /// <summary>
+        /// 白联平台的消息模板
+        /// </summary>
+        DataSet SelectCybeNixMessage(decimal messageId);
     }
 }

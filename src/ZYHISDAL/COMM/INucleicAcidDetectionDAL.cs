@@ -1,5 +1,5 @@
 using System.Data;
-using ZYHISModel;
+using ZYHISModel.IN;
 
 namespace ZYHISDAL.COMM
 {
@@ -14,5 +14,10 @@ namespace ZYHISDAL.COMM
         DataSet SelectNucleicAcidDetection(decimal outPatId, string beginTime, string endTime);
 
         bool InsertNucleicAcidDetectionZY(NucleicAcidDetectionZY model);
+
+        /// <summary>
+        /// 住院患者（入院ID串）的核酸检测，最近的在前；caregiversId 不大于 0 时连同各陪护人的，barCode 为空不限
+        /// </summary>
+        DataSet SelectNucleicAcidDetectionZY(string patInHosIds, decimal caregiversId, string barCode);
     }
 }

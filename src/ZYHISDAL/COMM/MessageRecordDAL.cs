@@ -173,5 +173,10 @@ namespace ZYHISDAL.COMM
             args.AddRange(values);
             return " AND " + column + " IN (" + string.Join(",", values.Select((v, i) => "@p" + (start + i))) + ")";
         }
+
+        public DataSet SelectCybeNixMessage(decimal messageId)
+        {
+            return Query("SELECT * FROM CYBE_NIX_MESSAGE WHERE MESSAGE_ID = @p0", messageId);
+        }
     }
 }

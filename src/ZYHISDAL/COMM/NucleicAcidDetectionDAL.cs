@@ -1,5 +1,5 @@
 using System.Data;
-using ZYHISModel;
+using ZYHISModel.IN;
 using ZYUtilTools;
 
 namespace ZYHISDAL.COMM
@@ -23,6 +23,12 @@ namespace ZYHISDAL.COMM
         public bool InsertNucleicAcidDetectionZY(NucleicAcidDetectionZY model)
         {
             return Insert("NUCLEIC_ACID_DETECTION_ZY", model) > 0;
+        }
+
+        public DataSet SelectNucleicAcidDetectionZY(string patInHosIds, decimal caregiversId, string barCode)
+        {
+            return Query("SELECT * FROM NUCLEIC_ACID_DETECTION_ZY WHERE PAT_IN_HOS_ID IN (" + IdList(patInHosIds) + ") AND (@p0 <= 0 OR CAREGIVERS_ID = @p0)"
+                + " AND (@p1 = '' OR BAR_CODE = @p1) ORDER BY RESULT_TIME DESC, AUTO_ID DESC", caregiversId, barCode ?? "");
         }
     }
 }

@@ -107,5 +107,12 @@ namespace ZYHISDAL.Clinic
             return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM DOC_ORDER WHERE PAT_IN_HOS_ID = @p0 AND ORDER_ID = @p1 AND BABY_ID = @p2"
                 + " AND FLAG_INVALID = 0 AND date(INSERT_TIME) = date(@p3)", patInHosId, orderId, babyId, today));
         }
+
+        public int SelectSpecialOrderCount(decimal patInHosId, string orderSpecials, decimal? babyId)
+        {
+            string baby = babyId == null ? "" : babyId > 0 ? " AND BABY_ID = @p1" : " AND IFNULL(BABY_ID, -1) <= 0";
+            return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM DOC_ORDER WHERE PAT_IN_HOS_ID = @p0 AND FLAG_INVALID = 0 AND ORDER_SPECIAL IN ("
+                + IdList(orderSpecials) + ")" + baby, patInHosId, babyId ?? -1));
+        }
     }
 }

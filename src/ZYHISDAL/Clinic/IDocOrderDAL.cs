@@ -58,5 +58,10 @@ namespace ZYHISDAL.Clinic
         /// 患者（婴儿）当日某医嘱项目的条数
         /// </summary>
         int SelectTodayOrderCount(decimal patInHosId, decimal orderId, decimal babyId, DateTime today);
+
+        /// <summary>
+        /// 有效的特殊医嘱（ORDER_SPECIAL 在串中）数；babyId 为 null 不限，不大于 0 只数母亲本人的，否则只数该婴儿的
+        /// </summary>
+        int SelectSpecialOrderCount(decimal patInHosId, string orderSpecials, decimal? babyId);
     }
 }

@@ -183,5 +183,10 @@ namespace ZYHISDAL.In
         /// 执行入院前检查语句，返回其第一行第一列
         /// </summary>
         object ExecCheckSql(string sql, params object[] args);
+
+        /// <summary>
+        /// 入院记录的临床路径状态（0 未入径 1 在径 2 完成 3 退出）
+        /// </summary>
+        int SelectClinicalPathwayStatus(decimal patInHosId);
     }
 }

@@ -267,5 +267,10 @@ namespace ZYHISDAL.In
         {
             return Scalar(sql, args);
         }
+
+        public int SelectClinicalPathwayStatus(decimal patInHosId)
+        {
+            return Convert.ToInt32(Scalar("SELECT IFNULL(MAX(CLINICAL_PATHWAY_STATUS), 0) FROM PAT_IN_HOSPITAL WHERE PAT_IN_HOS_ID = @p0", patInHosId));
+        }
     }
 }

@@ -32,7 +32,7 @@ namespace HISWebService.PrilaLixService
             {
                 if (hisDataObj == null)
                 {
-                    hisDataObj = new ZYHISModel.HISDataObj(ZYHISBLLComm.LocDataBaseInfo.GetDataBaseNow());
+                    hisDataObj = new ZYHISModel.HISDataObj(LocDataBaseInfo.GetDataBaseNow());
                 }
                 hisDataObj.UserSysId = userSysId;
 
@@ -157,7 +157,7 @@ namespace HISWebService.PrilaLixService
 
                     if (hisDataObj == null)
                     {
-                        hisDataObj = new ZYHISModel.HISDataObj(ZYHISBLLComm.LocDataBaseInfo.GetDataBaseNow());
+                        hisDataObj = new ZYHISModel.HISDataObj(LocDataBaseInfo.GetDataBaseNow());
                     }
                     hisDataObj.UserSysId = userSysId;
 
@@ -292,7 +292,7 @@ namespace HISWebService.PrilaLixService
             {
                 if (hisDataObj == null)
                 {
-                    hisDataObj = new ZYHISModel.HISDataObj(ZYHISBLLComm.LocDataBaseInfo.GetDataBaseNow());
+                    hisDataObj = new ZYHISModel.HISDataObj(LocDataBaseInfo.GetDataBaseNow());
                 }
                 hisDataObj.UserSysId = userSysId;
 
@@ -347,7 +347,7 @@ namespace HISWebService.PrilaLixService
             {
                 if (hisDataObj == null)
                 {
-                    hisDataObj = new ZYHISModel.HISDataObj(ZYHISBLLComm.LocDataBaseInfo.GetDataBaseNow());
+                    hisDataObj = new ZYHISModel.HISDataObj(LocDataBaseInfo.GetDataBaseNow());
                 }
                 hisDataObj.UserSysId = userSysId;
 
@@ -1159,7 +1159,7 @@ namespace HISWebService.PrilaLixService
 
                 if (hisDataObj == null)
                 {
-                    hisDataObj = new ZYHISModel.HISDataObj(ZYHISBLLComm.LocDataBaseInfo.GetDataBaseNow());
+                    hisDataObj = new ZYHISModel.HISDataObj(LocDataBaseInfo.GetDataBaseNow());
                 }
 
                 ZYHISModel.SystemUser asysUser = GetSysUser(userSysId);
@@ -1817,7 +1817,7 @@ namespace HISWebService.PrilaLixService
                                     SendOutHosMsgResult sendResult = new SendOutHosMsgResult();
                                     string retInfo = "";
                                     retInfo = httpHelperObj.Send(postParaData);
-                                    sendResult = ZYUtilTools.Newtonsoft.Json.JsonConvert.DeserializeObject<SendOutHosMsgResult>(retInfo);
+                                    sendResult = Newtonsoft.Json.JsonConvert.DeserializeObject<SendOutHosMsgResult>(retInfo);
                                     if (!sendResult.success)
                                     {
                                         ZYHISDAL.ErrorLog.AddErrorLog("护士站预约出院推送出院消息", sendResult.msg + "。参数:" + postParaData.ToString(), "");
@@ -2116,7 +2116,7 @@ namespace HISWebService.PrilaLixService
 
                 if (hisDataObj == null)
                 {
-                    hisDataObj = new ZYHISModel.HISDataObj(ZYHISBLLComm.LocDataBaseInfo.GetDataBaseNow());
+                    hisDataObj = new ZYHISModel.HISDataObj(LocDataBaseInfo.GetDataBaseNow());
                 }
 
                 string addOrGet = GetXmlNodeValue(xmlDoc, "data", "addOrGet");
@@ -2226,7 +2226,7 @@ namespace HISWebService.PrilaLixService
 
                 if (hisDataObj == null)
                 {
-                    hisDataObj = new ZYHISModel.HISDataObj(ZYHISBLLComm.LocDataBaseInfo.GetDataBaseNow());
+                    hisDataObj = new ZYHISModel.HISDataObj(LocDataBaseInfo.GetDataBaseNow());
                 }
                 hisDataObj.UserSysId = userSysId;
 

@@ -1,6 +1,6 @@
 using System;
 
-namespace ZYHISModel
+namespace ZYHISModel.IN
 {
     /// <summary>
     /// 住院患者的核酸检测（表 NUCLEIC_ACID_DETECTION_ZY）
