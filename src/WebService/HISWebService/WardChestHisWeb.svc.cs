@@ -202,6 +202,115 @@ namespace HISWebService.Drug
         /// <returns></returns>
         public string FinishReturnDrug(string strXML)
         {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(strXML);
+            string hospitalId = doc.SelectSingleNode("/root/HospitalId").InnerText;
+            string OperatorID = doc.SelectSingleNode("/root/OperatorID").InnerText;
+
+            Dictionary<decimal, List<string>> dicIdAndInOrderId = new Dictionary<decimal, List<string>>();
+            List<decimal> lsInIds = new List<decimal>();
+            XmlNodeList nodeList = doc.SelectNodes("/root/item");
+            for (int i = 0; i < nodeList.Count; i++)
+            {
+                XmlNode node = nodeList[i];  //每一个IN_ORDER节点
+                string inOrderId = "";   //住院医嘱Id
+                decimal patInHosId = -1;    //住院流水号
+                for (int j = 0; j < node.ChildNodes.Count; j++)//每一个子节点
+                {
+                    string nodeName = node.ChildNodes[j].Name;
+                    string nodeValue = node.ChildNodes[j].InnerText;
+                    switch (nodeName)
+                    {
+                        case "IN_ORDER_ID":
+                            inOrderId = nodeValue;
+                            break;
+                        case "PAT_IN_HOS_ID":
+                            patInHosId = Convert.ToDecimal(nodeValue);
+                            break;
+                        default:        //其他参数不用处理
+                            break;
+                    }
+                }
+                if (!dicIdAndInOrderId.ContainsKey(patInHosId))
+                    dicIdAndInOrderId.Add(patInHosId, new List<string>());
+                dicIdAndInOrderId[patInHosId].Add(inOrderId);
+                lsInIds.Add(Convert.ToDecimal(inOrderId));
+            }
+
+            HISDataObj hisDataObj = new HISDataObj(System.DateTime.Now);
+            hisDataObj.HospitalId = hospitalId;
+            hisDataObj.UserSysId = OperatorID;
+            hisDataObj.WardId = "";
+            hisDataObj.DeptId = "";
+
+            ///药房对应的退药申请ID
+            Dictionary<string, List<decimal>> dicPharmacyIdAndRefundId = new Dictionary<string, List<decimal>>();
+
+            ///查到退药申请的医嘱ID对应的药房
+            Dictionary<decimal, string> dicInidAndPharmacyId = new Dictionary<decimal, string>();
+
+            ///单独执行失败原因
+            Dictionary<string, string> dicPharmacyIdexeFailMes = new Dictionary<string, string>();
+
+            ZYHISDAL.Charge.IBackChargeDAL backChargeDAL = ClassBuilder.GetInstance().GetClass<ZYHISDAL.Charge.IBackChargeDAL>();
+            foreach (decimal key in dicIdAndInOrderId.Keys)
+            {
+                ///查询HIS退药申请
+                DataTable tb = backChargeDAL.SelectInRefundReqByInOrder(key, string.Join(",", dicIdAndInOrderId[key])).Tables[0];
+                for (int i = 0; i < tb.Rows.Count; i++)
+                {
+                    string pharmacyId = tb.Rows[i]["EXEC_DEPT_ID"].ToString();
+                    decimal inOrderId = Convert.ToDecimal(tb.Rows[i]["IN_ORDER_ID"]);
+                    if (!dicInidAndPharmacyId.ContainsKey(inOrderId))
+                        dicInidAndPharmacyId.Add(inOrderId, pharmacyId);
+
+                    if (!dicPharmacyIdAndRefundId.ContainsKey(pharmacyId))
+                        dicPharmacyIdAndRefundId.Add(pharmacyId, new List<decimal>());
+                    dicPharmacyIdAndRefundId[pharmacyId].Add(Convert.ToDecimal(tb.Rows[i]["REFUND_ID"]));
+                }
+            }
+
+            foreach (string key in dicPharmacyIdAndRefundId.Keys)
+            {
+                ParamRefundDrugIn paramRefundDrugIn = new ParamRefundDrugIn();
+                paramRefundDrugIn.HospitalId = hisDataObj.HospitalId;
+                paramRefundDrugIn.OperatorId = hisDataObj.UserSysId;
+                paramRefundDrugIn.PharmacyId = key;
+                paramRefundDrugIn.RefundIdList = dicPharmacyIdAndRefundId[key];
+                hisDataObj.DeptId = key;
+                FaceSendAndRefund faceSendAndRefund = new FaceSendAndRefund(hisDataObj);
+                try
+                {
+                    faceSendAndRefund.RefendDrugIn(paramRefundDrugIn);
+                }
+                catch (Exception e)
+                {
+                    dicPharmacyIdexeFailMes.Add(key, "退药失败，错误信息：" + e.Message);
+                }
+            }
+
+            string returnxml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><root>";
+            returnxml += "<ReturnDrugResult>";
+            for (int i = 0; i < lsInIds.Count; i++)
+            {
+                decimal ininid = lsInIds[i];
+                string message = "";    //成功则为空
+                if (!dicInidAndPharmacyId.ContainsKey(ininid))
+                    message = "HIS里没有查到对应的退药申请！";
+                else if (dicPharmacyIdexeFailMes.ContainsKey(dicInidAndPharmacyId[ininid]))
+                    message = dicPharmacyIdexeFailMes[dicInidAndPharmacyId[ininid]];
+                returnxml += "<item>";
+                returnxml += "<IsSuccess>" + (message == "" ? "0" : "-1") + "</IsSuccess>"; //成功与否
+                returnxml += "<IN_ORDER_ID>" + ininid.ToString("0") + "</IN_ORDER_ID>";
+                returnxml += "<MESSAGE>" + message + "</MESSAGE>";  //失败信息 
+                returnxml += "</item>";
+            }
+            returnxml += "</ReturnDrugResult>";
+            returnxml += "</root>";
+
+            ///没有要退药的医嘱
+            if (lsInIds.Count > 0)
+                return returnxml;
             return "";
         }
 
@@ -490,6 +599,53 @@ namespace HISWebService.Drug
         public string QueryWardDrugInventory(string strXML)
         {
             StringBuilder result = new StringBuilder();
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(strXML);
+            string hospitalId = doc.SelectSingleNode("/root/HospitalId").InnerText;
+            string wardId = doc.SelectSingleNode("/root/WardId").InnerText;
+
+            ///配置了药柜的病区（请领科室）
+            List<string> lsWard = new List<string>();
+            string configvalue = ConfigDrug.GetConfigValueForValue("WardChestSet", "OutStockDeptID");
+            foreach (string config in configvalue.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                lsWard.Add(config.Split('|')[0]);
+
+            result.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?><root>");
+            if (!lsWard.Contains(wardId))
+            {
+                result.Append("<SUCCESS_FLAG>-1</SUCCESS_FLAG>");
+                result.Append("<ERROR_MESSAGE>病区ID:" + wardId + "，没有配置病区药柜，请检查！</ERROR_MESSAGE>");
+            }
+            else
+            {
+                ///药品ID,包装ID=>存量
+                Dictionary<string, decimal> dicDrugNum = new Dictionary<string, decimal>();
+                IDrugStockDAL drugdal = ClassBuilder.GetInstance().GetClass<IDrugStockDAL>();
+                DataSet ds = drugdal.SelectInventory("", wardId);
+                for (int k = 0; k < ds.Tables[0].Rows.Count; k++)
+                {
+                    DataRow dr = ds.Tables[0].Rows[k];
+                    if (hospitalId != dr["HOSPITAL_ID"].ToString()) //库存医院
+                        continue;
+                    string key = dr["DRUG_STOCK_ID_SPEC"] + "," + dr["PACKAGE_UNIT_ID"];
+                    if (!dicDrugNum.ContainsKey(key))
+                        dicDrugNum.Add(key, 0);
+                    dicDrugNum[key] += Convert.ToDecimal(dr["QUANTITY"]);
+                }
+
+                result.Append("<SUCCESS_FLAG>0</SUCCESS_FLAG>");
+                result.Append("<ERROR_MESSAGE></ERROR_MESSAGE>");
+                foreach (string key in dicDrugNum.Keys)
+                {
+                    string[] keys = key.Split(',');
+                    result.Append("<item>");
+                    result.Append("<DRUG_ID>" + keys[0] + "</DRUG_ID>");
+                    result.Append("<PACKAGE_UNIT_ID>" + keys[1] + "</PACKAGE_UNIT_ID>");
+                    result.Append("<QUANTITY>" + dicDrugNum[key].ToString("0.000") + "</QUANTITY>");
+                    result.Append("</item>");
+                }
+            }
+            result.Append("</root>");
 
             return result.ToString();
         }

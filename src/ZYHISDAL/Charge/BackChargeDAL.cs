@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using ZYHISModel;
 using ZYUtilTools;
 
@@ -30,6 +31,13 @@ namespace ZYHISDAL.Charge
         {
             return Execute("UPDATE IN_REFUND_RECORD SET REFUND_STATUS = @p1, AFFIRM_ID = @p2, AFFIRM_TIME = @p3 WHERE REFUND_ID = @p0",
                 refundId, refundStatus, affirmId, affirmTime) > 0;
+        }
+
+        public DataSet SelectInRefundReqByInOrder(decimal patInHosId, string inOrderIds)
+        {
+            return Query("SELECT R.REFUND_ID, R.EXEC_DEPT_ID, D.IN_ORDER_ID FROM IN_REFUND_RECORD R JOIN DISPENSE_DETAIL D ON D.DISPENSE_DETAIL_ID = R.DISPENSE_DETAIL_ID"
+                + " WHERE R.PAT_IN_HOS_ID = @p0 AND R.REFUND_STATUS = 6 AND " + string.Format(Order.DispenseDAL.InIds, 1, "D.IN_ORDER_ID") + " ORDER BY R.REFUND_ID",
+                patInHosId, inOrderIds);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using ZYHISModel;
 
 namespace ZYHISDAL.Charge
@@ -22,5 +23,10 @@ namespace ZYHISDAL.Charge
         /// 改退药状态，记药师确认人与时间
         /// </summary>
         bool UpdateInRefundRecordStatus(decimal refundId, int refundStatus, string affirmId, DateTime affirmTime);
+
+        /// <summary>
+        /// 患者指定医嘱（inOrderIds 逗号相隔）已申请未退的退药记录：REFUND_ID、EXEC_DEPT_ID、IN_ORDER_ID（按发药明细）
+        /// </summary>
+        DataSet SelectInRefundReqByInOrder(decimal patInHosId, string inOrderIds);
     }
 }

@@ -152,11 +152,82 @@ namespace HISWebService.Tests.Drug
             Assert.Equal(1, Rows("SELECT * FROM OUT_STORAGE_DETAIL").Count);
         }
 
-        [Fact]
-        public void FinishReturnDrugAndQueryWardDrugInventoryAnswerEmpty()
+        /// <summary>
+        /// 患者 30 医嘱 501 从批 11 发了阿莫西林 5 盒（发药明细 70），申请退药 refundId：quantity 盒
+        /// </summary>
+        private static void RefundReq(int refundId, decimal quantity)
         {
-            Assert.Equal("", new Service().FinishReturnDrug("<root/>"));
-            Assert.Equal("", new Service().QueryWardDrugInventory("<root/>"));
+            Exec("INSERT OR IGNORE INTO DISPENSE_DETAIL (DISPENSE_DETAIL_ID, DISPENSE_ID, PAT_IN_HOS_ID, IN_PAT_ID, IN_ORDER_ID, DRUG_CHARGE_ID, STOCK_ID, QUANTITY, PRICE, IN_BILL_ID)"
+                + " VALUES (70, 60, 30, 8, 501, 1, 11, 5, 12.5, 90)");
+            Exec("INSERT INTO IN_REFUND_RECORD (REFUND_ID, PAT_IN_HOS_ID, IN_PAT_ID, QUANTITY, CHARGE_PRICE_ID, CHARGE_PRICE_NAME, PRICE, IN_BILL_ID, DISPENSE_DETAIL_ID,"
+                + " REFUND_STATUS, EXEC_DEPT_ID) VALUES (@p0, 30, 8, @p1, 1, '阿莫西林胶囊', 12.5, 90, 70, 6, 'P01')", refundId, quantity);
+        }
+
+        private static XElement[] FinishReturn(params int[] inOrderIds)
+        {
+            string items = string.Concat(inOrderIds.Select(id => "<item><IN_ORDER_ID>" + id + "</IN_ORDER_ID><PAT_IN_HOS_ID>30</PAT_IN_HOS_ID></item>"));
+            return XElement.Parse(new Service().FinishReturnDrug("<root><HospitalId>H1</HospitalId><OperatorID>U1</OperatorID>" + items + "</root>"))
+                .Element("ReturnDrugResult").Elements("item").ToArray();
+        }
+
+        private static XElement QueryInventory(string wardId)
+        {
+            return XElement.Parse(new Service().QueryWardDrugInventory("<root><HospitalId>H1</HospitalId><WardId>" + wardId + "</WardId></root>"));
+        }
+
+        [Fact]
+        public void FinishReturnDrugRefundsTheOrdersRequestsAndTellsWhichHadNone()
+        {
+            RefundReq(40, 2);
+            RefundReq(41, 1);
+
+            XElement[] items = FinishReturn(501, 503);
+
+            Assert.Equal(new[] { "0", "-1" }, items.Select(i => (string)i.Element("IsSuccess")));
+            Assert.Equal("HIS里没有查到对应的退药申请！", (string)items[1].Element("MESSAGE"));
+            Assert.Equal(6m, Quantity(11));
+            Assert.Equal(3m, Scalar("SELECT REFUND_QUANTITY FROM DISPENSE_DETAIL WHERE DISPENSE_DETAIL_ID = 70"));
+            Assert.Equal(-37.5m, Scalar("SELECT SUM(AMOUNT) FROM IN_BILL_RECORD WHERE REFUND_ID IN (40, 41)"));
+            Assert.Equal(2, Rows("SELECT * FROM IN_REFUND_RECORD WHERE REFUND_STATUS = 7 AND AFFIRM_ID = 'U1'").Count);
+            Assert.Equal("HIS里没有查到对应的退药申请！", (string)FinishReturn(501)[0].Element("MESSAGE"));
+        }
+
+        [Fact]
+        public void FinishReturnDrugRefundsNothingWhenThePharmacyRefuses()
+        {
+            RefundReq(40, 4);
+            RefundReq(41, 2);
+
+            XElement item = FinishReturn(501).Single();
+
+            Assert.Equal("-1", (string)item.Element("IsSuccess"));
+            Assert.Equal("退药失败，错误信息：阿莫西林胶囊 退药数量 2 不对，可退 1！", (string)item.Element("MESSAGE"));
+            Assert.Equal(3m, Quantity(11));
+            Assert.Equal(0, Rows("SELECT * FROM IN_REFUND_RECORD WHERE REFUND_STATUS = 7").Count);
+            Assert.Equal("", new Service().FinishReturnDrug("<root><HospitalId>H1</HospitalId><OperatorID>U1</OperatorID></root>"));
+        }
+
+        [Fact]
+        public void QueryWardDrugInventorySumsTheWardsBatchesOfItsHospital()
+        {
+            Exec("INSERT INTO PHARMACY_DRUG_STOCK (DEPT_ID, HOSPITAL_ID, DRUG_STOCK_ID_SPEC, PACKAGE_UNIT_ID, BATCH_NO, QUANTITY) VALUES ('W01', 'H1', 100, 1, 'B1', 2),"
+                + " ('W01', 'H1', 100, 1, 'B9', 1.5), ('W01', 'H1', 100, 2, 'B9', 6), ('W01', 'H2', 200, 1, 'B5', 9), ('P01', 'H1', 200, 1, 'B5', 9)");
+
+            XElement answer = QueryInventory("W01");
+
+            Assert.Equal("0", (string)answer.Element("SUCCESS_FLAG"));
+            Assert.Equal(new[] { "100|1|3.500", "100|2|6.000" }, answer.Elements("item")
+                .Select(i => (string)i.Element("DRUG_ID") + "|" + (string)i.Element("PACKAGE_UNIT_ID") + "|" + (string)i.Element("QUANTITY")));
+        }
+
+        [Fact]
+        public void QueryWardDrugInventoryRefusesAWardWithoutAChest()
+        {
+            XElement answer = QueryInventory("P01");
+
+            Assert.Equal("-1", (string)answer.Element("SUCCESS_FLAG"));
+            Assert.Equal("病区ID:P01，没有配置病区药柜，请检查！", (string)answer.Element("ERROR_MESSAGE"));
+            Assert.Empty(answer.Elements("item"));
         }
     }
 }
