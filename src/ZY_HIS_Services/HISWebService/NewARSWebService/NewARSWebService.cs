@@ -19,7 +19,7 @@ using ZYHISBLLComm.Out;
 using ZYHISBLLHSZ;
 using ZYHISBLLComm.CardPayment;
 using ZYHISBLLComm.DICT;
-using ZYUtilTools.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace HISWebService.NewARSWebService
 {
