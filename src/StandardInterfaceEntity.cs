@@ -77,7 +77,7 @@ namespace HISWebService
                     outPatModel.ProvinceId = dr["PROVINCE_ID"].ToString();
                     outPatModel.CityId = dr["CITY_ID"].ToString();
                     outPatModel.TownId = dr["TOWN_ID"].ToString();
-                    outPatModel.NativePlaceId = dr["NATIVE_PLACE_ID"].ToString();
+                    outPatModel.NativePlaceId = Convert.ToDecimal(dr["NATIVE_PLACE_ID"]);
                     outPatModel.NationId = Convert.ToInt32(dr["NATION_ID"]);
                     outPatModel.SexName = dr["SEX_NAME"].ToString();
                     outPatModel.ChargeClassName = dr["CHARGE_CLASS_NAME"].ToString();
@@ -1503,7 +1503,7 @@ namespace HISWebService
                 model.TallySerialDept = -1;
                 model.TallySerialFinance = -1;
                 model.PRINT_TIME = hisDataObj.DateTimeNow;
-                if (!dalOutMain.InsertOutChargeMain(model))
+                if (dalOutMain.InsertOutChargeMain(model) <= 0)
                 {
                     throw new Exception("发票冲0出错(写入负发票主表出错)");
                 }
@@ -1523,7 +1523,7 @@ namespace HISWebService
                 agoModel.TallySerialDept = -1;
                 agoModel.TallySerialFinance = -1;
                 agoModel.PRINT_TIME = hisDataObj.DateTimeNow;
-                if (!dalOutMain.InsertOutChargeMain(agoModel))
+                if (dalOutMain.InsertOutChargeMain(agoModel) <= 0)
                 {
                     throw new Exception("还原原发票出错！");
                 }

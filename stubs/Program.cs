@@ -21,6 +21,7 @@ namespace Stubs
             WangYi.WangYiServer.Start();
             Lis.LisServer.Start();
             ZYPF.ZYPFServer.Start();
+            Physical.PhysicalServer.Start();
             Console.WriteLine("按 Ctrl+C 结束");
             Thread.Sleep(Timeout.Infinite);
         }

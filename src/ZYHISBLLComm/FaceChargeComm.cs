@@ -121,5 +121,13 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<IRegisterDAL>().SelectVipRegisterCountByInvoiceDetailId(Convert.ToDecimal(invoiceDetailId), Convert.ToDecimal(outPatId)) > 0;
         }
+
+        /// <summary>
+        /// 入院在日期范围内的计费记录（日期为空不作条件）
+        /// </summary>
+        public DataSet GetInBillRecordInfo(decimal patInHosId, string beginDate, string endDate)
+        {
+            return GetDALInstance<IChargeDAL>().SelectInBillRecordByPatInHosId(patInHosId, beginDate, endDate);
+        }
     }
 }

@@ -137,5 +137,21 @@ namespace ZYHISBLLComm
                 tmpDAL.DeleteOutOrderChargeTmpById(tmp.AutoId);
             }
         }
+
+        /// <summary>
+        /// 为各患者生成新处方号：成功为 ""，失败为 "程序错误！"
+        /// </summary>
+        public string CreatePresCode(IList<decimal> outPatIds)
+        {
+            ZYHISBLLComm.Order.OutOrderBL outOrderBL = new ZYHISBLLComm.Order.OutOrderBL(transfer, hisDataObj);
+            foreach (decimal outPatId in outPatIds)
+            {
+                if (!outOrderBL.CreatePresCode(outPatId))
+                {
+                    return "程序错误！";
+                }
+            }
+            return "";
+        }
     }
 }

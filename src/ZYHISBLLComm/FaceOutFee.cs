@@ -36,5 +36,18 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<IOutOrderChargeTmpDAL>().SelectOutOrderChargeTmpsByPatId(patId, HealthExamId1);
         }
+
+        public FaceOutFee(HISDataObj hisDataObj)
+            : base(hisDataObj)
+        {
+        }
+
+        /// <summary>
+        /// 写入一条门诊发票诊疗明细
+        /// </summary>
+        public bool AddNewOutChargeCure(OutChargeCure outChargeCure)
+        {
+            return GetDALInstance<ZYHISDAL.Out.IOutChargeCureDAL>().InsertOutChargeCure(outChargeCure) > 0;
+        }
     }
 }

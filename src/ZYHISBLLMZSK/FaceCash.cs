@@ -3,22 +3,41 @@ using ZYHISBLLComm;
 using ZYHISDAL.Out;
 using ZYHISModel;
 using ZYUtilTools;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using ZYHISBLLComm.CardPayment;
+using ZYHISDAL;
+using ZYHISDAL.Charge;
+using ZYHISModel.COMM;
 
 namespace ZYHISBLLMZSK
 {
     /// <summary>
-    /// 门诊收款：卡业务
+    /// 门诊收款：建卡、补卡换卡、就诊卡充值退费、收款前检查
     /// </summary>
     public class FaceCash : AbstractBLL
     {
+        /// <summary>
+        /// 发票支付方式（OUT_CHARGE_PAY.PAY_TYPE_ID）：1 现金 2 卡（患者账户）支付
+        /// </summary>
+        private const int PayTypeCash = 1;
+        private const int PayTypeCard = 2;
+
         public FaceCash(HISDataObj hisDataObj)
             : base(hisDataObj)
         {
         }
 
+        public FaceCash(HISDataObj hisDataObj, ITransfer transfer)
+            : base(transfer, hisDataObj)
+        {
+        }
+
         /// <summary>
         /// 换卡：原卡须为正常卡，新卡号（同卡类型）不能已在用；新卡接过原卡的患者、账户与主卡标志，原卡置为已换卡（2），
-        /// 患者的当前卡改为新卡。成功时 newCardId 为新卡ID；失败时 message 为原因
+        /// 患者的当前卡改为新卡；现金（selCash）、账户（blancePay）支付的换卡费开一张发票并从账户扣款，成功时 message 为其发票ID。
+        /// 成功时 newCardId 为新卡ID；失败时 message 为原因
         /// </summary>
         public bool HuanKa(ref string message, string newOutCardNo, decimal oldOutCardId, string selCash, string blancePay, int newCardType,
             ref decimal newCardId, string changeCardFromWhere, string patInHosId, int reason, string paymentMethod)
@@ -53,7 +72,239 @@ namespace ZYHISBLLMZSK
                 newCardId = dal.SelectOutCards(newOutCardNo, newCardType, 0).OutCardId;
                 tran.LastOperationSuccess = dal.UpdateCardStatus(oldOutCardId, 2, newCardId);
             }
+            if (tran.LastOperationSuccess && Amount(selCash) + Amount(blancePay) > 0)
+            {
+                try
+                {
+                    message = ChargeCardFee(tran, oldCard.OutPatId, newCardId, Amount(selCash), Amount(blancePay)).ToString();
+                }
+                catch (Exception ex)
+                {
+                    tran.RollbackTran();
+                    message = ex.Message;
+                    return false;
+                }
+            }
             return tran.ExecuteAll();
+        }
+
+        /// <summary>
+        /// 建档建卡：写入患者、卡（卡类型按卡号长度，没有对应长度的为 1）与账户；payment 金额大于 0 时充值；charges 记为患者的临时收费。
+        /// 返回充值的预交金ID，不充值时为新患者ID；失败为 0。其余参数调用方均传默认值
+        /// </summary>
+        public decimal AddOutPatient(OutPAT outPat, string isVip, DataTable patList, OutPrepayPaymentRecord payment, List<OutCreateCardCharge> charges,
+            string password, string isPrintInvoice, int invoiceType, string invoiceCode, string isSendCard, int createType)
+        {
+            DataRow[] cardTypes = DictCache.GetDictCache(HisDictType.HIS_DICT_OUT_CARD_TYPE).Copy().Select("FLAG_INVALID = 0 AND CARD_LENGTH = " + outPat.OutPatCode.Length);
+            outPat.CreateType = createType;
+            outPat.CreateTime = hisDataObj.DateTimeNow;
+            outPat.CreateOperatorId = hisDataObj.UserSysId;
+            outPat.CreateDeptId = hisDataObj.DeptId;
+            OutCards card = new OutCards
+            {
+                OutCardNo = outPat.OutPatCode, CardType = cardTypes.Length > 0 ? Convert.ToInt32(cardTypes[0]["CARD_TYPE_ID"]) : 1, HospitalId = hisDataObj.HospitalId,
+                CreateOperatorId = hisDataObj.UserSysId, CreateTime = hisDataObj.DateTimeNow
+            };
+            IOutPatDAL patDAL = GetDALInstance<IOutPatDAL>();
+            if (!patDAL.InsertOutPat(outPat))
+            {
+                return 0;
+            }
+            outPat.OutPatId = Convert.ToDecimal(transfer.ExecuteScalar("SELECT last_insert_rowid()"));
+            card.OutPatId = outPat.OutPatId;
+            card.PatAccountId = GetDALInstance<IPatAccountDAL>().InsertPatAccount(outPat.OutPatId);
+            if (!GetDALInstance<IOutCardsDAL>().InsertOutCards(card))
+            {
+                return 0;
+            }
+            outPat.OutCardId = Convert.ToDecimal(transfer.ExecuteScalar("SELECT last_insert_rowid()"));
+            outPat.PatAccountId = card.PatAccountId;
+            patDAL.UpdateOutPat(outPat);
+            IOutOrderChargeTmpDAL tmpDAL = GetDALInstance<IOutOrderChargeTmpDAL>();
+            foreach (OutCreateCardCharge charge in charges)
+            {
+                decimal price = Convert.ToDecimal(transfer.ExecuteScalar("SELECT PRICE FROM CHARGE_PRICE WHERE CHARGE_ID = @p0", charge.ChargeId) ?? 0m);
+                tmpDAL.InsertOutOrderChargeTmp(new OutOrderChargeTmp
+                {
+                    PatId = outPat.OutPatId, CardId = outPat.OutCardId, ChargeId = charge.ChargeId, Quantity = charge.Quantity, Price = price,
+                    Amount = price * charge.Quantity, GetAmount = price * charge.Quantity, ChargeClassId = outPat.ChargeClassId, HospitalId = hisDataObj.HospitalId,
+                    OperatorId = hisDataObj.UserSysId, CreateTime = hisDataObj.DateTimeNow
+                });
+            }
+            if (payment == null || payment.Amount <= 0)
+            {
+                return outPat.OutPatId;
+            }
+            OutPrepayRecord prepay = NewPrepayRecord(outPat.OutPatId, outPat.OutCardId, card.PatAccountId, 1, payment.Amount);
+            return ExCardRecharge(new List<OutPrepayPaymentRecord> { payment }, prepay,
+                new ParamAddPatAccountRecords { PatId = outPat.OutPatId, CardId = outPat.OutCardId, Amount = payment.Amount, AmountProp = 1, AmountType = 1 });
+        }
+
+        /// <summary>
+        /// 补卡：同换卡（HuanKa），补卡费开发票时 invoiceId 为其发票ID。成功返回 ""，否则为原因。
+        /// changeCardFromWhere（0 门诊 1 WBCOM 2 热线 3 网站）、住院ID、原因（0 正常 1 损坏 2 丢失 3 误读）、支付方式只作记录
+        /// </summary>
+        public string ReissueCard(ref string invoiceId, decimal outCardId, string outCardNoNew, string selCash, string blancePay, int cardType, ref decimal newCardId,
+            string changeCardFromWhere, string patInHosId, int reason, string paymentMethod)
+        {
+            string message = "";
+            if (!HuanKa(ref message, outCardNoNew, outCardId, selCash, blancePay, cardType, ref newCardId, changeCardFromWhere, patInHosId, reason, paymentMethod))
+            {
+                return message;
+            }
+            invoiceId = message;
+            return "";
+        }
+
+        /// <summary>
+        /// 就诊卡充值（金额为负时为退费、冲账）：写入预交金记录（单号取序列 OUT_PREPAY_CODE）及其支付，账户余额加上金额并记账（资金属性）；
+        /// 余额不能为负。返回预交金ID
+        /// </summary>
+        public decimal ExCardRecharge(List<OutPrepayPaymentRecord> payments, OutPrepayRecord prepayRecord, ParamAddPatAccountRecords accountRecords)
+        {
+            ITransfer tran = transfer.IsOnTransactionScope ? transfer : new Transfer();
+            try
+            {
+                IOutPrepayRecordDAL prepayDAL = GetDALInstance<IOutPrepayRecordDAL>(tran);
+                PatAccount account = GetDALInstance<IPatAccountDAL>(tran).SelectPatAccountByOutPatId(accountRecords.PatId);
+                if (account == null)
+                {
+                    throw new Exception("患者没有账户");
+                }
+                if (account.Balance + accountRecords.Amount < 0)
+                {
+                    throw new Exception("账户余额不足");
+                }
+                prepayRecord.PrepayCode = GetDALInstance<ICreateSerial>(tran).GetNewSerial("OUT_PREPAY_CODE").ToString();
+                prepayRecord.OutPrepayId = prepayDAL.InsertOutPrepayRecord(prepayRecord);
+                foreach (OutPrepayPaymentRecord payment in payments)
+                {
+                    payment.OutPrepayId = prepayRecord.OutPrepayId;
+                    prepayDAL.InsertOutPrepayPaymentRecord(payment);
+                }
+                decimal recordId = GetDALInstance<IPatAccountDAL>(tran).AddPatAccountAmount(account, accountRecords.CardId, accountRecords.Amount, accountRecords.AmountType, -1, hisDataObj.UserSysId);
+                GetDALInstance<IPatAccountRecordsDAL>(tran).UpdateAmountProp(recordId, accountRecords.AmountProp);
+            }
+            catch (Exception)
+            {
+                tran.RollbackTran();
+                throw;
+            }
+            if (tran != transfer)
+            {
+                tran.ExecuteAll();
+            }
+            return prepayRecord.OutPrepayId;
+        }
+
+        /// <summary>
+        /// 就诊卡退费：卡须正常，按负金额充值（prepayRecord、accountRecords 的金额已为负）。返回退费的预交金ID
+        /// </summary>
+        public decimal ExCardRefund(OutPrepayPaymentRecord payment, OutPrepayRecord prepayRecord, ParamAddPatAccountRecords accountRecords,
+            ParamCheckPatAccountBalance checkBalance, string isPrint)
+        {
+            if (checkBalance.outCardModel == null || checkBalance.outCardModel.CardStatus != 0)
+            {
+                throw new Exception("就诊卡不存在或已停用");
+            }
+            return ExCardRecharge(new List<OutPrepayPaymentRecord> { payment }, prepayRecord, accountRecords);
+        }
+
+        /// <summary>
+        /// 患者全部有效的临时收费
+        /// </summary>
+        public IList<OutOrderChargeTmp> GetOutOrderChargeTmpByPatId(decimal patId)
+        {
+            return GetDALInstance<IOutOrderChargeTmpDAL>().SelectOutOrderChargeTmpsByPatId(patId);
+        }
+
+        /// <summary>
+        /// 收款前检查：所收临时收费须都是患者有效的；有支付表（type、inamount、outamount、usageType）时支付合计须等于应收，
+        /// 卡（账户）支付不能超过账户余额。通过返回 "1"，否则为原因
+        /// </summary>
+        public string ExecCashVerification(decimal patId, string patAccountId, IList<decimal> chargeTmpIds, DataTable payments, string operatorId,
+            bool isPreDiv, int chargeClassId, string from)
+        {
+            if (chargeTmpIds == null || chargeTmpIds.Count == 0)
+            {
+                return "费用列表为空!";
+            }
+            Dictionary<decimal, OutOrderChargeTmp> tmps = GetOutOrderChargeTmpByPatId(patId).ToDictionary(t => t.AutoId);
+            foreach (decimal autoId in chargeTmpIds)
+            {
+                if (!tmps.ContainsKey(autoId))
+                {
+                    return "收费项目" + autoId + "被删除，请重新获取收费项目！";
+                }
+            }
+            if (payments == null)
+            {
+                return "1";
+            }
+            decimal getAmount = chargeTmpIds.Sum(id => tmps[id].GetAmount);
+            decimal paid = payments.Rows.Cast<DataRow>().Sum(dr => Convert.ToDecimal(dr["inamount"]) - Convert.ToDecimal(dr["outamount"]));
+            if (paid != getAmount)
+            {
+                return "支付金额" + paid + "与应收金额" + getAmount + "不符";
+            }
+            decimal cardPaid = payments.Rows.Cast<DataRow>().Where(dr => dr["type"].ToString() == PayTypeCard.ToString()).Sum(dr => Convert.ToDecimal(dr["inamount"]));
+            PatAccount account = GetDALInstance<IPatAccountDAL>().SelectPatAccountByOutPatId(patId);
+            if (cardPaid > 0 && (account == null || account.Balance < cardPaid))
+            {
+                return "账户余额不足";
+            }
+            return "1";
+        }
+
+        /// <summary>
+        /// 换卡费：开一张发票，现金、账户支付各记一笔，账户支付从账户扣款（余额须够）；返回发票ID
+        /// </summary>
+        private decimal ChargeCardFee(ITransfer tran, decimal outPatId, decimal cardId, decimal cash, decimal balancePay)
+        {
+            IOutChargeMainDAL mainDAL = GetDALInstance<IOutChargeMainDAL>(tran);
+            OutChargeMain main = new OutChargeMain
+            {
+                OutPatId = outPatId, CardId = cardId, Amount = cash + balancePay, GetAmount = cash + balancePay, InvoiceType = 1, OperatorId = hisDataObj.UserSysId,
+                OperatorDeptId = hisDataObj.DeptId, HospitalId = hisDataObj.HospitalId, ChargeTime = hisDataObj.DateTimeNow, CreateTime = hisDataObj.DateTimeNow
+            };
+            main.InvoiceId = mainDAL.InsertOutChargeMain(main);
+            if (cash > 0)
+            {
+                mainDAL.InsertOutChargePay(main.InvoiceId, PayTypeCash, cash);
+            }
+            if (balancePay > 0)
+            {
+                PatAccount account = GetDALInstance<IPatAccountDAL>(tran).SelectPatAccountByOutPatId(outPatId);
+                if (account == null || account.Balance < balancePay)
+                {
+                    throw new Exception("账户余额不足");
+                }
+                mainDAL.InsertOutChargePay(main.InvoiceId, PayTypeCard, balancePay);
+                GetDALInstance<IPatAccountDAL>(tran).AddPatAccountAmount(account, cardId, -balancePay, 3, main.InvoiceId, hisDataObj.UserSysId);
+            }
+            return main.InvoiceId;
+        }
+
+        /// <summary>
+        /// 金额串："" 或 "-1" 为 0
+        /// </summary>
+        private static decimal Amount(string value)
+        {
+            decimal amount;
+            return decimal.TryParse(value, out amount) && amount > 0 ? amount : 0;
+        }
+
+        /// <summary>
+        /// 新的门诊预交金记录（充值）
+        /// </summary>
+        private OutPrepayRecord NewPrepayRecord(decimal patId, decimal cardId, decimal patAccountId, int prepayType, decimal amount)
+        {
+            return new OutPrepayRecord
+            {
+                PatId = patId, CardId = cardId, PatAccountId = patAccountId, HospitalId = hisDataObj.HospitalId, PrepayType = prepayType, PrepayProp = 1,
+                Amount = amount, CasherId = hisDataObj.UserSysId, CasherDeptId = hisDataObj.DeptId, CreateTime = hisDataObj.DateTimeNow, PrepayIdBack = -1,
+                WorkStationId = hisDataObj.WorkStationId
+            };
         }
     }
 }

@@ -5,6 +5,8 @@ using ZYHISDAL.DICT;
 using ZYHISDAL.Out;
 using ZYHISModel;
 using ZYUtilTools;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace ZYHISBLLMZSK
 {
@@ -47,6 +49,98 @@ namespace ZYHISBLLMZSK
                 return "false";
             }
             return "true";
+        }
+
+        /// <summary>
+        /// 挂号费按挂号类别（初诊、复诊价）；支付合计（收款减找零）须等于挂号费；有时间点时须是该排班的号源，挂号后置为已挂号、班次取排班的。
+        /// 发票号、结算单号、说明与三个标志调用方均传空或 false
+        /// </summary>
+        public string CreateRegister(ParamRegisterCreate paramRegisterCreate, string invoiceCode, string netWorkBillNo, string memo, bool isPrintInvoice, bool isReprint, bool isOffline)
+        {
+            if (hisDataObj == null)
+            {
+                hisDataObj = new HISDataObj(DataBaseInfo.GetDataBaseNow());
+            }
+            RegisterInfo register = paramRegisterCreate.RegisterInfo;
+            OutPAT outPat = paramRegisterCreate.OutPatInfo;
+            try
+            {
+                if (outPat == null)
+                {
+                    throw new Exception("患者不存在");
+                }
+                string[] charge = new RegisterChargeBL(transfer, hisDataObj).GetRegisterChargeBaseAfterPreferential(
+                    new ParamGetRegisterCharge { OutPatInfo = outPat, RegisterInfo = register, WorkStationInfo = paramRegisterCreate.WorkStationInfo }).Split('|');
+                if (charge[0] != "1")
+                {
+                    throw new Exception(charge[1]);
+                }
+                decimal fee = Convert.ToDecimal(charge[1]);
+                decimal paid = paramRegisterCreate.PayList.Sum(p => p.InAmount - p.OutAmount);
+                if (paid != fee)
+                {
+                    throw new Exception("支付金额" + paid + "与挂号费" + fee + "不符");
+                }
+                IRegisterDAL registerDAL = GetDALInstance<IRegisterDAL>();
+                if (!string.IsNullOrEmpty(register.TimePonit) && !string.IsNullOrEmpty(register.WatchScheduleUniqueId))
+                {
+                    DataSet timeDian = registerDAL.GetTimeDianByTimeIdANDWatchId(register.TimePonit, register.WatchScheduleUniqueId);
+                    if (timeDian.Tables[0].Rows.Count == 0)
+                    {
+                        throw new Exception("号源" + register.TimePonit + "不是排班" + register.WatchScheduleUniqueId + "的");
+                    }
+                    register.CycleId = Convert.ToDecimal(timeDian.Tables[0].Rows[0]["CYCLE_ID"]);
+                    registerDAL.UpdateTimeDianUsed(register.TimePonit);
+                }
+                register.OutPatId = outPat.OutPatId;
+                register.OutCardId = outPat.OutCardId;
+                register.HospitalId = hisDataObj.HospitalId;
+                register.CreateTime = hisDataObj.DateTimeNow;
+                register.Amount = fee;
+                register.InvoiceId = -1;
+                if (fee > 0)
+                {
+                    register.InvoiceId = CreateRegisterInvoice(outPat, register, paramRegisterCreate.PayList);
+                }
+                if (!registerDAL.InsertRegister(register))
+                {
+                    throw new Exception("写入挂号失败");
+                }
+            }
+            catch (Exception ex)
+            {
+                transfer.RollbackTran();
+                return "程序错误|" + ex.Message;
+            }
+            transfer.ExecuteAll();
+            return (register.InvoiceId > 0 ? register.InvoiceId.ToString() : "不含费用") + "|" + register.RegisterId + "|" + outPat.OutPatId + "|" + outPat.OutCardId + "|" + register.Amount;
+        }
+
+        /// <summary>
+        /// 挂号费发票：一条挂号类别收费项目的明细，各支付方式一笔支付；返回发票ID
+        /// </summary>
+        private decimal CreateRegisterInvoice(OutPAT outPat, RegisterInfo register, List<OutPayment> payList)
+        {
+            DataRow registerClass = GetDALInstance<IRegisterClassDAL>().SelectRegisterClass("0").Tables[0].Select("REGISTER_CLASS_ID = " + register.RegisterClassId)[0];
+            OutChargeMain main = new OutChargeMain
+            {
+                OutPatId = outPat.OutPatId, CardId = outPat.OutCardId, ChargeClassId = outPat.ChargeClassId, Amount = register.Amount, GetAmount = register.Amount,
+                InvoiceType = 1, OperatorId = register.OperatorId, OperatorDeptId = register.OperatorDeptId, HospitalId = hisDataObj.HospitalId,
+                ChargeTime = hisDataObj.DateTimeNow, CreateTime = hisDataObj.DateTimeNow
+            };
+            IOutChargeMainDAL mainDAL = GetDALInstance<IOutChargeMainDAL>();
+            main.InvoiceId = mainDAL.InsertOutChargeMain(main);
+            GetDALInstance<IOutChargeCureDAL>().InsertOutChargeCure(new OutChargeCure
+            {
+                InvoiceId = main.InvoiceId, OutPatId = outPat.OutPatId, CardId = outPat.OutCardId, ChargeId = Convert.ToDecimal(registerClass["CHARGE_ID"]),
+                Price = register.Amount, Quantity = 1, Amount = register.Amount, GetAmount = register.Amount, DocSysId = register.DocId, BillDeptId = register.DeptId,
+                ExeDeptId = register.DeptId, HospitalId = hisDataObj.HospitalId, CreateTime = hisDataObj.DateTimeNow
+            });
+            foreach (OutPayment payment in payList)
+            {
+                mainDAL.InsertOutChargePay(main.InvoiceId, payment.PayType, payment.InAmount - payment.OutAmount);
+            }
+            return main.InvoiceId;
         }
     }
 }

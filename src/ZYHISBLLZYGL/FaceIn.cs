@@ -4,11 +4,12 @@ using ZYHISDAL;
 using ZYHISDAL.In;
 using ZYHISModel;
 using ZYUtilTools;
+using System.Data;
 
 namespace ZYHISBLLZYGL
 {
     /// <summary>
-    /// 住院管理：住院号、入院登记、在院与出院次数
+    /// 住院管理：住院号、入院登记、在院与出院次数、预交金（押金）
     /// </summary>
     public class FaceIn : AbstractBLL
     {
@@ -131,6 +132,127 @@ namespace ZYHISBLLZYGL
                 tran.RollbackTran();
                 return ex.Message;
             }
+        }
+
+        /// <summary>
+        /// 交押金：押金单号为 OrderNo 开头的 10 位数字；写入押金及其支付，入院押金合计随之增加。成功返回 ""，否则为原因
+        /// </summary>
+        public string AddNewPrepayRecord(ParamPrepay paramPrepay)
+        {
+            PrepayRecord record = paramPrepay.PrepayRecordModel;
+            Transfer tran = new Transfer();
+            IPrepayDAL dal = GetDALInstance<IPrepayDAL>(tran);
+            try
+            {
+                record.PrepayCode = NewPrepayCode(record.OrderNo);
+                record.PrepayId = dal.InsertPrepayRecord(record);
+                foreach (PrepayPaymentRecord payment in paramPrepay.PrepayPaymentRecordList)
+                {
+                    dal.InsertPrepayPaymentRecord(record.PrepayId, payment);
+                }
+                if (!dal.AddTotalPrepay(record.PatInHosId, record.Amount))
+                {
+                    throw new Exception("入院记录" + record.PatInHosId + "不存在");
+                }
+            }
+            catch (Exception ex)
+            {
+                tran.RollbackTran();
+                return ex.Message;
+            }
+            return tran.ExecuteAll() ? "" : "提交失败";
+        }
+
+        /// <summary>
+        /// 押金记录及其支付，没有时为 null
+        /// </summary>
+        public ParamPrepay GetPrepayRecordByPrepayId(decimal prepayId)
+        {
+            IPrepayDAL dal = GetDALInstance<IPrepayDAL>();
+            PrepayRecord record = dal.SelectPrepayRecord(prepayId);
+            if (record == null)
+            {
+                return null;
+            }
+            ParamPrepay paramPrepay = new ParamPrepay { PrepayRecordModel = record };
+            foreach (DataRow dr in dal.SelectPrepayPaymentRecord(prepayId).Tables[0].Rows)
+            {
+                paramPrepay.PrepayPaymentRecordList.Add(new PrepayPaymentRecord
+                {
+                    PayTypeId = Convert.ToInt32(dr["PAY_TYPE_ID"]),
+                    Amount = Convert.ToDecimal(dr["AMOUNT"]),
+                    CardCode = dr["CARD_CODE"].ToString(),
+                    BusinessNo = dr["BUSINESS_NO"].ToString()
+                });
+            }
+            return paramPrepay;
+        }
+
+        /// <summary>
+        /// 作废押金 prepayId：写入冲回记录（paramPrepay，支付为原支付的负数），原记录记下冲回它的记录，押金合计随之减少。
+        /// 返回 "0" 成功，"1" 原押金没有单据号，"2" 原押金已作废或不存在，"3" 写入冲回记录失败
+        /// </summary>
+        public string InvalidPrepayRecoed(decimal prepayId, ParamPrepay paramPrepay)
+        {
+            IPrepayDAL check = GetDALInstance<IPrepayDAL>();
+            PrepayRecord origin = check.SelectPrepayRecord(prepayId);
+            if (origin == null)
+            {
+                return "2";
+            }
+            if (string.IsNullOrEmpty(origin.PrepayCode))
+            {
+                return "1";
+            }
+            Transfer tran = new Transfer();
+            IPrepayDAL dal = GetDALInstance<IPrepayDAL>(tran);
+            PrepayRecord record = paramPrepay.PrepayRecordModel;
+            try
+            {
+                record.PrepayCode = origin.PrepayCode;
+                record.PrepayId = dal.InsertPrepayRecord(record);
+                foreach (PrepayPaymentRecord payment in paramPrepay.PrepayPaymentRecordList)
+                {
+                    dal.InsertPrepayPaymentRecord(record.PrepayId, new PrepayPaymentRecord { PayTypeId = payment.PayTypeId, Amount = -payment.Amount, CardCode = payment.CardCode, BusinessNo = payment.BusinessNo });
+                }
+                dal.AddTotalPrepay(record.PatInHosId, record.Amount);
+            }
+            catch (Exception)
+            {
+                tran.RollbackTran();
+                return "3";
+            }
+            if (!dal.UpdatePrepayIdBack(prepayId, record.PrepayId))
+            {
+                tran.RollbackTran();
+                return "2";
+            }
+            return tran.ExecuteAll() ? "0" : "3";
+        }
+
+        /// <summary>
+        /// 入院的押金记录
+        /// </summary>
+        public DataSet GetPrepayRecordDsByHosId(decimal patInHosId)
+        {
+            return GetDALInstance<IPrepayDAL>().SelectPrepayRecordByPatInHosId(patInHosId);
+        }
+
+        /// <summary>
+        /// 押金记录的支付
+        /// </summary>
+        public DataSet GetPrepayRecoedByPrepayId(decimal prepayId)
+        {
+            return GetDALInstance<IPrepayDAL>().SelectPrepayPaymentRecord(prepayId);
+        }
+
+        /// <summary>
+        /// orderNo 开头、序列 PREPAY_CODE 补足的 10 位押金单号
+        /// </summary>
+        private string NewPrepayCode(int orderNo)
+        {
+            string head = orderNo.ToString();
+            return head + GetDALInstance<ICreateSerial>().GetNewSerial("PREPAY_CODE").ToString().PadLeft(10 - head.Length, '0');
         }
     }
 }

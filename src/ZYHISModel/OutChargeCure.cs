@@ -57,5 +57,15 @@ namespace ZYHISModel
         public string HospitalId { get; set; }
 
         public DateTime CreateTime { get; set; }
+
+        /// <summary>
+        /// 记账的账本记录
+        /// </summary>
+        public decimal AccountRecordsId { get; set; }
+
+        /// <summary>
+        /// 冲销明细
+        /// </summary>
+        public bool IsUndo { get; set; }
     }
 }

@@ -124,5 +124,37 @@ namespace ZYHISModel
         /// 费别名称
         /// </summary>
         public string ChargeClassName { get; set; }
+
+        public string HomeTel { get; set; }
+
+        public bool IsInvalid { get; set; }
+
+        /// <summary>
+        /// 病历号（充值时为预交金单号）
+        /// </summary>
+        public string MedNo { get; set; }
+
+        /// <summary>
+        /// 联网病人类别
+        /// </summary>
+        public int NetWorkingPatClassId { get; set; }
+
+        public string ProfessionName { get; set; }
+
+        public string AddressName { get; set; }
+
+        public string CompanyName { get; set; }
+
+        public string CountryName { get; set; }
+
+        public string ProvinceName { get; set; }
+
+        public string CityName { get; set; }
+
+        public string TownName { get; set; }
+
+        public string NativePlaceName { get; set; }
+
+        public string NationName { get; set; }
     }
 }

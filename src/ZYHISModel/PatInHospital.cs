@@ -205,5 +205,10 @@ namespace ZYHISModel
         /// 医保类别，没有为 -1
         /// </summary>
         public int InsuranceCategory { get; set; }
+
+        /// <summary>
+        /// 本次入院的费别可交押金
+        /// </summary>
+        public bool FlagCanPrepay { get; set; }
     }
 }

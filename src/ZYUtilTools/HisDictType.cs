@@ -31,6 +31,11 @@ namespace ZYUtilTools
         /// <summary>
         /// 处方笺（表 RECIPE）
         /// </summary>
-        RECIPE
+        RECIPE,
+
+        /// <summary>
+        /// 卡类型（表 OUT_CARD_TYPE）
+        /// </summary>
+        HIS_DICT_OUT_CARD_TYPE
     }
 }

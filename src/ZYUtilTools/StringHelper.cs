@@ -38,7 +38,7 @@ namespace ZYUtilTools
         /// <summary>
         /// 把列表各项用分隔符连成串
         /// </summary>
-        public static string GetStrJoinFromList<T>(IEnumerable<T> list, string separator)
+        public static string GetStrJoinFromList<T>(this IEnumerable<T> list, string separator = ",")
         {
             return string.Join(separator, list);
         }

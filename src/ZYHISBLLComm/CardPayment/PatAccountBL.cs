@@ -2,6 +2,9 @@ using ZYHISDAL.Charge;
 using ZYHISModel;
 using ZYHISModel.COMM;
 using ZYUtilTools;
+using System;
+using System.Data;
+using System.Linq;
 
 namespace ZYHISBLLComm.CardPayment
 {
@@ -34,6 +37,22 @@ namespace ZYHISBLLComm.CardPayment
         public PatAccount GetPatAccount(decimal outPatId)
         {
             return GetDALInstance<IPatAccountDAL>().SelectPatAccountByOutPatId(outPatId);
+        }
+
+        /// <summary>
+        /// 患者未收费（有效临时收费）的应收合计
+        /// </summary>
+        public decimal GetOutOrderChargeTmpAmount(decimal outPatId)
+        {
+            return GetOutOrderChargeForUndergraduateTmpAmount(outPatId).Tables[0].Rows.Cast<DataRow>().Sum(dr => Convert.ToDecimal(dr["GET_AMOUNT"]));
+        }
+
+        /// <summary>
+        /// 患者未收费的临时收费按开单科室、医生合计（DEPT_NAME、UESR_NAME、GET_AMOUNT）
+        /// </summary>
+        public DataSet GetOutOrderChargeForUndergraduateTmpAmount(decimal outPatId)
+        {
+            return GetDALInstance<ZYHISDAL.Out.IOutOrderChargeTmpDAL>().SelectOutOrderChargeTempForGarneVelByDoc(outPatId);
         }
     }
 }

@@ -80,5 +80,13 @@ namespace ZYHISBLLComm.Out
         {
             return GetDALInstance<IOutPatDAL>().SelectOutPatByOutPatIdNew(outPatId);
         }
+
+        /// <summary>
+        /// 按卡ID取卡，没有时为 null
+        /// </summary>
+        public OutCards GetOutCards(decimal outCardId)
+        {
+            return GetDALInstance<IOutCardsDAL>().SelectOutCards(outCardId);
+        }
     }
 }

@@ -5,6 +5,8 @@ using ZYHISDAL;
 using ZYHISDAL.Out;
 using ZYHISModel;
 using ZYUtilTools;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace ZYHISBLLComm.Out
 {
@@ -196,6 +198,61 @@ namespace ZYHISBLLComm.Out
         public DataSet GetCardListByPatIdCardNo(string idCardNo)
         {
             return GetDALInstance<IOutCardsDAL>().SelectCardListByPatIdCardNo(idCardNo);
+        }
+
+        /// <summary>
+        /// 卡号、卡类型对应的患者ID，没有时为 -1
+        /// </summary>
+        public decimal GetOPIDByCode(string outPatCode, int cardType)
+        {
+            return GetOutPatIdByCardNo(outPatCode, cardType);
+        }
+
+        /// <summary>
+        /// 身份证号已建档的患者（有效患者的正常卡）
+        /// </summary>
+        public DataSet NewPatCheckIdNo(string idCardNo)
+        {
+            return GetDALInstance<IOutCardsDAL>().SelectCardListByPatIdCardNo(idCardNo);
+        }
+
+        /// <summary>
+        /// 患者的账户，没有时为 null
+        /// </summary>
+        public ZYHISModel.COMM.PatAccount GetPatAccountInfo(decimal outPatId)
+        {
+            return GetDALInstance<ZYHISDAL.Charge.IPatAccountDAL>().SelectPatAccountByOutPatId(outPatId);
+        }
+
+        /// <summary>
+        /// 绑定该银行卡的正常门诊卡，没有时为 null
+        /// </summary>
+        public OutCards SelectPatCodeByBankCard(string bankCardNo)
+        {
+            return GetDALInstance<IOutCardsDAL>().SelectOutCardsByBankCard(bankCardNo);
+        }
+
+        /// <summary>
+        /// 建卡可收的费用项（AUTO_ID、CHARGE_ID、CHARGE_NAME、QUANTITY、AUTO_SELECTED）
+        /// </summary>
+        public DataSet GetCreateCardChargeList()
+        {
+            return GetDALInstance<IOutCardsDAL>().SelectCreateCardCharge();
+        }
+
+        /// <summary>
+        /// 建卡可收的费用项
+        /// </summary>
+        public List<OutCreateCardCharge> selectOutCreateCardChargeList()
+        {
+            return GetCreateCardChargeList().Tables[0].Rows.Cast<DataRow>().Select(dr => new OutCreateCardCharge
+            {
+                AutoId = Convert.ToDecimal(dr["AUTO_ID"]),
+                ChargeId = Convert.ToDecimal(dr["CHARGE_ID"]),
+                ChargeName = dr["CHARGE_NAME"].ToString(),
+                Quantity = Convert.ToDecimal(dr["QUANTITY"]),
+                AutoSelected = Convert.ToDecimal(dr["AUTO_SELECTED"])
+            }).ToList();
         }
     }
 }

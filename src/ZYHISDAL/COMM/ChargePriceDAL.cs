@@ -25,7 +25,7 @@ namespace ZYHISDAL.COMM
                 + " LEFT JOIN ACCOUNT_ITEM A ON A.ACCOUNT_ITEM_ID = P.ACCOUNT_ITEM_ID LEFT JOIN MED_REC_ITEM M ON M.MED_REC_ITEM_ID = P.MED_REC_ITEM_ID"
                 + " LEFT JOIN BILL_ITEM B ON B.BILL_ITEM_ID = P.BILL_ITEM_ID LEFT JOIN FINANCE_ITEM F ON F.FINANCE_ITEM_ID = P.FINANCE_ITEM_ID"
                 + " LEFT JOIN DEPARTMENT D ON D.DEPT_ID = P.EXE_DEPT_ID"
-                + " WHERE P.HOSPITAL_ID = @p1 AND (@p2 = '1' OR P.FLAG_INVALID = 0)"
+                + " WHERE (ifnull(@p1, '') = '' OR P.HOSPITAL_ID = @p1) AND (@p2 = '1' OR P.FLAG_INVALID = 0)"
                 + " AND (P.CHARGE_NAME LIKE '%' || @p0 || '%' OR P.INPUT_CODE LIKE @p0 || '%' OR P.CHARGE_CODE LIKE @p0 || '%')"
                 + " ORDER BY P.CHARGE_ID", inputCode, hospitalId, isAll);
         }

@@ -39,5 +39,10 @@ namespace ZYHISDAL.COMM
         {
             return First<OutDeptSpecial>(Query("SELECT * FROM OUT_DEPT_SPECIAL WHERE DEPT_ID = @p0", deptId));
         }
+
+        public System.Data.DataSet SelectDepartmentByHospitalId(string hospitalId)
+        {
+            return Query("SELECT * FROM DEPARTMENT WHERE HOSPITAL_ID = @p0 AND FLAG_INVALID = 0 ORDER BY DEPT_CODE", hospitalId);
+        }
     }
 }

@@ -14,7 +14,7 @@ namespace ZYHISDAL.COMM
         ChargePrice SelectChargePriceById(decimal chargeId);
 
         /// <summary>
-        /// 按名称（含）、简拼或编码（开头）查院区的计价项目及其各类项目名称、执行科室名称；isAll 为 "1" 时含作废的
+        /// 按名称（含）、简拼或编码（开头）查院区（为空时不论院区）的计价项目及其各类项目名称、执行科室名称；isAll 为 "1" 时含作废的
         /// </summary>
         DataSet SelectChargPriceDsForWebService(string inputCode, string hospitalId, string isAll);
 

@@ -22,5 +22,10 @@ namespace ZYHISDAL.COMM
         /// 科室的门诊特性，没有时为 null
         /// </summary>
         OutDeptSpecial SelectOutDeptSpecial(string deptId);
+
+        /// <summary>
+        /// 院区的有效科室
+        /// </summary>
+        System.Data.DataSet SelectDepartmentByHospitalId(string hospitalId);
     }
 }

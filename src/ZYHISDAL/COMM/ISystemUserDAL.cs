@@ -49,5 +49,10 @@ namespace ZYHISDAL.COMM
         /// 把表中各行插入名为 tableName（可带库名、架构名前缀）的表
         /// </summary>
         bool BatchInsert(DataTable table, string tableName);
+
+        /// <summary>
+        /// 科室在院区可挂号的有效医生：USER_SYS_ID、UESR_NAME、POST_TITLE_ID、POST_TITLE_NAME
+        /// </summary>
+        DataSet SelectRegisterDoctorByDept(string deptId, string hospitalId);
     }
 }

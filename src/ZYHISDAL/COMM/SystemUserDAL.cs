@@ -102,5 +102,12 @@ namespace ZYHISDAL.COMM
             }
             return count == table.Rows.Count;
         }
+
+        public DataSet SelectRegisterDoctorByDept(string deptId, string hospitalId)
+        {
+            return Query("SELECT S.USER_SYS_ID, U.USER_CODE, U.UESR_NAME, U.POST_TITLE_ID, T.POST_TITLE_NAME, S.DEPT_ID FROM USERS_SYS S JOIN USERS U ON U.USER_ID = S.USER_ID"
+                + " LEFT JOIN POST_TITLE T ON T.POST_TITLE_ID = U.POST_TITLE_ID WHERE S.DEPT_ID = @p0 AND S.HOSPITAL_ID = @p1 AND S.FLAG_REGISTER = 1 AND S.FLAG_INVALID = 0"
+                + " ORDER BY S.USER_SYS_ID", deptId, hospitalId);
+        }
     }
 }

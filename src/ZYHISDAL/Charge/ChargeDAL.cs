@@ -78,5 +78,17 @@ namespace ZYHISDAL.Charge
                 + " CAST(IFNULL(B.GET_AMOUNT, B.AMOUNT - IFNULL(B.PREFER_AMOUNT, 0)) AS REAL) AS GET_AMOUNT FROM IN_BILL_RECORD B LEFT JOIN CHARGE_PRICE P ON P.CHARGE_ID = B.CHARGE_PRICE_ID"
                 + " WHERE instr(',' || @p0 || ',', ',' || B.IN_ORDER_ID || ',') > 0 ORDER BY B.IN_BILL_ID", inOrderIds);
         }
+
+        public DataSet SelectInBillRecordByPatInHosId(decimal patInHosId, string beginDate, string endDate)
+        {
+            return Query("SELECT * FROM IN_BILL_RECORD WHERE PAT_IN_HOS_ID = @p0 AND (ifnull(@p1, '') = '' OR date(CREATE_TIME) >= date(@p1))"
+                + " AND (ifnull(@p2, '') = '' OR date(CREATE_TIME) <= date(@p2)) ORDER BY IN_BILL_ID", patInHosId, beginDate, endDate);
+        }
+
+        public decimal SelectInvoiceDetailAmount(string invoiceDetailIds)
+        {
+            return Convert.ToDecimal(Scalar("SELECT ifnull((SELECT SUM(AMOUNT) FROM OUT_CHARGE_CURE WHERE instr(',' || @p0 || ',', ',' || INVOICE_DETAIL_ID || ',') > 0), 0)"
+                + " + ifnull((SELECT SUM(AMOUNT) FROM OUT_CHARGE_MED WHERE instr(',' || @p0 || ',', ',' || INVOICE_DETAIL_ID || ',') > 0), 0)", invoiceDetailIds));
+        }
     }
 }

@@ -61,5 +61,15 @@ namespace ZYHISDAL.Charge
         /// 住院医嘱（ID 逗号分隔）的费用记录：IN_BILL_ID、IN_ORDER_ID、CHARGE_PRICE_ID、CHARGE_PRICE_NAME、PRICE、QUANTITY、AMOUNT、PREFER_AMOUNT、GET_AMOUNT（空时为金额减优惠）
         /// </summary>
         DataSet SelectInBillRecordByInOrderId(string inOrderIds);
+
+        /// <summary>
+        /// 入院在日期范围内（为空不作条件）的计费记录
+        /// </summary>
+        DataSet SelectInBillRecordByPatInHosId(decimal patInHosId, string beginDate, string endDate);
+
+        /// <summary>
+        /// 门诊发票明细（诊疗与药品，ID 逗号隔开）的金额合计
+        /// </summary>
+        decimal SelectInvoiceDetailAmount(string invoiceDetailIds);
     }
 }

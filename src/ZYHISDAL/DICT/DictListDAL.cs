@@ -41,5 +41,10 @@ namespace ZYHISDAL.DICT
             object id = Scalar("SELECT PAY_TYPE_ID FROM PAY_TYPE WHERE SYS_USAGE_ID = @p0 AND FLAG_INVALID = 0 ORDER BY PAY_TYPE_ID LIMIT 1", sysUsageId);
             return id == null ? -1 : Convert.ToInt32(id);
         }
+
+        public DataSet SelectDsByString(string sql)
+        {
+            return Query(sql);
+        }
     }
 }

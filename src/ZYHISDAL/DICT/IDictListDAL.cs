@@ -31,5 +31,10 @@ namespace ZYHISDAL.DICT
         /// 系统用途为 sysUsageId 的有效支付方式ID，没有时为 -1
         /// </summary>
         int SelectAllPaytype(int sysUsageId);
+
+        /// <summary>
+        /// 执行调用方给定的查询
+        /// </summary>
+        DataSet SelectDsByString(string sql);
     }
 }

@@ -12,7 +12,7 @@ namespace ZYHISDAL.DICT
 
         public DataSet SelectRegisterClass(string flagInvalid)
         {
-            return Query("SELECT REGISTER_CLASS_ID, REGISTER_CLASS_NAME, PRICE_FIRST, PRICE_SECOND, ORDER_NO, FLAG_INVALID FROM REGISTER_CLASS"
+            return Query("SELECT REGISTER_CLASS_ID, REGISTER_CLASS_NAME, PRICE_FIRST, PRICE_SECOND, CHARGE_ID, ORDER_NO, FLAG_INVALID FROM REGISTER_CLASS"
                 + " WHERE FLAG_INVALID = @p0 ORDER BY ORDER_NO", flagInvalid);
         }
     }

@@ -23,5 +23,10 @@ namespace ZYHISDAL.Drug
         /// 有库存却没有价格的药品规格、包装单位各建一条价格（名称、规格、零售价取药品字典），返回条数
         /// </summary>
         int InsertDrugPriceForStock();
+
+        /// <summary>
+        /// 输入码开头的有效药品及其价格
+        /// </summary>
+        System.Data.DataSet SelectDrugPriceByInputCodeForWebService(string inputCode);
     }
 }

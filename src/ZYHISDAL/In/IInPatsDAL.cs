@@ -188,5 +188,15 @@ namespace ZYHISDAL.In
         /// 入院记录的临床路径状态（0 未入径 1 在径 2 完成 3 退出）
         /// </summary>
         int SelectClinicalPathwayStatus(decimal patInHosId);
+
+        /// <summary>
+        /// 调用方给的操作上下文
+        /// </summary>
+        ZYHISModel.HISDataObj HisDataObj { get; set; }
+
+        /// <summary>
+        /// 按住院号取最近一次入院记录（带费别可否交押金），没有时为 null
+        /// </summary>
+        PatInHospital SelectPatInHospital(string patInHosCode);
     }
 }

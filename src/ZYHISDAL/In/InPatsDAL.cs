@@ -12,6 +12,12 @@ namespace ZYHISDAL.In
     public class InPatsDAL : AbstractDAL, IInPatsDAL
     {
         /// <summary>
+        /// 入院记录，带本次入院费别可否交押金（FLAG_CAN_PREPAY）
+        /// </summary>
+        private const string PatInHospitalSql = "SELECT P.*, ifnull(C.FLAG_CAN_PREPAY, 1) AS FLAG_CAN_PREPAY FROM PAT_IN_HOSPITAL P"
+            + " LEFT JOIN CHARGE_CLASS C ON C.CHARGE_CLASS_ID = P.CHARGE_CLASS_ID";
+
+        /// <summary>
         /// 住院患者信息的列（P 入院记录、I 住院患者、O 门诊患者）
         /// </summary>
         private const string PatInfoSql = "SELECT P.PAT_IN_HOS_ID, P.PAT_IN_HOS_CODE, P.IN_PAT_ID, I.IN_PAT_NAME, I.INPUT_CODE, I.TELPHONE, I.PAT_IDCARD,"
@@ -115,7 +121,7 @@ namespace ZYHISDAL.In
 
         public PatInHospital SelectPatInHospital(decimal patInHosId)
         {
-            return First<PatInHospital>(Query("SELECT * FROM PAT_IN_HOSPITAL WHERE PAT_IN_HOS_ID = @p0", patInHosId));
+            return First<PatInHospital>(Query(PatInHospitalSql + " WHERE P.PAT_IN_HOS_ID = @p0", patInHosId));
         }
 
         public DataSet SelectTopInPatInfoByOutPatId(decimal outPatId)
@@ -271,6 +277,11 @@ namespace ZYHISDAL.In
         public int SelectClinicalPathwayStatus(decimal patInHosId)
         {
             return Convert.ToInt32(Scalar("SELECT IFNULL(MAX(CLINICAL_PATHWAY_STATUS), 0) FROM PAT_IN_HOSPITAL WHERE PAT_IN_HOS_ID = @p0", patInHosId));
+        }
+
+        public PatInHospital SelectPatInHospital(string patInHosCode)
+        {
+            return First<PatInHospital>(Query(PatInHospitalSql + " WHERE P.PAT_IN_HOS_CODE = @p0 ORDER BY P.PAT_IN_HOS_ID DESC", patInHosCode));
         }
     }
 }

@@ -34,5 +34,20 @@ namespace ZYHISDAL.Out
         /// 改卡状态（0 正常 2 已换卡）；患者的当前卡为原卡时改指 newOutCardId（不大于 0 时不改）
         /// </summary>
         bool UpdateCardStatus(decimal outCardId, int cardStatus, decimal newOutCardId);
+
+        /// <summary>
+        /// 按卡ID取卡，没有时为 null
+        /// </summary>
+        OutCards SelectOutCards(decimal outCardId);
+
+        /// <summary>
+        /// 绑定该银行卡的正常门诊卡，没有时为 null
+        /// </summary>
+        OutCards SelectOutCardsByBankCard(string bankCardNo);
+
+        /// <summary>
+        /// 建卡可收的费用项（表 OUT_CREATE_CARD_CHARGE，带收费项目名）
+        /// </summary>
+        DataSet SelectCreateCardCharge();
     }
 }

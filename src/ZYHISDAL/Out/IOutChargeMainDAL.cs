@@ -43,5 +43,40 @@ namespace ZYHISDAL.Out
         /// 由发票（ID 逗号分隔）的明细退出的负明细：INVOICE_DETAIL_ID
         /// </summary>
         DataSet SelectRefundInvoiceDetailInfoByInvoiceId(string invoiceIds);
+
+        /// <summary>
+        /// 按发票ID取发票，没有时为 null
+        /// </summary>
+        OutChargeMain SelectChargeMainById(decimal invoiceId);
+
+        /// <summary>
+        /// 患者日期范围内正常发票的明细（收费项目、数量、金额）
+        /// </summary>
+        DataSet SelectClinicRecord(decimal outPatId, string beginDate, string endDate);
+
+        /// <summary>
+        /// 发票的全部信息：表0 发票及其医保结算，表1 明细
+        /// </summary>
+        DataSet SelectInvoiceALLMessage(string invoiceId);
+
+        /// <summary>
+        /// 患者时间范围内的发票明细
+        /// </summary>
+        DataSet SelectInvoiceDetailInfoByConditions(decimal outPatId, System.DateTime beginTime, System.DateTime endTime);
+
+        /// <summary>
+        /// 发票（ID 逗号分隔）及其支付合计
+        /// </summary>
+        DataSet SelectInvoiceInfo(string invoiceIds);
+
+        /// <summary>
+        /// 门诊发票：患者（ID 大于 0 时）、发票号、卡号、操作员、院区为空的不作条件，开票时间在范围内
+        /// </summary>
+        DataSet SelectInvoiceMainByConditions(decimal outPatId, string invoiceCode, string outPatCode, string operatorId, System.DateTime beginTime, System.DateTime endTime, string hospitalId);
+
+        /// <summary>
+        /// 发票的明细（收费项目、数量、金额）
+        /// </summary>
+        DataSet SelectInvoiceDetails(decimal invoiceId);
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
 using ZYHISModel;
+using System.Data;
 
 namespace ZYHISDAL.Out
 {
@@ -48,5 +49,25 @@ namespace ZYHISDAL.Out
         /// 指定（AUTO_ID 逗号分隔）的临时收费；presCode 不为空时只取该处方的
         /// </summary>
         DataSet SelectOutOrderChargeTmpDs(string autoIds, string presCode);
+
+        /// <summary>
+        /// 患者有效的临时收费（带收费项目名），按处方号排
+        /// </summary>
+        DataSet SelectOutOrderChargeTempForGarneVel(decimal patId);
+
+        /// <summary>
+        /// 患者有效的临时收费按开单医生、科室合计
+        /// </summary>
+        DataSet SelectOutOrderChargeTempForGarneVelByDoc(decimal patId);
+
+        /// <summary>
+        /// 患者有效的临时收费按处方号合计（处方票据）
+        /// </summary>
+        DataSet SelectOutOrderChargeTempCollectChargeInvoice(decimal patId);
+
+        /// <summary>
+        /// 患者全部有效的临时收费
+        /// </summary>
+        IList<OutOrderChargeTmp> SelectOutOrderChargeTmpsByPatId(decimal patId);
     }
 }

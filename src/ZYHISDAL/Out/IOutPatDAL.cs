@@ -73,5 +73,10 @@ namespace ZYHISDAL.Out
         /// 有效门诊患者的入院所需信息（列名同属性名：OutPatName、Sex、SexName、Birthdate 为 yyyy-MM-dd HH:mm:ss …），0 或 1 行
         /// </summary>
         DataTable SelectOutPatByOutPatIdNew(decimal outPatId);
+
+        /// <summary>
+        /// 身份证号对应的有效患者（带卡、账户与各字典名称），按建档时间倒序
+        /// </summary>
+        DataSet SelectOutPatInfoByCardId(string idCardNo);
     }
 }

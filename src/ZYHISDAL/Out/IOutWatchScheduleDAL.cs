@@ -77,5 +77,10 @@ namespace ZYHISDAL.Out
         /// 院区（表0）与有效挂号类别（表1）
         /// </summary>
         DataSet SelectHospitalAndRegisterClass(string hospitalId);
+
+        /// <summary>
+        /// 科室当天坐诊的医生：USER_SYS_ID、UESR_NAME、职称、挂号类别、班次起止时间（CYCLE_START、CYCLE_END）
+        /// </summary>
+        DataSet SelectOnWatchRegDoc(string hospitalId, string deptId);
     }
 }

@@ -47,5 +47,20 @@ namespace ZYHISDAL.Out
         /// 医生看诊时改初诊标志，registerClassId 大于 0 时改挂号类别
         /// </summary>
         bool UpdateRegisterForDiagnose(decimal registerId, bool isFirst, int registerClassId);
+
+        /// <summary>
+        /// 患者有效且不再有未收临时收费的挂号置为已清费；有改到的行为 true
+        /// </summary>
+        bool UpdateRegisterClearCharge(decimal outPatId);
+
+        /// <summary>
+        /// 患者挂号时间在范围内的挂号（科室为空不作条件），invalidFirst 为 "1" 时作废的排前
+        /// </summary>
+        DataSet SelectRegistRecordByOutPatId(decimal outPatId, string deptId, DateTime beginTime, DateTime endTime, string invalidFirst);
+
+        /// <summary>
+        /// 号源（时间点）置为已挂号（POOL_STATUS 30）
+        /// </summary>
+        bool UpdateTimeDianUsed(string timeDianId);
     }
 }

@@ -51,5 +51,21 @@ namespace ZYHISDAL.Out
             }
             return Execute("UPDATE OUT_CARDS SET CARD_STATUS = @p1 WHERE OUT_CARD_ID = @p0", outCardId, cardStatus) > 0;
         }
+
+        public OutCards SelectOutCards(decimal outCardId)
+        {
+            return SelectOutCardsById(outCardId);
+        }
+
+        public OutCards SelectOutCardsByBankCard(string bankCardNo)
+        {
+            return First<OutCards>(Query("SELECT * FROM OUT_CARDS WHERE SIGN_BANK_CARD_CODE = @p0 AND CARD_STATUS = 0 ORDER BY OUT_CARD_ID DESC", bankCardNo));
+        }
+
+        public DataSet SelectCreateCardCharge()
+        {
+            return Query("SELECT C.AUTO_ID, C.CHARGE_ID, P.CHARGE_NAME, C.QUANTITY, C.AUTO_SELECTED, P.PRICE FROM OUT_CREATE_CARD_CHARGE C"
+                + " JOIN CHARGE_PRICE P ON P.CHARGE_ID = C.CHARGE_ID ORDER BY C.AUTO_ID");
+        }
     }
 }

@@ -59,5 +59,55 @@ namespace ZYHISDAL.Out
             return Query("SELECT R.INVOICE_DETAIL_ID FROM OUT_CHARGE_CURE R JOIN OUT_CHARGE_CURE D ON D.INVOICE_DETAIL_ID = R.OLD_INVOICE_DETAIL_ID"
                 + " WHERE instr(',' || @p0 || ',', ',' || D.INVOICE_ID || ',') > 0 AND R.QUANTITY < 0 ORDER BY R.INVOICE_DETAIL_ID", invoiceIds);
         }
+
+        public OutChargeMain SelectChargeMainById(decimal invoiceId)
+        {
+            return First<OutChargeMain>(Query("SELECT * FROM OUT_CHARGE_MAIN WHERE INVOICE_ID = @p0", invoiceId));
+        }
+
+        /// <summary>
+        /// 发票明细的列（D 明细、M 发票、P 收费项目）
+        /// </summary>
+        private const string DetailSql = "SELECT M.INVOICE_ID, M.INVOICE_CODE, M.INVOICE_TYPE, M.CREATE_TIME, M.OUT_PAT_ID, D.INVOICE_DETAIL_ID, D.CHARGE_ID,"
+            + " P.CHARGE_NAME, D.PRICE, D.QUANTITY, D.AMOUNT, D.PREFERENTIAL_AMOUNT, D.GET_AMOUNT, D.DOC_SYS_ID, D.BILL_DEPT_ID, D.EXE_DEPT_ID"
+            + " FROM OUT_CHARGE_CURE D JOIN OUT_CHARGE_MAIN M ON M.INVOICE_ID = D.INVOICE_ID LEFT JOIN CHARGE_PRICE P ON P.CHARGE_ID = D.CHARGE_ID";
+
+        public DataSet SelectClinicRecord(decimal outPatId, string beginDate, string endDate)
+        {
+            return Query(DetailSql + " WHERE M.OUT_PAT_ID = @p0 AND M.INVOICE_STATUS = 0 AND date(M.CREATE_TIME) BETWEEN date(@p1) AND date(@p2)"
+                + " ORDER BY M.INVOICE_ID, D.INVOICE_DETAIL_ID", outPatId, beginDate, endDate);
+        }
+
+        public DataSet SelectInvoiceALLMessage(string invoiceId)
+        {
+            return Query("SELECT M.*, S.OUT_NETWORK_SETTLE_MAIN_ID, S.NETWORKING_PAT_CLASS_ID, S.NETWORK_PAT_NAME FROM OUT_CHARGE_MAIN M"
+                + " LEFT JOIN OUT_NETWORK_VS_INVOICE V ON V.INVOICE_ID = M.INVOICE_ID LEFT JOIN OUT_NETWORK_SETTLE_MAIN S ON S.OUT_NETWORK_SETTLE_ID = V.OUT_NETWORK_SETTLE_ID"
+                + " WHERE M.INVOICE_ID = @p0; " + DetailSql + " WHERE D.INVOICE_ID = @p0 ORDER BY D.INVOICE_DETAIL_ID", invoiceId);
+        }
+
+        public DataSet SelectInvoiceDetailInfoByConditions(decimal outPatId, System.DateTime beginTime, System.DateTime endTime)
+        {
+            return Query(DetailSql + " WHERE M.OUT_PAT_ID = @p0 AND M.CREATE_TIME BETWEEN @p1 AND @p2 ORDER BY M.INVOICE_ID, D.INVOICE_DETAIL_ID", outPatId, beginTime, endTime);
+        }
+
+        public DataSet SelectInvoiceInfo(string invoiceIds)
+        {
+            return Query("SELECT M.*, (SELECT SUM(Y.AMOUNT) FROM OUT_CHARGE_PAY Y WHERE Y.INVOICE_ID = M.INVOICE_ID) AS PAY_AMOUNT FROM OUT_CHARGE_MAIN M"
+                + " WHERE instr(',' || @p0 || ',', ',' || M.INVOICE_ID || ',') > 0 ORDER BY M.INVOICE_ID", invoiceIds);
+        }
+
+        public DataSet SelectInvoiceMainByConditions(decimal outPatId, string invoiceCode, string outPatCode, string operatorId, System.DateTime beginTime, System.DateTime endTime, string hospitalId)
+        {
+            return Query("SELECT M.*, P.PAT_NAME, P.OUT_PAT_CODE FROM OUT_CHARGE_MAIN M LEFT JOIN OUT_PAT P ON P.OUT_PAT_ID = M.OUT_PAT_ID"
+                + " WHERE (@p0 <= 0 OR M.OUT_PAT_ID = @p0) AND (ifnull(@p1, '') = '' OR M.INVOICE_CODE = @p1)"
+                + " AND (ifnull(@p2, '') = '' OR M.OUT_PAT_ID IN (SELECT OUT_PAT_ID FROM OUT_CARDS WHERE OUT_CARD_NO = @p2))"
+                + " AND (ifnull(@p3, '') = '' OR M.OPERATOR_ID = @p3) AND ifnull(M.CREATE_TIME, M.CHARGE_TIME) BETWEEN @p4 AND @p5"
+                + " AND (ifnull(@p6, '') = '' OR M.HOSPITAL_ID = @p6) ORDER BY M.INVOICE_ID", outPatId, invoiceCode, outPatCode, operatorId, beginTime, endTime, hospitalId);
+        }
+
+        public DataSet SelectInvoiceDetails(decimal invoiceId)
+        {
+            return Query(DetailSql + " WHERE D.INVOICE_ID = @p0 ORDER BY D.INVOICE_DETAIL_ID", invoiceId);
+        }
     }
 }

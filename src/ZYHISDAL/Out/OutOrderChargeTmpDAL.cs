@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Data;
 using ZYHISModel;
 using ZYUtilTools;
+using System.Data;
 
 namespace ZYHISDAL.Out
 {
@@ -55,6 +56,32 @@ namespace ZYHISDAL.Out
         {
             return Query("SELECT * FROM OUT_ORDER_CHARGE_TMP WHERE instr(',' || @p0 || ',', ',' || AUTO_ID || ',') > 0 AND (@p1 = '' OR PRES_CODE = @p1)"
                 + " ORDER BY AUTO_ID", autoIds, presCode);
+        }
+
+        public DataSet SelectOutOrderChargeTempForGarneVel(decimal patId)
+        {
+            return Query("SELECT T.AUTO_ID, T.PRES_CODE, T.CHARGE_ID, P.CHARGE_NAME, T.SPEC, T.UNIT, T.PRICE, T.QUANTITY, T.AMOUNT, T.PREFERENTIAL_AMOUNT, T.GET_AMOUNT,"
+                + " T.DOC_SYS_ID, T.BILL_DEPT_ID, T.EXE_DEPT_ID, T.REGISTER_ID, T.CREATE_TIME FROM OUT_ORDER_CHARGE_TMP T LEFT JOIN CHARGE_PRICE P ON P.CHARGE_ID = T.CHARGE_ID"
+                + " WHERE T.PAT_ID = @p0 AND T.IS_INVALID = 0 ORDER BY T.PRES_CODE, T.AUTO_ID", patId);
+        }
+
+        public DataSet SelectOutOrderChargeTempForGarneVelByDoc(decimal patId)
+        {
+            return Query("SELECT T.DOC_SYS_ID, U.UESR_NAME, T.BILL_DEPT_ID, D.DEPT_NAME, SUM(T.AMOUNT) AS AMOUNT, SUM(T.GET_AMOUNT) AS GET_AMOUNT"
+                + " FROM OUT_ORDER_CHARGE_TMP T LEFT JOIN USERS_SYS S ON S.USER_SYS_ID = T.DOC_SYS_ID LEFT JOIN USERS U ON U.USER_ID = S.USER_ID"
+                + " LEFT JOIN DEPARTMENT D ON D.DEPT_ID = T.BILL_DEPT_ID WHERE T.PAT_ID = @p0 AND T.IS_INVALID = 0"
+                + " GROUP BY T.DOC_SYS_ID, U.UESR_NAME, T.BILL_DEPT_ID, D.DEPT_NAME ORDER BY T.BILL_DEPT_ID, T.DOC_SYS_ID", patId);
+        }
+
+        public DataSet SelectOutOrderChargeTempCollectChargeInvoice(decimal patId)
+        {
+            return Query("SELECT T.PRES_CODE, COUNT(*) AS ITEM_COUNT, SUM(T.AMOUNT) AS AMOUNT, SUM(T.GET_AMOUNT) AS GET_AMOUNT FROM OUT_ORDER_CHARGE_TMP T"
+                + " WHERE T.PAT_ID = @p0 AND T.IS_INVALID = 0 GROUP BY T.PRES_CODE ORDER BY T.PRES_CODE", patId);
+        }
+
+        public IList<OutOrderChargeTmp> SelectOutOrderChargeTmpsByPatId(decimal patId)
+        {
+            return ToList<OutOrderChargeTmp>(Query("SELECT * FROM OUT_ORDER_CHARGE_TMP WHERE PAT_ID = @p0 AND IS_INVALID = 0 ORDER BY AUTO_ID", patId));
         }
     }
 }

@@ -153,5 +153,15 @@ namespace ZYHISDAL.Out
                 + " SELECT REGISTER_CLASS_ID, REGISTER_CLASS_NAME, PRICE_FIRST, PRICE_SECOND, ORDER_NO FROM REGISTER_CLASS WHERE FLAG_INVALID = 0 ORDER BY ORDER_NO",
                 hospitalId);
         }
+
+        public DataSet SelectOnWatchRegDoc(string hospitalId, string deptId)
+        {
+            return Query("SELECT S.USER_SYS_ID, U.UESR_NAME, U.POST_TITLE_ID, T.POST_TITLE_NAME, S.REGISTER_CLASS_ID, C.REGISTER_CLASS_NAME, S.CYCLE_ID,"
+                + " datetime(date(S.WORK_DATE) || ' ' || ifnull(nullif(S.WATCH_SCHEDULE_BEGIN_TIME, ''), '00:00')) AS CYCLE_START,"
+                + " datetime(date(S.WORK_DATE) || ' ' || ifnull(nullif(S.WATCH_SCHEDULE_END_TIME, ''), '23:59:59')) AS CYCLE_END"
+                + " FROM OUT_WATCH_SCHEDULE_NEW S JOIN USERS_SYS US ON US.USER_SYS_ID = S.USER_SYS_ID JOIN USERS U ON U.USER_ID = US.USER_ID"
+                + " LEFT JOIN POST_TITLE T ON T.POST_TITLE_ID = U.POST_TITLE_ID LEFT JOIN REGISTER_CLASS C ON C.REGISTER_CLASS_ID = S.REGISTER_CLASS_ID"
+                + " WHERE S.HOSPITAL_ID = @p0 AND S.DEPT_ID = @p1 AND date(S.WORK_DATE) = date('now','localtime') ORDER BY S.CYCLE_ID, S.USER_SYS_ID", hospitalId, deptId);
+        }
     }
 }

@@ -35,7 +35,8 @@ namespace ZYHISDAL.Out
 
         public bool InsertRegister(RegisterInfo registerInfo)
         {
-            return Insert("REGISTER", registerInfo) > 0;
+            registerInfo.RegisterId = Insert("REGISTER", registerInfo, "FLAG_FIRST", registerInfo.IsFirst);
+            return registerInfo.RegisterId > 0;
         }
 
         public bool UpdateRegisterIsWriteEmr(decimal registerId, decimal outPatId, int isWritedEmr, string docId)
@@ -60,6 +61,25 @@ namespace ZYHISDAL.Out
         {
             return Execute("UPDATE REGISTER SET FLAG_FIRST = @p1, REGISTER_CLASS_ID = CASE WHEN @p2 > 0 THEN @p2 ELSE REGISTER_CLASS_ID END WHERE REGISTER_ID = @p0",
                 registerId, isFirst, registerClassId) > 0;
+        }
+
+        public bool UpdateRegisterClearCharge(decimal outPatId)
+        {
+            return Execute("UPDATE REGISTER SET FLAG_CLEAR_CHARGE = 1 WHERE OUT_PAT_ID = @p0 AND FLAG_INVALID = 0 AND FLAG_CLEAR_CHARGE = 0"
+                + " AND NOT EXISTS (SELECT 1 FROM OUT_ORDER_CHARGE_TMP T WHERE T.REGISTER_ID = REGISTER.REGISTER_ID AND T.IS_INVALID = 0)", outPatId) > 0;
+        }
+
+        public DataSet SelectRegistRecordByOutPatId(decimal outPatId, string deptId, DateTime beginTime, DateTime endTime, string invalidFirst)
+        {
+            return Query("SELECT R.*, D.DEPT_NAME, U.UESR_NAME, C.REGISTER_CLASS_NAME FROM REGISTER R LEFT JOIN DEPARTMENT D ON D.DEPT_ID = R.DEPT_ID"
+                + " LEFT JOIN USERS_SYS S ON S.USER_SYS_ID = R.DOC_ID LEFT JOIN USERS U ON U.USER_ID = S.USER_ID LEFT JOIN REGISTER_CLASS C ON C.REGISTER_CLASS_ID = R.REGISTER_CLASS_ID"
+                + " WHERE R.OUT_PAT_ID = @p0 AND (ifnull(@p1, '') = '' OR R.DEPT_ID = @p1) AND R.REGISTER_TIME BETWEEN @p2 AND @p3"
+                + " ORDER BY CASE WHEN @p4 = '1' THEN R.FLAG_INVALID ELSE 0 END DESC, R.REGISTER_TIME", outPatId, deptId, beginTime, endTime, invalidFirst);
+        }
+
+        public bool UpdateTimeDianUsed(string timeDianId)
+        {
+            return Execute("UPDATE REGISTER_RESOURCE_POOL SET POOL_STATUS = 30 WHERE REGISTER_RESOURCE_POOL_ID = @p0", timeDianId) > 0;
         }
     }
 }

@@ -13,5 +13,10 @@ namespace ZYHISModel.COMM
         /// 余额
         /// </summary>
         public decimal Balance { get; set; }
+
+        /// <summary>
+        /// 冻结金额
+        /// </summary>
+        public decimal FrozenAmount { get; set; }
     }
 }

@@ -1,0 +1,34 @@
+using System.Data;
+using ZYHISBLLComm;
+using ZYHISDAL.Out;
+using ZYHISModel;
+
+namespace ZYHISBLLMZSK.Charge
+{
+    /// <summary>
+    /// 就诊卡充值记录
+    /// </summary>
+    public class CardRechargeBL : AbstractBLL
+    {
+        public CardRechargeBL(HISDataObj hisDataObj)
+            : base(hisDataObj)
+        {
+        }
+
+        /// <summary>
+        /// 预交金记录，没有时为 null
+        /// </summary>
+        public OutPrepayRecord GetOutPrepayRecord(decimal outPrepayId)
+        {
+            return GetDALInstance<IOutPrepayRecordDAL>().SelectOutPrepayRecord(outPrepayId);
+        }
+
+        /// <summary>
+        /// 预交金记录的支付（PAY_TYPE_ID、CARD_CODE、AMOUNT、BUSINESS_NO）
+        /// </summary>
+        public DataSet GetOutPrepayRecordDs(decimal outPrepayId)
+        {
+            return GetDALInstance<IOutPrepayRecordDAL>().SelectOutPrepayPaymentRecord(outPrepayId);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using ZYHISBLLComm;
+using ZYHISDAL.Out;
+using ZYHISModel;
+
+namespace ZYHISBLLMZSK
+{
+    /// <summary>
+    /// 收款后的处理
+    /// </summary>
+    public class OutStoredExecBL : AbstractBLL
+    {
+        public OutStoredExecBL(HISDataObj hisDataObj)
+            : base(hisDataObj)
+        {
+        }
+
+        /// <summary>
+        /// 收款（发票 ID 逗号隔开）成功后：患者不再有未收临时收费的挂号置为已清费；每条语句各自生效
+        /// </summary>
+        public bool RunSPAfterCashSuccessWithoutTran(string invoiceIds, decimal outPatId, string operatorId)
+        {
+            return GetDALInstance<IRegisterDAL>().UpdateRegisterClearCharge(outPatId);
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.Data;
+using ZYHISModel;
+
+namespace ZYHISDAL.In
+{
+    /// <summary>
+    /// 住院预交金（押金）记录（表 PREPAY_RECORD）及其支付（表 PREPAY_PAYMENT_RECORD）
+    /// </summary>
+    public interface IPrepayDAL
+    {
+        /// <summary>
+        /// 写入押金记录，返回其ID
+        /// </summary>
+        decimal InsertPrepayRecord(PrepayRecord model);
+
+        bool InsertPrepayPaymentRecord(decimal prepayId, PrepayPaymentRecord model);
+
+        /// <summary>
+        /// 按ID取押金记录，没有时为 null
+        /// </summary>
+        PrepayRecord SelectPrepayRecord(decimal prepayId);
+
+        /// <summary>
+        /// 押金记录的支付
+        /// </summary>
+        DataSet SelectPrepayPaymentRecord(decimal prepayId);
+
+        /// <summary>
+        /// 入院的押金记录
+        /// </summary>
+        DataSet SelectPrepayRecordByPatInHosId(decimal patInHosId);
+
+        /// <summary>
+        /// 把押金记录置为已作废（被 newPrepayId 冲回）
+        /// </summary>
+        bool UpdatePrepayIdBack(decimal prepayId, decimal newPrepayId);
+
+        /// <summary>
+        /// 入院的押金合计（入院记录与入院扩展信息的）加上 amount
+        /// </summary>
+        bool AddTotalPrepay(decimal patInHosId, decimal amount);
+
+        /// <summary>
+        /// 住院号对应入院在时间范围内的押金记录
+        /// </summary>
+        DataSet SelectInPrepayRecord(string patInHosCode, DateTime beginTime, DateTime endTime);
+
+        /// <summary>
+        /// 住院患者是否已有该支付业务号的押金
+        /// </summary>
+        bool IsExistPrepayRecord(decimal inPatId, string businessNo);
+
+        /// <summary>
+        /// 支付业务号的押金记录及其支付
+        /// </summary>
+        DataSet QueryPrepayRecord(string businessNo);
+    }
+}
