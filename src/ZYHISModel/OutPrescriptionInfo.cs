@@ -66,5 +66,17 @@ namespace ZYHISModel
         public DateTime CreateTime { get; set; }
 
         public bool IsInvalid { get; set; }
+
+        /// <summary>
+        /// 用法（用药途径）及说明
+        /// </summary>
+        public string UsageId { get; set; }
+
+        public string UsageMemo { get; set; }
+
+        /// <summary>
+        /// 证候名称
+        /// </summary>
+        public string DiagnoseNameSymptom { get; set; }
     }
 }

@@ -115,7 +115,8 @@ namespace Stubs.HuLianHuTong
                 HashSet<string> values = new HashSet<string>(doc.SelectNodes("//*[starts-with(local-name(),'queryByParameter')]//@extension").Cast<XmlAttribute>()
                     .Select(a => a.Value.Trim()).Where(v => v != ""));
                 List<XmlElement> found = records.Where(r => values.Contains(r.Key)).Select(r => r.Value).ToList();
-                return Ack(messageId, "AA", found.Count == 0 ? "没有符合条件的" + rule[0] : "查询成功", found);
+                XmlNode query = doc.SelectSingleNode("//*[starts-with(local-name(),'queryByParameter')]");
+                return Ack(messageId, "AA", found.Count == 0 ? "没有符合条件的" + rule[0] : "查询成功", found, query);
             }
             string key = Id(Find(doc, rule[2]));
             if (key == "")
@@ -189,7 +190,10 @@ namespace Stubs.HuLianHuTong
             return (item ?? id).GetAttribute("extension").Trim();
         }
 
-        private static string Ack(string messageId, string typeCode, string text, List<XmlElement> found)
+        /// <summary>
+        /// 确认消息；查询时带上找到的记录和原查询条件
+        /// </summary>
+        private static string Ack(string messageId, string typeCode, string text, List<XmlElement> found, XmlNode query = null)
         {
             StringBuilder sb = new StringBuilder();
             sb.Append("<MCCI_IN000002UV01 ITSVersion=\"XML_1.0\" xmlns=\"urn:hl7-org:v3\">");
@@ -205,6 +209,7 @@ namespace Stubs.HuLianHuTong
                 {
                     sb.Append("<subject typeCode=\"SUBJ\">").Append(record.OuterXml).Append("</subject>");
                 }
+                sb.Append(query == null ? "" : query.OuterXml);
                 sb.Append("</controlActProcess>");
             }
             sb.Append("</MCCI_IN000002UV01>");

@@ -232,7 +232,7 @@ namespace HISWebService.ServiceforHLHT
             porder.Patient.PatientPerson.maritalStatus.CodeSystemName = condictr.ConCode;
 
             //民族
-            ConvertDictMoel condicthr = ConvertDict(ZYHISModel.CommonEnumData.DataType.Marital, xmldoc.SelectSingleNode("//data//ethnicGroup").InnerText);
+            ConvertDictMoel condicthr = ConvertDict(ZYHISModel.CommonEnumData.DataType.EthnicGroup, xmldoc.SelectSingleNode("//data//ethnicGroup").InnerText);
             porder.Patient.PatientPerson.ethnicGroup.Code = condicthr.ConId;
             porder.Patient.PatientPerson.ethnicGroup.Name = condicthr.ConName;
             porder.Patient.PatientPerson.ethnicGroup.CodeSystem = condicthr.ConCodeId;
@@ -363,7 +363,7 @@ namespace HISWebService.ServiceforHLHT
             porder.Patient.PatientPerson.maritalStatus.CodeSystemName = condictr.ConCode;
 
             //民族
-            ConvertDictMoel condicthr = ConvertDict(ZYHISModel.CommonEnumData.DataType.Marital, xmldoc.SelectSingleNode("//data//ethnicGroup").InnerText);
+            ConvertDictMoel condicthr = ConvertDict(ZYHISModel.CommonEnumData.DataType.EthnicGroup, xmldoc.SelectSingleNode("//data//ethnicGroup").InnerText);
             porder.Patient.PatientPerson.ethnicGroup.Code = condicthr.ConId;
             porder.Patient.PatientPerson.ethnicGroup.Name = condicthr.ConName;
             porder.Patient.PatientPerson.ethnicGroup.CodeSystem = condicthr.ConCodeId;
@@ -1435,7 +1435,7 @@ namespace HISWebService.ServiceforHLHT
             Dictionary<decimal, InPats> cachedInpat = new Dictionary<decimal, InPats>(tempnocnldocorderids.Count);
             Dictionary<decimal, PatInHospital> cachepatinHos = new Dictionary<decimal, PatInHospital>(tempnocnldocorderids.Count);
             Dictionary<decimal, DataSet> cachedAllergenDict = new Dictionary<decimal, DataSet>();
-            Dictionary<int, ZYHISModel.Bed.Bed> cacheBedDict = new Dictionary<int, ZYHISModel.Bed.Bed>();
+            Dictionary<decimal, ZYHISModel.Bed.Bed> cacheBedDict = new Dictionary<decimal, ZYHISModel.Bed.Bed>();
             Dictionary<string, Ward> cacheWardDict = new Dictionary<string, Ward>();
             Dictionary<string, Department> cacheDeptDict = new Dictionary<string, Department>();
             Dictionary<string, ZYHISModel.SystemUser> cachedUserDict = new Dictionary<string, SystemUser>();
@@ -2255,7 +2255,7 @@ namespace HISWebService.ServiceforHLHT
             porder.Patient.PatientPerson.maritalStatus.CodeSystemName = condictr.ConCode;
 
             //民族
-            ConvertDictMoel condicthr = ConvertDict(ZYHISModel.CommonEnumData.DataType.Marital, xmldoc.SelectSingleNode("//data//ethnicGroup").InnerText);
+            ConvertDictMoel condicthr = ConvertDict(ZYHISModel.CommonEnumData.DataType.EthnicGroup, xmldoc.SelectSingleNode("//data//ethnicGroup").InnerText);
             porder.Patient.PatientPerson.ethnicGroup.Code = condicthr.ConId;
             porder.Patient.PatientPerson.ethnicGroup.Name = condicthr.ConName;
             porder.Patient.PatientPerson.ethnicGroup.CodeSystem = condicthr.ConCodeId;
@@ -2387,7 +2387,7 @@ namespace HISWebService.ServiceforHLHT
             porder.Patient.PatientPerson.maritalStatus.CodeSystemName = condictr.ConCode;
 
             //民族
-            ConvertDictMoel condicthr = ConvertDict(ZYHISModel.CommonEnumData.DataType.Marital, xmldoc.SelectSingleNode("//data//ethnicGroup").InnerText);
+            ConvertDictMoel condicthr = ConvertDict(ZYHISModel.CommonEnumData.DataType.EthnicGroup, xmldoc.SelectSingleNode("//data//ethnicGroup").InnerText);
             porder.Patient.PatientPerson.ethnicGroup.Code = condicthr.ConId;
             porder.Patient.PatientPerson.ethnicGroup.Name = condicthr.ConName;
             porder.Patient.PatientPerson.ethnicGroup.CodeSystem = condicthr.ConCodeId;

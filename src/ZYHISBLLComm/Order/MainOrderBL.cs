@@ -11,7 +11,7 @@ namespace ZYHISBLLComm.Order
     /// <summary>
     /// 门诊医嘱业务：给移动平台（CybeNix）患者推送消息
     /// </summary>
-    public class MainOrderBL : AbstractBLL
+    public class MainOrderBL : AbstractMainOrderBL
     {
         public MainOrderBL(HISDataObj hisDataObj)
             : base(hisDataObj)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using ZYHISModel;
 
 namespace ZYHISDAL.Order
@@ -48,5 +49,10 @@ namespace ZYHISDAL.Order
         /// 写入某日的预执行计划（每条医嘱一行，次数取频次的每日次数，无频次为 1），返回写入的条数
         /// </summary>
         int InsertOrderPreExec(decimal patInHosId, string inOrderIds, DateTime planDate);
+
+        /// <summary>
+        /// 同一组（ORDER_MAIN_ID）的正式医嘱行
+        /// </summary>
+        DataSet SelectInOrdersDsByOrderMainId(string orderMainId);
     }
 }

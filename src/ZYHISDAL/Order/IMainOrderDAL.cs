@@ -96,5 +96,10 @@ namespace ZYHISDAL.Order
         /// 删去主医嘱及其牙位
         /// </summary>
         bool DeleteMainOrders(string mainOrderIds);
+
+        /// <summary>
+        /// 患者的门诊医生站处方医嘱：presCodes 为逗号隔开的处方号
+        /// </summary>
+        IList<MainOrders> SelectMZYSZCFOrderByPresCode(string presCodes, decimal patId);
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using ZYHISModel;
 using ZYUtilTools;
@@ -72,6 +73,11 @@ namespace ZYHISDAL.Order
             return Execute("INSERT INTO ORDER_PRE_EXEC (IN_ORDER_ID, PAT_IN_HOS_ID, PLAN_DATE, PLAN_TIMES)"
                 + " SELECT O.IN_ORDER_ID, O.PAT_IN_HOS_ID, @p1, IFNULL(F.DAY_TIMES, 1) FROM IN_ORDER O LEFT JOIN FREQUENCIES F ON F.FREQUENCY_ID = O.FREQUENCY_ID"
                 + " WHERE O.PAT_IN_HOS_ID = @p0 AND O.IN_ORDER_ID IN (" + IdList(inOrderIds) + ")", patInHosId, planDate);
+        }
+
+        public DataSet SelectInOrdersDsByOrderMainId(string orderMainId)
+        {
+            return Query("SELECT * FROM IN_ORDER WHERE ORDER_MAIN_ID = @p0 ORDER BY IN_ORDER_ID", orderMainId);
         }
     }
 }

@@ -147,5 +147,11 @@ namespace ZYHISDAL.Order
             Execute("DELETE FROM MAIN_ORDERS_VS_TOOTH WHERE MAIN_ORDER_ID IN (" + IdList(mainOrderIds) + ")");
             return Execute("DELETE FROM MAIN_ORDERS WHERE MAIN_ORDER_ID IN (" + IdList(mainOrderIds) + ")") > 0;
         }
+
+        public IList<MainOrders> SelectMZYSZCFOrderByPresCode(string presCodes, decimal patId)
+        {
+            return ToList<MainOrders>(Query("SELECT * FROM MAIN_ORDERS WHERE FLAG_INVALID = 0 AND PAT_ID = @p1"
+                + " AND ',' || @p0 || ',' LIKE '%,' || PRES_CODE || ',%' ORDER BY PRES_CODE, MAIN_ORDER_ID", presCodes, patId));
+        }
     }
 }
