@@ -1,12 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using ZYHISBLLComm;
 using ZYHISDAL.DICT;
 using ZYHISDAL.Out;
 using ZYHISModel;
 using ZYUtilTools;
-using System.Collections.Generic;
-using System.Linq;
 
 namespace ZYHISBLLMZSK
 {
