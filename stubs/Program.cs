@@ -22,6 +22,7 @@ namespace Stubs
             Lis.LisServer.Start();
             ZYPF.ZYPFServer.Start();
             Physical.PhysicalServer.Start();
+            Mcu.McuServer.Start();
             Console.WriteLine("按 Ctrl+C 结束");
             Thread.Sleep(Timeout.Infinite);
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 
@@ -11,16 +12,65 @@ namespace ZYHISBLLComm
     {
         public static string Read(string name, string section, string key)
         {
-            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", name + ".xml");
-            if (!File.Exists(path))
+            XmlDocument doc = Load(name);
+            XmlNode node = doc == null ? null : doc.SelectSingleNode("/Config/" + section + "/" + key);
+            return node == null ? "" : node.InnerText;
+        }
+
+        /// <summary>
+        /// 一节的全部键值，没有此节时为 null
+        /// </summary>
+        public static IDictionary<string, string> ReadSection(string name, string section)
+        {
+            XmlDocument doc = Load(name);
+            XmlNode node = doc == null ? null : doc.SelectSingleNode("/Config/" + section);
+            if (node == null)
             {
-                return "";
+                return null;
+            }
+            Dictionary<string, string> values = new Dictionary<string, string>();
+            foreach (XmlNode child in node.SelectNodes("*"))
+            {
+                values[child.Name] = child.InnerText;
+            }
+            return values;
+        }
+
+        /// <summary>
+        /// 改写一节中各键的值（没有的键加上）并存回文件；没有此节时返回 false
+        /// </summary>
+        public static bool WriteSection(string name, string section, IDictionary<string, string> values)
+        {
+            XmlDocument doc = Load(name);
+            XmlNode node = doc == null ? null : doc.SelectSingleNode("/Config/" + section);
+            if (node == null)
+            {
+                return false;
+            }
+            foreach (KeyValuePair<string, string> value in values)
+            {
+                XmlNode child = node.SelectSingleNode(value.Key) ?? node.AppendChild(doc.CreateElement(value.Key));
+                child.InnerText = value.Value;
+            }
+            doc.Save(FilePath(name));
+            return true;
+        }
+
+        private static string FilePath(string name)
+        {
+            return System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", name + ".xml");
+        }
+
+        private static XmlDocument Load(string name)
+        {
+            if (!File.Exists(FilePath(name)))
+            {
+                return null;
             }
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(path);
-            XmlNode node = doc.SelectSingleNode("/Config/" + section + "/" + key);
-            return node == null ? "" : node.InnerText;
+            doc.Load(FilePath(name));
+            return doc;
         }
     }
 }

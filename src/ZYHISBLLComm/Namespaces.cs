@@ -346,3 +346,11 @@ namespace ZYHISModel.ViewModel
 namespace ZYUtilTools.Encrypt
 {
 }
+
+namespace ZYHISModel.ColdChain
+{
+}
+
+namespace ZYHISBLLComm.DICT.ChargeType
+{
+}

@@ -52,7 +52,7 @@ namespace ZYHISBLLDRUG
             {
                 DeptOut = param.DeptOut, DeptIn = param.DeptIn, OutClassId = param.OutClassId, BillClassId = outClassId, Mark = param.Mark,
                 IsRefund = param.IsRefund, Status = NotTallied, OperatorId = hisDataObj.UserSysId, CreateTime = hisDataObj.DateTimeNow,
-                HospitalId = hisDataObj.HospitalId
+                HospitalId = hisDataObj.HospitalId, OutStorageCode = "CK" + GetDALInstance<ZYHISDAL.ICreateSerial>(tran).GetNewSerial("OUT_STORAGE_CODE").ToString("00000000")
             });
             foreach (ParamStockRemvoalDetail detail in param.Details)
             {
@@ -64,6 +64,25 @@ namespace ZYHISBLLDRUG
             tran.ExecuteAll();
             id = mainId;
             return "保存成功";
+        }
+
+        /// <summary>
+        /// 保存出库单：成功返回 "保存成功|新单据ID"，否则返回原因
+        /// </summary>
+        public string SaveOutStorgeBillReMainId(ParamStockRemvoalBillSave param, DepartmentType deptType, int outClassId)
+        {
+            decimal id = 0;
+            string result = SaveOutStorgeBill2(param, deptType, outClassId, ref id);
+            return result == "保存成功" ? result + "|" + id.ToString("G0") : result;
+        }
+
+        /// <summary>
+        /// 单据记账（同 TallyBill）：成功返回 ""，否则返回原因
+        /// </summary>
+        public string TallyBill2(decimal id, DepartmentType deptType, int outClassId, ITransfer tran, object reserve)
+        {
+            string result = TallyBill(id, deptType, outClassId, tran, reserve);
+            return result == "记账成功" ? "" : result;
         }
 
         /// <summary>

@@ -21,6 +21,11 @@ namespace ZYHISBLLDRUG
         {
         }
 
+        public FaceStorage(ITransfer transfer, HISDataObj hisDataObj)
+            : base(transfer, hisDataObj)
+        {
+        }
+
         /// <summary>
         /// 出库科室的类型：DEPT_CLASS_ID 5 药库、4 药房，其余（或无此科室）为 Other
         /// </summary>
@@ -52,8 +57,14 @@ namespace ZYHISBLLDRUG
                 {
                     DrugSpecId = Number(row, "DrugSpecId"), PackageUnitId = (int)Number(row, "PackageUnitId"), BatchNo = Cell(row, "BatchNo"),
                     ProducAreaId = Number(row, "ProducAreaId"), Quantity = Number(row, "Quantity"), PurchasePrice = Number(row, "PurchasePirce"),
-                    RetailPrice = Number(row, "RetailPirce"), ExpireDate = Cell(row, "ExpireDate") == "" ? DateTime.MinValue : Convert.ToDateTime(Cell(row, "ExpireDate"))
+                    RetailPrice = Number(row, "RetailPirce"), ExpireDate = Cell(row, "ExpireDate") == "" ? DateTime.MinValue : Convert.ToDateTime(Cell(row, "ExpireDate")),
+                    ApprovalNo = Cell(row, "ApprovalNo"), DataSourceId = Cell(row, "DataSourceId"), AbatementFromId = Number(row, "AbatementFromId")
                 };
+                DateTime productionDate;
+                if (DateTime.TryParse(Cell(row, "ProductionDate"), out productionDate))
+                {
+                    detail.ProductionDate = productionDate;
+                }
                 if (GetDALInstance<IDrugDictCloudVsLocalDAL>().SelectDrugSpecTableInfo(detail.DrugSpecId).Tables[0].Rows.Count == 0)
                 {
                     return "药品规格 " + detail.DrugSpecId.ToString("G0") + " 不存在！";
@@ -70,6 +81,13 @@ namespace ZYHISBLLDRUG
             main.HospitalId = hisDataObj.HospitalId;
             main.Due = details.Sum(d => d.Quantity * d.PurchasePrice);
             main.IsTally = false;
+            if (param.IsAutoTally)
+            {
+                //自动记账的单据保存即审核通过
+                main.AuditStatus = 2;
+                main.AuditorId = hisDataObj.UserSysId;
+                main.AuditTime = hisDataObj.DateTimeNow;
+            }
             ITransfer tran = new Transfer();
             IInStorageDAL inStorageDAL = GetDALInstance<IInStorageDAL>(tran);
             decimal id = inStorageDAL.InsertInStorageMain(main);
@@ -107,6 +125,11 @@ namespace ZYHISBLLDRUG
         /// </summary>
         /// <param name="outClassId">医嘱分类（入库不分）</param>
         /// <param name="deptId">执行科室，不空时须为入库单的科室</param>
+        public string TallyInStorageToDrugStore(decimal inStorageId, int outClassId, string deptId)
+        {
+            return TallyInStorageToDrugStore(new List<decimal> { inStorageId }, outClassId, deptId);
+        }
+
         public string TallyInStorageToDrugStore(IList<decimal> inStorageIds, int outClassId, string deptId)
         {
             ITransfer tran = new Transfer();
@@ -122,9 +145,10 @@ namespace ZYHISBLLDRUG
                     PharmacyDrugStock batch = new PharmacyDrugStock
                     {
                         DeptId = main.DeptId, HospitalId = main.HospitalId, DrugStockIdSpec = detail.DrugSpecId, PackageUnitId = detail.PackageUnitId,
-                        BatchNo = detail.BatchNo, ExpireDate = detail.ExpireDate, PurchasePrice = detail.PurchasePrice, Quantity = detail.Quantity
+                        BatchNo = detail.BatchNo, ExpireDate = detail.ExpireDate, PurchasePrice = detail.PurchasePrice, Quantity = detail.Quantity,
+                        ApprovalNo = detail.ApprovalNo, ProductionDate = detail.ProductionDate, ProducAreaId = detail.ProducAreaId, FirmId = main.FirmId
                     };
-                    if (!ChangeBatch(tran, batch, true))
+                    if (detail.Quantity < 0 && detail.AbatementFromId > 0 ? !ReturnStock(tran, main.DeptId, detail) : !ChangeBatch(tran, batch, true))
                     {
                         error = "药品规格 " + detail.DrugSpecId.ToString("G0") + " 批号 " + detail.BatchNo + " 库存不足，不能退库！";
                         break;
@@ -198,6 +222,20 @@ namespace ZYHISBLLDRUG
                 rest -= take;
             }
             return true;
+        }
+
+        /// <summary>
+        /// 退库明细减它所退的那批库存（须为入库单科室的同一药品）及虚库存，不足时返回 false
+        /// </summary>
+        private bool ReturnStock(ITransfer tran, string deptId, InStorageDetail detail)
+        {
+            IDrugStockDAL stockDAL = GetDALInstance<IDrugStockDAL>(tran);
+            PharmacyDrugStock stock = stockDAL.SelectDrugStockById(detail.AbatementFromId);
+            if (stock == null || stock.DeptId != deptId || stock.DrugStockIdSpec != detail.DrugSpecId || !stockDAL.UpdateDrugStockQuantity(stock.Id, detail.Quantity))
+            {
+                return false;
+            }
+            return stockDAL.UpdateStockVirtual(deptId, detail.DrugSpecId, detail.Quantity);
         }
 
         private static string Cell(DataRow row, string column)

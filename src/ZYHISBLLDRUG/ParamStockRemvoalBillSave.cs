@@ -27,5 +27,14 @@ namespace ZYHISBLLDRUG
         public bool IsRefund { get; set; }
 
         public List<ParamStockRemvoalDetail> Details { get; set; }
+
+        /// <summary>
+        /// 领药人、是否急用、建单人（出库单不记）
+        /// </summary>
+        public string RecipientId { get; set; }
+
+        public bool IsEmergent { get; set; }
+
+        public string CreateBillOperator { get; set; }
     }
 }

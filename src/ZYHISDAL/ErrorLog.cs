@@ -13,6 +13,14 @@ namespace ZYHISDAL
             AddErrorLog(methodName, ex.ToString(), className);
         }
 
+        /// <summary>
+        /// 带入参记错误：inValue 在异常信息之前
+        /// </summary>
+        public static void AddErrorLog(string methodName, string inValue, Exception ex, string className)
+        {
+            AddErrorLog(methodName, inValue + Environment.NewLine + ex, className);
+        }
+
         public static void AddErrorLog(string methodName, string message, string className)
         {
             try

@@ -82,5 +82,18 @@ namespace ZYHISModel
         public DateTime StartTime { get; set; }
 
         public DateTime StopTime { get; set; }
+
+        /// <summary>
+        /// 发票、核算、病案、收入、财务项目的名称（不存于 CHARGE_PRICE）
+        /// </summary>
+        public string InvoiceItemName { get; set; }
+
+        public string AccountItemName { get; set; }
+
+        public string MedRecItemName { get; set; }
+
+        public string BillItemName { get; set; }
+
+        public string FinanceItemName { get; set; }
     }
 }

@@ -18,6 +18,11 @@ namespace ZYHISModel
         /// <summary>
         /// 药库
         /// </summary>
-        Storage = 5
+        Storage = 5,
+
+        /// <summary>
+        /// 药库（同 Storage）
+        /// </summary>
+        Drugstore = Storage
     }
 }

@@ -1,7 +1,7 @@
 namespace ZYHISModel
 {
     /// <summary>
-    /// 按药品规格开药时的药品与科室库存
+    /// 药品规格的药品与科室库存：按规格开药时的信息，医疗社区查询的包装规格、包装单位、虚库存与实际库存
     /// </summary>
     public class DrugStockSpecInfo
     {
@@ -33,5 +33,10 @@ namespace ZYHISModel
         /// 科室虚库存（包装单位）
         /// </summary>
         public decimal StockVirtual { get; set; }
+
+        /// <summary>
+        /// 实际库存（包装单位）
+        /// </summary>
+        public decimal StockAmount { get; set; }
     }
 }

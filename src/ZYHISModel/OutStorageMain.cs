@@ -32,5 +32,10 @@ namespace ZYHISModel
         public DateTime TallyTime { get; set; }
 
         public string HospitalId { get; set; }
+
+        /// <summary>
+        /// 出库单号
+        /// </summary>
+        public string OutStorageCode { get; set; }
     }
 }

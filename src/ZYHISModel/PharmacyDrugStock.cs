@@ -24,5 +24,16 @@ namespace ZYHISModel
         public decimal PurchasePrice { get; set; }
 
         public decimal Quantity { get; set; }
+
+        public string ApprovalNo { get; set; }
+
+        public DateTime? ProductionDate { get; set; }
+
+        public decimal ProducAreaId { get; set; }
+
+        /// <summary>
+        /// 供货厂家
+        /// </summary>
+        public decimal FirmId { get; set; }
     }
 }

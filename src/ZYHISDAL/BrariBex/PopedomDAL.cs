@@ -13,6 +13,11 @@ namespace ZYHISDAL.BrariBex
         {
         }
 
+        public DataSet SelectMcuSqls()
+        {
+            return Query("SELECT MENU_TYPE AS MenuType, EXEC_SQL AS ExecSql FROM MCU_MEUN_SQLS ORDER BY MENU_TYPE");
+        }
+
         public DataSet SelectAuthorityPopedomByUserSysIdAndSysId(string userSysId, decimal systemId)
         {
             return Query("SELECT P.* FROM USERS_SYS S JOIN ROLE_POPEDOM R ON R.ROLE_ID = S.ROLE_ID"

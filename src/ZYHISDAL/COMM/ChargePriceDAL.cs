@@ -30,6 +30,11 @@ namespace ZYHISDAL.COMM
                 + " ORDER BY P.CHARGE_ID", inputCode, hospitalId, isAll);
         }
 
+        public bool InsertChargePriceChild(ChargeGroup group)
+        {
+            return Insert("CHARGE_PRICE_CHILD", group, "CHILD_AMOUNT", group.MeasureNum) > 0;
+        }
+
         public DataSet SelectChargeChildPriceDs(string chargeIds)
         {
             return Query("SELECT C.CHARGE_PRICE_ID, C.CHILD_PRICE_ID, P.CHARGE_NAME, P.PRICE AS CHILD_PRICE, C.CHILD_AMOUNT"

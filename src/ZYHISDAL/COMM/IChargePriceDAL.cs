@@ -27,5 +27,10 @@ namespace ZYHISDAL.COMM
         /// 医嘱项目对应的计价项目：计价项目各列，QUANTITY 为每单位医嘱的数量
         /// </summary>
         DataSet SelectChargePriceByOrderId(decimal orderId);
+
+        /// <summary>
+        /// 记一条主计价项目的子项目（数量为 MeasureNum）
+        /// </summary>
+        bool InsertChargePriceChild(ChargeGroup group);
     }
 }

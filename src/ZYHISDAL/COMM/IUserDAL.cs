@@ -44,5 +44,10 @@ namespace ZYHISDAL.COMM
         /// 系统用户所属的用户；isInvalid 为 -1 时不论是否作废，没有时为 null
         /// </summary>
         User SelectUserByUserSysId(string userSysId, int isInvalid);
+
+        /// <summary>
+        /// 药库（DEPT_CLASS_ID 5）的有效系统用户：USER_SYS_ID、DEPT_ID、HOSPITAL_ID
+        /// </summary>
+        DataSet SelectStoreUserSysInfo();
     }
 }

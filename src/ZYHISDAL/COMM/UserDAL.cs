@@ -62,6 +62,12 @@ namespace ZYHISDAL.COMM
             return Query(sql, inputCode, deptClassIds.Replace(" ", ""), hospitalId, userSysId, deptId);
         }
 
+        public DataSet SelectStoreUserSysInfo()
+        {
+            return Query("SELECT S.USER_SYS_ID, S.DEPT_ID, S.HOSPITAL_ID FROM USERS_SYS S JOIN DEPARTMENT D ON D.DEPT_ID = S.DEPT_ID"
+                + " WHERE D.DEPT_CLASS_ID = 5 AND S.FLAG_INVALID = 0 ORDER BY S.USER_SYS_ID");
+        }
+
         public DataSet SelectUserInfoForThirdPartSystem()
         {
             return Query("SELECT U.USER_CODE, U.UESR_NAME, T.POST_TITLE_NAME, L.LEVEL_NAME, U.USER_IMAGE1, U.USER_INTRODUCTION,"

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using ZYHISModel;
+using ZYHISModel.MCU;
 using ZYUtilTools;
 
 namespace ZYHISDAL.DICT
@@ -29,6 +31,26 @@ namespace ZYHISDAL.DICT
         public int SelectOrderCodeCount(string orderCode)
         {
             return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM DICT_ORDERS WHERE ORDER_CODE = @p0", orderCode));
+        }
+
+        public IList<OrderVsMcuOrders> SelectOrderVsMcuOrders(string centerOrderIds)
+        {
+            return ToList<OrderVsMcuOrders>(Query("SELECT * FROM ORDER_VS_MCU_ORDERS WHERE CENTER_ORDER_ID IN (" + IdList(centerOrderIds + ",-1") + ")"));
+        }
+
+        public IList<ChargeVsMcuCharges> SelectChargeVsMcuCharges(string centerChargeIds)
+        {
+            return ToList<ChargeVsMcuCharges>(Query("SELECT * FROM CHARGE_VS_MCU_CHARGES WHERE CENTER_CHARGE_ID IN (" + IdList(centerChargeIds + ",-1") + ")"));
+        }
+
+        public bool InsertOrderVsMcuOrders(OrderVsMcuOrders item)
+        {
+            return Insert("ORDER_VS_MCU_ORDERS", item) > 0;
+        }
+
+        public bool InsertChargeVsMcuCharges(ChargeVsMcuCharges item)
+        {
+            return Insert("CHARGE_VS_MCU_CHARGES", item) > 0;
         }
 
         public decimal SelectMaxOrderCode()

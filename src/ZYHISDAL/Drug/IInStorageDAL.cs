@@ -23,5 +23,10 @@ namespace ZYHISDAL.Drug
         bool UpdateInStorageTally(decimal inStorageId, string tallyOperatorId, DateTime tallyTime);
 
         bool UpdateInStorageAudit(decimal inStorageId, int auditStatus, string auditorId, DateTime auditTime);
+
+        /// <summary>
+        /// 外来明细ID对应的入库明细（带药品规格的每包装数量），没有时为 null
+        /// </summary>
+        InStorageDetail GetInStorageDeatilByDataSourceId(string dataSourceId);
     }
 }

@@ -38,6 +38,12 @@ namespace ZYHISDAL.Drug
                 inStorageId, tallyOperatorId, tallyTime) > 0;
         }
 
+        public InStorageDetail GetInStorageDeatilByDataSourceId(string dataSourceId)
+        {
+            return First<InStorageDetail>(Query("SELECT D.*, S.AMOUNT_PER_PACKAGE FROM IN_STORAGE_DETAIL D LEFT JOIN DRUG_SPEC S ON S.DRUG_SPEC_ID = D.DRUG_SPEC_ID"
+                + " WHERE D.DATA_SOURCE_ID = @p0 ORDER BY D.DETAIL_ID DESC", dataSourceId));
+        }
+
         public bool UpdateInStorageAudit(decimal inStorageId, int auditStatus, string auditorId, DateTime auditTime)
         {
             return Execute("UPDATE IN_STORAGE_MAIN SET AUDIT_STATUS = @p1, AUDITOR_ID = @p2, AUDIT_TIME = @p3 WHERE IN_STORAGE_ID = @p0",

@@ -17,7 +17,7 @@ using ZYHISDAL.COMM;
 
 namespace HISWebService.LabInterface
 {
-    public class LabBll : AbstractBLL
+    public partial class LabBll : AbstractBLL
     {
         //检验系统出检验全自动接口方法 : 增加      修改医嘱  门诊医嘱处方表
         public string LabOutOrderForOrderDictsMcu(decimal OutPatId, decimal CardId, decimal RegisterId, string OrderDocId, decimal DocRegisterId, string DiagnosisInfoStr, int OrderStatus, string InValue)
