@@ -149,6 +149,13 @@ namespace ZYHISModel
         public int RequestType { get; set; }
 
         /// <summary>
+        /// 外部系统医嘱的检查类型、检查ID
+        /// </summary>
+        public int Id1 { get; set; }
+
+        public string Col1 { get; set; }
+
+        /// <summary>
         /// 所选牙位（ToothId 为空时没有）
         /// </summary>
         public MainOrdersVsTooth MainOrdersVsToothList { get; set; }

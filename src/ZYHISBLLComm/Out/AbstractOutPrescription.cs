@@ -34,7 +34,7 @@ namespace ZYHISBLLComm.Out
         public abstract DataSet SelectDocRegisterId(string docSysId, decimal registerId);
 
         /// <summary>
-        /// 新开一张处方（处方头与诊断：Diagnose 第一项为主诊断），返回处方号
+        /// 新开一张处方（处方头与诊断：Diagnose 第一项为主诊断），返回处方号（并记到 MainOrdersList 的各主医嘱上）
         /// </summary>
         public abstract string AddOutPrescriptionInfo(ParamMainOrders param);
 

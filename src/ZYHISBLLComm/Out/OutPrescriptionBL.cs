@@ -106,6 +106,11 @@ namespace ZYHISBLLComm.Out
                 info.DiagnoseNameChinMed = param.ChinaDiagnose.Values.First();
             }
             GetDALInstance<IMainOrderDAL>().InsertOutPrescriptionInfo(info);
+            //处方号记到处方的各主医嘱上
+            foreach (MainOrders mainOrders in param.MainOrdersList)
+            {
+                mainOrders.PresCode = presCode;
+            }
             return presCode;
         }
 

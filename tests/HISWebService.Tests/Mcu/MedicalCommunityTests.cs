@@ -345,5 +345,30 @@ namespace HISWebService.Tests.Mcu
             Assert.Equal("获取工作人员系统账号信息模型失败！", Fail("LabInOrders", new { BusiCode = "1", PatInHosId = 50, OrderDocId = "X", OrderDeptId = "D1",
                 DiagnosisInfoStr = "", OrderStatus = 1, XMLStr = xml }));
         }
+
+        [Fact]
+        public void LabOutOrdersEntersASignedOutpatientPrescriptionThroughLabBll()
+        {
+            Exec("INSERT INTO USERS_SYS (USER_SYS_ID, USER_ID, DEPT_ID, HOSPITAL_ID) VALUES ('2001', '2001', 'D1', 'H1')");
+            Exec("INSERT INTO OUT_PAT (OUT_PAT_ID, OUT_PAT_CODE, PAT_NAME, CHARGE_CLASS_ID, PAT_TYPE_ID) VALUES (5, 'C005', '王芳', 1, 3)");
+            Exec("INSERT INTO CHARGE_CLASS (CHARGE_CLASS_ID, CHARGE_CLASS_NAME) VALUES (1, '自费')");
+            Exec("INSERT INTO REGISTER (REGISTER_ID, OUT_PAT_ID, OUT_CARD_ID, REGISTER_CLASS_ID) VALUES (40, 5, 7, 1)");
+            Exec("INSERT INTO DICT_ORDERS (ORDER_ID, ORDERS_NAME, ORDER_TYPE, PRICE) VALUES (200, '血常规', 3001, 20), (201, '胸片', 3002, 80)");
+            Exec("INSERT INTO CHARGE_PRICE (CHARGE_ID, CHARGE_CODE, CHARGE_NAME, PRICE, CHARGE_TYPE, EXE_DEPT_ID) VALUES (300, 'C300', '静脉采血', 5, 3001, 'LAB'), (301, 'C301', '采血管', 1, 3001, 'LAB')");
+            Exec("INSERT INTO ORDER_VS_CHARGE (ORDER_ID, CHARGE_ID, QUANTITY) VALUES (200, 300, 1), (200, 301, 2)");
+            Func<int, int, object> param = (outPatId, orderId) => new { OutPatId = outPatId, CardId = 7, RegisterId = 40, OrderDocId = "2001", DiagnosisInfoStr = "5_肺炎", DocRegisterId = 0,
+                OrderStatus = 1, XMLStr = "<root><data><OrderId>" + orderId + "</OrderId><Quantity>1</Quantity><ExeDeptId></ExeDeptId><RequestFormId>77</RequestFormId>"
+                    + "<RequestType>3</RequestType></data></root>" };
+            string presCode = (string)Ok("LabOutOrders", param(5, 200))["Result"];
+            var main = Rows("SELECT * FROM MAIN_ORDERS WHERE PRES_CODE = @p0", presCode)[0];
+            Assert.Equal("血常规", main["ORDER_NAME"]);
+            Assert.Equal(3L, Convert.ToInt64(main["ID1"]));
+            Assert.Equal("77", main["COL1"]);
+            Assert.Equal(1L, Convert.ToInt64(main["PRESCRIPTION_STATUS"]));
+            Assert.Equal(7m, Number("SELECT SUM(AMOUNT) FROM OUT_ORDERS WHERE MAIN_ORDER_ID = @p0", main["MAIN_ORDER_ID"]));
+            Assert.Equal("获取病人信息失败！", Fail("LabOutOrders", param(99, 200)));
+            Assert.Equal("计价费用未对应！", Fail("LabOutOrders", param(5, 201)));
+            Assert.Single(Rows("SELECT * FROM MAIN_ORDERS"));
+        }
     }
 }
