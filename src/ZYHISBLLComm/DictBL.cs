@@ -22,6 +22,14 @@ namespace ZYHISBLLComm
         }
 
         /// <summary>
+        /// dictType 为调用方要用的字典类别，各方法自有其字典表
+        /// </summary>
+        public DictBL(HisDictType dictType, ITransfer transfer, HISDataObj hisDataObj)
+            : base(transfer, hisDataObj)
+        {
+        }
+
+        /// <summary>
         /// 地址ID（没有此地址时新加）
         /// </summary>
         public decimal AddAddress(string addressName)

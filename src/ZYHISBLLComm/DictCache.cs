@@ -43,8 +43,6 @@ namespace ZYHISBLLComm
                 case HisDictType.ZPBH_CNMED_XIE_XML:
                 case HisDictType.MZ_ZD_CODE:
                     return "DIAGNOSIS";
-                case HisDictType.HIS_DICT_OUT_CARD_TYPE:
-                    return "OUT_CARD_TYPE";
                 default:
                     return dictType.ToString().ToUpperInvariant();
             }

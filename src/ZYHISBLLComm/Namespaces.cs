@@ -354,3 +354,7 @@ namespace ZYHISModel.ColdChain
 namespace ZYHISBLLComm.DICT.ChargeType
 {
 }
+
+namespace ZYHISRemote
+{
+}

@@ -158,10 +158,14 @@ namespace ZYHISBLLMZSK
 
         /// <summary>
         /// 就诊卡充值（金额为负时为退费、冲账）：写入预交金记录（单号取序列 OUT_PREPAY_CODE）及其支付，账户余额加上金额并记账（资金属性）；
-        /// 余额不能为负。返回预交金ID
+        /// 金额不能为 0，充值（类型 1）不能为负，余额不能为负。返回预交金ID
         /// </summary>
         public decimal ExCardRecharge(List<OutPrepayPaymentRecord> payments, OutPrepayRecord prepayRecord, ParamAddPatAccountRecords accountRecords)
         {
+            if (accountRecords.Amount == 0 || (prepayRecord.PrepayType == 1 && accountRecords.Amount < 0))
+            {
+                throw new Exception("充值金额" + accountRecords.Amount + "有误");
+            }
             ITransfer tran = transfer.IsOnTransactionScope ? transfer : new Transfer();
             try
             {

@@ -35,5 +35,10 @@ namespace ZYHISModel
         /// 主卡（存于 FLAG_MASTER_CARD）
         /// </summary>
         public bool IsMasterCard { get; set; }
+
+        /// <summary>
+        /// 绑定的银行卡号
+        /// </summary>
+        public string SignBankCardCode { get; set; }
     }
 }

@@ -45,5 +45,15 @@ namespace ZYHISModel
         public string CasherDeptId { get; set; }
 
         public DateTime CreateTime { get; set; }
+
+        /// <summary>
+        /// 结算ID，-1 未结算（不存）
+        /// </summary>
+        public decimal SettleId { get; set; }
+
+        /// <summary>
+        /// 日结序号，-1 未日结（不存）
+        /// </summary>
+        public decimal TallySerial { get; set; }
     }
 }

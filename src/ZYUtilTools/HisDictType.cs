@@ -36,6 +36,11 @@ namespace ZYUtilTools
         /// <summary>
         /// 卡类型（表 OUT_CARD_TYPE）
         /// </summary>
-        HIS_DICT_OUT_CARD_TYPE
+        HIS_DICT_OUT_CARD_TYPE,
+
+        /// <summary>
+        /// 地址（表 ADDRESS）
+        /// </summary>
+        地址信息 = 13
     }
 }

@@ -407,6 +407,7 @@ namespace HISWebService.BankHos
                 else
                 {//此时无法确定充值是否成功，需要人工核查原因，解决
                     returnXml.Append(GetBackXmlHeader("2", returnparam.errMessage, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), ""));
+                    returnXml.Append("<Body><Note></Note></Body></Response>");
                     //交易失败后插入交易失败记录
                     bll.UpdateBanSettleRecord(outPat.OutPatId, bankCardNo, 0, pBankTranSerNo, "", 3, "");
                 }

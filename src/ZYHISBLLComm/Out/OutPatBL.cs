@@ -209,11 +209,11 @@ namespace ZYHISBLLComm.Out
         }
 
         /// <summary>
-        /// 身份证号已建档的患者（有效患者的正常卡）
+        /// 身份证号已建档的患者的各张卡（OUT_PAT_ID、OUT_PAT_CODE、CARD_STATUS …，正常卡在前）
         /// </summary>
         public DataSet NewPatCheckIdNo(string idCardNo)
         {
-            return GetDALInstance<IOutCardsDAL>().SelectCardListByPatIdCardNo(idCardNo);
+            return GetDALInstance<IOutCardsDAL>().SelectCardStatusByIdCard(idCardNo);
         }
 
         /// <summary>

@@ -81,8 +81,19 @@ namespace ZYHISDAL.Charge
 
         public DataSet SelectInBillRecordByPatInHosId(decimal patInHosId, string beginDate, string endDate)
         {
-            return Query("SELECT * FROM IN_BILL_RECORD WHERE PAT_IN_HOS_ID = @p0 AND (ifnull(@p1, '') = '' OR date(CREATE_TIME) >= date(@p1))"
-                + " AND (ifnull(@p2, '') = '' OR date(CREATE_TIME) <= date(@p2)) ORDER BY IN_BILL_ID", patInHosId, beginDate, endDate);
+            const string where = " WHERE B.PAT_IN_HOS_ID = @p0 AND (ifnull(@p1, '') = '' OR date(B.CREATE_TIME) >= date(@p1))"
+                + " AND (ifnull(@p2, '') = '' OR date(B.CREATE_TIME) <= date(@p2))";
+            const string amount = "ifnull(B.GET_AMOUNT, B.AMOUNT - ifnull(B.PREFER_AMOUNT, 0))";
+            DataSet ds = Query("SELECT ifnull(ROUND(SUM(" + amount + "), 2), 0) AS ALL_AMOUNT FROM IN_BILL_RECORD B" + where, patInHosId, beginDate, endDate);
+            DataTable details = Query("SELECT B.IN_BILL_ID, B.PAT_IN_HOS_ID, B.IN_ORDER_ID, B.CHARGE_PRICE_ID, B.CHARGE_PRICE_NAME, B.PRICE, B.QUANTITY, B.AMOUNT,"
+                + " B.EXEC_DEPT_ID, B.CREATE_TIME, " + amount + " AS GET_AMOUNT, I.IN_PAT_NAME, C.CHARGE_CLASS_NAME, D.DEPT_NAME AS IN_DEPT_NAME, P.SPEC,"
+                + " P.MEASURE_UNIT_NAME AS UNIT_NAME, E.DEPT_NAME FROM IN_BILL_RECORD B JOIN PAT_IN_HOSPITAL H ON H.PAT_IN_HOS_ID = B.PAT_IN_HOS_ID"
+                + " LEFT JOIN IN_PATS I ON I.IN_PAT_ID = H.IN_PAT_ID LEFT JOIN CHARGE_CLASS C ON C.CHARGE_CLASS_ID = H.CHARGE_CLASS_ID"
+                + " LEFT JOIN DEPARTMENT D ON D.DEPT_ID = H.PAT_CLINIC_ID LEFT JOIN CHARGE_PRICE P ON P.CHARGE_ID = B.CHARGE_PRICE_ID"
+                + " LEFT JOIN DEPARTMENT E ON E.DEPT_ID = B.EXEC_DEPT_ID" + where + " ORDER BY B.CREATE_TIME, B.IN_BILL_ID", patInHosId, beginDate, endDate).Tables[0].Copy();
+            details.TableName = "Table1";
+            ds.Tables.Add(details);
+            return ds;
         }
 
         public decimal SelectInvoiceDetailAmount(string invoiceDetailIds)

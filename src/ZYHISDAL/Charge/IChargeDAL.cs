@@ -63,7 +63,8 @@ namespace ZYHISDAL.Charge
         DataSet SelectInBillRecordByInOrderId(string inOrderIds);
 
         /// <summary>
-        /// 入院在日期范围内（为空不作条件）的计费记录
+        /// 入院在日期范围内（为空不作条件）的计费记录：表 0 应收合计 ALL_AMOUNT；表 1 明细（计费记录的列及 GET_AMOUNT 应收、IN_PAT_NAME、
+        /// CHARGE_CLASS_NAME、IN_DEPT_NAME 在院科室、SPEC、UNIT_NAME、DEPT_NAME 执行科室）
         /// </summary>
         DataSet SelectInBillRecordByPatInHosId(decimal patInHosId, string beginDate, string endDate);
 

@@ -30,7 +30,10 @@ namespace ZYHISDAL.Charge
 
         public bool UpdateAmountProp(decimal recordId, int amountProp)
         {
-            return Execute("UPDATE PAT_ACCOUNT_RECORDS SET AMOUNT_PROP = @p1 WHERE RECORD_ID = @p0", recordId, amountProp) > 0;
+            bool updated = Execute("UPDATE PAT_ACCOUNT_RECORDS SET AMOUNT_PROP = @p1 WHERE RECORD_ID = @p0", recordId, amountProp) > 0;
+            //资金属性决定可退余额
+            Execute(PatAccountDAL.UpdateBalanceBackSql.Replace("@p0", "(SELECT PAT_ACCOUNT_ID FROM PAT_ACCOUNT_RECORDS WHERE RECORD_ID = @p0)"), recordId);
+            return updated;
         }
     }
 }

@@ -47,12 +47,12 @@ namespace ZYHISDAL.In
         DataSet SelectInPrepayRecord(string patInHosCode, DateTime beginTime, DateTime endTime);
 
         /// <summary>
-        /// 住院患者是否已有该支付业务号的押金
+        /// 入院记录是否已有该支付业务号的押金
         /// </summary>
-        bool IsExistPrepayRecord(decimal inPatId, string businessNo);
+        bool IsExistPrepayRecord(decimal patInHosId, string businessNo);
 
         /// <summary>
-        /// 支付业务号的押金记录及其支付
+        /// 支付业务号的押金记录及其支付，带入院记录的预交金合计 TOTAL_PREPAY
         /// </summary>
         DataSet QueryPrepayRecord(string businessNo);
     }

@@ -54,16 +54,16 @@ namespace ZYHISDAL.In
                 + " WHERE P.PAT_IN_HOS_CODE = @p0 AND R.CREATE_TIME BETWEEN @p1 AND @p2 ORDER BY R.PREPAY_ID", patInHosCode, beginTime, endTime);
         }
 
-        public bool IsExistPrepayRecord(decimal inPatId, string businessNo)
+        public bool IsExistPrepayRecord(decimal patInHosId, string businessNo)
         {
             return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM PREPAY_RECORD R JOIN PREPAY_PAYMENT_RECORD Y ON Y.PREPAY_ID = R.PREPAY_ID"
-                + " WHERE R.IN_PAT_ID = @p0 AND Y.BUSINESS_NO = @p1", inPatId, businessNo)) > 0;
+                + " WHERE R.PAT_IN_HOS_ID = @p0 AND Y.BUSINESS_NO = @p1", patInHosId, businessNo)) > 0;
         }
 
         public DataSet QueryPrepayRecord(string businessNo)
         {
-            return Query("SELECT R.*, Y.PAY_TYPE_ID, Y.CARD_CODE, Y.BUSINESS_NO FROM PREPAY_RECORD R JOIN PREPAY_PAYMENT_RECORD Y ON Y.PREPAY_ID = R.PREPAY_ID"
-                + " WHERE Y.BUSINESS_NO = @p0 ORDER BY R.PREPAY_ID", businessNo);
+            return Query("SELECT R.*, Y.PAY_TYPE_ID, Y.CARD_CODE, Y.BUSINESS_NO, H.TOTAL_PREPAY FROM PREPAY_RECORD R JOIN PREPAY_PAYMENT_RECORD Y ON Y.PREPAY_ID = R.PREPAY_ID"
+                + " LEFT JOIN PAT_IN_HOSPITAL H ON H.PAT_IN_HOS_ID = R.PAT_IN_HOS_ID WHERE Y.BUSINESS_NO = @p0 ORDER BY R.PREPAY_ID", businessNo);
         }
     }
 }

@@ -49,5 +49,10 @@ namespace ZYHISDAL.Out
         /// 建卡可收的费用项（表 OUT_CREATE_CARD_CHARGE，带收费项目名）
         /// </summary>
         DataSet SelectCreateCardCharge();
+
+        /// <summary>
+        /// 身份证号为 idCardNo 的有效患者的各张卡：OUT_PAT_ID、OUT_PAT_CODE、OUT_CARD_ID、OUT_CARD_NO、CARD_STATUS；正常卡在前，新卡在前
+        /// </summary>
+        DataSet SelectCardStatusByIdCard(string idCardNo);
     }
 }

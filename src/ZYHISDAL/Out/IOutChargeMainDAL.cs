@@ -60,7 +60,7 @@ namespace ZYHISDAL.Out
         DataSet SelectInvoiceALLMessage(string invoiceId);
 
         /// <summary>
-        /// 患者时间范围内的发票明细
+        /// 患者在日期范围内（含首尾两天）的发票明细（CHARGE_NAME、SPEC、UNIT、QUANTITY、GET_AMOUNT …）
         /// </summary>
         DataSet SelectInvoiceDetailInfoByConditions(decimal outPatId, System.DateTime beginTime, System.DateTime endTime);
 

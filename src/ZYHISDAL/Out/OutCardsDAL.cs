@@ -67,5 +67,11 @@ namespace ZYHISDAL.Out
             return Query("SELECT C.AUTO_ID, C.CHARGE_ID, P.CHARGE_NAME, C.QUANTITY, C.AUTO_SELECTED, P.PRICE FROM OUT_CREATE_CARD_CHARGE C"
                 + " JOIN CHARGE_PRICE P ON P.CHARGE_ID = C.CHARGE_ID ORDER BY C.AUTO_ID");
         }
+
+        public DataSet SelectCardStatusByIdCard(string idCardNo)
+        {
+            return Query("SELECT P.OUT_PAT_ID, P.OUT_PAT_CODE, C.OUT_CARD_ID, C.OUT_CARD_NO, C.CARD_STATUS FROM OUT_PAT P JOIN OUT_CARDS C ON C.OUT_PAT_ID = P.OUT_PAT_ID"
+                + " WHERE P.PAT_IDCARD = @p0 AND P.FLAG_INVALID = 0 ORDER BY C.CARD_STATUS, C.OUT_CARD_ID DESC", idCardNo);
+        }
     }
 }

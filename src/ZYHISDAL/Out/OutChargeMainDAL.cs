@@ -69,7 +69,7 @@ namespace ZYHISDAL.Out
         /// 发票明细的列（D 明细、M 发票、P 收费项目）
         /// </summary>
         private const string DetailSql = "SELECT M.INVOICE_ID, M.INVOICE_CODE, M.INVOICE_TYPE, M.CREATE_TIME, M.OUT_PAT_ID, D.INVOICE_DETAIL_ID, D.CHARGE_ID,"
-            + " P.CHARGE_NAME, D.PRICE, D.QUANTITY, D.AMOUNT, D.PREFERENTIAL_AMOUNT, D.GET_AMOUNT, D.DOC_SYS_ID, D.BILL_DEPT_ID, D.EXE_DEPT_ID"
+            + " P.CHARGE_NAME, P.SPEC, P.MEASURE_UNIT_NAME AS UNIT, D.PRICE, D.QUANTITY, D.AMOUNT, D.PREFERENTIAL_AMOUNT, D.GET_AMOUNT, D.DOC_SYS_ID, D.BILL_DEPT_ID, D.EXE_DEPT_ID"
             + " FROM OUT_CHARGE_CURE D JOIN OUT_CHARGE_MAIN M ON M.INVOICE_ID = D.INVOICE_ID LEFT JOIN CHARGE_PRICE P ON P.CHARGE_ID = D.CHARGE_ID";
 
         public DataSet SelectClinicRecord(decimal outPatId, string beginDate, string endDate)
@@ -87,7 +87,8 @@ namespace ZYHISDAL.Out
 
         public DataSet SelectInvoiceDetailInfoByConditions(decimal outPatId, System.DateTime beginTime, System.DateTime endTime)
         {
-            return Query(DetailSql + " WHERE M.OUT_PAT_ID = @p0 AND M.CREATE_TIME BETWEEN @p1 AND @p2 ORDER BY M.INVOICE_ID, D.INVOICE_DETAIL_ID", outPatId, beginTime, endTime);
+            return Query(DetailSql + " WHERE M.OUT_PAT_ID = @p0 AND date(M.CREATE_TIME) BETWEEN date(@p1) AND date(@p2) ORDER BY M.INVOICE_ID, D.INVOICE_DETAIL_ID",
+                outPatId, beginTime, endTime);
         }
 
         public DataSet SelectInvoiceInfo(string invoiceIds)

@@ -7,8 +7,9 @@ namespace ZYHISDAL.Out
 {
     public class OutPrepayRecordDAL : AbstractDAL, IOutPrepayRecordDAL
     {
-        private const string RecordSql = "SELECT R.*, Y.PAY_TYPE_ID, Y.CARD_CODE, Y.BUSINESS_NO FROM OUT_PREPAY_RECORD R"
-            + " JOIN OUT_PREPAY_PAYMENT_RECORD Y ON Y.OUT_PREPAY_ID = R.OUT_PREPAY_ID";
+        private const string RecordSql = "SELECT R.*, Y.PAY_TYPE_ID, T.PAY_TYPE_NAME, Y.CARD_CODE, Y.BUSINESS_NO, A.BALANCE FROM OUT_PREPAY_RECORD R"
+            + " JOIN OUT_PREPAY_PAYMENT_RECORD Y ON Y.OUT_PREPAY_ID = R.OUT_PREPAY_ID LEFT JOIN PAY_TYPE T ON T.PAY_TYPE_ID = Y.PAY_TYPE_ID"
+            + " LEFT JOIN PAT_ACCOUNT A ON A.OUT_PAT_ID = R.PAT_ID";
 
         public OutPrepayRecordDAL(ITransfer transfer)
             : base(transfer)

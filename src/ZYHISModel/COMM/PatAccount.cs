@@ -18,5 +18,10 @@ namespace ZYHISModel.COMM
         /// 冻结金额
         /// </summary>
         public decimal FrozenAmount { get; set; }
+
+        /// <summary>
+        /// 可退余额（可退资金属性的余额）
+        /// </summary>
+        public decimal BalanceBack { get; set; }
     }
 }
