@@ -34,5 +34,13 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<IDepartmentDAL>().SelectOutDeptSpecial(deptId);
         }
+
+        /// <summary>
+        /// 院区的有效科室
+        /// </summary>
+        public System.Data.DataSet GetDeptMain(string hospitalId)
+        {
+            return GetDALInstance<IDepartmentDAL>().SelectDepartmentByHospitalId(hospitalId);
+        }
     }
 }

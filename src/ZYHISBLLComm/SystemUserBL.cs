@@ -51,5 +51,13 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<IUserDAL>().UpdatePassWord(userId, password);
         }
+
+        /// <summary>
+        /// 科室在院区可挂号的有效医生（含级别 USER_LEVEL_ID、USER_LEVEL 与职称）
+        /// </summary>
+        public DataSet GetDocByCondition(string hospitalId, string deptId)
+        {
+            return GetDALInstance<ISystemUserDAL>().SelectRegisterDoctorByDept(deptId, hospitalId);
+        }
     }
 }

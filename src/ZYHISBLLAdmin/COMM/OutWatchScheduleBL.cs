@@ -144,5 +144,32 @@ namespace ZYHISBLLAdmin.COMM
         {
             return GetDALInstance<IOutWatchScheduleDAL>().SelectRegisterDept(hospitalId, deptClassIds, inputCode);
         }
+
+        /// <summary>
+        /// 日期范围内有排班的科室（每个坐诊日期一行）
+        /// </summary>
+        public DataSet GetWorkDeptsByDate(string hospitalId, DateTime beginDate, DateTime endDate)
+        {
+            return GetDALInstance<IOutWatchScheduleDAL>().SelectWorkDeptsByDate(hospitalId, beginDate, endDate);
+        }
+
+        /// <summary>
+        /// 某日在科室（空串为全部科室）有排班的医生，每人一行：USER_SYS_ID、UESR_NAME、级别、职称
+        /// </summary>
+        public DataSet GetWorkDocByCondition(string hospitalId, string deptId, DateTime workDate)
+        {
+            DataTable schedules = GetDALInstance<IOutWatchScheduleDAL>().SelectWorkDocSchedule(hospitalId, deptId, "", workDate.ToString("yyyy-MM-dd")).Tables[0];
+            DataSet ds = new DataSet();
+            ds.Tables.Add(schedules.DefaultView.ToTable(true, "USER_SYS_ID", "UESR_NAME", "USER_LEVEL_ID", "USER_LEVEL", "POST_TITLE_ID", "POST_TITLE_NAME"));
+            return ds;
+        }
+
+        /// <summary>
+        /// 医生排班（科室、医生为空串不作条件，日期为空串时取今日起）
+        /// </summary>
+        public DataSet GetWorkDocByCondition(string hospitalId, string deptId, string docId, string workDate)
+        {
+            return GetDALInstance<IOutWatchScheduleDAL>().SelectWorkDocSchedule(hospitalId, deptId, docId, workDate);
+        }
     }
 }

@@ -82,5 +82,15 @@ namespace ZYHISDAL.Out
         /// 科室当天坐诊的医生：USER_SYS_ID、UESR_NAME、职称、挂号类别、班次起止时间（CYCLE_START、CYCLE_END）
         /// </summary>
         DataSet SelectOnWatchRegDoc(string hospitalId, string deptId);
+
+        /// <summary>
+        /// 院区日期范围内有排班的科室（按坐诊日期各一行，WORK_DATE 为 yyyy-MM-dd）
+        /// </summary>
+        DataSet SelectWorkDeptsByDate(string hospitalId, DateTime beginDate, DateTime endDate);
+
+        /// <summary>
+        /// 院区的排班，带科室、医生（级别、职称）、挂号类别与班次起止时间；科室、医生为空串不作条件，日期为空串时取今日起
+        /// </summary>
+        DataSet SelectWorkDocSchedule(string hospitalId, string deptId, string docId, string workDate);
     }
 }

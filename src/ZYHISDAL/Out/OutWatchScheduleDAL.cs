@@ -163,5 +163,27 @@ namespace ZYHISDAL.Out
                 + " LEFT JOIN POST_TITLE T ON T.POST_TITLE_ID = U.POST_TITLE_ID LEFT JOIN REGISTER_CLASS C ON C.REGISTER_CLASS_ID = S.REGISTER_CLASS_ID"
                 + " WHERE S.HOSPITAL_ID = @p0 AND S.DEPT_ID = @p1 AND date(S.WORK_DATE) = date('now','localtime') ORDER BY S.CYCLE_ID, S.USER_SYS_ID", hospitalId, deptId);
         }
+
+        public DataSet SelectWorkDeptsByDate(string hospitalId, DateTime beginDate, DateTime endDate)
+        {
+            return Query("SELECT DISTINCT D.DEPT_ID, D.DEPT_CODE, D.DEPT_NAME, D.PARENT_DEPT_ID, D.DEPT_CLASS_ID, date(S.WORK_DATE) AS WORK_DATE"
+                + " FROM OUT_WATCH_SCHEDULE_NEW S JOIN DEPARTMENT D ON D.DEPT_ID = S.DEPT_ID"
+                + " WHERE S.HOSPITAL_ID = @p0 AND D.FLAG_INVALID = 0 AND date(S.WORK_DATE) BETWEEN date(@p1) AND date(@p2) ORDER BY WORK_DATE, D.DEPT_CODE",
+                hospitalId, beginDate, endDate);
+        }
+
+        public DataSet SelectWorkDocSchedule(string hospitalId, string deptId, string docId, string workDate)
+        {
+            return Query("SELECT S.WATCH_SCHEDULE_ID, date(S.WORK_DATE) AS WORK_DATE, S.DEPT_ID, D.DEPT_NAME, S.USER_SYS_ID, U.UESR_NAME,"
+                + " U.USER_LEVEL AS USER_LEVEL_ID, L.LEVEL_NAME AS USER_LEVEL, U.POST_TITLE_ID, T.POST_TITLE_NAME, S.REGISTER_CLASS_ID, C.REGISTER_CLASS_NAME,"
+                + " datetime(date(S.WORK_DATE) || ' ' || ifnull(nullif(S.WATCH_SCHEDULE_BEGIN_TIME, ''), '00:00')) AS CYCLE_START,"
+                + " datetime(date(S.WORK_DATE) || ' ' || ifnull(nullif(S.WATCH_SCHEDULE_END_TIME, ''), '23:59:59')) AS CYCLE_END"
+                + " FROM OUT_WATCH_SCHEDULE_NEW S JOIN USERS_SYS US ON US.USER_SYS_ID = S.USER_SYS_ID JOIN USERS U ON U.USER_ID = US.USER_ID"
+                + " LEFT JOIN DEPARTMENT D ON D.DEPT_ID = S.DEPT_ID LEFT JOIN USER_LEVEL_DICT L ON L.USER_LEVEL = U.USER_LEVEL"
+                + " LEFT JOIN POST_TITLE T ON T.POST_TITLE_ID = U.POST_TITLE_ID LEFT JOIN REGISTER_CLASS C ON C.REGISTER_CLASS_ID = S.REGISTER_CLASS_ID"
+                + " WHERE S.HOSPITAL_ID = @p0 AND (@p1 = '' OR S.DEPT_ID = @p1) AND (@p2 = '' OR S.USER_SYS_ID = @p2)"
+                + " AND (@p3 = '' AND date(S.WORK_DATE) >= date('now','localtime') OR date(S.WORK_DATE) = date(@p3))"
+                + " ORDER BY WORK_DATE, CYCLE_START, S.DEPT_ID, S.USER_SYS_ID", hospitalId, deptId ?? "", docId ?? "", workDate ?? "");
+        }
     }
 }

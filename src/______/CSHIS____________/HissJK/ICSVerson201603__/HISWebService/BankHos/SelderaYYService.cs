@@ -50,7 +50,7 @@ namespace HISWebService.BankHos
                 sbrtn.Append("<Time>");
                 try
                 {
-                    sbrtn.Append(ZYHISBLLComm.LocDataBaseInfo.GetDataBaseNow().ToString("yyyy-MM-dd HH:mm:ss"));
+                    sbrtn.Append(LocDataBaseInfo.GetDataBaseNow().ToString("yyyy-MM-dd HH:mm:ss"));
                 }
                 catch (Exception)
                 {
@@ -291,7 +291,7 @@ namespace HISWebService.BankHos
                     sbrtn.Append("</RespCode><RespMessage>");
                     sbrtn.Append(er.Message.Split('_')[1]);
                 }
-                sbrtn.Append("<Dept><Code>");
+                sbrtn.Append("</RespMessage><Dept><Code>");
                 sbrtn.Append("</Code><Name>");
                 sbrtn.Append("</Name><ParientID>");
                 sbrtn.Append("</ParientID>");
@@ -381,7 +381,7 @@ namespace HISWebService.BankHos
                     foreach (DataRow drdoc in Ds.Tables[0].Rows)
                     {
                         sbrtn.Append("<Doctor><DocCode>" + drdoc["USER_SYS_ID"].ToString());
-                        sbrtn.Append("</DoctorCode><DocName>" + drdoc["UESR_NAME"].ToString());
+                        sbrtn.Append("</DocCode><DocName>" + drdoc["UESR_NAME"].ToString());
                         sbrtn.Append("</DocName><Url>");
                         sbrtn.Append("</Url><Intro>");
                         sbrtn.Append("</Intro><Spec>");
@@ -391,11 +391,10 @@ namespace HISWebService.BankHos
                         sbrtn.Append("</Level><Sex>");
                         sbrtn.Append("</Sex><Price>");
                         sbrtn.Append("</Price><Title>" + drdoc["POST_TITLE_NAME"].ToString());
-                        sbrtn.Append("</Titl><TitleCode>" + drdoc["POST_TITLE_ID"].ToString());
+                        sbrtn.Append("</Title><TitleCode>" + drdoc["POST_TITLE_ID"].ToString());
                         sbrtn.Append("</TitleCode>");
                         sbrtn.Append("</Doctor>");
                     }
-                    sbrtn.Append("</Resp>");
                 }
                 else
                 {
@@ -419,8 +418,8 @@ namespace HISWebService.BankHos
                     sbrtn.Append("</RespCode><RespMessage>");
                     sbrtn.Append(er.Message.Split('_')[1]);
                 }
-                sbrtn.Append("<Doctor><DocCode>");
-                sbrtn.Append("</DoctorCode><DocName>");
+                sbrtn.Append("</RespMessage><Doctor><DocCode>");
+                sbrtn.Append("</DocCode><DocName>");
                 sbrtn.Append("</DocName><DocTitle>");
                 sbrtn.Append("</DocTitle><DocTitleCode>");
                 sbrtn.Append("</DocTitleCode><Url>");
@@ -432,7 +431,7 @@ namespace HISWebService.BankHos
                 sbrtn.Append("</Level><Sex>");
                 sbrtn.Append("</Sex><Price>");
                 sbrtn.Append("</Price><Title>");
-                sbrtn.Append("</Titl><TitleCode>");
+                sbrtn.Append("</Title><TitleCode>");
                 sbrtn.Append("</TitleCode>");
 
                 sbrtn.Append("</Doctor>");
@@ -546,7 +545,7 @@ namespace HISWebService.BankHos
                     sbrtn.Append("</RespCode><RespMessage>");
                     sbrtn.Append(er.Message.Split('_')[1]);
                 }
-                sbrtn.Append("<Page><PIndex>0</PIndex><PSize>0</PSize><PCount>0</PCount></Page>");
+                sbrtn.Append("</RespMessage><Page><PIndex>0</PIndex><PSize>0</PSize><PCount>0</PCount></Page>");
                 sbrtn.Append("<Sch><SID>");
                 sbrtn.Append("</SID><Date>");
                 sbrtn.Append("</Date><TID>");
