@@ -13,7 +13,7 @@ namespace HISWebService.LabInterface
     /// <summary>
     /// 检验接口
     /// </summary>
-    public class LabBll : AbstractBLL
+    public partial class LabBll : AbstractBLL
     {
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using ZYHISDAL.Charge;
+using ZYHISDAL.COMM;
 using ZYHISDAL.Out;
 using ZYHISModel;
 using ZYHISModel.Charge;
@@ -43,6 +44,14 @@ namespace ZYHISBLLComm
                 }
             }
             return true;
+        }
+
+        /// <summary>
+        /// 同上，记账后的记录留在 inBillRecords 中（带 IN_BILL_ID）
+        /// </summary>
+        public bool AddInBillRecord(ref IList<InBillRecord> inBillRecords)
+        {
+            return AddInBillRecord(inBillRecords);
         }
 
         public DataSet GetInBillRecordByOrderIds(IList<decimal> patInHosIds, IList<decimal> inOrderIds)
@@ -128,6 +137,54 @@ namespace ZYHISBLLComm
         public DataSet GetInBillRecordInfo(decimal patInHosId, string beginDate, string endDate)
         {
             return GetDALInstance<IChargeDAL>().SelectInBillRecordByPatInHosId(patInHosId, beginDate, endDate);
+        }
+
+        /// <summary>
+        /// 患者医嘱（ID 逗号分隔）可退的费用（未退费且未申请退费）
+        /// </summary>
+        public DataSet GetInBillRecordsToRefund(decimal patInHosId, string inOrderIds)
+        {
+            return GetDALInstance<IChargeDAL>().SelectInBillRecordsToRefund(patInHosId, inOrderIds);
+        }
+
+        /// <summary>
+        /// 费用记录，没有时为 null
+        /// </summary>
+        public InBillRecord getInBillRecordById(decimal inBillId)
+        {
+            return GetDALInstance<IChargeDAL>().SelectInBillRecordByInBillID(inBillId);
+        }
+
+        /// <summary>
+        /// 患者一条医嘱的费用记录
+        /// </summary>
+        public DataSet GetInBillRecordByOrderId(decimal patInHosId, decimal inOrderId)
+        {
+            return GetInBillRecordByOrderIds(new List<decimal> { patInHosId }, new List<decimal> { inOrderId });
+        }
+
+        /// <summary>
+        /// 医嘱数量与已计费数量：IN_ORDER_ID、ORDER_QUANTITY、BILL_QUANTITY
+        /// </summary>
+        public DataSet GetInBillQuantityByInOrderId(decimal patInHosId, string inOrderIds)
+        {
+            return GetDALInstance<IChargeDAL>().SelectInBillQuantityByInOrderId(patInHosId, inOrderIds);
+        }
+
+        /// <summary>
+        /// 置条码打印标志（1 门诊发票明细，2 住院医嘱的费用），返回改到的行数
+        /// </summary>
+        public int UpdateFlagBarCode(int billType, string ids)
+        {
+            return GetDALInstance<IChargeDAL>().UpdateFlagBarCode(billType, ids);
+        }
+
+        /// <summary>
+        /// 收费项目，没有时为 null
+        /// </summary>
+        public ChargePrice GetChargePriceById(decimal chargeId)
+        {
+            return GetDALInstance<IChargePriceDAL>().SelectChargePriceById(chargeId);
         }
     }
 }

@@ -15,6 +15,11 @@ namespace ZYHISBLLComm
         {
         }
 
+        public FaceDrugInfo(ZYUtilTools.ITransfer transfer, HISDataObj hisDataObj)
+            : base(transfer, hisDataObj)
+        {
+        }
+
         /// <summary>
         /// 药品的自定义分类（患者用药权限按它过滤），没有时为 ""
         /// </summary>

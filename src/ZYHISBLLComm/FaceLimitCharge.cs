@@ -40,6 +40,14 @@ namespace ZYHISBLLComm
         }
 
         /// <summary>
+        /// 同上，不许欠费
+        /// </summary>
+        public bool CheckInPatPrepayLeftForClinical(ParamPatCharge param, ref string message)
+        {
+            return CheckInPatPrepayLeftForClinical(param, ref message, 0);
+        }
+
+        /// <summary>
         /// 签名前检查预交金是否够付这些医生医嘱：recordPrepay 返回其金额，totalPrepay 为同一批已算过的金额
         /// </summary>
         public bool CheckInPatOrderPrepayLeft(decimal patInHosId, string orderMainIds, OrderPropertyEnum orderProperty, ref decimal recordPrepay,

@@ -358,3 +358,59 @@ namespace ZYHISBLLComm.DICT.ChargeType
 namespace ZYHISRemote
 {
 }
+
+namespace ZYHISModel.ZyCharge
+{
+}
+
+namespace ZYHISBLLComm.ZYQFGL
+{
+}
+
+namespace HISWebService.ServerNewOrder.ServerNewOrder
+{
+}
+
+namespace ZYHISBLLComm.Report
+{
+}
+
+namespace ZYHISModel.Reg
+{
+}
+
+namespace ZYHISModel.Mzsk
+{
+}
+
+namespace ZYHISDAL.MZBL
+{
+}
+
+namespace ZYHISModel.InsuranceApply
+{
+}
+
+namespace HISWebService.IHISWebService
+{
+}
+
+namespace HISWebService.IDataRegulation
+{
+}
+
+namespace HISWebService.DataRegulation
+{
+}
+
+namespace ZYHISDAL.GHJZGL
+{
+}
+
+namespace ZYHISBLLDRUG.BillDispenseDrug
+{
+}
+
+namespace ZYHISModel.AdviceRecord
+{
+}

@@ -100,6 +100,14 @@ namespace ZYHISBLLDRUG
         }
 
         /// <summary>
+        /// 在调用方的事务中按退药记录（已带发药明细）退药：药回库存、写冲销费用，记录改为已退药；返回退药单ID
+        /// </summary>
+        public string RefundDrugs(IList<InRefundRecord> records, string pharmacyId)
+        {
+            return Refund(records, pharmacyId, hisDataObj.UserSysId, hisDataObj.HospitalId);
+        }
+
+        /// <summary>
         /// 无申请直接退药：写入退药记录并退药，返回退药单ID
         /// </summary>
         /// <param name="pharmacyId">退药药房，空为当前科室</param>

@@ -12,6 +12,11 @@ namespace ZYHISBLLDRUG
         /// </summary>
         public string SenderId { get; set; }
 
+        /// <summary>
+        /// 核对人
+        /// </summary>
+        public string RegulatorId { get; set; }
+
         public decimal OutPatId { get; set; }
 
         /// <summary>

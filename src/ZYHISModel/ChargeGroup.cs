@@ -10,5 +10,19 @@ namespace ZYHISModel
         public decimal ChildPriceId { get; set; }
 
         public decimal MeasureNum { get; set; }
+
+        /// <summary>
+        /// 子项目数量（同 MeasureNum）
+        /// </summary>
+        public decimal ChildAmount
+        {
+            get { return MeasureNum; }
+            set { MeasureNum = value; }
+        }
+
+        /// <summary>
+        /// 子项目单价（取自其收费项目）
+        /// </summary>
+        public decimal ChildPrice { get; set; }
     }
 }

@@ -95,5 +95,10 @@ namespace ZYHISModel
         public string BillItemName { get; set; }
 
         public string FinanceItemName { get; set; }
+
+        /// <summary>
+        /// 医保项目
+        /// </summary>
+        public string MedicareItemId { get; set; }
     }
 }

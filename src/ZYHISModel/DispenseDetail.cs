@@ -32,5 +32,31 @@ namespace ZYHISModel
         public decimal InBillId { get; set; }
 
         public DateTime CreateTime { get; set; }
+
+        public decimal DispenseClassId { get; set; }
+
+        public string DrugCode { get; set; }
+
+        public decimal DrugId { get; set; }
+
+        public string DrugName { get; set; }
+
+        public string DrugSpec { get; set; }
+
+        public decimal DrugStockIdProducer { get; set; }
+
+        public decimal OrderMainId { get; set; }
+
+        public int OrderType { get; set; }
+
+        public string PackageSpec { get; set; }
+
+        public int PackageUnit { get; set; }
+
+        public string PackageUnitName { get; set; }
+
+        public decimal ReqMainId { get; set; }
+
+        public DateTime ReqTime { get; set; }
     }
 }

@@ -38,5 +38,22 @@ namespace ZYHISModel
         public string FailReason { get; set; }
 
         public string HospitalId { get; set; }
+
+        /// <summary>
+        /// 取库存的药品（药品价格ID，库存按其规格与包装单位）
+        /// </summary>
+        public decimal DrugStockIdProducer { get; set; }
+
+        /// <summary>
+        /// 是否管理库存（不管理的药不减库存）
+        /// </summary>
+        public bool IsStore { get; set; } = true;
+
+        /// <summary>
+        /// 包装单位名称
+        /// </summary>
+        public string PackageUnit { get; set; }
+
+        public decimal OrderMainId { get; set; }
     }
 }

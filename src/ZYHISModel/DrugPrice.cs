@@ -26,5 +26,15 @@ namespace ZYHISModel
         /// 药品ID（取自规格）
         /// </summary>
         public decimal DrugId { get; set; }
+
+        /// <summary>
+        /// 最小单位规格
+        /// </summary>
+        public string MinSpec { get; set; }
+
+        /// <summary>
+        /// 计量（包装）单位ID
+        /// </summary>
+        public int MeasureUnitId { get; set; }
     }
 }

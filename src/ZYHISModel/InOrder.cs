@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace ZYHISModel
 {
@@ -181,5 +182,15 @@ namespace ZYHISModel
         public string ExeDocId { get; set; }
 
         public InOrderExtend InOrderExtendModel { get; set; }
+
+        /// <summary>
+        /// 计费时本医嘱计入的组合收费子项目（医技执行检查重复子项用）
+        /// </summary>
+        public IList<decimal> BillChildChargeIdList { get; set; } = new List<decimal>();
+
+        /// <summary>
+        /// "1" 子项目已全部由别的医嘱计过
+        /// </summary>
+        public string IsChangeItem { get; set; }
     }
 }

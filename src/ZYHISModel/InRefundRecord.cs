@@ -88,5 +88,10 @@ namespace ZYHISModel
         public int RefundExecdeptsure { get; set; }
 
         public string RefundReason { get; set; }
+
+        /// <summary>
+        /// 是否须核实（执行科室确认走药）
+        /// </summary>
+        public bool FlagVerify { get; set; }
     }
 }

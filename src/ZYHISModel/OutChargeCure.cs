@@ -67,5 +67,14 @@ namespace ZYHISModel
         /// 冲销明细
         /// </summary>
         public bool IsUndo { get; set; }
+
+        /// <summary>
+        /// 同 FlagExec
+        /// </summary>
+        public bool IsExec
+        {
+            get { return FlagExec; }
+            set { FlagExec = value; }
+        }
     }
 }

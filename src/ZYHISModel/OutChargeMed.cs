@@ -43,5 +43,15 @@ namespace ZYHISModel
         public bool IsUndo { get; set; }
 
         public DateTime CreateTime { get; set; }
+
+        /// <summary>
+        /// 门诊医嘱明细（OUT_ORDER_ID）
+        /// </summary>
+        public decimal OrderId { get; set; }
+
+        /// <summary>
+        /// 是否已执行（发药）
+        /// </summary>
+        public bool IsExec { get; set; }
     }
 }

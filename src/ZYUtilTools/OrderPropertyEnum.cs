@@ -31,6 +31,16 @@ namespace ZYUtilTools
         计费 = 4,
 
         /// <summary>
+        /// 费用检查时：医技执行（临床）
+        /// </summary>
+        AdviceClinical = 5,
+
+        /// <summary>
+        /// 费用检查时：处置执行
+        /// </summary>
+        Cure = 6,
+
+        /// <summary>
         /// 评估项目（材料）
         /// </summary>
         EvaluateItem = 20

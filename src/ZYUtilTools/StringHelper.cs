@@ -45,7 +45,23 @@ namespace ZYUtilTools
 
         public static string GetStrJoinSingleQuotesFromStr(string str, char separator)
         {
-            return string.Join(",", str.Split(separator).Select(s => "'" + s.Trim() + "'"));
+            return string.Join(",", str.Split(separator).Where(s => s.Trim() != "").Select(s => "'" + s.Trim() + "'"));
+        }
+
+        /// <summary>
+        /// 按分隔符拆成列表，去掉空项
+        /// </summary>
+        public static IList<string> GetListFromStrJoin(string str, char separator)
+        {
+            return str.Split(separator).Select(s => s.Trim()).Where(s => s != "").ToList();
+        }
+
+        /// <summary>
+        /// 按分隔符拆成数值列表，去掉空项
+        /// </summary>
+        public static IList<decimal> GetDecimalListFromStrJoin(string str, char separator)
+        {
+            return GetListFromStrJoin(str, separator).Select(decimal.Parse).ToList();
         }
 
         /// <summary>

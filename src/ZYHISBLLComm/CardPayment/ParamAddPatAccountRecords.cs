@@ -17,5 +17,10 @@ namespace ZYHISBLLComm.CardPayment
         /// 1 充值 3 消费 4 退费
         /// </summary>
         public int AmountType { get; set; }
+
+        /// <summary>
+        /// 票据号
+        /// </summary>
+        public string BillCode { get; set; }
     }
 }

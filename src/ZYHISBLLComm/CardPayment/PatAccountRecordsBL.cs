@@ -45,5 +45,21 @@ namespace ZYHISBLLComm.CardPayment
             PatAccount account = new PatAccount { PatAccountId = model.PatAccountId, OutPatId = model.OutPatId };
             return GetDALInstance<IPatAccountDAL>().AddPatAccountAmount(account, model.CardId, -amount, 3, model.InvoiceId, hisDataObj.UserSysId) > 0;
         }
+
+        /// <summary>
+        /// 记一笔消费：账户余额减去 param.Amount（为负时是退回账户），记入账本（收支类型 param.AmountType，票据 invoice，可为 null）；
+        /// charges 为这次已汇总的费用变动（金额以 param.Amount 为准）。返回账本记录ID
+        /// </summary>
+        public decimal AddPatAccountRecordsByConsumption(ParamAddPatAccountRecords param, System.Collections.Generic.IList<ZYHISBLLComm.ChargeFee.ParamCharge> charges,
+            OutChargeMain invoice)
+        {
+            PatAccount account = GetDALInstance<IPatAccountDAL>().SelectPatAccountByOutPatId(param.PatId);
+            if (account == null)
+            {
+                throw new Exception("患者没有账户！");
+            }
+            return GetDALInstance<IPatAccountDAL>().AddPatAccountAmount(account, param.CardId, -param.Amount, param.AmountType,
+                invoice == null ? 0 : invoice.InvoiceId, hisDataObj.UserSysId);
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Data;
 using ZYHISModel;
 using ZYUtilTools;
@@ -46,6 +47,11 @@ namespace ZYHISDAL.COMM
         {
             return Query("SELECT P.*, V.QUANTITY FROM ORDER_VS_CHARGE V JOIN CHARGE_PRICE P ON P.CHARGE_ID = V.CHARGE_ID"
                 + " WHERE V.ORDER_ID = @p0 AND P.FLAG_INVALID = 0 ORDER BY P.CHARGE_ID", orderId);
+        }
+
+        public IList<ChargePrice> SelectChargePriceList(string chargeIds)
+        {
+            return ToList<ChargePrice>(Query("SELECT * FROM CHARGE_PRICE WHERE CHARGE_ID IN (" + IdList(chargeIds) + ")"));
         }
     }
 }

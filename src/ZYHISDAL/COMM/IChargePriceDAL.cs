@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Data;
 using ZYHISModel;
 
@@ -32,5 +33,10 @@ namespace ZYHISDAL.COMM
         /// 记一条主计价项目的子项目（数量为 MeasureNum）
         /// </summary>
         bool InsertChargePriceChild(ChargeGroup group);
+
+        /// <summary>
+        /// 指定（ID 逗号分隔）的收费项目
+        /// </summary>
+        IList<ChargePrice> SelectChargePriceList(string chargeIds);
     }
 }

@@ -39,5 +39,27 @@ namespace ZYHISDAL.Charge
                 + " WHERE R.PAT_IN_HOS_ID = @p0 AND R.REFUND_STATUS = 6 AND " + string.Format(Order.DispenseDAL.InIds, 1, "D.IN_ORDER_ID") + " ORDER BY R.REFUND_ID",
                 patInHosId, inOrderIds);
         }
+
+        public int SelectBackChargeType(string deptId)
+        {
+            return Convert.ToInt32(Scalar("SELECT IFNULL((SELECT BACK_CHARGE_TYPE FROM DEPARTMENT WHERE DEPT_ID = @p0), 0)", deptId));
+        }
+
+        public System.Data.DataSet SelectRefundRecordByInOrderId(decimal inOrderId)
+        {
+            return Query("SELECT DISTINCT R.IN_BILL_ID FROM IN_REFUND_RECORD R JOIN IN_BILL_RECORD B ON B.IN_BILL_ID = R.IN_BILL_ID"
+                + " WHERE B.IN_ORDER_ID = @p0 AND R.REFUND_STATUS IN (3, 6) ORDER BY R.IN_BILL_ID", inOrderId);
+        }
+
+        public System.Data.DataSet SelectRefundRecordByInBillId(decimal inBillId)
+        {
+            return Query("SELECT REFUND_ID FROM IN_REFUND_RECORD WHERE IN_BILL_ID = @p0 AND REFUND_STATUS IN (3, 6) ORDER BY REFUND_ID", inBillId);
+        }
+
+        public bool UpdateInRefundRecordDispense(decimal refundId, decimal dispenseDetailId, bool isExecAffirm, string affirmId, DateTime affirmTime)
+        {
+            return Execute("UPDATE IN_REFUND_RECORD SET DISPENSE_DETAIL_ID = @p1" + (isExecAffirm ? ", EXEC_AFFIRM_ID = @p2, EXEC_AFFIRM_TIME = @p3" : "")
+                + " WHERE REFUND_ID = @p0", refundId, dispenseDetailId, affirmId, affirmTime) > 0;
+        }
     }
 }

@@ -15,7 +15,7 @@ namespace ZYHISDAL.Charge
 
         public decimal InsertInBillRecord(InBillRecord record)
         {
-            return Insert("IN_BILL_RECORD", record);
+            return Insert("IN_BILL_RECORD", record, "FLAG_EXEC", record.InBillRecordExtendModel == null ? 1 : record.InBillRecordExtendModel.FlagExec);
         }
 
         public InBillRecord SelectInBillRecordByInBillID(decimal inBillId)
@@ -100,6 +100,31 @@ namespace ZYHISDAL.Charge
         {
             return Convert.ToDecimal(Scalar("SELECT ifnull((SELECT SUM(AMOUNT) FROM OUT_CHARGE_CURE WHERE instr(',' || @p0 || ',', ',' || INVOICE_DETAIL_ID || ',') > 0), 0)"
                 + " + ifnull((SELECT SUM(AMOUNT) FROM OUT_CHARGE_MED WHERE instr(',' || @p0 || ',', ',' || INVOICE_DETAIL_ID || ',') > 0), 0)", invoiceDetailIds));
+        }
+
+        public DataSet SelectInBillRecordsToRefund(decimal patInHosId, string inOrderIds)
+        {
+            return Query("SELECT B.IN_BILL_ID, B.IN_ORDER_ID, B.CHARGE_PRICE_ID, IFNULL(B.CHARGE_PRICE_NAME, P.CHARGE_NAME) AS CHARGE_PRICE_NAME,"
+                + " IFNULL(P.SPEC, O.SPEC) AS SPEC, IFNULL(P.MEASURE_UNIT_ID, 0) AS CHARGE_UNIT, B.QUANTITY, B.PRICE, B.AMOUNT,"
+                + " CAST(IFNULL(B.PREFER_AMOUNT, 0) AS REAL) AS PREFER_AMOUNT, CAST(IFNULL(B.GET_AMOUNT, B.AMOUNT - IFNULL(B.PREFER_AMOUNT, 0)) AS REAL) AS GET_AMOUNT,"
+                + " B.EXEC_DEPT_ID, O.ORDER_DOC_ID, O.NURSE_DEPT_ID FROM IN_BILL_RECORD B JOIN IN_ORDER O ON O.IN_ORDER_ID = B.IN_ORDER_ID"
+                + " LEFT JOIN CHARGE_PRICE P ON P.CHARGE_ID = B.CHARGE_PRICE_ID WHERE B.PAT_IN_HOS_ID = @p0 AND B.IN_ORDER_ID IN (" + IdList(inOrderIds) + ")"
+                + " AND B.QUANTITY > 0 AND IFNULL(B.REFUND_ID, 0) <= 0 AND NOT EXISTS (SELECT 1 FROM IN_REFUND_RECORD R WHERE R.IN_BILL_ID = B.IN_BILL_ID)"
+                + " ORDER BY B.IN_BILL_ID", patInHosId);
+        }
+
+        public DataSet SelectInBillQuantityByInOrderId(decimal patInHosId, string inOrderIds)
+        {
+            return Query("SELECT O.IN_ORDER_ID, O.GET_QUANTITY AS ORDER_QUANTITY, (SELECT IFNULL(SUM(B.QUANTITY), 0) FROM IN_BILL_RECORD B"
+                + " WHERE B.IN_ORDER_ID = O.IN_ORDER_ID) AS BILL_QUANTITY FROM IN_ORDER O WHERE O.PAT_IN_HOS_ID = @p0 AND O.IN_ORDER_ID IN (" + IdList(inOrderIds) + ")",
+                patInHosId);
+        }
+
+        public int UpdateFlagBarCode(int billType, string ids)
+        {
+            return billType == 1
+                ? Execute("UPDATE OUT_CHARGE_CURE SET FLAG_BARCODE = 1 WHERE INVOICE_DETAIL_ID IN (" + IdList(ids) + ")")
+                : Execute("UPDATE IN_BILL_RECORD SET FLAG_BARCODE = 1 WHERE IN_ORDER_ID IN (" + IdList(ids) + ")");
         }
     }
 }

@@ -72,5 +72,21 @@ namespace ZYHISDAL.Charge
         /// 门诊发票明细（诊疗与药品，ID 逗号隔开）的金额合计
         /// </summary>
         decimal SelectInvoiceDetailAmount(string invoiceDetailIds);
+
+        /// <summary>
+        /// 患者医嘱（ID 逗号分隔）未退、未申请退的正数费用：IN_BILL_ID、IN_ORDER_ID、CHARGE_PRICE_ID、CHARGE_PRICE_NAME、SPEC、CHARGE_UNIT、
+        /// QUANTITY、PRICE、AMOUNT、PREFER_AMOUNT、GET_AMOUNT、EXEC_DEPT_ID、ORDER_DOC_ID、NURSE_DEPT_ID
+        /// </summary>
+        DataSet SelectInBillRecordsToRefund(decimal patInHosId, string inOrderIds);
+
+        /// <summary>
+        /// 医嘱数量与已计费数量：IN_ORDER_ID、ORDER_QUANTITY、BILL_QUANTITY
+        /// </summary>
+        DataSet SelectInBillQuantityByInOrderId(decimal patInHosId, string inOrderIds);
+
+        /// <summary>
+        /// 置条码打印标志：billType 1 门诊发票明细（INVOICE_DETAIL_ID），2 住院医嘱（IN_ORDER_ID）的费用；返回改到的行数
+        /// </summary>
+        int UpdateFlagBarCode(int billType, string ids);
     }
 }

@@ -34,5 +34,10 @@ namespace ZYHISDAL.Drug
         DataSet SelectUnprintedOutPharmacy(string pharmacyId, int workStationId);
 
         bool UpdateOutPharmacyPrinted(decimal outPharmacyId);
+
+        /// <summary>
+        /// 药房一张发票的待发请求；prescriptionType 为空时不作条件
+        /// </summary>
+        IList<PharmacyOutReq> SelectPharmacyOutReqByInvoiceId(decimal invoiceId, string pharmacyId, string prescriptionType);
     }
 }

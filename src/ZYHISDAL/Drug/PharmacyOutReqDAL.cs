@@ -55,5 +55,10 @@ namespace ZYHISDAL.Drug
         {
             return Execute("UPDATE OUT_PHARMACY SET IS_PRINT = 1 WHERE OUT_PHARMACY_ID = @p0", outPharmacyId) > 0;
         }
+
+        public IList<PharmacyOutReq> SelectPharmacyOutReqByInvoiceId(decimal invoiceId, string pharmacyId, string prescriptionType)
+        {
+            return SelectPharmacyOutReq(pharmacyId, "", invoiceId.ToString("G0"), prescriptionType);
+        }
     }
 }

@@ -20,8 +20,9 @@ namespace ZYHISDAL.Order
 
         public IList<DispenseReq> SelectDispenseReqList(decimal patInHosId, string inOrderIds)
         {
-            return ToList<DispenseReq>(Query("SELECT * FROM DISPENSE_REQ WHERE PAT_IN_HOS_ID = @p0 AND "
-                + string.Format(InIds, 1, "IN_ORDER_ID") + " ORDER BY REQ_ID", patInHosId, inOrderIds));
+            return ToList<DispenseReq>(Query("SELECT R.*, O.ORDER_MAIN_ID, R.DRUG_CHARGE_ID AS DRUG_STOCK_ID_PRODUCER, P.PACKAGE_UNIT_NAME AS PACKAGE_UNIT"
+                + " FROM DISPENSE_REQ R LEFT JOIN IN_ORDER O ON O.IN_ORDER_ID = R.IN_ORDER_ID LEFT JOIN DRUG_PRICE P ON P.DRUG_PRICE_ID = R.DRUG_CHARGE_ID"
+                + " WHERE R.PAT_IN_HOS_ID = @p0 AND " + string.Format(InIds, 1, "R.IN_ORDER_ID") + " ORDER BY R.PHARMACY_ID, R.REQ_ID", patInHosId, inOrderIds));
         }
 
         public DataSet SelectDispenseReq(string patInHosIds, int orderType, decimal[] dispenseClassIds, string pharmacyId, string reqMainId,
@@ -82,6 +83,16 @@ namespace ZYHISDAL.Order
         {
             return Execute("UPDATE DISPENSE_DETAIL SET REFUND_QUANTITY = REFUND_QUANTITY + @p1 WHERE DISPENSE_DETAIL_ID = @p0",
                 dispenseDetailId, quantity) > 0;
+        }
+
+        public DispenseDetail SelectDispenseDetailByInBillId(decimal inBillId)
+        {
+            return First<DispenseDetail>(Query("SELECT * FROM DISPENSE_DETAIL WHERE IN_BILL_ID = @p0 AND QUANTITY > 0 ORDER BY DISPENSE_DETAIL_ID", inBillId));
+        }
+
+        public bool DeleteDispenseReq(string reqIds)
+        {
+            return Execute("DELETE FROM DISPENSE_REQ WHERE REQ_ID IN (" + IdList(reqIds) + ")") > 0;
         }
     }
 }

@@ -10,7 +10,7 @@ namespace ZYHISDAL.Order
     public interface IDispenseDAL
     {
         /// <summary>
-        /// 患者指定医嘱（inOrderIds 逗号相隔）的待发请求
+        /// 患者指定医嘱（inOrderIds 逗号相隔）的待发请求（按药房），带主医嘱ID、取库存的药品价格ID与包装单位名称
         /// </summary>
         IList<DispenseReq> SelectDispenseReqList(decimal patInHosId, string inOrderIds);
 
@@ -44,5 +44,15 @@ namespace ZYHISDAL.Order
         /// 发药明细的已退数量加上 quantity
         /// </summary>
         bool UpdateDispenseDetailRefundQuantity(decimal dispenseDetailId, decimal quantity);
+
+        /// <summary>
+        /// 费用记录对应的发药明细，没有时为 null
+        /// </summary>
+        DispenseDetail SelectDispenseDetailByInBillId(decimal inBillId);
+
+        /// <summary>
+        /// 删去请求（ID 逗号相隔）
+        /// </summary>
+        bool DeleteDispenseReq(string reqIds);
     }
 }

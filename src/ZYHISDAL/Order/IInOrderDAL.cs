@@ -54,5 +54,67 @@ namespace ZYHISDAL.Order
         /// 同一组（ORDER_MAIN_ID）的正式医嘱行
         /// </summary>
         DataSet SelectInOrdersDsByOrderMainId(string orderMainId);
+
+        /// <summary>
+        /// 只改患者指定正式医嘱（ID 逗号分隔）的状态
+        /// </summary>
+        bool UpdateOrderStatusOnlyInOrders(decimal patInHosId, string inOrderIds, int orderStatus);
+
+        /// <summary>
+        /// 正式医嘱，没有时为 null
+        /// </summary>
+        InOrder SelectInOrdersByOrderId(decimal inOrderId);
+
+        /// <summary>
+        /// 指定医嘱中未作废、尚未计费的（isAddInBillRecord "1" 记账在开医嘱时：没有已执行的费用）
+        /// </summary>
+        IList<decimal> SelectInOrderIdList(string inOrderIds, string isAddInBillRecord);
+
+        /// <summary>
+        /// 患者指定医嘱尚未执行（FLAG_EXEC 为 0）的费用记录ID
+        /// </summary>
+        IList<decimal> SelctInBillIdByInOrderId(decimal patInHosId, string inOrderIds);
+
+        /// <summary>
+        /// 改费用记录（ID 逗号分隔）的执行标志，记账时间取上下文
+        /// </summary>
+        bool ModifyInBillRecordFlagExecForExecNetWorkOrder(string inBillIds, int flagExec);
+
+        /// <summary>
+        /// 发药后改医嘱的发药状态与医嘱状态
+        /// </summary>
+        bool UpdateInOrderStatusById(decimal inOrderId, int dispenseStatus, int orderStatus);
+
+        /// <summary>
+        /// 医生医嘱改为某状态
+        /// </summary>
+        bool UpdateDocOrderStatusById(decimal docOrderId, int orderStatus);
+
+        /// <summary>
+        /// 医嘱（ID 逗号分隔）的费用记录记上销账人（EXEC_NURSE_ID），有费用时为 true
+        /// </summary>
+        bool UpdateInBillRecordOperator(string inOrderIds, string operatorId);
+
+        /// <summary>
+        /// 删去医嘱（ID 逗号分隔）的费用记录并重算患者费用合计
+        /// </summary>
+        bool DeleteInBillRecordByInOrderId(string inOrderIds);
+
+        /// <summary>
+        /// 医嘱（ID 逗号分隔）的费用记录执行标志置为 flagExec，有改到的行为 true
+        /// </summary>
+        bool UpdateInBillRecordFlagExecByInOrderId(string inOrderIds, int flagExec);
+
+        bool UpdateInOrderExeDept(string inOrderIds, string exeDeptId);
+
+        /// <summary>
+        /// 换计价：计价、名称、规格、类别、价格
+        /// </summary>
+        bool UpdateInOrderChargePrice(decimal inOrderId, decimal chargeId, string chargeName, string spec, decimal price, int chargeType);
+
+        /// <summary>
+        /// 写执行失败记录（每条医嘱一行）
+        /// </summary>
+        bool InsertOrderExeFail(IList<InOrder> inOrders, int failType, string operatorId, DateTime createTime);
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using ZYHISModel;
 
@@ -28,5 +29,20 @@ namespace ZYHISDAL.Order
         bool InvalidOutOrders(string mainOrderIds);
 
         bool DeleteOutOrders(string mainOrderIds);
+
+        /// <summary>
+        /// 发票诊疗明细（ID 逗号分隔）对应的门诊医嘱明细改状态，撤去执行人与执行时间
+        /// </summary>
+        bool UpdateOrderStatusByInvoiceDetailIds(string invoiceDetailIds, int orderStatus);
+
+        /// <summary>
+        /// 发票明细（ID 逗号分隔，诊疗与药品）对应的门诊医嘱明细记执行人与执行时间
+        /// </summary>
+        bool UpdateOrderExeByInvoiceDetailIds(string invoiceDetailIds, string exeSysId, DateTime exeTime);
+
+        /// <summary>
+        /// 门诊医嘱明细，没有时为 null
+        /// </summary>
+        OutOrders SelectOutOrderById(decimal outOrderId);
     }
 }

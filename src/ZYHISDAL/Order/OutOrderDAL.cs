@@ -42,5 +42,23 @@ namespace ZYHISDAL.Order
         {
             return Execute("DELETE FROM OUT_ORDERS WHERE MAIN_ORDER_ID IN (" + IdList(mainOrderIds) + ")") > 0;
         }
+
+        public bool UpdateOrderStatusByInvoiceDetailIds(string invoiceDetailIds, int orderStatus)
+        {
+            return Execute("UPDATE OUT_ORDERS SET ORDER_STATUS = @p0, EXE_SYS_ID = NULL, EXE_TIME = NULL WHERE OUT_ORDER_ID IN"
+                + " (SELECT ORDER_ID FROM OUT_CHARGE_CURE WHERE INVOICE_DETAIL_ID IN (" + IdList(invoiceDetailIds) + "))", orderStatus) >= 0;
+        }
+
+        public bool UpdateOrderExeByInvoiceDetailIds(string invoiceDetailIds, string exeSysId, DateTime exeTime)
+        {
+            string ids = IdList(invoiceDetailIds);
+            return Execute("UPDATE OUT_ORDERS SET EXE_SYS_ID = @p0, EXE_TIME = @p1 WHERE OUT_ORDER_ID IN (SELECT ORDER_ID FROM OUT_CHARGE_CURE WHERE INVOICE_DETAIL_ID IN ("
+                + ids + ") UNION SELECT ORDER_ID FROM OUT_CHARGE_MED WHERE INVOICE_DETAIL_ID IN (" + ids + "))", exeSysId, exeTime) >= 0;
+        }
+
+        public OutOrders SelectOutOrderById(decimal outOrderId)
+        {
+            return First<OutOrders>(Query("SELECT * FROM OUT_ORDERS WHERE OUT_ORDER_ID = @p0", outOrderId));
+        }
     }
 }

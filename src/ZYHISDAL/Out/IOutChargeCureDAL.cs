@@ -26,5 +26,30 @@ namespace ZYHISDAL.Out
         /// 发票中的体检明细（ID1=11）置为已执行；有改到的行为 true
         /// </summary>
         bool UpdateFlagExecByInvoiceId(decimal invoiceId);
+
+        /// <summary>
+        /// 发票明细，没有时为 null
+        /// </summary>
+        OutChargeCure SelectOutChargeCureById(decimal invoiceDetailId);
+
+        /// <summary>
+        /// 发票明细及其发票：INVOICE_DETAIL_ID、INVOICE_ID、INVOICE_CODE（发票已不在或未打印票号时为 ""）
+        /// </summary>
+        System.Data.DataSet SelectInvoiceViewMain(decimal invoiceDetailId);
+
+        /// <summary>
+        /// 发票的全部明细（诊疗与药品）：INVOICE_DETAIL_ID
+        /// </summary>
+        System.Data.DataSet SelectInvoiceDetailIds(decimal invoiceId);
+
+        /// <summary>
+        /// 删去诊疗明细（ID 逗号分隔），其金额从所在发票及其账户支付中减去；有删去的行为 true
+        /// </summary>
+        bool DeleteOutChargeCures(string invoiceDetailIds);
+
+        /// <summary>
+        /// 诊疗与药品明细（ID 逗号分隔）置为已执行；有改到的行为 true
+        /// </summary>
+        bool UpdateFlagExecForOutChargeExe(string invoiceDetailIds);
     }
 }

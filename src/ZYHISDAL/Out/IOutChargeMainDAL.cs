@@ -78,5 +78,10 @@ namespace ZYHISDAL.Out
         /// 发票的明细（收费项目、数量、金额）
         /// </summary>
         DataSet SelectInvoiceDetails(decimal invoiceId);
+
+        /// <summary>
+        /// 删去发票及其支付（已删时也算成功）
+        /// </summary>
+        bool DeleteOutChargeMain(decimal invoiceId);
     }
 }

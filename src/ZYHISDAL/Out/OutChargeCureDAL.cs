@@ -33,5 +33,41 @@ namespace ZYHISDAL.Out
         {
             return Execute("UPDATE OUT_CHARGE_CURE SET FLAG_EXEC = 1 WHERE INVOICE_ID = @p0 AND ID1 = 11", invoiceId) > 0;
         }
+
+        public OutChargeCure SelectOutChargeCureById(decimal invoiceDetailId)
+        {
+            return First<OutChargeCure>(Query("SELECT * FROM OUT_CHARGE_CURE WHERE INVOICE_DETAIL_ID = @p0", invoiceDetailId));
+        }
+
+        public System.Data.DataSet SelectInvoiceViewMain(decimal invoiceDetailId)
+        {
+            return Query("SELECT D.INVOICE_DETAIL_ID, D.INVOICE_ID, IFNULL(M.INVOICE_CODE, '') AS INVOICE_CODE FROM OUT_CHARGE_CURE D"
+                + " LEFT JOIN OUT_CHARGE_MAIN M ON M.INVOICE_ID = D.INVOICE_ID WHERE D.INVOICE_DETAIL_ID = @p0", invoiceDetailId);
+        }
+
+        public System.Data.DataSet SelectInvoiceDetailIds(decimal invoiceId)
+        {
+            return Query("SELECT INVOICE_DETAIL_ID FROM OUT_CHARGE_CURE WHERE INVOICE_ID = @p0 UNION ALL SELECT INVOICE_DETAIL_ID FROM OUT_CHARGE_MED WHERE INVOICE_ID = @p0",
+                invoiceId);
+        }
+
+        public bool DeleteOutChargeCures(string invoiceDetailIds)
+        {
+            string where = " WHERE INVOICE_DETAIL_ID IN (" + IdList(invoiceDetailIds) + ")";
+            Execute("UPDATE OUT_CHARGE_MAIN SET AMOUNT = AMOUNT - (SELECT SUM(D.AMOUNT) FROM OUT_CHARGE_CURE D" + where + " AND D.INVOICE_ID = OUT_CHARGE_MAIN.INVOICE_ID),"
+                + " PREFERENTIAL_AMOUNT = PREFERENTIAL_AMOUNT - (SELECT SUM(D.PREFERENTIAL_AMOUNT) FROM OUT_CHARGE_CURE D" + where + " AND D.INVOICE_ID = OUT_CHARGE_MAIN.INVOICE_ID),"
+                + " MED_INSURANCE_AMOUNT = MED_INSURANCE_AMOUNT - (SELECT SUM(D.MED_INSURANCE_AMOUNT) FROM OUT_CHARGE_CURE D" + where + " AND D.INVOICE_ID = OUT_CHARGE_MAIN.INVOICE_ID),"
+                + " GET_AMOUNT = GET_AMOUNT - (SELECT SUM(D.GET_AMOUNT) FROM OUT_CHARGE_CURE D" + where + " AND D.INVOICE_ID = OUT_CHARGE_MAIN.INVOICE_ID)"
+                + " WHERE INVOICE_ID IN (SELECT INVOICE_ID FROM OUT_CHARGE_CURE" + where + ")");
+            Execute("UPDATE OUT_CHARGE_PAY SET AMOUNT = AMOUNT - (SELECT SUM(D.GET_AMOUNT) FROM OUT_CHARGE_CURE D" + where + " AND D.INVOICE_ID = OUT_CHARGE_PAY.INVOICE_ID)"
+                + " WHERE PAY_TYPE_ID = 2 AND INVOICE_ID IN (SELECT INVOICE_ID FROM OUT_CHARGE_CURE" + where + ")");
+            return Execute("DELETE FROM OUT_CHARGE_CURE" + where) > 0;
+        }
+
+        public bool UpdateFlagExecForOutChargeExe(string invoiceDetailIds)
+        {
+            string where = " SET FLAG_EXEC = 1 WHERE INVOICE_DETAIL_ID IN (" + IdList(invoiceDetailIds) + ")";
+            return Execute("UPDATE OUT_CHARGE_CURE" + where) + Execute("UPDATE OUT_CHARGE_MED" + where) > 0;
+        }
     }
 }

@@ -110,5 +110,11 @@ namespace ZYHISDAL.Out
         {
             return Query(DetailSql + " WHERE D.INVOICE_ID = @p0 ORDER BY D.INVOICE_DETAIL_ID", invoiceId);
         }
+
+        public bool DeleteOutChargeMain(decimal invoiceId)
+        {
+            Execute("DELETE FROM OUT_CHARGE_PAY WHERE INVOICE_ID = @p0", invoiceId);
+            return Execute("DELETE FROM OUT_CHARGE_MAIN WHERE INVOICE_ID = @p0", invoiceId) >= 0;
+        }
     }
 }

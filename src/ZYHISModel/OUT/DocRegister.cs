@@ -44,5 +44,10 @@ namespace ZYHISModel.OUT
         public bool IsInvalid { get; set; }
 
         public DateTime CreateTime { get; set; }
+
+        /// <summary>
+        /// 门诊处理（0 未处理）
+        /// </summary>
+        public int OutDealId { get; set; }
     }
 }

@@ -6,14 +6,14 @@ using System.Web;
 using System.Xml;
 
 using ZYUtilTools;
-using OBLALINModel;
+using OBLALINModel = ZYHISModel;
 using ZYHISBLLComm;
 using ZYHISBLLComm.Order;
 using ZYHISDAL.Order;
 using ZYHISDAL;
 using ZYHISDAL.In;
 using ZYHISDAL.DICT;
-using OBLALINModel.OUT;
+using ZYHISModel;
 
 namespace HISWebService.LabInterface
 {
