@@ -219,6 +219,10 @@ namespace ZYHISBLLComm.Common
 {
 }
 
+namespace ZYHISBLLComm.COMM
+{
+}
+
 namespace ZYHISBLLComm.Delegate
 {
 }
@@ -264,6 +268,10 @@ namespace ZYHISBLLComm.Triage
 }
 
 namespace ZYHISDAL.Admin
+{
+}
+
+namespace ZYHISDAL.ADMIN
 {
 }
 

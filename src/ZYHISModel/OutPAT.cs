@@ -156,5 +156,10 @@ namespace ZYHISModel
         public string NativePlaceName { get; set; }
 
         public string NationName { get; set; }
+
+        /// <summary>
+        /// 年龄（建档时所填）
+        /// </summary>
+        public string Age { get; set; }
     }
 }

@@ -24,5 +24,10 @@ namespace ZYHISModel
         public string BusinessNo { get; set; }
 
         public DateTime CreateTime { get; set; }
+
+        /// <summary>
+        /// 资金性质（FUND_PROP），1 预交金
+        /// </summary>
+        public int FundProp { get; set; }
     }
 }

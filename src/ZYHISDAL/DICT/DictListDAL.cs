@@ -42,6 +42,11 @@ namespace ZYHISDAL.DICT
             return id == null ? -1 : Convert.ToInt32(id);
         }
 
+        public DataSet SelectAllPaytypeBysysUsageId(int sysUsageId)
+        {
+            return Query("SELECT PAY_TYPE_ID, PAY_TYPE_NAME FROM PAY_TYPE WHERE SYS_USAGE_ID = @p0 AND FLAG_INVALID = 0 ORDER BY PAY_TYPE_ID", sysUsageId);
+        }
+
         public DataSet SelectDsByString(string sql)
         {
             return Query(sql);

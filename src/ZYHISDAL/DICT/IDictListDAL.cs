@@ -33,6 +33,11 @@ namespace ZYHISDAL.DICT
         int SelectAllPaytype(int sysUsageId);
 
         /// <summary>
+        /// 系统用途为 sysUsageId 的全部有效支付方式（PAY_TYPE_ID、PAY_TYPE_NAME）
+        /// </summary>
+        DataSet SelectAllPaytypeBysysUsageId(int sysUsageId);
+
+        /// <summary>
         /// 执行调用方给定的查询
         /// </summary>
         DataSet SelectDsByString(string sql);

@@ -808,7 +808,7 @@ namespace HISWebService.BankHos
                         return xmlStr.ToString();
                     }
                     inModelStandard.AddBanSettleRecord(patModel.OutPatId, cardNo, 0,
-                        businessNo, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), POSID, "ExecCardRecharge", "1", "-1", Convert.ToDecimal("1"), "");
+                        businessNo, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), POSID, "ExecCardRecharge", "1", "-1", Convert.ToInt32("1"), "");
 
                     //调用充值接口开始充值操作（ 记录充值流水记录）
                     outModel = IBankHis.ExecCardRecharge(inModel);
@@ -820,14 +820,14 @@ namespace HISWebService.BankHos
                 #endregion
                 #region 充值结果获取
                 //门诊充值 之后 查询结果----------------------------
-                flagIssetFlows = inModelStandard.IsExistPrepayRecord(patModel.OutPatId, businessNo, Convert.ToDecimal("1"));
+                flagIssetFlows = inModelStandard.IsExistPrepayRecord(patModel.OutPatId, businessNo, Convert.ToInt32("1"));
                 DataSet preInfo = null;
                 if (flagIssetFlows)
                 {
                     try
                     {
                         //调用银医方式获取
-                        preInfo = IBankHis.QueryPrepayRecord(inModel, businessNo, Convert.ToDecimal("1")); //查询预交金信息；1为门诊
+                        preInfo = IBankHis.QueryPrepayRecord(inModel, businessNo, Convert.ToInt32("1")); //查询预交金信息；1为门诊
                         if (preInfo != null && preInfo.Tables[0].Rows.Count > 0)
                         {
                             xmlStr.Append(GetBackXmlHeader("1", ""));
@@ -838,7 +838,7 @@ namespace HISWebService.BankHos
                             xmlStr.Append("<PJXH00></PJXH00>");  //票据序号
                         }
                         inModelStandard.UpdateBanSettleRecord(patModel.OutPatId, cardNo, CZJE, businessNo,
-                            preInfo.Tables[0].Rows[0]["OUT_PREPAY_ID"].ToString(), Convert.ToDecimal("2"),
+                            preInfo.Tables[0].Rows[0]["OUT_PREPAY_ID"].ToString(), Convert.ToInt32("2"),
                             preInfo.Tables[0].Rows[0]["PREPAY_CODE"].ToString());
                     }
                     catch (Exception)
@@ -856,7 +856,7 @@ namespace HISWebService.BankHos
                             xmlStr.Append("<PJH000>" + prepayIdsOutModel.PrepayCode.ToString() + "</PJH000>");  //票据号
                             xmlStr.Append("<PJXH00></PJXH00>");  //票据序号
                             inModelStandard.UpdateBanSettleRecord(patModel.OutPatId, cardNo, CZJE, businessNo,
-                            inModel.payModelList[0].OutPrepayId.ToString(), Convert.ToDecimal("2"),
+                            inModel.payModelList[0].OutPrepayId.ToString(), Convert.ToInt32("2"),
                             prepayIdsOutModel.PrepayCode.ToString());
                         }
                         else
@@ -864,7 +864,7 @@ namespace HISWebService.BankHos
                             xmlStr.Append(GetBackXmlHeader("2", outModel.errMessage));
                             xmlStr.Append("<resultlist><result>");
                             inModelStandard.UpdateBanSettleRecord(patModel.OutPatId, cardNo, 0, businessNo,
-                            "", Convert.ToDecimal("3"), "");
+                            "", Convert.ToInt32("3"), "");
                         }
 
                     }
@@ -875,7 +875,7 @@ namespace HISWebService.BankHos
                     xmlStr.Append(GetBackXmlHeader("2", "程序异常，充值失败！"));
                     xmlStr.Append("<resultlist><result></result></resultlist></response>");
                     inModelStandard.UpdateBanSettleRecord(patModel.OutPatId, cardNo, 0, businessNo,
-                        "", Convert.ToDecimal("3"), "");
+                        "", Convert.ToInt32("3"), "");
                 }
                 #endregion
             }
@@ -1023,7 +1023,7 @@ namespace HISWebService.BankHos
                         return xmlStr.ToString();
                     }
                     IBankHis.AddBanSettleRecord(bankHisPreModel.patInHosModel.PatInHosId, cardNo, 0,
-                        businessNo, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), "", "ZYAddDeposit", "3", "-1", Convert.ToDecimal("1"), "");
+                        businessNo, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), "", "ZYAddDeposit", "3", "-1", Convert.ToInt32("1"), "");
 
                     bankHisPreModel = IBankHis.DoInPrepay(inModel);
                 }
@@ -1051,7 +1051,7 @@ namespace HISWebService.BankHos
                             xmlStr.Append("<PJH000>" + preInfo.Tables[0].Rows[0]["PREPAY_CODE"].ToString() + "</PJH000></result>");  //票据号;
                         }
                         IBankHis.UpdateBanSettleRecord(inModel.PrepayPara.PrepayRecordModel.PatInHosId, cardNo, payModelTsc.Amount, businessNo,
-                            preInfo.Tables[0].Rows[0]["PREPAY_ID"].ToString(), Convert.ToDecimal("2"),
+                            preInfo.Tables[0].Rows[0]["PREPAY_ID"].ToString(), Convert.ToInt32("2"),
                             preInfo.Tables[0].Rows[0]["PREPAY_CODE"].ToString());
                     }
                     catch (Exception)
@@ -1061,7 +1061,7 @@ namespace HISWebService.BankHos
                             xmlStr.Append(GetBackXmlHeader("2", "预交金充值失败：" + bankHisPreModel.errMessage));
                             xmlStr.Append("<resultlist>");
                             IBankHis.UpdateBanSettleRecord(inModel.PrepayPara.PrepayRecordModel.PatInHosId, cardNo, 0, businessNo,
-                            "", Convert.ToDecimal("3"), "");
+                            "", Convert.ToInt32("3"), "");
                         }
                         else
                         {
@@ -1080,7 +1080,7 @@ namespace HISWebService.BankHos
                                 preId = "";
                             }
                             IBankHis.UpdateBanSettleRecord(inModel.PrepayPara.PrepayRecordModel.PatInHosId, cardNo, payModelTsc.Amount, businessNo,
-                            preId, Convert.ToDecimal("2"),
+                            preId, Convert.ToInt32("2"),
                             bankHisPreModel.businessNo);
                         }
                     }
@@ -1090,7 +1090,7 @@ namespace HISWebService.BankHos
                     xmlStr.Append(GetBackXmlHeader("2", "预交金充值失败：" + bankHisPreModel.errMessage));
                     xmlStr.Append("<resultlist>");
                     IBankHis.UpdateBanSettleRecord(inModel.PrepayPara.PrepayRecordModel.PatInHosId, cardNo, 0, businessNo,
-                        "", Convert.ToDecimal("3"), "");
+                        "", Convert.ToInt32("3"), "");
                 }
             }
             catch (Exception ex)
@@ -1982,7 +1982,7 @@ namespace HISWebService.BankHos
                     if (CardType == "1")
                     {
 
-                        IBankHis.AddBanSettleRecord(inModel.outPatId, CardNo, regFee, BankTranSerNo, BankTranTime, POSID, "ExecRegister", "5", "-1", Convert.ToDecimal("2"), "");
+                        IBankHis.AddBanSettleRecord(inModel.outPatId, CardNo, regFee, BankTranSerNo, BankTranTime, POSID, "ExecRegister", "5", "-1", Convert.ToInt32("2"), "");
 
                     }
                 }
