@@ -1,4 +1,6 @@
 using System;
+using System.Data;
+using System.Linq;
 using ZYHISBLLComm.DICT;
 using ZYHISDAL.DICT;
 using ZYHISModel;
@@ -11,6 +13,11 @@ namespace ZYHISBLLComm
     /// </summary>
     public class DictBL : AbstractBLL
     {
+        /// <summary>
+        /// 字典类别（GetDictsByInputWithThreeCols 取它的字典表）
+        /// </summary>
+        private readonly HisDictType dictType;
+
         public DictBL(HISDataObj hisDataObj)
             : base(hisDataObj)
         {
@@ -22,11 +29,37 @@ namespace ZYHISBLLComm
         }
 
         /// <summary>
-        /// dictType 为调用方要用的字典类别，各方法自有其字典表
+        /// dictType 为调用方要用的字典类别（GetDictsByInputWithThreeCols 用它，其余方法自有其字典表）
         /// </summary>
         public DictBL(HisDictType dictType, ITransfer transfer, HISDataObj hisDataObj)
             : base(transfer, hisDataObj)
         {
+            this.dictType = dictType;
+        }
+
+        /// <summary>
+        /// 本类字典的项（前三列：ID、名称、输入码），有输入时只取其中一列以输入开头的项
+        /// </summary>
+        public DataSet GetDictsByInputWithThreeCols(string input)
+        {
+            DataTable table = DictCache.GetDictCache(dictType).Copy();
+            while (table.Columns.Count > 3)
+            {
+                table.Columns.RemoveAt(3);
+            }
+            if (!string.IsNullOrEmpty(input))
+            {
+                foreach (DataRow dr in table.Select())
+                {
+                    if (!dr.ItemArray.Any(v => v.ToString().StartsWith(input, StringComparison.OrdinalIgnoreCase)))
+                    {
+                        table.Rows.Remove(dr);
+                    }
+                }
+            }
+            DataSet ds = new DataSet();
+            ds.Tables.Add(table);
+            return ds;
         }
 
         /// <summary>

@@ -43,6 +43,8 @@ namespace ZYHISBLLComm
                 case HisDictType.ZPBH_CNMED_XIE_XML:
                 case HisDictType.MZ_ZD_CODE:
                     return "DIAGNOSIS";
+                case HisDictType.Nations:
+                    return "NATION";
                 default:
                     return dictType.ToString().ToUpperInvariant();
             }

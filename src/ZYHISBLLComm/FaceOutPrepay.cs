@@ -37,6 +37,14 @@ namespace ZYHISBLLComm
         /// </summary>
         public ParamCardPayResult CashTmpChargeToInvoiceForWebService(IList<OutOrderChargeTmp> chargeTmpList, decimal patId, bool isCardPay)
         {
+            return CashTmpChargeToInvoiceForWebService(chargeTmpList, patId, isCardPay, null);
+        }
+
+        /// <summary>
+        /// 同上，支付按 payments 各记一笔（收款减找零），其中卡支付（支付方式 2）的部分从患者账户扣去；payments 为 null 时按 isCardPay 整单一笔
+        /// </summary>
+        public ParamCardPayResult CashTmpChargeToInvoiceForWebService(IList<OutOrderChargeTmp> chargeTmpList, decimal patId, bool isCardPay, IList<OutPayment> payments)
+        {
             IOutOrderChargeTmpDAL tmpDAL = GetDALInstance<IOutOrderChargeTmpDAL>();
             IOutChargeMainDAL mainDAL = GetDALInstance<IOutChargeMainDAL>();
             IOutChargeCureDAL cureDAL = GetDALInstance<IOutChargeCureDAL>();
@@ -66,15 +74,21 @@ namespace ZYHISBLLComm
             main.OperatorId = hisDataObj.UserSysId;
             main.HospitalId = hisDataObj.HospitalId;
             main.ChargeTime = hisDataObj.DateTimeNow;
+            main.CreateTime = main.ChargeTime;
+            if (payments == null)
+            {
+                payments = new List<OutPayment> { new OutPayment { PayType = isCardPay ? PayTypeCard : PayTypeCash, InAmount = main.GetAmount } };
+            }
+            decimal cardAmount = payments.Where(p => p.PayType == PayTypeCard).Sum(p => p.InAmount - p.OutAmount);
             PatAccount account = null;
-            if (isCardPay)
+            if (cardAmount > 0)
             {
                 account = accountDAL.SelectPatAccountByOutPatId(patId);
                 if (account == null)
                 {
                     throw new Exception("患者没有账户");
                 }
-                if (account.Balance < main.GetAmount)
+                if (account.Balance < cardAmount)
                 {
                     throw new Exception("账户余额不足");
                 }
@@ -112,10 +126,13 @@ namespace ZYHISBLLComm
                 }
                 result.outChargeList.Add(cure);
             }
-            mainDAL.InsertOutChargePay(main.InvoiceId, isCardPay ? PayTypeCard : PayTypeCash, main.GetAmount);
-            if (isCardPay)
+            foreach (OutPayment payment in payments)
             {
-                accountDAL.AddPatAccountAmount(account, main.CardId, -main.GetAmount, AmountTypeConsumption, main.InvoiceId, main.OperatorId);
+                mainDAL.InsertOutChargePay(main.InvoiceId, payment.PayType, payment.InAmount - payment.OutAmount);
+            }
+            if (cardAmount > 0)
+            {
+                accountDAL.AddPatAccountAmount(account, main.CardId, -cardAmount, AmountTypeConsumption, main.InvoiceId, main.OperatorId);
             }
             return result;
         }

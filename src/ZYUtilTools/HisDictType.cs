@@ -41,6 +41,12 @@ namespace ZYUtilTools
         /// <summary>
         /// 地址（表 ADDRESS）
         /// </summary>
-        地址信息 = 13
+        地址信息 = 13,
+        Address = 地址信息,
+
+        /// <summary>
+        /// 民族（表 NATION）
+        /// </summary>
+        Nations
     }
 }

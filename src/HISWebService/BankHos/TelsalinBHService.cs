@@ -578,8 +578,8 @@ namespace HISWebService.BankHos
                     dscAll1 = Ifacade.GetRegDoc(xmlFormEntity);
                     if (dscAll1 != null)
                     {
-                        DataRow[] row2 = dscAll1.Tables[0].Select("USER_SYS_ID=" +
-                            xmlFormEntity.Regmodel.RegisterInfo.DocId);
+                        DataRow[] row2 = dscAll1.Tables[0].Select("USER_SYS_ID='" +
+                            xmlFormEntity.Regmodel.RegisterInfo.DocId + "'");
                         if (row2.Length != 0)
                         {
                             docName = row2[0]["UESR_NAME"].ToString();
@@ -777,8 +777,6 @@ namespace HISWebService.BankHos
                     DataSet ds = objFactory.GetOutOrderChargeTmpCollent(xmlFormEntity);
                     if (ds == null || ds.Tables[0].Rows.Count == 0)
                     {
-                        sb.Append(GetBackXmlHeader("1", "未能执行：没有要计费的费用"));
-                        sb.Append("<ResultData>");
                     }
                     else
                     {

@@ -51,7 +51,7 @@ namespace ZYHISDAL.COMM
         bool BatchInsert(DataTable table, string tableName);
 
         /// <summary>
-        /// 科室在院区可挂号的有效医生：USER_SYS_ID、UESR_NAME、POST_TITLE_ID、POST_TITLE_NAME、级别（USER_LEVEL_ID、USER_LEVEL 为级别名）
+        /// 科室在院区可挂号的有效医生：USER_SYS_ID、UESR_NAME、POST_TITLE_ID、POST_TITLE_NAME、级别（USER_LEVEL_ID、USER_LEVEL 为级别名），职称对应的挂号类别 REGISTER_CLASS_ID、REGISTER_CLASS_NAME
         /// </summary>
         DataSet SelectRegisterDoctorByDept(string deptId, string hospitalId);
     }

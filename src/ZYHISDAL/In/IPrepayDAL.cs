@@ -22,7 +22,7 @@ namespace ZYHISDAL.In
         PrepayRecord SelectPrepayRecord(decimal prepayId);
 
         /// <summary>
-        /// 押金记录的支付
+        /// 押金记录的支付（带支付方式名 PAY_TYPE_NAME）
         /// </summary>
         DataSet SelectPrepayPaymentRecord(decimal prepayId);
 

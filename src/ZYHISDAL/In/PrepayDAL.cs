@@ -29,7 +29,7 @@ namespace ZYHISDAL.In
 
         public DataSet SelectPrepayPaymentRecord(decimal prepayId)
         {
-            return Query("SELECT * FROM PREPAY_PAYMENT_RECORD WHERE PREPAY_ID = @p0 ORDER BY AUTO_ID", prepayId);
+            return Query("SELECT Y.*, T.PAY_TYPE_NAME FROM PREPAY_PAYMENT_RECORD Y LEFT JOIN PAY_TYPE T ON T.PAY_TYPE_ID = Y.PAY_TYPE_ID WHERE Y.PREPAY_ID = @p0 ORDER BY Y.AUTO_ID", prepayId);
         }
 
         public DataSet SelectPrepayRecordByPatInHosId(decimal patInHosId)

@@ -61,7 +61,7 @@ namespace ZYHISDAL.Out
         DataSet SelectOutOrderChargeTempForGarneVelByDoc(decimal patId);
 
         /// <summary>
-        /// 患者有效的临时收费按处方号合计（处方票据）
+        /// 患者有效的临时收费按处方号、发票项目、开单科室、执行科室、医生合计（处方票据）
         /// </summary>
         DataSet SelectOutOrderChargeTempCollectChargeInvoice(decimal patId);
 

@@ -23,7 +23,8 @@ namespace ZYHISDAL.Out
 
         public OutPAT SelectOutPatByOPID(decimal outPatId)
         {
-            return First<OutPAT>(Query("SELECT O.*, X.SEX_NAME FROM OUT_PAT O LEFT JOIN SEX X ON X.SEX_ID = O.SEX WHERE O.OUT_PAT_ID = @p0", outPatId));
+            return First<OutPAT>(Query("SELECT O.*, X.SEX_NAME, N.NATION_NAME FROM OUT_PAT O LEFT JOIN SEX X ON X.SEX_ID = O.SEX LEFT JOIN NATION N ON N.NATION_ID = O.NATION_ID"
+                + " WHERE O.OUT_PAT_ID = @p0", outPatId));
         }
 
         public decimal SelectOutPatIdByIDCard(string idCardNo)

@@ -71,7 +71,8 @@ namespace ZYHISDAL.Out
 
         public DataSet SelectRegistRecordByOutPatId(decimal outPatId, string deptId, DateTime beginTime, DateTime endTime, string invalidFirst)
         {
-            return Query("SELECT R.*, D.DEPT_NAME, U.UESR_NAME, C.REGISTER_CLASS_NAME FROM REGISTER R LEFT JOIN DEPARTMENT D ON D.DEPT_ID = R.DEPT_ID"
+            return Query("SELECT R.*, D.DEPT_NAME, U.UESR_NAME, C.REGISTER_CLASS_NAME, ifnull(M.GET_AMOUNT, R.AMOUNT) AS GET_AMOUNT FROM REGISTER R"
+                + " LEFT JOIN DEPARTMENT D ON D.DEPT_ID = R.DEPT_ID LEFT JOIN OUT_CHARGE_MAIN M ON M.INVOICE_ID = R.INVOICE_ID"
                 + " LEFT JOIN USERS_SYS S ON S.USER_SYS_ID = R.DOC_ID LEFT JOIN USERS U ON U.USER_ID = S.USER_ID LEFT JOIN REGISTER_CLASS C ON C.REGISTER_CLASS_ID = R.REGISTER_CLASS_ID"
                 + " WHERE R.OUT_PAT_ID = @p0 AND (ifnull(@p1, '') = '' OR R.DEPT_ID = @p1) AND R.REGISTER_TIME BETWEEN @p2 AND @p3"
                 + " ORDER BY CASE WHEN @p4 = '1' THEN R.FLAG_INVALID ELSE 0 END DESC, R.REGISTER_TIME", outPatId, deptId, beginTime, endTime, invalidFirst);

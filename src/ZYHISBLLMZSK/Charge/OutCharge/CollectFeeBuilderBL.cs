@@ -9,15 +9,10 @@ using ZYUtilTools;
 namespace ZYHISBLLMZSK.Charge.OutCharge
 {
     /// <summary>
-    /// 门诊收款：临时收费开成一张发票（FaceOutPrepay），有卡（账户）支付（支付方式 2）时从账户扣款
+    /// 门诊收款：临时收费开成一张发票（FaceOutPrepay），各支付方式记支付，卡（账户）支付（支付方式 2）的部分从账户扣款
     /// </summary>
     public class CollectFeeBuilderBL : AbstractBLL, ICollectFeeBuilderBL
     {
-        /// <summary>
-        /// 卡（患者账户）支付的支付方式
-        /// </summary>
-        private const int PayTypeCard = 2;
-
         public CollectFeeBuilderBL(HISDataObj hisDataObj)
             : base(hisDataObj)
         {
@@ -37,7 +32,7 @@ namespace ZYHISBLLMZSK.Charge.OutCharge
             try
             {
                 ParamCardPayResult result = new FaceOutPrepay(tran, hisDataObj)
-                    .CashTmpChargeToInvoiceForWebService(collectFeeModel.OutOrderChargeTmps, collectFeeModel.OutPatId, payments.Any(p => p.PayType == PayTypeCard));
+                    .CashTmpChargeToInvoiceForWebService(collectFeeModel.OutOrderChargeTmps, collectFeeModel.OutPatId, false, payments);
                 invoiceIds = new[] { result.outChargeMain.InvoiceId };
                 billNo = result.outChargeMain.InvoiceId.ToString();
             }
