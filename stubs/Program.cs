@@ -23,6 +23,7 @@ namespace Stubs
             ZYPF.ZYPFServer.Start();
             Physical.PhysicalServer.Start();
             Mcu.McuServer.Start();
+            SmartPharmacy.SmartPharmacyServer.Start();
             Console.WriteLine("按 Ctrl+C 结束");
             Thread.Sleep(Timeout.Infinite);
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using ZYHISDAL.Out;
 using ZYHISModel;
 using ZYUtilTools;
@@ -48,6 +49,31 @@ namespace ZYHISBLLComm
         public bool AddNewOutChargeCure(OutChargeCure outChargeCure)
         {
             return GetDALInstance<ZYHISDAL.Out.IOutChargeCureDAL>().InsertOutChargeCure(outChargeCure) > 0;
+        }
+
+        /// <summary>
+        /// 按 AutoId 取临时收费（不存在的略过）
+        /// </summary>
+        public IList<OutOrderChargeTmp> GetOutOrderChargeTmpByIds(IList<decimal> autoIds)
+        {
+            IOutOrderChargeTmpDAL dal = GetDALInstance<IOutOrderChargeTmpDAL>();
+            return autoIds.Select(dal.SelectOutOrderChargeTmpById).Where(t => t != null).ToList();
+        }
+
+        /// <summary>
+        /// 患者全部待收的临时收费
+        /// </summary>
+        public IList<OutOrderChargeTmp> GetOutOrderChargeTmpByPatId(decimal patId)
+        {
+            return GetDALInstance<IOutOrderChargeTmpDAL>().SelectOutOrderChargeTmpsByPatId(patId);
+        }
+
+        /// <summary>
+        /// 患者待收的临时收费按分票票号排，带开单医生、开单科室、收费项目与执行科室的名称（见 IOutOrderChargeTmpDAL.SelectOutOrderChargeTemp）
+        /// </summary>
+        public System.Data.DataSet GetOutOrderChargeTemp(decimal patId)
+        {
+            return GetDALInstance<IOutOrderChargeTmpDAL>().SelectOutOrderChargeTemp(patId);
         }
     }
 }

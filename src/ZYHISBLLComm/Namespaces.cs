@@ -422,3 +422,15 @@ namespace ZYHISBLLDRUG.BillDispenseDrug
 namespace ZYHISModel.AdviceRecord
 {
 }
+
+namespace ZYUtilTools.Srl
+{
+}
+
+namespace ZYHISModel.Base
+{
+}
+
+namespace ZYHISBLLMZSK.Charge.Drug
+{
+}

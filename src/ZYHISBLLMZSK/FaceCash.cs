@@ -310,5 +310,98 @@ namespace ZYHISBLLMZSK
                 WorkStationId = hisDataObj.WorkStationId
             };
         }
+
+        /// <summary>
+        /// 开订单：要收的临时收费（须都是患者待收的）按分票票号各开一张待结算发票（状态 2，明细归入订单）与一个待支付订单
+        /// （订单号为时间加序号，应收、优惠为发票的），临时收费记下订单、不再待收。成功时 tradeIds 为新订单ID。
+        /// 支付由平台在订单上记下，此处的支付（非现金、0 元）、工作站、单据号与 errMsg 本方法不用
+        /// </summary>
+        public bool CreateCollectFeeTrade(ref decimal[] tradeIds, OutCollectFeeModelBL collectFeeModel, IList<OutPayment> payments, WorkStation workStation,
+            string operatorId, string netBillNo, ref string errMsg)
+        {
+            ITransfer tran = new Transfer();
+            IOutOrderChargeTmpDAL tmpDAL = GetDALInstance<IOutOrderChargeTmpDAL>(tran);
+            ZYHISDAL.Out.ITradeOrderDAL tradeDAL = GetDALInstance<ZYHISDAL.Out.ITradeOrderDAL>(tran);
+            Invoice.GetTradeCodeBL tradeCodeBL = new Invoice.GetTradeCodeBL(hisDataObj, tran);
+            List<decimal> newTradeIds = new List<decimal>();
+            try
+            {
+                List<OutOrderChargeTmp> tmps = new List<OutOrderChargeTmp>();
+                foreach (OutOrderChargeTmp item in collectFeeModel.OutOrderChargeTmps)
+                {
+                    OutOrderChargeTmp tmp = tmpDAL.SelectOutOrderChargeTmpById(item.AutoId);
+                    if (tmp == null || tmp.PatId != collectFeeModel.OutPatId || tmp.IsInvalid)
+                    {
+                        throw new Exception("临时收费" + item.AutoId + "不存在或已收费");
+                    }
+                    tmps.Add(tmp);
+                }
+                foreach (IGrouping<decimal, OutOrderChargeTmp> group in tmps.GroupBy(t => t.InvoiceId))
+                {
+                    ZYHISModel.OUT.TradeOrder trade = new ZYHISModel.OUT.TradeOrder
+                    {
+                        TradeId = GetDALInstance<ICreateSerial>(tran).GetNewSerial("MZ_TRADE_ID"),
+                        TradeCode = hisDataObj.DateTimeNow.ToString("yyyyMMddHHmmss") + tradeCodeBL.GetTradeCode(), TradeType = 1, TradeStatus = 1,
+                        OutPatId = collectFeeModel.OutPatId, ChargeClassId = collectFeeModel.ChargeClassId, CreateTime = hisDataObj.DateTimeNow,
+                        OperatorId = hisDataObj.UserSysId, OperatorDeptId = hisDataObj.DeptId, Amount = group.Sum(t => t.GetAmount),
+                        PreferentialAmount = group.Sum(t => t.PreferentialAmount), TallySerial = -1, TradeBackId = -1, TradeClass = collectFeeModel.TradeClass,
+                        IsNet = collectFeeModel.IsNet
+                    };
+                    tradeDAL.InsertTradeOrder(trade);
+                    OutChargeMain main = new OutChargeMain
+                    {
+                        OutPatId = collectFeeModel.OutPatId, CardId = group.First().CardId, ChargeClassId = group.First().ChargeClassId, Amount = group.Sum(t => t.Amount),
+                        PreferentialAmount = group.Sum(t => t.PreferentialAmount), MedInsuranceAmount = group.Sum(t => t.MedInsuranceAmount), GetAmount = trade.Amount,
+                        InvoiceStatus = 2, InvoiceType = 1, InvoiceGroupId = -1, RelationId = -1, OperatorId = hisDataObj.UserSysId, OperatorDeptId = hisDataObj.DeptId,
+                        HospitalId = hisDataObj.HospitalId, ChargeTime = hisDataObj.DateTimeNow, CreateTime = hisDataObj.DateTimeNow, TallySerial = -1,
+                        TallySerialDept = -1, TallySerialFinance = -1
+                    };
+                    main.InvoiceId = GetDALInstance<IOutChargeMainDAL>(tran).InsertOutChargeMain(main);
+                    foreach (OutOrderChargeTmp tmp in group)
+                    {
+                        decimal detailId = GetDALInstance<IOutChargeCureDAL>(tran).InsertOutChargeCure(new OutChargeCure
+                        {
+                            InvoiceId = main.InvoiceId, OutPatId = tmp.PatId, CardId = tmp.CardId, OrderId = tmp.OrderId, ChargeId = tmp.ChargeId, ChargeType = tmp.ChargeType,
+                            Price = tmp.Price, Quantity = tmp.Quantity, Amount = tmp.Amount, PreferentialAmount = tmp.PreferentialAmount,
+                            MedInsuranceAmount = tmp.MedInsuranceAmount, GetAmount = tmp.GetAmount, DocSysId = tmp.DocSysId, BillDeptId = tmp.BillDeptId,
+                            ExeDeptId = tmp.ExeDeptId, Id1 = tmp.Id1, Col1 = tmp.Col1, HospitalId = tmp.HospitalId, CreateTime = main.ChargeTime, AccountRecordsId = -1
+                        });
+                        tradeDAL.UpdateTradeIdForInvoiceDetailId(detailId, trade.TradeId);
+                        tmpDAL.UpdateTradeId(tmp.AutoId, trade.TradeId);
+                    }
+                    newTradeIds.Add(trade.TradeId);
+                }
+            }
+            catch (Exception)
+            {
+                tran.RollbackTran();
+                throw;
+            }
+            if (!tran.ExecuteAll())
+            {
+                return false;
+            }
+            tradeIds = newTradeIds.ToArray();
+            return true;
+        }
+
+        /// <summary>
+        /// 收款前按开单医生分票：各医生的临时收费记同一票号（1 起，按医生首条临时收费的次序）。返回分出的票数
+        /// </summary>
+        public string DivOutOrderChargeTmpBeforeCash(IList<OutOrderChargeTmp> chargeTmps, WorkStation workStation, string operatorId,
+            OutCollectFeeModelBL collectFeeModel, IList<OutPayment> payments)
+        {
+            IOutOrderChargeTmpDAL tmpDAL = GetDALInstance<IOutOrderChargeTmpDAL>();
+            List<IGrouping<string, OutOrderChargeTmp>> doctors = chargeTmps.OrderBy(t => t.AutoId).GroupBy(t => t.DocSysId ?? "").ToList();
+            for (int i = 0; i < doctors.Count; i++)
+            {
+                foreach (OutOrderChargeTmp tmp in doctors[i])
+                {
+                    tmp.InvoiceId = i + 1;
+                    tmpDAL.UpdateInvoiceId(tmp.AutoId, tmp.InvoiceId);
+                }
+            }
+            return doctors.Count.ToString();
+        }
     }
 }

@@ -23,5 +23,15 @@ namespace ZYHISBLLMZSK
         /// 收款来源：0 门诊收款 4 门诊取药处合并收费
         /// </summary>
         public string from_PrintOwnOrMzsk { get; set; }
+
+        /// <summary>
+        /// 订单类别（记入订单）
+        /// </summary>
+        public bool TradeClass { get; set; }
+
+        /// <summary>
+        /// 网上（平台）支付的订单
+        /// </summary>
+        public bool IsNet { get; set; }
     }
 }

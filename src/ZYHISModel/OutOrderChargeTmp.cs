@@ -102,6 +102,16 @@ namespace ZYHISModel
 
         public bool IsInvalid { get; set; }
 
+        /// <summary>
+        /// 收款前分票（按医生）的票号，未分为 -1
+        /// </summary>
+        public decimal InvoiceId { get; set; } = -1;
+
+        /// <summary>
+        /// 已开成的订单，没有为 -1
+        /// </summary>
+        public decimal TradeId { get; set; } = -1;
+
         public DateTime CreateTime { get; set; }
 
         public string HospitalId { get; set; }

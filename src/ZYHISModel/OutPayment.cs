@@ -34,5 +34,12 @@ namespace ZYHISModel
         /// 是否打印在发票上
         /// </summary>
         public bool IsInvoicePrint { get; set; }
+
+        /// <summary>
+        /// 支付已记下（如订单的平台支付），结算时不再收取
+        /// </summary>
+        public bool IsAlreadySave { get; set; }
+
+        public string Memo { get; set; }
     }
 }

@@ -39,5 +39,15 @@ namespace ZYHISDAL.Drug
         /// 药房一张发票的待发请求；prescriptionType 为空时不作条件
         /// </summary>
         IList<PharmacyOutReq> SelectPharmacyOutReqByInvoiceId(decimal invoiceId, string pharmacyId, string prescriptionType);
+
+        /// <summary>
+        /// 发票中的药品明细（计价类型 100 以内）写为执行科室（药房）的发药请求；发票已有请求或发药单时不写。返回写入的条数
+        /// </summary>
+        int InsertPharmacyOutReqForInvoice(decimal invoiceId, System.DateTime reqTime);
+
+        /// <summary>
+        /// 发票的待发请求所在的药房
+        /// </summary>
+        IList<string> SelectPharmacyIdsByInvoice(decimal invoiceId);
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using ZYHISDAL.Order;
 using ZYHISModel;
 using ZYUtilTools;
@@ -59,6 +60,20 @@ namespace ZYHISDAL.Drug
         public IList<PharmacyOutReq> SelectPharmacyOutReqByInvoiceId(decimal invoiceId, string pharmacyId, string prescriptionType)
         {
             return SelectPharmacyOutReq(pharmacyId, "", invoiceId.ToString("G0"), prescriptionType);
+        }
+
+        public int InsertPharmacyOutReqForInvoice(decimal invoiceId, DateTime reqTime)
+        {
+            return Execute("INSERT INTO PHARMACY_OUT_REQ (INVOICE_ID, OUT_PAT_ID, PHARMACY_ID, DRUG_CHARGE_ID, QUANTITY, REQ_TIME)"
+                + " SELECT INVOICE_ID, OUT_PAT_ID, EXE_DEPT_ID, CHARGE_ID, QUANTITY, @p1 FROM OUT_CHARGE_CURE WHERE INVOICE_ID = @p0 AND CHARGE_TYPE < 100 AND QUANTITY > 0"
+                + " AND NOT EXISTS (SELECT 1 FROM PHARMACY_OUT_REQ WHERE INVOICE_ID = @p0) AND NOT EXISTS (SELECT 1 FROM OUT_PHARMACY WHERE INVOICE_ID = @p0)"
+                + " ORDER BY INVOICE_DETAIL_ID", invoiceId, reqTime);
+        }
+
+        public IList<string> SelectPharmacyIdsByInvoice(decimal invoiceId)
+        {
+            return Query("SELECT DISTINCT PHARMACY_ID FROM PHARMACY_OUT_REQ WHERE INVOICE_ID = @p0 ORDER BY PHARMACY_ID", invoiceId).Tables[0].Rows
+                .Cast<DataRow>().Select(r => r[0].ToString()).ToList();
         }
     }
 }

@@ -69,5 +69,31 @@ namespace ZYHISDAL.Out
         /// 患者全部有效的临时收费
         /// </summary>
         IList<OutOrderChargeTmp> SelectOutOrderChargeTmpsByPatId(decimal patId);
+
+        /// <summary>
+        /// 改临时收费的分票票号（收款前按医生分票）
+        /// </summary>
+        bool UpdateInvoiceId(decimal autoId, decimal invoiceId);
+
+        /// <summary>
+        /// 临时收费开成订单：记下订单并置为无效（不再待收）
+        /// </summary>
+        bool UpdateTradeId(decimal autoId, decimal tradeId);
+
+        /// <summary>
+        /// 订单取消：其临时收费恢复为待收；有恢复的为 true
+        /// </summary>
+        bool RestoreByTradeId(decimal tradeId);
+
+        /// <summary>
+        /// 订单结算：删去其临时收费
+        /// </summary>
+        bool DeleteByTradeId(decimal tradeId);
+
+        /// <summary>
+        /// 患者待收的临时收费：INVOICE_ID（分票票号）、UESR_NAME（开单医生）、DEPT_NAME（开单科室）、AUTO_ID、AMOUNT、CHARGE_NAME、PRICE、QUANTITY、
+        /// EXE_DEPT_NAME、DOSE_UNIT，按分票票号排
+        /// </summary>
+        DataSet SelectOutOrderChargeTemp(decimal patId);
     }
 }

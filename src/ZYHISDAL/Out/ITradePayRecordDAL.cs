@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using ZYHISModel.OUT;
 
 namespace ZYHISDAL.Out
@@ -8,5 +9,10 @@ namespace ZYHISDAL.Out
     public interface ITradePayRecordDAL
     {
         bool InsertTradePayRecord(TradePayRecord model);
+
+        /// <summary>
+        /// 订单的全部支付，按记录ID排
+        /// </summary>
+        IList<TradePayRecord> SelectTradePayRecords(decimal tradeId);
     }
 }

@@ -87,5 +87,35 @@ namespace ZYHISDAL.Out
         {
             return ToList<OutOrderChargeTmp>(Query("SELECT * FROM OUT_ORDER_CHARGE_TMP WHERE PAT_ID = @p0 AND IS_INVALID = 0 ORDER BY AUTO_ID", patId));
         }
+
+        public bool UpdateInvoiceId(decimal autoId, decimal invoiceId)
+        {
+            return Execute("UPDATE OUT_ORDER_CHARGE_TMP SET INVOICE_ID = @p1 WHERE AUTO_ID = @p0", autoId, invoiceId) > 0;
+        }
+
+        public bool UpdateTradeId(decimal autoId, decimal tradeId)
+        {
+            return Execute("UPDATE OUT_ORDER_CHARGE_TMP SET TRADE_ID = @p1, IS_INVALID = 1 WHERE AUTO_ID = @p0", autoId, tradeId) > 0;
+        }
+
+        public bool RestoreByTradeId(decimal tradeId)
+        {
+            return Execute("UPDATE OUT_ORDER_CHARGE_TMP SET TRADE_ID = -1, IS_INVALID = 0 WHERE TRADE_ID = @p0", tradeId) > 0;
+        }
+
+        public bool DeleteByTradeId(decimal tradeId)
+        {
+            return Execute("DELETE FROM OUT_ORDER_CHARGE_TMP WHERE TRADE_ID = @p0", tradeId) > 0;
+        }
+
+        public DataSet SelectOutOrderChargeTemp(decimal patId)
+        {
+            return Query("SELECT T.INVOICE_ID, U.UESR_NAME, D.DEPT_NAME, T.AUTO_ID, T.AMOUNT,"
+                + " CASE WHEN T.CHARGE_TYPE < 100 THEN DP.CHARGE_NAME ELSE P.CHARGE_NAME END AS CHARGE_NAME, T.PRICE, T.QUANTITY, E.DEPT_NAME AS EXE_DEPT_NAME, T.DOSE_UNIT"
+                + " FROM OUT_ORDER_CHARGE_TMP T LEFT JOIN CHARGE_PRICE P ON P.CHARGE_ID = T.CHARGE_ID LEFT JOIN DRUG_PRICE DP ON DP.DRUG_PRICE_ID = T.CHARGE_ID"
+                + " LEFT JOIN USERS_SYS S ON S.USER_SYS_ID = T.DOC_SYS_ID LEFT JOIN USERS U ON U.USER_ID = S.USER_ID"
+                + " LEFT JOIN DEPARTMENT D ON D.DEPT_ID = T.BILL_DEPT_ID LEFT JOIN DEPARTMENT E ON E.DEPT_ID = T.EXE_DEPT_ID"
+                + " WHERE T.PAT_ID = @p0 AND T.IS_INVALID = 0 ORDER BY T.INVOICE_ID, T.AUTO_ID", patId);
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using ZYHISModel.OUT;
 using ZYUtilTools;
 
@@ -13,6 +14,11 @@ namespace ZYHISDAL.Out
         public bool InsertTradePayRecord(TradePayRecord model)
         {
             return Insert("TRADE_PAY_RECORD", model) > 0;
+        }
+
+        public IList<TradePayRecord> SelectTradePayRecords(decimal tradeId)
+        {
+            return ToList<TradePayRecord>(Query("SELECT * FROM TRADE_PAY_RECORD WHERE TRADE_ID = @p0 ORDER BY TRADE_PAY_ID", tradeId));
         }
     }
 }

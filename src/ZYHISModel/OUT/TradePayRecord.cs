@@ -1,3 +1,5 @@
+using System;
+
 namespace ZYHISModel.OUT
 {
     /// <summary>
@@ -8,5 +10,18 @@ namespace ZYHISModel.OUT
         public decimal TradePayId { get; set; }
 
         public decimal TradeId { get; set; }
+
+        public int PayTypeId { get; set; }
+
+        public int SysUsageId { get; set; }
+
+        public decimal Amount { get; set; }
+
+        /// <summary>
+        /// 平台流水号
+        /// </summary>
+        public string BusinessNo { get; set; }
+
+        public DateTime CreateTime { get; set; }
     }
 }

@@ -18,7 +18,7 @@ namespace HISWebService.NetPay
     using ZYHISBLLMZSK.Charge.Drug;
     using ZYHISDAL.Out;
     using ZYHISBLLMZSK.Charge.OutCharge;
-    using ZYUtilTools.Newtonsoft.Json;
+    using Newtonsoft.Json;
     using ZYHISDAL;
     using ZYHISDAL.COMM;
     using ZYHISBLLComm.Charge;
