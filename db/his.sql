@@ -526,6 +526,7 @@ CREATE TABLE IF NOT EXISTS REGISTER (
     CREATE_TIME DATETIME,
     CYCLE_ID NUMERIC,                     -- 班次
     TIME_PONIT TEXT,                      -- 号源池ID
+    REGISTER_CODE TEXT,                   -- 挂号序号
     WATCH_SCHEDULE_UNIQUE_ID TEXT,
     FLAG_APPOINTMENT TEXT DEFAULT '0',    -- 1 预约挂号
     FLAG_FIRST BIT DEFAULT 0,             -- 初诊

@@ -59,6 +59,29 @@ namespace ZYHISBLLComm
         }
 
         /// <summary>
+        /// 查卡状态：卡正常时返回 "" 并带出卡；卡号不存在时返回 ""、卡为 null；卡不是正常状态时返回原因、卡为 null
+        /// </summary>
+        public string CheckOutCardsStatus(string outCardNo, int cardType, out OutCards outCards)
+        {
+            outCards = null;
+            OutCards card = GetDALInstance<IOutCardsDAL>().SelectOutCardsByNo(outCardNo, cardType);
+            if (card != null && card.CardStatus != 0)
+            {
+                return "卡号" + outCardNo + "当前状态为" + card.CardStatus + "，不可用";
+            }
+            outCards = card;
+            return "";
+        }
+
+        /// <summary>
+        /// 门诊卡绑定（bankCardNo 为空串时解除）银行卡
+        /// </summary>
+        public bool SingBankNoByOutCardId(decimal outCardId, string bankCardNo)
+        {
+            return GetDALInstance<IOutCardsDAL>().UpdateSignBankCardCode(outCardId, bankCardNo);
+        }
+
+        /// <summary>
         /// 按卡号、卡类型取正常卡，没有时为 null
         /// </summary>
         public OutCards GetOutCards(string outCardNo, int cardType)

@@ -52,7 +52,7 @@ namespace ZYHISBLLMZSK
         }
 
         /// <summary>
-        /// 挂号费按挂号类别（初诊、复诊价）；支付合计（收款减找零）须等于挂号费；有时间点时须是该排班的号源，挂号后置为已挂号、班次取排班的。
+        /// 挂号费按挂号类别（初诊、复诊价）；支付合计（收款减找零）须等于挂号费；有时间点时须是该排班的号源，挂号后置为已挂号、班次取排班的，挂号序号取号源序号（无号源时为医生当日第几个号）。
         /// 发票号、结算单号、说明与三个标志调用方均传空或 false
         /// </summary>
         public string CreateRegister(ParamRegisterCreate paramRegisterCreate, string invoiceCode, string netWorkBillNo, string memo, bool isPrintInvoice, bool isReprint, bool isOffline)
@@ -82,6 +82,7 @@ namespace ZYHISBLLMZSK
                     throw new Exception("支付金额" + paid + "与挂号费" + fee + "不符");
                 }
                 IRegisterDAL registerDAL = GetDALInstance<IRegisterDAL>();
+                register.RegisterCode = (registerDAL.SelectDocRegisterCount(register.DocId, register.RegisterTime) + 1).ToString();
                 if (!string.IsNullOrEmpty(register.TimePonit) && !string.IsNullOrEmpty(register.WatchScheduleUniqueId))
                 {
                     DataSet timeDian = registerDAL.GetTimeDianByTimeIdANDWatchId(register.TimePonit, register.WatchScheduleUniqueId);
@@ -90,6 +91,7 @@ namespace ZYHISBLLMZSK
                         throw new Exception("号源" + register.TimePonit + "不是排班" + register.WatchScheduleUniqueId + "的");
                     }
                     register.CycleId = Convert.ToDecimal(timeDian.Tables[0].Rows[0]["CYCLE_ID"]);
+                    register.RegisterCode = timeDian.Tables[0].Rows[0]["SERIAL_NUMBER"].ToString();
                     registerDAL.UpdateTimeDianUsed(register.TimePonit);
                 }
                 register.OutPatId = outPat.OutPatId;

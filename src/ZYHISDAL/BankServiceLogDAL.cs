@@ -27,7 +27,7 @@ namespace ZYHISDAL
 
         public System.Data.DataSet SelectBanSettleRecord(decimal outPatId, string bankSettleNo)
         {
-            return Query("SELECT * FROM BANK_SETTLE_RECORD WHERE OUT_PAT_ID = @p0 AND BANK_SETTLE_NO = @p1 ORDER BY AUTO_ID", outPatId, bankSettleNo);
+            return Query("SELECT *, TRAN_AMOUNT AS BANK_TRAN_AMT FROM BANK_SETTLE_RECORD WHERE OUT_PAT_ID = @p0 AND BANK_SETTLE_NO = @p1 ORDER BY AUTO_ID", outPatId, bankSettleNo);
         }
 
         public bool UpdateBanSettleRecord(decimal outPatId, string bankNo, decimal tranAmount, string bankSettleNo, string settleId, int settleStatus, string settleCode)

@@ -16,7 +16,7 @@ namespace ZYHISDAL
         bool InsertBankSettleRecord(decimal outPatId, string bankNo, decimal tranAmount, string bankSettleNo, string tranDate, string autoTranNo, string remark, string serviceCode, string settleId, int settleStatus, string settleCode);
 
         /// <summary>
-        /// 患者某银行结算号的结算流水
+        /// 患者某银行结算号的结算流水（交易金额另以 BANK_TRAN_AMT 给出）
         /// </summary>
         System.Data.DataSet SelectBanSettleRecord(decimal outPatId, string bankSettleNo);
 

@@ -70,6 +70,11 @@ namespace ZYHISModel
         public decimal CycleId { get; set; }
 
         /// <summary>
+        /// 挂号序号：号源的排队序号，无号源时为医生当日第几个号
+        /// </summary>
+        public string RegisterCode { get; set; }
+
+        /// <summary>
         /// 号源池ID（时间点）
         /// </summary>
         public string TimePonit { get; set; }

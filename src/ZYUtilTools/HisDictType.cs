@@ -45,8 +45,14 @@ namespace ZYUtilTools
         Address = 地址信息,
 
         /// <summary>
-        /// 民族（表 NATION）
+        /// 民族（表 NATION）；CategoryNation 为另一写法
         /// </summary>
-        Nations
+        Nations,
+        CategoryNation = Nations,
+
+        /// <summary>
+        /// 性别的另一写法
+        /// </summary>
+        CategorySex = Sex
     }
 }

@@ -42,7 +42,7 @@ namespace ZYHISDAL.In
         bool AddTotalPrepay(decimal patInHosId, decimal amount);
 
         /// <summary>
-        /// 住院号对应入院在时间范围内的押金记录
+        /// 住院号对应入院在时间范围内的押金记录，每笔支付一行（PAY_TYPE_ID、PAY_TYPE_NAME、PAY_AMOUNT、CARD_CODE、BUSINESS_NO）
         /// </summary>
         DataSet SelectInPrepayRecord(string patInHosCode, DateTime beginTime, DateTime endTime);
 

@@ -38,6 +38,22 @@ namespace ZYHISDAL.Out
             return Execute("UPDATE REGISTER_RESOURCE_POOL SET POOL_STATUS = 30 WHERE REGISTER_RESOURCE_POOL_ID = @p0 AND POOL_STATUS = 40", timeDianId) > 0;
         }
 
+        public System.Data.DataSet SelectDocPaperNum(string docId, string workDate)
+        {
+            return Query("SELECT P.REGISTER_RESOURCE_POOL_ID, P.TIME_DIAN, P.SERIAL_NUMBER, P.POOL_STATUS, S.WATCH_SCHEDULE_UNIQUE_ID, S.DEPT_ID, S.REGISTER_CLASS_ID,"
+                + " A.APPOINTMENT_ID, A.APPOINTMENT_STATUS, R.REGISTER_ID, ifnull(R.OUT_PAT_ID, A.OUT_PAT_ID) AS OUT_PAT_ID, O.PAT_NAME"
+                + " FROM REGISTER_RESOURCE_POOL P JOIN OUT_WATCH_SCHEDULE_NEW S ON S.WATCH_SCHEDULE_UNIQUE_ID = P.WATCH_SCHEDULE_ID"
+                + " LEFT JOIN APPOINTMENT_REGISTER A ON A.TIME_DIAN_ID = P.REGISTER_RESOURCE_POOL_ID"
+                + " LEFT JOIN REGISTER R ON R.TIME_PONIT = P.REGISTER_RESOURCE_POOL_ID AND R.FLAG_INVALID = 0"
+                + " LEFT JOIN OUT_PAT O ON O.OUT_PAT_ID = ifnull(R.OUT_PAT_ID, A.OUT_PAT_ID)"
+                + " WHERE S.USER_SYS_ID = @p0 AND date(S.WORK_DATE) = date(@p1) ORDER BY time(P.TIME_DIAN), P.SERIAL_NUMBER", docId, workDate);
+        }
+
+        public bool UpdateAppointmentStatus(string appointmentId, int appointmentStatus)
+        {
+            return Execute("UPDATE APPOINTMENT_REGISTER SET APPOINTMENT_STATUS = @p1 WHERE APPOINTMENT_ID = @p0", appointmentId, appointmentStatus) > 0;
+        }
+
         public bool InsertAppointmentRegister(string appointmentId, string idCardNo, string docId, DateTime appointmentDate, string startTime, string deptId,
             string appointmentSource, string timeDianId, decimal outPatId, int appointmentStatus, DateTime createTime)
         {

@@ -25,6 +25,17 @@ namespace ZYHISDAL.Out
         /// </summary>
         bool TakeTimeDian(string timeDianId);
 
+        /// <summary>
+        /// 医生某日排班的全部号源：号源ID、时间点、序号、状态、排班唯一ID、科室、挂号类别，
+        /// 领取它的预约（APPOINTMENT_ID、APPOINTMENT_STATUS）与患者（OUT_PAT_ID、PAT_NAME），挂上它的有效挂号（REGISTER_ID）
+        /// </summary>
+        System.Data.DataSet SelectDocPaperNum(string docId, string workDate);
+
+        /// <summary>
+        /// 改预约状态（0 已占号 1 已挂号）
+        /// </summary>
+        bool UpdateAppointmentStatus(string appointmentId, int appointmentStatus);
+
         bool InsertAppointmentRegister(string appointmentId, string idCardNo, string docId, DateTime appointmentDate, string startTime, string deptId,
             string appointmentSource, string timeDianId, decimal outPatId, int appointmentStatus, DateTime createTime);
     }

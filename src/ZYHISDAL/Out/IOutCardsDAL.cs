@@ -41,6 +41,16 @@ namespace ZYHISDAL.Out
         OutCards SelectOutCards(decimal outCardId);
 
         /// <summary>
+        /// 按卡号、卡类型取最新的卡（不论状态），没有时为 null
+        /// </summary>
+        OutCards SelectOutCardsByNo(string outCardNo, int cardType);
+
+        /// <summary>
+        /// 改卡绑定的银行卡号
+        /// </summary>
+        bool UpdateSignBankCardCode(decimal outCardId, string bankCardNo);
+
+        /// <summary>
         /// 绑定该银行卡的正常门诊卡，没有时为 null
         /// </summary>
         OutCards SelectOutCardsByBankCard(string bankCardNo);

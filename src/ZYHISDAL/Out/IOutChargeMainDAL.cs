@@ -9,7 +9,7 @@ namespace ZYHISDAL.Out
     public interface IOutChargeMainDAL
     {
         /// <summary>
-        /// 写入发票，返回发票ID
+        /// 写入发票（没有发票号时取序列 INVOICE_CODE 的 10 位号），返回发票ID
         /// </summary>
         decimal InsertOutChargeMain(OutChargeMain outChargeMain);
 
@@ -55,7 +55,7 @@ namespace ZYHISDAL.Out
         DataSet SelectClinicRecord(decimal outPatId, string beginDate, string endDate);
 
         /// <summary>
-        /// 发票的全部信息：表0 发票及其医保结算，表1 明细
+        /// 发票的全部信息：表0 发票及其医保结算，表1 按执行科室、发票项目合计（EXE_DEPT_NAME、INVOICE_NAME、GET_AMOUNT、PREFERENTIAL_AMOUNT）
         /// </summary>
         DataSet SelectInvoiceALLMessage(string invoiceId);
 

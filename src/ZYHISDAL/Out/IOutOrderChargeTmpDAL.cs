@@ -51,7 +51,7 @@ namespace ZYHISDAL.Out
         DataSet SelectOutOrderChargeTmpDs(string autoIds, string presCode);
 
         /// <summary>
-        /// 患者有效的临时收费（带收费项目名），按处方号排
+        /// 患者有效的临时收费（带收费项目编码、名称与执行科室名 DEPT_NAME），按处方号排
         /// </summary>
         DataSet SelectOutOrderChargeTempForGarneVel(decimal patId);
 

@@ -27,7 +27,7 @@ namespace ZYHISDAL.Out
         DataSet SelectOutPrepayPaymentRecord(decimal outPrepayId);
 
         /// <summary>
-        /// 卡号对应患者在时间范围内的预交金记录
+        /// 卡号对应患者在时间范围内的预交金记录，每笔支付一行（PAY_TYPE_ID、PAY_TYPE_NAME、PAY_AMOUNT、CARD_CODE、BUSINESS_NO）
         /// </summary>
         DataSet SelectOutPrepayRecord(string outPatCode, DateTime beginTime, DateTime endTime);
 

@@ -89,7 +89,7 @@ namespace ZYHISDAL.Out
         DataSet SelectWorkDeptsByDate(string hospitalId, DateTime beginDate, DateTime endDate);
 
         /// <summary>
-        /// 院区的排班，带科室、医生（级别、职称）、挂号类别与班次起止时间；科室、医生为空串不作条件，日期为空串时取今日起
+        /// 院区的排班，带科室、医生（级别、职称）、挂号类别、班次（CYCLE_ID）与班次起止时间；科室、医生为空串不作条件，日期为空串时取今日起
         /// </summary>
         DataSet SelectWorkDocSchedule(string hospitalId, string deptId, string docId, string workDate);
     }

@@ -15,6 +15,11 @@ namespace ZYHISDAL.Out
         DataSet GetTimeDianByTimeIdANDWatchId(string timeDianId, string watchScheduleUniqueId);
 
         /// <summary>
+        /// 医生某日的有效挂号数
+        /// </summary>
+        int SelectDocRegisterCount(string docId, DateTime registerDate);
+
+        /// <summary>
         /// 患者某日挂该医生的有效号数
         /// </summary>
         int SelectRegisterCount(decimal outPatId, string docId, DateTime registerDate);

@@ -57,6 +57,16 @@ namespace ZYHISDAL.Out
             return SelectOutCardsById(outCardId);
         }
 
+        public OutCards SelectOutCardsByNo(string outCardNo, int cardType)
+        {
+            return First<OutCards>(Query("SELECT * FROM OUT_CARDS WHERE OUT_CARD_NO = @p0 AND CARD_TYPE = @p1 ORDER BY OUT_CARD_ID DESC", outCardNo, cardType));
+        }
+
+        public bool UpdateSignBankCardCode(decimal outCardId, string bankCardNo)
+        {
+            return Execute("UPDATE OUT_CARDS SET SIGN_BANK_CARD_CODE = @p1 WHERE OUT_CARD_ID = @p0", outCardId, bankCardNo) > 0;
+        }
+
         public OutCards SelectOutCardsByBankCard(string bankCardNo)
         {
             return First<OutCards>(Query("SELECT * FROM OUT_CARDS WHERE SIGN_BANK_CARD_CODE = @p0 AND CARD_STATUS = 0 ORDER BY OUT_CARD_ID DESC", bankCardNo));

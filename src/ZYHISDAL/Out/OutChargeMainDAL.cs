@@ -16,6 +16,10 @@ namespace ZYHISDAL.Out
 
         public decimal InsertOutChargeMain(OutChargeMain outChargeMain)
         {
+            if (string.IsNullOrEmpty(outChargeMain.InvoiceCode))
+            {
+                outChargeMain.InvoiceCode = new CreateSerial(transfer).GetNewSerial("INVOICE_CODE").ToString("0000000000");
+            }
             return Insert("OUT_CHARGE_MAIN", outChargeMain);
         }
 
@@ -69,8 +73,9 @@ namespace ZYHISDAL.Out
         /// 发票明细的列（D 明细、M 发票、P 收费项目）
         /// </summary>
         private const string DetailSql = "SELECT M.INVOICE_ID, M.INVOICE_CODE, M.INVOICE_TYPE, M.CREATE_TIME, M.OUT_PAT_ID, D.INVOICE_DETAIL_ID, D.CHARGE_ID,"
-            + " P.CHARGE_NAME, P.SPEC, P.MEASURE_UNIT_NAME AS UNIT, D.PRICE, D.QUANTITY, D.AMOUNT, D.PREFERENTIAL_AMOUNT, D.GET_AMOUNT, D.DOC_SYS_ID, D.BILL_DEPT_ID, D.EXE_DEPT_ID"
-            + " FROM OUT_CHARGE_CURE D JOIN OUT_CHARGE_MAIN M ON M.INVOICE_ID = D.INVOICE_ID LEFT JOIN CHARGE_PRICE P ON P.CHARGE_ID = D.CHARGE_ID";
+            + " P.CHARGE_NAME, P.SPEC, P.MEASURE_UNIT_NAME AS UNIT, D.PRICE, D.QUANTITY, D.AMOUNT, D.PREFERENTIAL_AMOUNT, D.GET_AMOUNT, D.DOC_SYS_ID, D.BILL_DEPT_ID, D.EXE_DEPT_ID,"
+            + " X.DEPT_NAME FROM OUT_CHARGE_CURE D JOIN OUT_CHARGE_MAIN M ON M.INVOICE_ID = D.INVOICE_ID LEFT JOIN CHARGE_PRICE P ON P.CHARGE_ID = D.CHARGE_ID"
+            + " LEFT JOIN DEPARTMENT X ON X.DEPT_ID = D.EXE_DEPT_ID";
 
         public DataSet SelectClinicRecord(decimal outPatId, string beginDate, string endDate)
         {
@@ -82,7 +87,11 @@ namespace ZYHISDAL.Out
         {
             return Query("SELECT M.*, S.OUT_NETWORK_SETTLE_MAIN_ID, S.NETWORKING_PAT_CLASS_ID, S.NETWORK_PAT_NAME FROM OUT_CHARGE_MAIN M"
                 + " LEFT JOIN OUT_NETWORK_VS_INVOICE V ON V.INVOICE_ID = M.INVOICE_ID LEFT JOIN OUT_NETWORK_SETTLE_MAIN S ON S.OUT_NETWORK_SETTLE_ID = V.OUT_NETWORK_SETTLE_ID"
-                + " WHERE M.INVOICE_ID = @p0; " + DetailSql + " WHERE D.INVOICE_ID = @p0 ORDER BY D.INVOICE_DETAIL_ID", invoiceId);
+                + " WHERE M.INVOICE_ID = @p0;"
+                + " SELECT M.INVOICE_ID, M.INVOICE_CODE, D.EXE_DEPT_ID, X.DEPT_NAME AS EXE_DEPT_NAME, P.INVOICE_ITEM_ID, I.INVOICE_NAME, SUM(D.AMOUNT) AS AMOUNT,"
+                + " SUM(D.PREFERENTIAL_AMOUNT) AS PREFERENTIAL_AMOUNT, SUM(D.GET_AMOUNT) AS GET_AMOUNT FROM OUT_CHARGE_CURE D JOIN OUT_CHARGE_MAIN M ON M.INVOICE_ID = D.INVOICE_ID"
+                + " LEFT JOIN CHARGE_PRICE P ON P.CHARGE_ID = D.CHARGE_ID LEFT JOIN INVOICE_ITEM I ON I.INVOICE_ITEM_ID = P.INVOICE_ITEM_ID LEFT JOIN DEPARTMENT X ON X.DEPT_ID = D.EXE_DEPT_ID"
+                + " WHERE D.INVOICE_ID = @p0 GROUP BY M.INVOICE_ID, M.INVOICE_CODE, D.EXE_DEPT_ID, X.DEPT_NAME, P.INVOICE_ITEM_ID, I.INVOICE_NAME ORDER BY D.EXE_DEPT_ID, P.INVOICE_ITEM_ID", invoiceId);
         }
 
         public DataSet SelectInvoiceDetailInfoByConditions(decimal outPatId, System.DateTime beginTime, System.DateTime endTime)

@@ -175,7 +175,7 @@ namespace ZYHISDAL.Out
         public DataSet SelectWorkDocSchedule(string hospitalId, string deptId, string docId, string workDate)
         {
             return Query("SELECT S.WATCH_SCHEDULE_ID, date(S.WORK_DATE) AS WORK_DATE, S.DEPT_ID, D.DEPT_NAME, S.USER_SYS_ID, U.UESR_NAME,"
-                + " U.USER_LEVEL AS USER_LEVEL_ID, L.LEVEL_NAME AS USER_LEVEL, U.POST_TITLE_ID, T.POST_TITLE_NAME, S.REGISTER_CLASS_ID, C.REGISTER_CLASS_NAME,"
+                + " U.USER_LEVEL AS USER_LEVEL_ID, L.LEVEL_NAME AS USER_LEVEL, U.POST_TITLE_ID, T.POST_TITLE_NAME, S.REGISTER_CLASS_ID, C.REGISTER_CLASS_NAME, S.CYCLE_ID,"
                 + " datetime(date(S.WORK_DATE) || ' ' || ifnull(nullif(S.WATCH_SCHEDULE_BEGIN_TIME, ''), '00:00')) AS CYCLE_START,"
                 + " datetime(date(S.WORK_DATE) || ' ' || ifnull(nullif(S.WATCH_SCHEDULE_END_TIME, ''), '23:59:59')) AS CYCLE_END"
                 + " FROM OUT_WATCH_SCHEDULE_NEW S JOIN USERS_SYS US ON US.USER_SYS_ID = S.USER_SYS_ID JOIN USERS U ON U.USER_ID = US.USER_ID"

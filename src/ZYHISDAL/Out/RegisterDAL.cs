@@ -20,6 +20,11 @@ namespace ZYHISDAL.Out
                 timeDianId, watchScheduleUniqueId);
         }
 
+        public int SelectDocRegisterCount(string docId, DateTime registerDate)
+        {
+            return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM REGISTER WHERE DOC_ID = @p0 AND date(REGISTER_TIME) = date(@p1) AND FLAG_INVALID = 0", docId, registerDate));
+        }
+
         public int SelectRegisterCount(decimal outPatId, string docId, DateTime registerDate)
         {
             return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM REGISTER WHERE OUT_PAT_ID = @p0 AND DOC_ID = @p1 AND date(REGISTER_TIME) = date(@p2) AND FLAG_INVALID = 0",

@@ -19,7 +19,7 @@ using ZYHISModel.ReimInterface;
 namespace HISWebService.BankHos
 {
     // 注意: 使用“重构”菜单上的“重命名”命令，可以同时更改代码、svc 和配置文件中的类名“ZbBHService”。
-    public class ZbBHService : IZbBHService
+    public partial class ZbBHService : IZbBHService
     {
         #region 银行服务接口
 
@@ -70,7 +70,7 @@ namespace HISWebService.BankHos
                     case "4":
                         break;
                     case "5":
-                        webModel.outPat.PatIdcard = cardCode;
+                        webModel.idCardNo = cardCode;
                         break;
                     case "6":
                         break;
