@@ -392,6 +392,7 @@ namespace HISWebService.Tests.NewARS
         {
             string answer = Service().QueryRegisterClassInfo("<root><HospitalID>H1</HospitalID></root>");
 
+            Assert.Equal("Register", XElement.Parse(answer).Elements().Single().Name.LocalName);
             Assert.Contains("<Register><RegisterTypeID>3</RegisterTypeID><RegisterTypeName>专家号</RegisterTypeName><CostFirst>20</CostFirst><CostSecond>15</CostSecond>"
                 + "<HospitalID>H1</HospitalID><HospitalMark>ZY</HospitalMark><OrderNumber>1</OrderNumber></Register>", answer);
         }

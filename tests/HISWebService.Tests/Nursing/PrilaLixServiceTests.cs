@@ -512,8 +512,8 @@ namespace HISWebService.Tests.Nursing
 
             JToken care = JObject.Parse(new Service().GetCaregiversInfoByPat("<data><wardId>1</wardId><patInHosId>30</patInHosId><caregiverId>-1</caregiverId></data>"))["caregiversList"].Single();
 
-            Assert.Equal(new[] { id.ToString(), "李四", "M012", "王护士", "1", "阴性(" + Today + ")" },
-                new[] { "CaregiversId", "CaregiversName", "CaregiversOutPatCode", "CreateOperatorName", "IsFirst", "detectionResult" }.Select(f => (string)care[f]));
+            Assert.Equal(new[] { id.ToString(), "李四", "2", "M012", "王护士", "1", "阴性(" + Today + ")" },
+                new[] { "CaregiversId", "CaregiversName", "SexId", "CaregiversOutPatCode", "CreateOperatorName", "IsFirst", "detectionResult" }.Select(f => (string)care[f]));
         }
 
         [Fact]
@@ -524,7 +524,7 @@ namespace HISWebService.Tests.Nursing
 
             JToken care = JObject.Parse(new Service().GetCaregiversInfoByOutPat(string.Format(xml, 12)))["caregiversInfo"];
 
-            Assert.Equal(new[] { id.ToString(), "K0012", "M012", "0", "" }, new[] { "CaregiversId", "PatCardNo", "CaregiversOutPatCode", "flagInvalid", "detectionResult" }
+            Assert.Equal(new[] { id.ToString(), "K0012", "2", "M012", "0", "" }, new[] { "CaregiversId", "PatCardNo", "SexId", "CaregiversOutPatCode", "flagInvalid", "detectionResult" }
                 .Select(f => (string)care[f]));
             JObject none = JObject.Parse(new Service().GetCaregiversInfoByOutPat(string.Format(xml, 13)));
             Assert.Equal(new[] { "1", "没有查询到相关信息！" }, new[] { (string)none["FlagSuc"], (string)none["ErrMsg"] });

@@ -1529,7 +1529,6 @@ namespace HISWebService.NewARSWebService
             StringBuilder strXml = new StringBuilder();
             OutWatchScheduleBL bll = new OutWatchScheduleBL(hisDataObj);
             strXml.Append("<?xml version=\"1.0\" encoding=\"utf-8\" standalone=\"yes\" ?><root>");
-            strXml.Append("<root>");
             DataSet ds = null;
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.LoadXml(invalue);

@@ -2602,7 +2602,7 @@ namespace HISWebService.PrilaLixService
                         careTemp.CaregiversName = careRow["CAREGIVERS_NAME"].ToString();
                         careTemp.AddressId = careRow["ADDRESS_ID"].ToString();
                         careTemp.AddressName = careRow["ADDRESS_NAME"].ToString();
-                        careTemp.SexId = careRow["ADDRESS_ID"].ToString();
+                        careTemp.SexId = careRow["SEX_ID"].ToString();
                         careTemp.SexName = careRow["SEX_NAME"].ToString();
                         careTemp.Epidemiology = careRow["EPIDEMIOLOGY"].ToString();
                         careTemp.CaregiverTypeCode = careRow["CAREGIVER_TYPE_CODE"].ToString();
@@ -2728,7 +2728,7 @@ namespace HISWebService.PrilaLixService
                         careTemp.CaregiversName = careRow["CAREGIVERS_NAME"].ToString();
                         careTemp.AddressId = careRow["ADDRESS_ID"].ToString();
                         careTemp.AddressName = careRow["ADDRESS_NAME"].ToString();
-                        careTemp.SexId = careRow["ADDRESS_ID"].ToString();
+                        careTemp.SexId = careRow["SEX_ID"].ToString();
                         careTemp.SexName = careRow["SEX_NAME"].ToString();
                         careTemp.Epidemiology = careRow["EPIDEMIOLOGY"].ToString();
                         careTemp.CaregiverTypeCode = careRow["CAREGIVER_TYPE_CODE"].ToString();
