@@ -24,6 +24,7 @@ namespace Stubs
             Physical.PhysicalServer.Start();
             Mcu.McuServer.Start();
             SmartPharmacy.SmartPharmacyServer.Start();
+            CybeNixPay.CybeNixPayServer.Start();
             Console.WriteLine("按 Ctrl+C 结束");
             Thread.Sleep(Timeout.Infinite);
         }

@@ -14,7 +14,7 @@ namespace ZYHISBLLComm
     public class DictBL : AbstractBLL
     {
         /// <summary>
-        /// 字典类别（GetDictsByInputWithThreeCols 取它的字典表）
+        /// 字典类别（GetDictsByInputWithThreeCols、GetSingleDictById 取它的字典表）
         /// </summary>
         private readonly HisDictType dictType;
 
@@ -29,7 +29,7 @@ namespace ZYHISBLLComm
         }
 
         /// <summary>
-        /// dictType 为调用方要用的字典类别（GetDictsByInputWithThreeCols 用它，其余方法自有其字典表）
+        /// dictType 为调用方要用的字典类别（GetDictsByInputWithThreeCols、GetSingleDictById 用它，其余方法自有其字典表）
         /// </summary>
         public DictBL(HisDictType dictType, ITransfer transfer, HISDataObj hisDataObj)
             : base(transfer, hisDataObj)
@@ -109,6 +109,28 @@ namespace ZYHISBLLComm
             IDictListDAL dal = GetDALInstance<IDictListDAL>();
             decimal id = dal.SelectDictIdByName(table, name);
             return id != decimal.MinusOne ? id : dal.InsertDictName(table, name);
+        }
+
+
+        /// <summary>
+        /// 本类字典中ID为 id 的项，没有时为 null：支付方式（AllPayType）为 OutPayType，其他为字典表首两列的 DictItem
+        /// </summary>
+        public IDict GetSingleDictById(decimal id)
+        {
+            if (dictType == HisDictType.AllPayType)
+            {
+                return GetDALInstance<IDictListDAL>().SelectOutPayType(id);
+            }
+            DataRow row = DictCache.GetDictCache(dictType).DataSet.Tables[0].Rows.Cast<DataRow>().FirstOrDefault(r => Convert.ToDecimal(r[0]) == id);
+            return row == null ? null : new DictItem { Id = id, Name = row[1].ToString() };
+        }
+
+        /// <summary>
+        /// 院外使用（isExternal 为 true）或院内使用的资金属性：FUND_PROP_ID、FUND_PROP_NAME、FLAG_BACK
+        /// </summary>
+        public DataSet GetExternalUseFundProp(bool isExternal)
+        {
+            return GetDALInstance<IDictListDAL>().SelectFundPropByExternalUse(isExternal);
         }
     }
 }

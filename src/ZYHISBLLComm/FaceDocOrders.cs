@@ -269,5 +269,26 @@ namespace ZYHISBLLComm
             return GetDALInstance<ZYHISDAL.In.IInPatsDAL>().SelectInPatsBabyDs(patInHosId, "0").Tables[0].Rows.Cast<DataRow>()
                 .All(r => dal.SelectSpecialOrderCount(patInHosId, orderSpecials, Convert.ToDecimal(r["BABY_ID"])) > 0);
         }
+
+        /// <summary>
+        /// 删除前检查：医嘱（DOC_ORDER_ID 逗号分隔）须都存在、有效且护士未抄转
+        /// </summary>
+        public bool CheckOrderStausBeforeDeleteOrderByOrderIds(string docOrderIds)
+        {
+            IDocOrderDAL dal = GetDALInstance<IDocOrderDAL>();
+            return docOrderIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).All(id =>
+            {
+                DocOrder order = dal.SelectDocOrderById(Convert.ToDecimal(id));
+                return order != null && !order.IsInvalid && !order.IsCopySign;
+            });
+        }
+
+        /// <summary>
+        /// 删去医嘱（DOC_ORDER_ID 逗号分隔）及其扩展信息
+        /// </summary>
+        public bool RemoveOrderByOrderIds(string docOrderIds)
+        {
+            return GetDALInstance<IDocOrderDAL>().DeleteDocOrdersByIds(docOrderIds) > 0;
+        }
     }
 }

@@ -1,5 +1,6 @@
 using ZYHISBLLComm.Order;
 using ZYHISDAL.Charge;
+using ZYHISDAL.In;
 using ZYHISModel;
 using ZYUtilTools;
 
@@ -21,14 +22,14 @@ namespace ZYHISBLLComm
         }
 
         /// <summary>
-        /// 临床执行前检查预交金是否够付这些正式医嘱；IsOnlyLimitChargeThisTime 时只计本次医嘱，否则连同其他未记账医嘱；
-        /// limitAmount 为允许欠费的额度
+        /// 临床执行前检查预交金是否够付这些正式医嘱（没有医嘱时为本次金额 ChargeAmount）；IsOnlyLimitChargeThisTime 时只计本次费用，
+        /// 否则连同其他未记账医嘱；limitAmount 为允许欠费的额度
         /// </summary>
         public bool CheckInPatPrepayLeftForClinical(ParamPatCharge param, ref string message, decimal limitAmount)
         {
             IChargeDAL dal = GetDALInstance<IChargeDAL>();
-            string ids = StringHelper.GetStrJoinFromList(param.InOrderIdList, ",");
-            decimal thisTime = dal.SelectInOrderTotal(param.PatInHosId, ids);
+            decimal thisTime = param.InOrderIdList == null ? param.ChargeAmount
+                : dal.SelectInOrderTotal(param.PatInHosId, StringHelper.GetStrJoinFromList(param.InOrderIdList, ","));
             decimal pending = param.IsOnlyLimitChargeThisTime ? thisTime : dal.SelectUnbilledOrderTotal(param.PatInHosId);
             decimal left = dal.SelectPrepayLeft(param.PatInHosId) ?? 0;
             if (left - pending + limitAmount < 0)
@@ -40,11 +41,17 @@ namespace ZYHISBLLComm
         }
 
         /// <summary>
-        /// 同上，不许欠费
+        /// 同上；给了病区（WardId）时允许欠到患者病区、费别的预交金下限设置（没有设置为 0），否则不许欠费
         /// </summary>
         public bool CheckInPatPrepayLeftForClinical(ParamPatCharge param, ref string message)
         {
-            return CheckInPatPrepayLeftForClinical(param, ref message, 0);
+            if (string.IsNullOrEmpty(param.WardId))
+            {
+                return CheckInPatPrepayLeftForClinical(param, ref message, 0);
+            }
+            PatInHospital pat = GetDALInstance<IInPatsDAL>().SelectPatInHospital(param.PatInHosId);
+            decimal limit = GetDALInstance<IInPatsDAL>().SelectPrepayLimit(param.WardId, pat == null ? -1 : pat.ChargeClassId);
+            return CheckInPatPrepayLeftForClinical(param, ref message, System.Math.Max(0, limit));
         }
 
         /// <summary>

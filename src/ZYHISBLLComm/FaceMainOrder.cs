@@ -153,5 +153,21 @@ namespace ZYHISBLLComm
             }
             return "";
         }
+
+        /// <summary>
+        /// 删除前检查：主医嘱（ID 逗号分隔）都存在、有效且处方未签名
+        /// </summary>
+        public bool CheckMainOrderStausBeforeDelByIds(string mainOrderIds)
+        {
+            return GetDALInstance<IMainOrderDAL>().SelectUnsignedCount(mainOrderIds) == mainOrderIds.Split(new[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries).Distinct().Count();
+        }
+
+        /// <summary>
+        /// 删去主医嘱（ID 逗号分隔）及其牙位；没有可删的为 false
+        /// </summary>
+        public bool RemoveMainOrdersById(string mainOrderIds)
+        {
+            return GetDALInstance<IMainOrderDAL>().DeleteMainOrders(mainOrderIds);
+        }
     }
 }

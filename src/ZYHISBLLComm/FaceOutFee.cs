@@ -3,6 +3,8 @@ using System.Linq;
 using ZYHISDAL.Out;
 using ZYHISModel;
 using ZYUtilTools;
+using ZYHISDAL.Drug;
+using ZYHISDAL.Order;
 
 namespace ZYHISBLLComm
 {
@@ -74,6 +76,45 @@ namespace ZYHISBLLComm
         public System.Data.DataSet GetOutOrderChargeTemp(decimal patId)
         {
             return GetDALInstance<IOutOrderChargeTmpDAL>().SelectOutOrderChargeTemp(patId);
+        }
+
+        /// <summary>
+        /// 删去患者某些门诊医嘱明细转入的临时收费：col 为明细的条件“列名=值”（如 out_order_id=3313503）；药品退回所扣的科室虚库存。
+        /// 有删去的为 true
+        /// </summary>
+        public bool RemoveOutOrderChargeTmpsByCol(decimal outPatId, string col)
+        {
+            string[] pair = col.Split('=');
+            if (pair.Length != 2)
+            {
+                throw new System.Exception("条件不正确：" + col);
+            }
+            IList<OutOrders> outOrders = GetDALInstance<IOutOrderDAL>().SelectOutOrdersByCol(outPatId, pair[0].Trim(), pair[1].Trim());
+            IOutOrderChargeTmpDAL tmpDAL = GetDALInstance<IOutOrderChargeTmpDAL>();
+            bool removed = false;
+            foreach (OutOrderChargeTmp tmp in tmpDAL.SelectOutOrderChargeTmpsByOrderIds(string.Join(",", outOrders.Select(o => o.OutOrderId))))
+            {
+                if (tmp.PatId != outPatId)
+                {
+                    continue;
+                }
+                if (tmp.IsStore)
+                {
+                    OutOrders o = outOrders.First(x => x.OutOrderId == tmp.OrderId);
+                    GetDALInstance<IDrugStockDAL>().UpdateStockVirtual(o.ExeDeptId, o.DrugProduceId, tmp.Quantity);
+                }
+                removed |= tmpDAL.DeleteOutOrderChargeTmpById(tmp.AutoId);
+            }
+            return removed;
+        }
+
+        /// <summary>
+        /// 收费后把其中的检验项目（计价项目 FLAG_LAB）明细写入检验收费明细（LAB_OUT_CHARGE_CURE），供检验系统读取；返回写入的条数
+        /// </summary>
+        public int AddLabOutChargeCureSp(IList<OutChargeCure> outChargeList)
+        {
+            IOutChargeCureDAL dal = GetDALInstance<IOutChargeCureDAL>();
+            return outChargeList.Count(cure => dal.InsertLabOutChargeCure(cure.InvoiceDetailId));
         }
     }
 }

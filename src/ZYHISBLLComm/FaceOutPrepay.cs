@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ZYHISDAL;
 using ZYHISDAL.Charge;
 using ZYHISDAL.Out;
 using ZYHISModel;
@@ -11,7 +12,7 @@ using ZYUtilTools;
 namespace ZYHISBLLComm
 {
     /// <summary>
-    /// 门诊预交金（患者账户）收费
+    /// 门诊预交金（患者账户）收费与退费
     /// </summary>
     public class FaceOutPrepay : AbstractBLL
     {
@@ -22,9 +23,14 @@ namespace ZYHISBLLComm
         private const int PayTypeCard = 2;
 
         /// <summary>
-        /// 账户收支类型（PAT_ACCOUNT_RECORDS.AMOUNT_TYPE）：3 消费
+        /// 账户收支类型（PAT_ACCOUNT_RECORDS.AMOUNT_TYPE）：3 消费（退费退回账户为正）
         /// </summary>
         private const int AmountTypeConsumption = 3;
+
+        /// <summary>
+        /// 冲销（负）发票的类型为原类型加上此数
+        /// </summary>
+        private const int InvoiceTypeRefund = 40000;
 
         public FaceOutPrepay(ITransfer transfer, HISDataObj hisDataObj)
             : base(transfer, hisDataObj ?? new HISDataObj(DataBaseInfo.GetDataBaseNow()))
@@ -33,7 +39,7 @@ namespace ZYHISBLLComm
 
         /// <summary>
         /// 把患者的临时收费（按 AutoId 取库中的行）开成一张发票：每条转为一条发票明细并删去；
-        /// isCardPay 时从患者账户扣去实收金额并记账，否则记为现金支付
+        /// isCardPay 时从患者账户扣去实收金额并记账（余额加信用额度须够），否则记为现金支付
         /// </summary>
         public ParamCardPayResult CashTmpChargeToInvoiceForWebService(IList<OutOrderChargeTmp> chargeTmpList, decimal patId, bool isCardPay)
         {
@@ -45,10 +51,146 @@ namespace ZYHISBLLComm
         /// </summary>
         public ParamCardPayResult CashTmpChargeToInvoiceForWebService(IList<OutOrderChargeTmp> chargeTmpList, decimal patId, bool isCardPay, IList<OutPayment> payments)
         {
-            IOutOrderChargeTmpDAL tmpDAL = GetDALInstance<IOutOrderChargeTmpDAL>();
+            if (payments == null)
+            {
+                return CashTmpChargeToInvoice(chargeTmpList, patId, isCardPay, true);
+            }
+            return CreateInvoice(LoadChargeTmps(chargeTmpList, patId), patId, payments, true);
+        }
+
+        /// <summary>
+        /// 同上；isCheckBalance 为 false 时卡支付不查余额（不够时账户欠费）
+        /// </summary>
+        public ParamCardPayResult CashTmpChargeToInvoice(IList<OutOrderChargeTmp> chargeTmpList, decimal patId, bool isCardPay, bool isCheckBalance)
+        {
+            List<OutOrderChargeTmp> tmps = LoadChargeTmps(chargeTmpList, patId);
+            OutPayment payment = new OutPayment { PayType = isCardPay ? PayTypeCard : PayTypeCash, InAmount = tmps.Sum(t => t.GetAmount) };
+            return CreateInvoice(tmps, patId, new List<OutPayment> { payment }, isCheckBalance);
+        }
+
+        /// <summary>
+        /// 同上，按给定的各支付方式收取：支付合计（收款减找零）须等于应收，卡支付（支付方式 2）从账户扣款
+        /// </summary>
+        public ParamCardPayResult CashTmpChargeToInvoice(IList<OutOrderChargeTmp> chargeTmpList, decimal patId, IList<OutPayment> payments)
+        {
+            List<OutOrderChargeTmp> tmps = LoadChargeTmps(chargeTmpList, patId);
+            decimal getAmount = tmps.Sum(t => t.GetAmount);
+            decimal paid = payments.Sum(p => p.InAmount - p.OutAmount);
+            if (paid != getAmount)
+            {
+                throw new Exception("支付金额" + paid + "与应收金额" + getAmount + "不符");
+            }
+            return CreateInvoice(tmps, patId, payments, true);
+        }
+
+        /// <summary>
+        /// 退费（红冲重开）：原发票置为已退，开一张全额负发票（明细、支付均取负，类型加 40000）退回原支付，卡支付退回账户；
+        /// 明细减去 refundQuantities（发票明细ID → 退费数量）后仍有剩余的，重开一张新发票（明细指向原明细），按原发票的支付方式
+        /// （有卡支付时为卡）从账户等收取，原明细上申请中的退费申请移到新明细上。medPayments 不为空时新发票由这些（医保）支付先付，余下按原方式收，记医保结算单号。
+        /// 返回重开的发票，全退时为 null
+        /// </summary>
+        public OutChargeMain RefundInvoice(decimal invoiceId, IDictionary<decimal, decimal> refundQuantities, IList<OutPayment> medPayments, string networkBillNo)
+        {
             IOutChargeMainDAL mainDAL = GetDALInstance<IOutChargeMainDAL>();
             IOutChargeCureDAL cureDAL = GetDALInstance<IOutChargeCureDAL>();
-            IPatAccountDAL accountDAL = GetDALInstance<IPatAccountDAL>();
+            OutChargeMain main = mainDAL.SelectChargeMainById(invoiceId);
+            if (main == null || main.InvoiceStatus != 0 || main.InvoiceType >= InvoiceTypeRefund)
+            {
+                throw new Exception("发票" + invoiceId + "不存在或已退费");
+            }
+            IList<OutChargeCure> details = cureDAL.SelectOutChargeCuresByInvoiceId(invoiceId);
+            foreach (KeyValuePair<decimal, decimal> refund in refundQuantities)
+            {
+                OutChargeCure detail = details.FirstOrDefault(d => d.InvoiceDetailId == refund.Key);
+                if (detail == null || refund.Value < 0 || refund.Value > detail.Quantity)
+                {
+                    throw new Exception("费用明细" + refund.Key + "不在发票" + invoiceId + "中或退费数量超出");
+                }
+            }
+            IList<OutPayment> pays = mainDAL.SelectOutChargePays(invoiceId);
+            //全额冲销
+            OutChargeMain back = NewInvoice(main.OutPatId, main.CardId, main.ChargeClassId, main.InvoiceType + InvoiceTypeRefund, invoiceId);
+            back.Amount = -main.Amount;
+            back.PreferentialAmount = -main.PreferentialAmount;
+            back.MedInsuranceAmount = -main.MedInsuranceAmount;
+            back.GetAmount = -main.GetAmount;
+            back.InvoiceStatus = 1;
+            back.InvoiceId = mainDAL.InsertOutChargeMain(back);
+            foreach (OutChargeCure detail in details)
+            {
+                OutChargeCure negative = CopyDetail(detail, back, -detail.Quantity);
+                negative.Amount = -detail.Amount;
+                negative.PreferentialAmount = -detail.PreferentialAmount;
+                negative.MedInsuranceAmount = -detail.MedInsuranceAmount;
+                negative.GetAmount = -detail.GetAmount;
+                cureDAL.InsertOutChargeCure(negative, detail.InvoiceDetailId);
+            }
+            foreach (OutPayment pay in pays)
+            {
+                Pay(back, pay.PayType, -pay.InAmount, pay.PayTypePal, false);
+            }
+            mainDAL.UpdateInvoiceStatus(invoiceId, 1);
+            //余下的重开
+            List<OutChargeCure> remains = details.Where(d => d.Quantity > (refundQuantities.ContainsKey(d.InvoiceDetailId) ? refundQuantities[d.InvoiceDetailId] : 0)).ToList();
+            if (remains.Count == 0)
+            {
+                return null;
+            }
+            OutChargeMain reissue = NewInvoice(main.OutPatId, main.CardId, main.ChargeClassId, main.InvoiceType, invoiceId);
+            reissue.NetworkBillNo = string.IsNullOrEmpty(networkBillNo) ? main.NetworkBillNo : networkBillNo;
+            List<OutChargeCure> newDetails = new List<OutChargeCure>();
+            foreach (OutChargeCure detail in remains)
+            {
+                decimal quantity = detail.Quantity - (refundQuantities.ContainsKey(detail.InvoiceDetailId) ? refundQuantities[detail.InvoiceDetailId] : 0);
+                OutChargeCure part = CopyDetail(detail, reissue, quantity);
+                part.Amount = Math.Round(detail.Price * quantity, 2);
+                part.PreferentialAmount = Math.Round(detail.PreferentialAmount * quantity / detail.Quantity, 2);
+                newDetails.Add(part);
+            }
+            decimal med = medPayments == null ? 0 : medPayments.Sum(p => p.InAmount - p.OutAmount);
+            decimal due = newDetails.Sum(d => d.Amount - d.PreferentialAmount);
+            if (med > due)
+            {
+                throw new Exception("医保支付" + med + "超过应收" + due);
+            }
+            //医保金额按明细应收分摊，末条取余数
+            decimal left = med;
+            for (int i = 0; i < newDetails.Count; i++)
+            {
+                OutChargeCure part = newDetails[i];
+                part.MedInsuranceAmount = i == newDetails.Count - 1 ? left : (due == 0 ? 0 : Math.Round(med * (part.Amount - part.PreferentialAmount) / due, 2));
+                left -= part.MedInsuranceAmount;
+                part.GetAmount = part.Amount - part.PreferentialAmount - part.MedInsuranceAmount;
+            }
+            reissue.Amount = newDetails.Sum(d => d.Amount);
+            reissue.PreferentialAmount = newDetails.Sum(d => d.PreferentialAmount);
+            reissue.MedInsuranceAmount = med;
+            reissue.GetAmount = reissue.Amount - reissue.PreferentialAmount - med;
+            reissue.InvoiceId = mainDAL.InsertOutChargeMain(reissue);
+            for (int i = 0; i < newDetails.Count; i++)
+            {
+                newDetails[i].InvoiceId = reissue.InvoiceId;
+                newDetails[i].InvoiceDetailId = cureDAL.InsertOutChargeCure(newDetails[i], remains[i].InvoiceDetailId);
+            }
+            if (medPayments != null)
+            {
+                foreach (OutPayment pay in medPayments)
+                {
+                    Pay(reissue, pay.PayType, pay.InAmount - pay.OutAmount, pay.PayTypePal, false);
+                }
+            }
+            OutPayment original = pays.FirstOrDefault(p => p.PayType == PayTypeCard) ?? pays.FirstOrDefault() ?? new OutPayment { PayType = PayTypeCash };
+            Pay(reissue, original.PayType, reissue.GetAmount, original.PayTypePal, false);
+            GetDALInstance<IOutRefundReqDAL>().MoveReqToInvoice(reissue.InvoiceId);
+            return reissue;
+        }
+
+        /// <summary>
+        /// 按 AutoId 取库中患者有效的临时收费
+        /// </summary>
+        private List<OutOrderChargeTmp> LoadChargeTmps(IList<OutOrderChargeTmp> chargeTmpList, decimal patId)
+        {
+            IOutOrderChargeTmpDAL tmpDAL = GetDALInstance<IOutOrderChargeTmpDAL>();
             List<OutOrderChargeTmp> tmps = new List<OutOrderChargeTmp>();
             foreach (OutOrderChargeTmp item in chargeTmpList)
             {
@@ -63,37 +205,35 @@ namespace ZYHISBLLComm
             {
                 throw new Exception("没有要收费的项目");
             }
-            OutChargeMain main = new OutChargeMain();
-            main.OutPatId = patId;
-            main.CardId = tmps[0].CardId;
-            main.ChargeClassId = tmps[0].ChargeClassId;
+            return tmps;
+        }
+
+        /// <summary>
+        /// 临时收费开成一张发票并删去，按各支付收取
+        /// </summary>
+        private ParamCardPayResult CreateInvoice(List<OutOrderChargeTmp> tmps, decimal patId, IList<OutPayment> payments, bool isCheckBalance)
+        {
+            IOutOrderChargeTmpDAL tmpDAL = GetDALInstance<IOutOrderChargeTmpDAL>();
+            IOutChargeCureDAL cureDAL = GetDALInstance<IOutChargeCureDAL>();
+            OutChargeMain main = NewInvoice(patId, tmps[0].CardId, tmps[0].ChargeClassId, 1, -1);
             main.Amount = tmps.Sum(t => t.Amount);
             main.PreferentialAmount = tmps.Sum(t => t.PreferentialAmount);
             main.MedInsuranceAmount = tmps.Sum(t => t.MedInsuranceAmount);
             main.GetAmount = tmps.Sum(t => t.GetAmount);
-            main.OperatorId = hisDataObj.UserSysId;
-            main.HospitalId = hisDataObj.HospitalId;
-            main.ChargeTime = hisDataObj.DateTimeNow;
-            main.CreateTime = main.ChargeTime;
-            if (payments == null)
+            decimal cardPaid = payments.Where(p => p.PayType == PayTypeCard).Sum(p => p.InAmount - p.OutAmount);
+            if (cardPaid != 0)
             {
-                payments = new List<OutPayment> { new OutPayment { PayType = isCardPay ? PayTypeCard : PayTypeCash, InAmount = main.GetAmount } };
-            }
-            decimal cardAmount = payments.Where(p => p.PayType == PayTypeCard).Sum(p => p.InAmount - p.OutAmount);
-            PatAccount account = null;
-            if (cardAmount > 0)
-            {
-                account = accountDAL.SelectPatAccountByOutPatId(patId);
+                PatAccount account = GetDALInstance<IPatAccountDAL>().SelectPatAccountByOutPatId(patId);
                 if (account == null)
                 {
                     throw new Exception("患者没有账户");
                 }
-                if (account.Balance < cardAmount)
+                if (isCheckBalance && account.Balance + CreditLine(patId) < cardPaid)
                 {
                     throw new Exception("账户余额不足");
                 }
             }
-            main.InvoiceId = mainDAL.InsertOutChargeMain(main);
+            main.InvoiceId = GetDALInstance<IOutChargeMainDAL>().InsertOutChargeMain(main);
             ParamCardPayResult result = new ParamCardPayResult();
             result.outChargeMain = main;
             result.outChargeList = new List<OutChargeCure>();
@@ -128,13 +268,68 @@ namespace ZYHISBLLComm
             }
             foreach (OutPayment payment in payments)
             {
-                mainDAL.InsertOutChargePay(main.InvoiceId, payment.PayType, payment.InAmount - payment.OutAmount);
-            }
-            if (cardAmount > 0)
-            {
-                accountDAL.AddPatAccountAmount(account, main.CardId, -cardAmount, AmountTypeConsumption, main.InvoiceId, main.OperatorId);
+                Pay(main, payment.PayType, payment.InAmount - payment.OutAmount, payment.PayTypePal, isCheckBalance);
             }
             return result;
+        }
+
+        /// <summary>
+        /// 记发票的一笔支付；卡支付时账户减去该金额（负数为退回）并记账
+        /// </summary>
+        private void Pay(OutChargeMain main, int payType, decimal amount, int payTypePal, bool isCheckBalance)
+        {
+            GetDALInstance<IOutChargeMainDAL>().InsertOutChargePay(main.InvoiceId, payType, amount, payTypePal);
+            if (payType == PayTypeCard && amount != 0)
+            {
+                IPatAccountDAL accountDAL = GetDALInstance<IPatAccountDAL>();
+                PatAccount account = accountDAL.SelectPatAccountByOutPatId(main.OutPatId);
+                if (account == null)
+                {
+                    throw new Exception("患者没有账户");
+                }
+                accountDAL.AddPatAccountAmount(account, main.CardId, -amount, AmountTypeConsumption, main.InvoiceId, hisDataObj.UserSysId);
+            }
+        }
+
+        /// <summary>
+        /// 开启信用支付时患者签约的信用额度，否则为 0
+        /// </summary>
+        private decimal CreditLine(decimal patId)
+        {
+            if (ConfigMZSK.GetConfigValueForValue("PatSignConfig", ConfigMZSK.PatSignConfig.IsOpen.ToString()) != "1")
+            {
+                return 0;
+            }
+            OutPatsSignInfo sign = GetDALInstance<IOutPatsSignInfoDAL>().SelectOutPatsSignInfo(patId);
+            return sign == null ? 0 : sign.CreditLineReal;
+        }
+
+        /// <summary>
+        /// 新发票：发票号取序列 OUT_INVOICE_CODE，操作员、科室、院区、时间取上下文
+        /// </summary>
+        private OutChargeMain NewInvoice(decimal patId, decimal cardId, int chargeClassId, int invoiceType, decimal relationId)
+        {
+            return new OutChargeMain
+            {
+                OutPatId = patId, CardId = cardId, ChargeClassId = chargeClassId, InvoiceType = invoiceType, RelationId = relationId, InvoiceGroupId = -1,
+                InvoiceCode = GetDALInstance<ICreateSerial>().GetNewSerial("OUT_INVOICE_CODE").ToString(), OperatorId = hisDataObj.UserSysId,
+                OperatorDeptId = hisDataObj.DeptId, HospitalId = hisDataObj.HospitalId, ChargeTime = hisDataObj.DateTimeNow, CreateTime = hisDataObj.DateTimeNow,
+                TallySerial = -1, TallySerialDept = -1, TallySerialFinance = -1
+            };
+        }
+
+        /// <summary>
+        /// 明细的副本，开在另一张发票、另一数量上
+        /// </summary>
+        private OutChargeCure CopyDetail(OutChargeCure detail, OutChargeMain main, decimal quantity)
+        {
+            return new OutChargeCure
+            {
+                InvoiceId = main.InvoiceId, OutPatId = detail.OutPatId, CardId = detail.CardId, OrderId = detail.OrderId, ChargeId = detail.ChargeId,
+                ChargeType = detail.ChargeType, Price = detail.Price, Quantity = quantity, DocSysId = detail.DocSysId, BillDeptId = detail.BillDeptId,
+                ExeDeptId = detail.ExeDeptId, Id1 = detail.Id1, Col1 = detail.Col1, FlagExec = detail.FlagExec, HospitalId = detail.HospitalId,
+                CreateTime = main.ChargeTime, AccountRecordsId = -1
+            };
         }
     }
 }

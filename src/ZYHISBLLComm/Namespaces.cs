@@ -434,3 +434,60 @@ namespace ZYHISModel.Base
 namespace ZYHISBLLMZSK.Charge.Drug
 {
 }
+
+namespace ZYHISModel.InPat
+{
+}
+
+namespace ZYHISModel.InPat.Basic.InPatTransfer
+{
+}
+
+namespace ZYHISBLLComm.UploadCharge
+{
+}
+
+namespace ZYHISDAL.RIS
+{
+}
+
+namespace ZYHISModel.Pivas
+{
+}
+
+namespace ZYHISDAL.Pivas
+{
+}
+
+
+namespace ZYHISDAL.ODI
+{
+}
+
+namespace ZYHISModel.MZForPrint
+{
+}
+
+namespace ZYHISDAL.InPat
+{
+}
+
+namespace ZYHISModel.Charge.HisRechargeForJKReport
+{
+}
+
+namespace ZYHISModel.HDM.Charge
+{
+}
+
+namespace ZYHISDAL.HDM.Charge
+{
+}
+
+namespace ZYHISModel.Order.Drug
+{
+}
+
+namespace ZYHISBLLComm.Bill
+{
+}

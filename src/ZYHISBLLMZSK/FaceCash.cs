@@ -10,6 +10,7 @@ using ZYHISBLLComm.CardPayment;
 using ZYHISDAL;
 using ZYHISDAL.Charge;
 using ZYHISModel.COMM;
+using ZYHISModel.Charge;
 
 namespace ZYHISBLLMZSK
 {
@@ -402,6 +403,72 @@ namespace ZYHISBLLMZSK
                 }
             }
             return doctors.Count.ToString();
+        }
+
+        /// <summary>
+        /// 按发票ID取发票，没有时为 null
+        /// </summary>
+        public OutChargeMain SelectChargeMainById(decimal invoiceId)
+        {
+            return GetDALInstance<IOutChargeMainDAL>().SelectChargeMainById(invoiceId);
+        }
+
+        /// <summary>
+        /// 收款：把要收的临时收费（除去 surplusCurrentFeeIdStr 中逗号分隔的 AutoId）开成一张发票，按各支付方式收取（卡支付从账户扣款）；
+        /// 支付不能少于应收，多出的部分在 IsNeedCardRecharge 为 1 时按其支付方式充入患者账户，否则不收。成功时 invoiceDetailIds 为发票明细ID。
+        /// 工作站、打印方式与发票业务对象本收款方式不用
+        /// </summary>
+        public bool CreateCollectFee(ref decimal[] invoiceDetailIds, OutCollectFeeModelBL collectFeeModel, IList<OutPayment> payments, WorkStation workStation,
+            string operatorId, string surplusCurrentFeeIdStr, ref string pressRetType, ref IList<IOutInvoiceBL> outInvoiceBLs)
+        {
+            string[] surplus = (surplusCurrentFeeIdStr ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            List<OutOrderChargeTmp> tmps = collectFeeModel.OutOrderChargeTmps.Where(t => !surplus.Contains(t.AutoId.ToString())).ToList();
+            decimal due = tmps.Sum(t => t.GetAmount);
+            decimal paid = payments.Sum(p => p.InAmount - p.OutAmount);
+            if (paid < due || (paid > due && collectFeeModel.IsNeedCardRecharge != 1))
+            {
+                throw new Exception("支付金额" + paid + "与应收金额" + due + "不符");
+            }
+            List<OutPayment> invoicePays = new List<OutPayment>();
+            List<OutPrepayPaymentRecord> recharges = new List<OutPrepayPaymentRecord>();
+            decimal left = due;
+            foreach (OutPayment payment in payments)
+            {
+                decimal use = Math.Min(payment.InAmount - payment.OutAmount, left);
+                left -= use;
+                if (use > 0)
+                {
+                    invoicePays.Add(new OutPayment { PayType = payment.PayType, PayTypePal = payment.PayTypePal, UsageType = payment.UsageType, InAmount = use });
+                }
+                if (payment.InAmount - payment.OutAmount > use)
+                {
+                    recharges.Add(new OutPrepayPaymentRecord { PayTypeId = payment.PayType, Amount = payment.InAmount - payment.OutAmount - use,
+                        CardCode = payment.CardNo, CreateTime = hisDataObj.DateTimeNow });
+                }
+            }
+            ITransfer tran = new Transfer();
+            try
+            {
+                ParamCardPayResult result = new FaceOutPrepay(tran, hisDataObj).CashTmpChargeToInvoice(tmps, collectFeeModel.OutPatId, invoicePays);
+                invoiceDetailIds = result.outChargeList.Select(c => c.InvoiceDetailId).ToArray();
+                if (recharges.Count > 0)
+                {
+                    PatAccount account = GetDALInstance<IPatAccountDAL>(tran).SelectPatAccountByOutPatId(collectFeeModel.OutPatId);
+                    if (account == null)
+                    {
+                        throw new Exception("患者没有账户");
+                    }
+                    decimal amount = recharges.Sum(r => r.Amount);
+                    new FaceCash(hisDataObj, tran).ExCardRecharge(recharges, NewPrepayRecord(collectFeeModel.OutPatId, result.outChargeMain.CardId, account.PatAccountId, 1, amount),
+                        new ParamAddPatAccountRecords { PatId = collectFeeModel.OutPatId, CardId = result.outChargeMain.CardId, Amount = amount, AmountProp = 1, AmountType = 1 });
+                }
+            }
+            catch (Exception)
+            {
+                tran.RollbackTran();
+                throw;
+            }
+            return tran.ExecuteAll();
         }
     }
 }

@@ -16,6 +16,19 @@ namespace ZYHISBLLMZSK
         {
         }
 
+        public InvoiceCodeSetOperatorBL(ZYUtilTools.ITransfer transfer, HISDataObj hisDataObj)
+            : base(transfer, hisDataObj)
+        {
+        }
+
+        /// <summary>
+        /// 作废发票号（票据须重打，收费不变），记作废人与时间；发票不存在或已作废时为 false
+        /// </summary>
+        public bool ModiInvoiceInvalid(decimal invoiceId)
+        {
+            return GetDALInstance<IOutChargeMainDAL>().UpdateInvoiceInvalid(invoiceId, hisDataObj.UserSysId, hisDataObj.DateTimeNow);
+        }
+
         /// <summary>
         /// 门诊发票：按患者（ID 大于 0 时）、发票号、卡号、操作员、时间范围、院区查（空的不作条件）；其余条件调用方均传默认值
         /// </summary>

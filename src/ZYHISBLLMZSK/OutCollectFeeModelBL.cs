@@ -33,5 +33,10 @@ namespace ZYHISBLLMZSK
         /// 网上（平台）支付的订单
         /// </summary>
         public bool IsNet { get; set; }
+
+        /// <summary>
+        /// 1 时支付多于应收的部分充入患者账户
+        /// </summary>
+        public int IsNeedCardRecharge { get; set; }
     }
 }

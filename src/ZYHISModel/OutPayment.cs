@@ -16,6 +16,11 @@ namespace ZYHISModel
         public int UsageType { get; set; }
 
         /// <summary>
+        /// 支付方式的附加编码（支付宝、微信、银联的细分）
+        /// </summary>
+        public int PayTypePal { get; set; }
+
+        /// <summary>
         /// 卡号或交易流水号
         /// </summary>
         public string CardNo { get; set; }

@@ -53,6 +53,11 @@ namespace ZYUtilTools
         /// <summary>
         /// 性别的另一写法
         /// </summary>
-        CategorySex = Sex
+        CategorySex = Sex,
+
+        /// <summary>
+        /// 全部支付方式（表 PAY_TYPE）
+        /// </summary>
+        AllPayType = Nations + 1
     }
 }

@@ -43,6 +43,11 @@ namespace ZYUtilTools
         /// <summary>
         /// 评估项目（材料）
         /// </summary>
-        EvaluateItem = 20
+        EvaluateItem = 20,
+
+        /// <summary>
+        /// 费用检查时：按本次金额动态检查
+        /// </summary>
+        dynamic = 5
     }
 }

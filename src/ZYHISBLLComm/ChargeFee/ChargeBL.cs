@@ -21,6 +21,12 @@ namespace ZYHISBLLComm.ChargeFee
         {
         }
 
+        public bool ModifyInvoiceChargeDetailFlagExec(string invoiceDetailIds, bool flagExec, bool isCheckExeDept, bool isRecordExecutor)
+        {
+            return GetDALInstance<IOutChargeCureDAL>().UpdateFlagExec(invoiceDetailIds, flagExec, isCheckExeDept ? hisDataObj.DeptId : null,
+                isRecordExecutor ? hisDataObj.UserSysId : null, hisDataObj.DateTimeNow);
+        }
+
         public IList<OutOrderChargeTmp> GetOutOrderChargeTmpListByAutoIdList(string autoIds)
         {
             IOutOrderChargeTmpDAL dal = GetDALInstance<IOutOrderChargeTmpDAL>();

@@ -68,5 +68,9 @@ namespace ZYHISBLLComm.ChargeFee
         /// 本科室发出的药品退费：药退回原批库存，写冲销费用，退费申请改为已退
         /// </summary>
         bool ExecTrueBackChargeForDrug(string refundIds);
+        /// 改发票明细（ID 逗号分隔）的执行标志；isCheckExeDept 时只改本科室（执行科室）的，isRecordExecutor 时记执行人（操作员）与时间。
+        /// 有改到的为 true
+        /// </summary>
+        bool ModifyInvoiceChargeDetailFlagExec(string invoiceDetailIds, bool flagExec, bool isCheckExeDept, bool isRecordExecutor);
     }
 }

@@ -143,5 +143,19 @@ namespace ZYHISBLLComm.Order
                 Id1 = -1, Id2 = -1, Col1 = "", Col2 = ""
             };
         }
+
+        /// <summary>
+        /// 费别是否门诊联网结算：其联网病人类别存在且为门诊联网
+        /// </summary>
+        public bool CheckChargeClassIsNetWork(int chargeClassId)
+        {
+            ChargeClassFull chargeClass = GetDALInstance<IChargeClassDAL>().SelectChargeClassFull(chargeClassId);
+            if (chargeClass == null || chargeClass.NetworkingPatClassId <= 0)
+            {
+                return false;
+            }
+            NetWorkingPatClass netClass = GetDALInstance<INetWorkingPatClassDAL>().SelectNetWorkingPatClass(chargeClass.NetworkingPatClassId);
+            return netClass != null && netClass.IsOut;
+        }
     }
 }

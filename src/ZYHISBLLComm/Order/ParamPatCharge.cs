@@ -16,5 +16,15 @@ namespace ZYHISBLLComm.Order
         public OrderPropertyEnum OrderProperty { get; set; }
 
         public bool IsOnlyLimitChargeThisTime { get; set; }
+
+        /// <summary>
+        /// 本次费用金额（不按医嘱算时）
+        /// </summary>
+        public decimal ChargeAmount { get; set; }
+
+        /// <summary>
+        /// 患者所在病区
+        /// </summary>
+        public string WardId { get; set; }
     }
 }

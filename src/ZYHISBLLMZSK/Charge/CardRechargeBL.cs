@@ -15,6 +15,19 @@ namespace ZYHISBLLMZSK.Charge
         {
         }
 
+        public CardRechargeBL(ZYUtilTools.ITransfer transfer, HISDataObj hisDataObj)
+            : base(transfer, hisDataObj)
+        {
+        }
+
+        /// <summary>
+        /// 费别是否门诊联网结算（其联网病人类别为门诊联网）："1" 是，"0" 否
+        /// </summary>
+        public string IsNetWorkSettlePat(string chargeClassId)
+        {
+            return new ZYHISBLLComm.Order.OutOrderBL(transfer, hisDataObj).CheckChargeClassIsNetWork(System.Convert.ToInt32(chargeClassId)) ? "1" : "0";
+        }
+
         /// <summary>
         /// 预交金记录，没有时为 null
         /// </summary>

@@ -238,5 +238,14 @@ namespace ZYHISBLLMZSK.Invoice
             invoiceIds = invoices.Select(m => m.InvoiceId).ToArray();
             return "ok";
         }
+
+        /// <summary>
+        /// 退费明细（"明细ID_数量" 逗号分隔）中经移动（第三方）支付交易收费、须马上原路退款的明细ID，逗号分隔
+        /// </summary>
+        public string GetCanRefundDetailId(string invoiceDetailIdWithQuantity)
+        {
+            string detailIds = string.Join(",", invoiceDetailIdWithQuantity.Split(',').Select(item => item.Split('_')[0]));
+            return string.Join(",", GetDALInstance<ZYHISDAL.Out.IMobilePaymentRecordDAL>().SelectPaidInvoiceDetailIds(detailIds));
+        }
     }
 }

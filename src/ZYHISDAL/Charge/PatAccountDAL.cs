@@ -46,5 +46,14 @@ namespace ZYHISDAL.Charge
         public const string UpdateBalanceBackSql = "UPDATE PAT_ACCOUNT SET BALANCE_BACK = MAX(0, MIN(BALANCE, (SELECT IFNULL(SUM(R.AMOUNT), 0)"
             + " FROM PAT_ACCOUNT_RECORDS R LEFT JOIN FUND_PROP F ON F.FUND_PROP_ID = R.AMOUNT_PROP WHERE R.PAT_ACCOUNT_ID = @p0 AND IFNULL(F.FLAG_BACK, 1) = 1)))"
             + " WHERE PAT_ACCOUNT_ID = @p0";
+        public PatAccount SelectPatAccountById(decimal patAccountId)
+        {
+            return First<PatAccount>(Query("SELECT * FROM PAT_ACCOUNT WHERE PAT_ACCOUNT_ID = @p0", patAccountId));
+        }
+
+        public bool AddVirtualBalance(decimal outPatId, decimal amount)
+        {
+            return Execute("UPDATE PAT_ACCOUNT SET VIRTUAL_BALANCE = ROUND(IFNULL(VIRTUAL_BALANCE, 0) + @p1, 2) WHERE OUT_PAT_ID = @p0", outPatId, amount) > 0;
+        }
     }
 }

@@ -114,5 +114,11 @@ namespace ZYHISDAL.Clinic
             return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM DOC_ORDER WHERE PAT_IN_HOS_ID = @p0 AND FLAG_INVALID = 0 AND ORDER_SPECIAL IN ("
                 + IdList(orderSpecials) + ")" + baby, patInHosId, babyId ?? -1));
         }
+
+        public int DeleteDocOrdersByIds(string docOrderIds)
+        {
+            Execute("DELETE FROM DOC_ORDER_EXTEND WHERE DOC_ORDER_ID IN (" + IdList(docOrderIds) + ")");
+            return Execute("DELETE FROM DOC_ORDER WHERE DOC_ORDER_ID IN (" + IdList(docOrderIds) + ")");
+        }
     }
 }

@@ -63,5 +63,10 @@ namespace ZYHISDAL.Clinic
         /// 有效的特殊医嘱（ORDER_SPECIAL 在串中）数；babyId 为 null 不限，不大于 0 只数母亲本人的，否则只数该婴儿的
         /// </summary>
         int SelectSpecialOrderCount(decimal patInHosId, string orderSpecials, decimal? babyId);
+
+        /// <summary>
+        /// 删去医嘱（DOC_ORDER_ID 逗号分隔）及其扩展信息，返回删去的条数
+        /// </summary>
+        int DeleteDocOrdersByIds(string docOrderIds);
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using ZYHISModel;
 using ZYUtilTools;
 
 namespace ZYHISDAL.DICT
@@ -50,6 +51,21 @@ namespace ZYHISDAL.DICT
         public DataSet SelectDsByString(string sql)
         {
             return Query(sql);
+        }
+
+        public OutPayType SelectOutPayType(decimal payTypeId)
+        {
+            DataTable table = Query("SELECT PAY_TYPE_ID, PAY_TYPE_NAME, SYS_USAGE_ID FROM PAY_TYPE WHERE PAY_TYPE_ID = @p0", payTypeId).Tables[0];
+            return table.Rows.Count == 0 ? null : new OutPayType
+            {
+                Id = Convert.ToDecimal(table.Rows[0]["PAY_TYPE_ID"]), Name = table.Rows[0]["PAY_TYPE_NAME"].ToString(),
+                UsageType = table.Rows[0]["SYS_USAGE_ID"] == DBNull.Value ? 0 : Convert.ToInt32(table.Rows[0]["SYS_USAGE_ID"])
+            };
+        }
+
+        public DataSet SelectFundPropByExternalUse(bool isExternal)
+        {
+            return Query("SELECT FUND_PROP_ID, FUND_PROP_NAME, FLAG_BACK FROM FUND_PROP WHERE FLAG_EXTERNAL_USE = @p0 ORDER BY FUND_PROP_ID", isExternal);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Data;
+using ZYHISModel;
 
 namespace ZYHISDAL.DICT
 {
@@ -41,5 +42,15 @@ namespace ZYHISDAL.DICT
         /// 执行调用方给定的查询
         /// </summary>
         DataSet SelectDsByString(string sql);
+
+        /// <summary>
+        /// 支付方式，没有时为 null
+        /// </summary>
+        OutPayType SelectOutPayType(decimal payTypeId);
+
+        /// <summary>
+        /// 院外使用标志为 isExternal 的资金属性
+        /// </summary>
+        DataSet SelectFundPropByExternalUse(bool isExternal);
     }
 }

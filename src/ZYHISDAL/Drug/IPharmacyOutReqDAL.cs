@@ -49,5 +49,8 @@ namespace ZYHISDAL.Drug
         /// 发票的待发请求所在的药房
         /// </summary>
         IList<string> SelectPharmacyIdsByInvoice(decimal invoiceId);
+        /// 发票中某药品的待发请求减去 quantity（减到 0 的删去）；待发数量不够时不改，返回 false
+        /// </summary>
+        bool ReducePharmacyOutReq(decimal invoiceId, decimal drugChargeId, decimal quantity);
     }
 }

@@ -75,5 +75,16 @@ namespace ZYHISDAL.Drug
             return Query("SELECT DISTINCT PHARMACY_ID FROM PHARMACY_OUT_REQ WHERE INVOICE_ID = @p0 ORDER BY PHARMACY_ID", invoiceId).Tables[0].Rows
                 .Cast<DataRow>().Select(r => r[0].ToString()).ToList();
         }
+
+        public bool ReducePharmacyOutReq(decimal invoiceId, decimal drugChargeId, decimal quantity)
+        {
+            if (Execute("UPDATE PHARMACY_OUT_REQ SET QUANTITY = QUANTITY - @p2 WHERE INVOICE_ID = @p0 AND DRUG_CHARGE_ID = @p1 AND QUANTITY >= @p2",
+                invoiceId, drugChargeId, quantity) == 0)
+            {
+                return false;
+            }
+            Execute("DELETE FROM PHARMACY_OUT_REQ WHERE INVOICE_ID = @p0 AND DRUG_CHARGE_ID = @p1 AND QUANTITY <= 0", invoiceId, drugChargeId);
+            return true;
+        }
     }
 }

@@ -101,5 +101,8 @@ namespace ZYHISDAL.Order
         /// 患者的门诊医生站处方医嘱：presCodes 为逗号隔开的处方号
         /// </summary>
         IList<MainOrders> SelectMZYSZCFOrderByPresCode(string presCodes, decimal patId);
+        /// 主医嘱（ID 逗号分隔）中有效且处方未签名（PRESCRIPTION_STATUS -1）的条数
+        /// </summary>
+        int SelectUnsignedCount(string mainOrderIds);
     }
 }

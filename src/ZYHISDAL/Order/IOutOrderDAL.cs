@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using ZYHISModel;
 
 namespace ZYHISDAL.Order
@@ -44,5 +45,33 @@ namespace ZYHISDAL.Order
         /// 门诊医嘱明细，没有时为 null
         /// </summary>
         OutOrders SelectOutOrderById(decimal outOrderId);
+        /// 患者某卡下主医嘱（ID 逗号分隔）中有未收临时收费的有效明细（OUT_ORDER_ID、ORDER_NAME …）
+        /// </summary>
+        DataSet SelectUnchargedOutOrders(decimal patId, decimal cardId, string mainOrderIds);
+
+        /// <summary>
+        /// 患者主医嘱（ID 逗号分隔）的明细在正常发票中的明细（cardId 为 null 时不限卡）：INVOICE_DETAIL_ID、FLAG_EXEC、OUT_ORDER_ID、ORDER_NAME
+        /// </summary>
+        DataSet SelectChargedDetails(decimal patId, decimal? cardId, string mainOrderIds);
+
+        /// <summary>
+        /// 主医嘱（ID 逗号分隔）的明细中已签名（状态不小于 1）或已作废的条数
+        /// </summary>
+        int SelectSignedCount(string mainOrderIds);
+
+        /// <summary>
+        /// 明细状态不超过 maxStatus 时改为 newStatus，isInvalid 为 true 时同时作废；没有改到时为 false
+        /// </summary>
+        bool UpdateOutOrderStatus(decimal outOrderId, int maxStatus, int newStatus, bool isInvalid);
+
+        /// <summary>
+        /// 同上（不作废），并记执行人（操作员）与执行时间
+        /// </summary>
+        bool UpdateOutOrderForExecDeptId(decimal outOrderId, DateTime exeTime, int maxStatus, int newStatus);
+
+        /// <summary>
+        /// 患者的有效明细中列 column（OUT_ORDERS 的列名）等于 value 的
+        /// </summary>
+        IList<OutOrders> SelectOutOrdersByCol(decimal patId, string column, string value);
     }
 }

@@ -153,5 +153,10 @@ namespace ZYHISDAL.Order
             return ToList<MainOrders>(Query("SELECT * FROM MAIN_ORDERS WHERE FLAG_INVALID = 0 AND PAT_ID = @p1"
                 + " AND ',' || @p0 || ',' LIKE '%,' || PRES_CODE || ',%' ORDER BY PRES_CODE, MAIN_ORDER_ID", presCodes, patId));
         }
+
+        public int SelectUnsignedCount(string mainOrderIds)
+        {
+            return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM MAIN_ORDERS WHERE MAIN_ORDER_ID IN (" + IdList(mainOrderIds) + ") AND FLAG_INVALID = 0 AND PRESCRIPTION_STATUS = -1"));
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using ZYHISModel;
 using ZYUtilTools;
 
@@ -59,6 +60,47 @@ namespace ZYHISDAL.Order
         public OutOrders SelectOutOrderById(decimal outOrderId)
         {
             return First<OutOrders>(Query("SELECT * FROM OUT_ORDERS WHERE OUT_ORDER_ID = @p0", outOrderId));
+        }
+
+        public DataSet SelectUnchargedOutOrders(decimal patId, decimal cardId, string mainOrderIds)
+        {
+            return Query("SELECT O.* FROM OUT_ORDERS O WHERE O.PAT_ID = @p0 AND O.CARD_ID = @p1 AND O.FLAG_INVALID = 0 AND O.MAIN_ORDER_ID IN (" + IdList(mainOrderIds) + ")"
+                + " AND EXISTS (SELECT 1 FROM OUT_ORDER_CHARGE_TMP T WHERE T.ORDER_ID = O.OUT_ORDER_ID AND T.PAT_ID = O.PAT_ID AND T.IS_INVALID = 0)"
+                + " ORDER BY O.OUT_ORDER_ID", patId, cardId);
+        }
+
+        public DataSet SelectChargedDetails(decimal patId, decimal? cardId, string mainOrderIds)
+        {
+            return Query("SELECT D.INVOICE_DETAIL_ID, D.FLAG_EXEC, O.OUT_ORDER_ID, O.ORDER_NAME FROM OUT_ORDERS O"
+                + " JOIN OUT_CHARGE_CURE D ON D.ORDER_ID = O.OUT_ORDER_ID AND D.OUT_PAT_ID = O.PAT_ID JOIN OUT_CHARGE_MAIN M ON M.INVOICE_ID = D.INVOICE_ID"
+                + " WHERE O.PAT_ID = @p0 AND (@p1 IS NULL OR O.CARD_ID = @p1) AND O.MAIN_ORDER_ID IN (" + IdList(mainOrderIds) + ")"
+                + " AND M.INVOICE_STATUS = 0 AND D.QUANTITY > 0 ORDER BY D.INVOICE_DETAIL_ID", patId, cardId);
+        }
+
+        public int SelectSignedCount(string mainOrderIds)
+        {
+            return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM OUT_ORDERS WHERE MAIN_ORDER_ID IN (" + IdList(mainOrderIds) + ") AND (ORDER_STATUS >= 1 OR FLAG_INVALID = 1)"));
+        }
+
+        public bool UpdateOutOrderStatus(decimal outOrderId, int maxStatus, int newStatus, bool isInvalid)
+        {
+            return Execute("UPDATE OUT_ORDERS SET ORDER_STATUS = @p2, FLAG_INVALID = MAX(FLAG_INVALID, @p3) WHERE OUT_ORDER_ID = @p0 AND ORDER_STATUS <= @p1",
+                outOrderId, maxStatus, newStatus, isInvalid) > 0;
+        }
+
+        public bool UpdateOutOrderForExecDeptId(decimal outOrderId, DateTime exeTime, int maxStatus, int newStatus)
+        {
+            return Execute("UPDATE OUT_ORDERS SET ORDER_STATUS = @p3, EXE_TIME = @p1, EXE_SYS_ID = @p4 WHERE OUT_ORDER_ID = @p0 AND ORDER_STATUS <= @p2",
+                outOrderId, exeTime, maxStatus, newStatus, HisDataObj == null ? "" : HisDataObj.UserSysId) > 0;
+        }
+
+        public IList<OutOrders> SelectOutOrdersByCol(decimal patId, string column, string value)
+        {
+            if (!System.Text.RegularExpressions.Regex.IsMatch(column, "^[A-Za-z_][A-Za-z0-9_]*$"))
+            {
+                throw new ArgumentException("列名不正确：" + column);
+            }
+            return ToList<OutOrders>(Query("SELECT * FROM OUT_ORDERS WHERE PAT_ID = @p0 AND FLAG_INVALID = 0 AND " + column + " = @p1 ORDER BY OUT_ORDER_ID", patId, value));
         }
     }
 }

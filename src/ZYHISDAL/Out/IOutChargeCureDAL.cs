@@ -51,5 +51,23 @@ namespace ZYHISDAL.Out
         /// 诊疗与药品明细（ID 逗号分隔）置为已执行；有改到的行为 true
         /// </summary>
         bool UpdateFlagExecForOutChargeExe(string invoiceDetailIds);
+        /// 原发票明细（ID 逗号分隔）退费实际退回的金额：冲销负明细与重开明细的实收之和取负
+        /// </summary>
+        decimal SelectRefundedAmount(string oldInvoiceDetailIds);
+
+        /// <summary>
+        /// 写入由原明细（退费冲销、重开）而来的发票明细，返回明细ID
+        /// </summary>
+        decimal InsertOutChargeCure(OutChargeCure outChargeCure, decimal oldInvoiceDetailId);
+
+        /// <summary>
+        /// 改发票明细（ID 逗号分隔）的执行标志；exeDeptId 不为 null 时只改该执行科室的，executorId 不为 null 时记执行人与时间。有改到的为 true
+        /// </summary>
+        bool UpdateFlagExec(string invoiceDetailIds, bool flagExec, string exeDeptId, string executorId, System.DateTime execTime);
+
+        /// <summary>
+        /// 发票明细的计价项目为检验项目（FLAG_LAB）时写入检验收费明细（LAB_OUT_CHARGE_CURE），写入时为 true
+        /// </summary>
+        bool InsertLabOutChargeCure(decimal invoiceDetailId);
     }
 }

@@ -14,12 +14,12 @@ namespace ZYHISDAL.Out
         decimal InsertOutChargeMain(OutChargeMain outChargeMain);
 
         /// <summary>
-        /// 记发票的一笔支付（支付方式见 OUT_CHARGE_PAY）
+        /// 记发票的一笔支付（支付方式见 OUT_CHARGE_PAY，payTypePal 为其附加编码）
         /// </summary>
-        bool InsertOutChargePay(decimal invoiceId, int payTypeId, decimal amount);
+        bool InsertOutChargePay(decimal invoiceId, int payTypeId, decimal amount, int payTypePal = -1);
 
         /// <summary>
-        /// 发票明细（ID 逗号分隔）所在的发票：INVOICE_DETAIL_ID、INVOICE_ID
+        /// 发票明细（ID 逗号分隔）所在的发票：INVOICE_DETAIL_ID、INVOICE_ID、ORDER_ID、CHARGE_ID
         /// </summary>
         DataSet SelectInvoiceDeaInfoByIdList(string invoiceDetailIds);
 
@@ -83,5 +83,41 @@ namespace ZYHISDAL.Out
         /// 删去发票及其支付（已删时也算成功）
         /// </summary>
         bool DeleteOutChargeMain(decimal invoiceId);
+        /// 发票的支付：PayType、InAmount（金额）、PayTypePal
+        /// </summary>
+        System.Collections.Generic.IList<OutPayment> SelectOutChargePays(decimal invoiceId);
+
+        /// <summary>
+        /// 改发票状态（0 正常 1 已退）
+        /// </summary>
+        bool UpdateInvoiceStatus(decimal invoiceId, int invoiceStatus);
+
+        /// <summary>
+        /// 由发票（ID 逗号分隔）退费重开的正常发票的明细：INVOICE_DETAIL_ID、INVOICE_ID、ORDER_ID、CHARGE_ID
+        /// </summary>
+        DataSet SelectInvoiceDeaInfoByInvoiceId(string invoiceIds);
+
+        /// <summary>
+        /// 作废发票号（FLAG_INVALID），记作废人与时间；发票不存在或已作废时为 false
+        /// </summary>
+        bool UpdateInvoiceInvalid(decimal invoiceId, string operatorId, System.DateTime invalidTime);
+
+        /// <summary>
+        /// 正常发票按发票项目合计：OUT_PAT_ID、INVOICE_ID、INVOICE_CODE、AMOUNT、GET_AMOUNT、MED_INSURANCE_AMOUNT、PREFERENTIAL_AMOUNT、
+        /// CREATE_TIME、CARD_PAY_TYPE（有卡支付为 1）、CHARGE_CLASS_ID、INVOICE_ITEM_ID、INVOICE_NAME、SUM_AMOUNT、SUM_GET_AMOUNT、
+        /// SUM_MED_INSURANCE_AMOUNT、SUM_PREFERENTIAL_AMOUNT。患者 -1、发票号空、院区空、卡支付 -1 不作条件，isByTime 时开票时间在范围内
+        /// </summary>
+        DataSet SelectInvoiceItemSums(decimal outPatId, string invoiceCode, bool isByTime, System.DateTime beginTime, System.DateTime endTime,
+            string hospitalId, int isCardPayType);
+
+        /// <summary>
+        /// 患者门诊医嘱明细（ID 逗号分隔）在正常发票中的明细：ORDER_ID、INVOICE_DETAIL_ID
+        /// </summary>
+        DataSet SelectValidDetailsByOrderIds(decimal outPatId, string orderIds);
+
+        /// <summary>
+        /// 患者发票明细（ID 逗号分隔）中正常发票里的：INVOICE_DETAIL_ID、INVOICE_TYPE、FLAG_EXEC
+        /// </summary>
+        DataSet SelectPatInvoiceDetails(decimal outPatId, string invoiceDetailIds);
     }
 }

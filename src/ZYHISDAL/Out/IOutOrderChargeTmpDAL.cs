@@ -95,5 +95,20 @@ namespace ZYHISDAL.Out
         /// EXE_DEPT_NAME、DOSE_UNIT，按分票票号排
         /// </summary>
         DataSet SelectOutOrderChargeTemp(decimal patId);
+
+        /// <summary>
+        /// 满足调用方条件（SQL，SQL Server 的“库.架构.表”写法取其表名）的临时收费
+        /// </summary>
+        IList<OutOrderChargeTmp> SelectModelList(string where);
+
+        /// <summary>
+        /// 某类有效的附加费用项目（院区为空或 hospitalId）：CHARGE_ID、QUANTITY、PRICE、CHARGE_TYPE、EXE_DEPT_ID
+        /// </summary>
+        DataSet SelectAdditionalCharges(int additionalType, string hospitalId);
+
+        /// <summary>
+        /// 改临时收费的医嘱ID
+        /// </summary>
+        bool UpdateOrderId(decimal autoId, decimal orderId);
     }
 }

@@ -69,5 +69,30 @@ namespace ZYHISDAL.Out
             string where = " SET FLAG_EXEC = 1 WHERE INVOICE_DETAIL_ID IN (" + IdList(invoiceDetailIds) + ")";
             return Execute("UPDATE OUT_CHARGE_CURE" + where) + Execute("UPDATE OUT_CHARGE_MED" + where) > 0;
         }
+
+        public decimal SelectRefundedAmount(string oldInvoiceDetailIds)
+        {
+            return -System.Convert.ToDecimal(Scalar("SELECT IFNULL(SUM(GET_AMOUNT), 0) FROM OUT_CHARGE_CURE"
+                + " WHERE instr(',' || @p0 || ',', ',' || OLD_INVOICE_DETAIL_ID || ',') > 0", oldInvoiceDetailIds));
+        }
+
+        public decimal InsertOutChargeCure(OutChargeCure outChargeCure, decimal oldInvoiceDetailId)
+        {
+            return Insert("OUT_CHARGE_CURE", outChargeCure, "OLD_INVOICE_DETAIL_ID", oldInvoiceDetailId);
+        }
+
+        public bool UpdateFlagExec(string invoiceDetailIds, bool flagExec, string exeDeptId, string executorId, System.DateTime execTime)
+        {
+            return Execute("UPDATE OUT_CHARGE_CURE SET FLAG_EXEC = @p1, EXEC_OPERATOR_ID = IFNULL(@p3, EXEC_OPERATOR_ID), EXEC_TIME = CASE WHEN @p3 IS NULL THEN EXEC_TIME ELSE @p4 END"
+                + " WHERE instr(',' || @p0 || ',', ',' || INVOICE_DETAIL_ID || ',') > 0 AND (@p2 IS NULL OR EXE_DEPT_ID = @p2)",
+                invoiceDetailIds, flagExec, exeDeptId, executorId, execTime) > 0;
+        }
+
+        public bool InsertLabOutChargeCure(decimal invoiceDetailId)
+        {
+            return Execute("INSERT OR IGNORE INTO LAB_OUT_CHARGE_CURE (INVOICE_DETAIL_ID, INVOICE_ID, OUT_PAT_ID, ORDER_ID, CHARGE_ID, QUANTITY, AMOUNT, EXE_DEPT_ID, CREATE_TIME)"
+                + " SELECT D.INVOICE_DETAIL_ID, D.INVOICE_ID, D.OUT_PAT_ID, D.ORDER_ID, D.CHARGE_ID, D.QUANTITY, D.AMOUNT, D.EXE_DEPT_ID, D.CREATE_TIME"
+                + " FROM OUT_CHARGE_CURE D JOIN CHARGE_PRICE P ON P.CHARGE_ID = D.CHARGE_ID WHERE D.INVOICE_DETAIL_ID = @p0 AND P.FLAG_LAB = 1", invoiceDetailId) > 0;
+        }
     }
 }

@@ -23,14 +23,14 @@ namespace ZYHISDAL.Out
             return Insert("OUT_CHARGE_MAIN", outChargeMain);
         }
 
-        public bool InsertOutChargePay(decimal invoiceId, int payTypeId, decimal amount)
+        public bool InsertOutChargePay(decimal invoiceId, int payTypeId, decimal amount, int payTypePal = -1)
         {
-            return Execute("INSERT INTO OUT_CHARGE_PAY (INVOICE_ID, PAY_TYPE_ID, AMOUNT) VALUES (@p0, @p1, @p2)", invoiceId, payTypeId, amount) > 0;
+            return Execute("INSERT INTO OUT_CHARGE_PAY (INVOICE_ID, PAY_TYPE_ID, AMOUNT, PAY_TYPE_PAL) VALUES (@p0, @p1, @p2, @p3)", invoiceId, payTypeId, amount, payTypePal) > 0;
         }
 
         public DataSet SelectInvoiceDeaInfoByIdList(string invoiceDetailIds)
         {
-            return Query("SELECT INVOICE_DETAIL_ID, INVOICE_ID FROM OUT_CHARGE_CURE"
+            return Query("SELECT INVOICE_DETAIL_ID, INVOICE_ID, ORDER_ID, CHARGE_ID FROM OUT_CHARGE_CURE"
                 + " WHERE instr(',' || @p0 || ',', ',' || INVOICE_DETAIL_ID || ',') > 0 ORDER BY INVOICE_DETAIL_ID", invoiceDetailIds);
         }
 
@@ -124,6 +124,62 @@ namespace ZYHISDAL.Out
         {
             Execute("DELETE FROM OUT_CHARGE_PAY WHERE INVOICE_ID = @p0", invoiceId);
             return Execute("DELETE FROM OUT_CHARGE_MAIN WHERE INVOICE_ID = @p0", invoiceId) >= 0;
+        }
+
+        public System.Collections.Generic.IList<OutPayment> SelectOutChargePays(decimal invoiceId)
+        {
+            System.Collections.Generic.List<OutPayment> pays = new System.Collections.Generic.List<OutPayment>();
+            foreach (DataRow row in Query("SELECT PAY_TYPE_ID, AMOUNT, IFNULL(PAY_TYPE_PAL, -1) AS PAY_TYPE_PAL FROM OUT_CHARGE_PAY WHERE INVOICE_ID = @p0 ORDER BY PAY_ID", invoiceId).Tables[0].Rows)
+            {
+                pays.Add(new OutPayment { PayType = System.Convert.ToInt32(row["PAY_TYPE_ID"]), InAmount = System.Convert.ToDecimal(row["AMOUNT"]), PayTypePal = System.Convert.ToInt32(row["PAY_TYPE_PAL"]) });
+            }
+            return pays;
+        }
+
+        public bool UpdateInvoiceStatus(decimal invoiceId, int invoiceStatus)
+        {
+            return Execute("UPDATE OUT_CHARGE_MAIN SET INVOICE_STATUS = @p1 WHERE INVOICE_ID = @p0", invoiceId, invoiceStatus) > 0;
+        }
+
+        public DataSet SelectInvoiceDeaInfoByInvoiceId(string invoiceIds)
+        {
+            return Query("SELECT D.INVOICE_DETAIL_ID, D.INVOICE_ID, D.ORDER_ID, D.CHARGE_ID FROM OUT_CHARGE_CURE D JOIN OUT_CHARGE_MAIN M ON M.INVOICE_ID = D.INVOICE_ID"
+                + " WHERE instr(',' || @p0 || ',', ',' || M.RELATION_ID || ',') > 0 AND M.INVOICE_TYPE < 40000 AND D.QUANTITY > 0 ORDER BY D.INVOICE_DETAIL_ID", invoiceIds);
+        }
+
+        public bool UpdateInvoiceInvalid(decimal invoiceId, string operatorId, System.DateTime invalidTime)
+        {
+            return Execute("UPDATE OUT_CHARGE_MAIN SET FLAG_INVALID = 1, INVALID_OPERATOR_ID = @p1, INVALID_TIME = @p2 WHERE INVOICE_ID = @p0 AND FLAG_INVALID = 0",
+                invoiceId, operatorId, invalidTime) > 0;
+        }
+
+        public DataSet SelectInvoiceItemSums(decimal outPatId, string invoiceCode, bool isByTime, System.DateTime beginTime, System.DateTime endTime,
+            string hospitalId, int isCardPayType)
+        {
+            return Query("SELECT * FROM (SELECT M.OUT_PAT_ID, M.INVOICE_ID, M.INVOICE_CODE, M.AMOUNT, M.GET_AMOUNT, M.MED_INSURANCE_AMOUNT, M.PREFERENTIAL_AMOUNT,"
+                + " M.CHARGE_TIME AS CREATE_TIME, EXISTS (SELECT 1 FROM OUT_CHARGE_PAY Y WHERE Y.INVOICE_ID = M.INVOICE_ID AND Y.PAY_TYPE_ID = 2) AS CARD_PAY_TYPE,"
+                + " M.CHARGE_CLASS_ID, P.INVOICE_ITEM_ID, I.INVOICE_NAME, SUM(D.AMOUNT) AS SUM_AMOUNT, SUM(D.GET_AMOUNT) AS SUM_GET_AMOUNT,"
+                + " SUM(D.MED_INSURANCE_AMOUNT) AS SUM_MED_INSURANCE_AMOUNT, SUM(D.PREFERENTIAL_AMOUNT) AS SUM_PREFERENTIAL_AMOUNT"
+                + " FROM OUT_CHARGE_MAIN M JOIN OUT_CHARGE_CURE D ON D.INVOICE_ID = M.INVOICE_ID LEFT JOIN CHARGE_PRICE P ON P.CHARGE_ID = D.CHARGE_ID"
+                + " LEFT JOIN INVOICE_ITEM I ON I.INVOICE_ITEM_ID = P.INVOICE_ITEM_ID"
+                + " WHERE M.INVOICE_STATUS = 0 AND (@p0 = -1 OR M.OUT_PAT_ID = @p0) AND (IFNULL(@p1, '') = '' OR M.INVOICE_CODE = @p1)"
+                + " AND (@p2 = 0 OR M.CHARGE_TIME BETWEEN @p3 AND @p4) AND (IFNULL(@p5, '') = '' OR M.HOSPITAL_ID = @p5)"
+                + " GROUP BY M.INVOICE_ID, P.INVOICE_ITEM_ID) WHERE @p6 = -1 OR CARD_PAY_TYPE = @p6 ORDER BY INVOICE_ID, INVOICE_ITEM_ID",
+                outPatId, invoiceCode, isByTime, beginTime, endTime, hospitalId, isCardPayType);
+        }
+
+        public DataSet SelectValidDetailsByOrderIds(decimal outPatId, string orderIds)
+        {
+            return Query("SELECT D.ORDER_ID, D.INVOICE_DETAIL_ID FROM OUT_CHARGE_CURE D JOIN OUT_CHARGE_MAIN M ON M.INVOICE_ID = D.INVOICE_ID"
+                + " WHERE D.OUT_PAT_ID = @p0 AND M.INVOICE_STATUS = 0 AND D.QUANTITY > 0 AND instr(',' || @p1 || ',', ',' || D.ORDER_ID || ',') > 0"
+                + " ORDER BY D.INVOICE_DETAIL_ID", outPatId, orderIds);
+        }
+
+        public DataSet SelectPatInvoiceDetails(decimal outPatId, string invoiceDetailIds)
+        {
+            return Query("SELECT D.INVOICE_DETAIL_ID, M.INVOICE_TYPE, D.FLAG_EXEC FROM OUT_CHARGE_CURE D JOIN OUT_CHARGE_MAIN M ON M.INVOICE_ID = D.INVOICE_ID"
+                + " WHERE D.OUT_PAT_ID = @p0 AND M.INVOICE_STATUS = 0 AND D.QUANTITY > 0 AND instr(',' || @p1 || ',', ',' || D.INVOICE_DETAIL_ID || ',') > 0"
+                + " ORDER BY D.INVOICE_DETAIL_ID", outPatId, invoiceDetailIds);
         }
     }
 }

@@ -118,5 +118,22 @@ namespace ZYHISDAL.Out
                 + " LEFT JOIN DEPARTMENT D ON D.DEPT_ID = T.BILL_DEPT_ID LEFT JOIN DEPARTMENT E ON E.DEPT_ID = T.EXE_DEPT_ID"
                 + " WHERE T.PAT_ID = @p0 AND T.IS_INVALID = 0 ORDER BY T.INVOICE_ID, T.AUTO_ID", patId);
         }
+
+        public IList<OutOrderChargeTmp> SelectModelList(string where)
+        {
+            return ToList<OutOrderChargeTmp>(Query("SELECT * FROM OUT_ORDER_CHARGE_TMP WHERE "
+                + System.Text.RegularExpressions.Regex.Replace(where, @"\b[A-Za-z_]\w*\.[A-Za-z_]\w*\.([A-Za-z_]\w*)", "$1") + " ORDER BY AUTO_ID"));
+        }
+
+        public DataSet SelectAdditionalCharges(int additionalType, string hospitalId)
+        {
+            return Query("SELECT A.CHARGE_ID, A.QUANTITY, P.PRICE, P.CHARGE_TYPE, P.EXE_DEPT_ID FROM ADDITIONAL_CHARGE A JOIN CHARGE_PRICE P ON P.CHARGE_ID = A.CHARGE_ID"
+                + " WHERE A.ADDITIONAL_TYPE = @p0 AND A.FLAG_INVALID = 0 AND (IFNULL(A.HOSPITAL_ID, '') = '' OR A.HOSPITAL_ID = @p1) ORDER BY A.AUTO_ID", additionalType, hospitalId);
+        }
+
+        public bool UpdateOrderId(decimal autoId, decimal orderId)
+        {
+            return Execute("UPDATE OUT_ORDER_CHARGE_TMP SET ORDER_ID = @p1 WHERE AUTO_ID = @p0", autoId, orderId) > 0;
+        }
     }
 }

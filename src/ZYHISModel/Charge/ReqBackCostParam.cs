@@ -10,6 +10,7 @@ namespace ZYHISModel.Charge
         public ReqBackCostParam()
         {
             InvoiceAryy = new Dictionary<decimal, decimal>();
+            Aryy = new Dictionary<decimal, decimal>();
             PhysicalArray = new Dictionary<decimal, string>();
             Error = "";
         }
@@ -22,6 +23,11 @@ namespace ZYHISModel.Charge
         /// 发票明细ID → 申请（取消）数量
         /// </summary>
         public Dictionary<decimal, decimal> InvoiceAryy { get; set; }
+
+        /// <summary>
+        /// 门诊医嘱明细ID（OUT_ORDER_ID）→ 申请数量
+        /// </summary>
+        public Dictionary<decimal, decimal> Aryy { get; set; }
 
         /// <summary>
         /// 体检组合项目编码 → 其发票明细ID（逗号分隔）

@@ -43,5 +43,45 @@ namespace ZYHISBLLMZSK.Charge.OutCharge
             }
             return tran.ExecuteAll();
         }
+
+        public decimal SavePatPrePayInfo(decimal patId, decimal amount, int payType, OutPAT outPat, ITransfer transfer)
+        {
+            return Recharge(patId, amount, payType, outPat, transfer, 1);
+        }
+
+        public decimal EmergencyRechargeInfo(decimal patId, decimal amount, int payType, OutPAT outPat, ITransfer transfer)
+        {
+            decimal prepayId = Recharge(patId, amount, payType, outPat, transfer, 5);
+            GetDALInstance<ZYHISDAL.Charge.IPatAccountDAL>(transfer).AddVirtualBalance(patId, amount);
+            return prepayId;
+        }
+
+        /// <summary>
+        /// 按支付方式 payType 给患者账户充值 amount（资金属性 1 预交金）
+        /// </summary>
+        private decimal Recharge(decimal patId, decimal amount, int payType, OutPAT outPat, ITransfer transfer, int prepayType)
+        {
+            if (amount <= 0)
+            {
+                throw new Exception("充值金额须大于 0");
+            }
+            ZYHISModel.COMM.PatAccount account = GetDALInstance<ZYHISDAL.Charge.IPatAccountDAL>(transfer).SelectPatAccountByOutPatId(patId);
+            if (account == null)
+            {
+                throw new Exception("患者没有账户");
+            }
+            OutPrepayRecord prepay = new OutPrepayRecord
+            {
+                PatId = patId, CardId = outPat.OutCardId, PatAccountId = account.PatAccountId, HospitalId = hisDataObj.HospitalId, PrepayType = prepayType,
+                PrepayProp = 1, Amount = amount, CasherId = hisDataObj.UserSysId, CasherDeptId = hisDataObj.DeptId, CreateTime = hisDataObj.DateTimeNow,
+                PrepayIdBack = -1, WorkStationId = hisDataObj.WorkStationId, TallySerial = -1, TallySerialDept = -1, TallySerialFinance = -1
+            };
+            List<OutPrepayPaymentRecord> payments = new List<OutPrepayPaymentRecord>
+            {
+                new OutPrepayPaymentRecord { PayTypeId = payType, Amount = amount, CreateTime = hisDataObj.DateTimeNow }
+            };
+            return new FaceCash(hisDataObj, transfer).ExCardRecharge(payments, prepay,
+                new ZYHISBLLComm.CardPayment.ParamAddPatAccountRecords { PatId = patId, CardId = outPat.OutCardId, Amount = amount, AmountProp = 1, AmountType = 1 });
+        }
     }
 }

@@ -15,5 +15,15 @@ namespace ZYHISBLLMZSK.Charge.OutCharge
         /// </summary>
         bool CreateCollectFee(out decimal[] invoiceIds, OutCollectFeeModelBL collectFeeModel, IList<OutPayment> payments, WorkStation workStation,
             string operatorId, string memo, out IList<IOutInvoiceBL> outInvoiceBLs, out string billNo);
+
+        /// <summary>
+        /// 就诊卡充值（预交金类型 1）：在 transfer 上写预交金及其支付（payType），账户加上金额并记账；金额须大于 0。返回预交金ID
+        /// </summary>
+        decimal SavePatPrePayInfo(decimal patId, decimal amount, int payType, OutPAT outPat, ZYUtilTools.ITransfer transfer);
+
+        /// <summary>
+        /// 应急充值：同充值（预交金类型 5），并记入账户的虚拟（应急）余额。返回预交金ID
+        /// </summary>
+        decimal EmergencyRechargeInfo(decimal patId, decimal amount, int payType, OutPAT outPat, ZYUtilTools.ITransfer transfer);
     }
 }

@@ -1,0 +1,56 @@
+using System;
+
+namespace ZYHISModel
+{
+    /// <summary>
+    /// 移动支付交易记录（表 MOBILE_PAYMENT_RECORD）
+    /// </summary>
+    public class MobilePaymentRecord
+    {
+        public decimal MobPaymentId { get; set; }
+
+        public decimal PatId { get; set; }
+
+        /// <summary>
+        /// 1 门诊
+        /// </summary>
+        public int PatType { get; set; }
+
+        /// <summary>
+        /// 支付方式（99 第三方）
+        /// </summary>
+        public int PayType { get; set; }
+
+        /// <summary>
+        /// 1 收款
+        /// </summary>
+        public int TradeType { get; set; }
+
+        /// <summary>
+        /// 用途：2 就诊卡充值
+        /// </summary>
+        public int UsePayment { get; set; }
+
+        /// <summary>
+        /// 交易状态：4 交易中 1 成功 7 失败
+        /// </summary>
+        public int TradeStatus { get; set; }
+
+        public decimal TradeAmount { get; set; }
+
+        /// <summary>
+        /// 院内交易号
+        /// </summary>
+        public string TradeNoHis { get; set; }
+
+        public string AuthCode { get; set; }
+
+        public string HospitalId { get; set; }
+
+        public string OperatorId { get; set; }
+
+        public DateTime CreateTime { get; set; }
+
+        public DateTime TradeTime { get; set; }
+    }
+}
