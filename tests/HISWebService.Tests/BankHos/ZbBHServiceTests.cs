@@ -74,7 +74,7 @@ namespace HISWebService.Tests.BankHos
         private static void ChargeTmp(decimal amount)
         {
             Exec("INSERT INTO OUT_ORDER_CHARGE_TMP (PAT_ID, CARD_ID, CHARGE_CLASS_ID, CHARGE_ID, CHARGE_TYPE, QUANTITY, UNIT, SPEC, PRICE, AMOUNT, PREFERENTIAL_AMOUNT, GET_AMOUNT,"
-                + " BILL_DEPT_ID, EXE_DEPT_ID, DOC_SYS_ID, IS_VERIFY, IS_INVALID, CREATE_TIME) VALUES (9, 9, 1, 2, 201, @p1, '次', '次', 20, @p0, 0.005, @p0, 'D2', 'D3', '1001', 1, 0, '2024-01-01 10:00:00')",
+                + " BILL_DEPT_ID, EXE_DEPT_ID, DOC_SYS_ID, IS_VERIFY, IS_INVALID, CREATE_TIME) VALUES (9, 9, 1, 2, 201, @p1, '次', '次', 20, @p0, 0, @p0, 'D2', 'D3', '1001', 1, 0, '2024-01-01 10:00:00')",
                 amount, amount / 20);
         }
 
