@@ -27,6 +27,11 @@ namespace ZYHISBLLComm
             return GetDALInstance<IDepartmentDAL>().SelectDepartmentById(deptId, true);
         }
 
+        public System.Data.DataSet GetRegisterDepartmentByInputCode(string inputCode, string flagInvalid)
+        {
+            return GetDALInstance<IDepartmentDAL>().SelectRegisterDepartmentByInputCode(inputCode, flagInvalid);
+        }
+
         /// <summary>
         /// 科室的门诊特性（诊断类型等），没有时为 null
         /// </summary>

@@ -97,6 +97,14 @@ namespace ZYHISBLLComm
         }
 
         /// <summary>
+        /// 费别字典（CHARGE_CLASS），where 为接在条件后的 SQL 片段（如 " AND CHARGE_CLASS_NAME='自费' "）
+        /// </summary>
+        public System.Data.DataSet GetChargeClassDictByWhere(string where)
+        {
+            return GetDALInstance<IDictListDAL>().SelectDsByString("SELECT * FROM CHARGE_CLASS WHERE 1 = 1 " + where + " ORDER BY CHARGE_CLASS_ID");
+        }
+
+        /// <summary>
         /// 民族ID，没有此民族时为 -1
         /// </summary>
         public int GetNationIdByName(string nationName)

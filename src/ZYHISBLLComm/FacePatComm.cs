@@ -90,6 +90,22 @@ namespace ZYHISBLLComm
         }
 
         /// <summary>
+        /// 绑定该银行卡的正常门诊卡，没有时为 null
+        /// </summary>
+        public OutCards GetOutCardsByBankNo(string bankCardNo)
+        {
+            return GetDALInstance<IOutCardsDAL>().SelectOutCardsByBankCard(bankCardNo);
+        }
+
+        /// <summary>
+        /// 把调用的入参记入错误日志（ERROR_LOG）
+        /// </summary>
+        public void AddErro(string inValue)
+        {
+            ZYHISDAL.ErrorLog.AddErrorLog("AddErro", inValue, "FacePatComm");
+        }
+
+        /// <summary>
         /// 按住院号查住院病人基本信息
         /// </summary>
         public DataSet InPatInfoQuery(string patInHosCode)

@@ -491,3 +491,31 @@ namespace ZYHISModel.Order.Drug
 namespace ZYHISBLLComm.Bill
 {
 }
+
+namespace ZYHISModel.MainPage
+{
+}
+
+namespace OBLALINMisFactory
+{
+}
+
+namespace ZYHISBLLComm.HisUtitlity
+{
+}
+
+namespace ZYHISBLLComm.HisBaseBusinessInterface
+{
+}
+
+namespace ZYHISBAINTERFACE
+{
+}
+
+namespace ZYHISBLLComm.PACSWebServiceSoapClient
+{
+}
+
+namespace ZYHISModel.CardPayment
+{
+}

@@ -216,6 +216,31 @@ namespace ZYHISBLLMZSK
         }
 
         /// <summary>
+        /// 银行签约卡挂号的挂号费：按挂号类别计费（isFirst 取初诊价，否则复诊价），大于 0 时开挂号费发票、以银行卡（系统用途 3 的支付方式）支付；
+        /// 挂号记下卡、院区、建立时间、金额与发票（无费用为 -1）。挂号类别无效时为 false
+        /// </summary>
+        public bool SaveRegisterInfoByBank(OutPAT outPat, bool isFirst, int registerClassId, RegisterInfo reg, HISDataObj obj)
+        {
+            string[] charge = new RegisterChargeBL(transfer, obj).GetRegisterChargeBaseAfterPreferential(
+                new ParamGetRegisterCharge { OutPatInfo = outPat, RegisterInfo = new RegisterInfo { RegisterClassId = registerClassId, IsFirst = isFirst } }).Split('|');
+            if (charge[0] != "1")
+            {
+                return false;
+            }
+            reg.Amount = Convert.ToDecimal(charge[1]);
+            reg.OutCardId = outPat.OutCardId;
+            reg.HospitalId = obj.HospitalId;
+            reg.CreateTime = obj.DateTimeNow;
+            reg.InvoiceId = -1;
+            if (reg.Amount > 0)
+            {
+                OutPayment payment = new OutPayment { PayType = GetDALInstance<ZYHISDAL.DICT.IDictListDAL>().SelectAllPaytype(3), UsageType = 3, InAmount = reg.Amount, IsInvoicePrint = true };
+                reg.InvoiceId = new RegisterBuilderBL(transfer, obj).CreateRegisterInvoice(outPat, reg, new List<OutPayment> { payment });
+            }
+            return true;
+        }
+
+        /// <summary>
         /// 患者全部有效的临时收费
         /// </summary>
         public IList<OutOrderChargeTmp> GetOutOrderChargeTmpByPatId(decimal patId)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using ZYHISBLLComm;
+using ZYHISDAL.Charge;
 using ZYHISDAL.DICT;
 using ZYHISDAL.Out;
 using ZYHISModel;
@@ -119,9 +120,9 @@ namespace ZYHISBLLMZSK
         }
 
         /// <summary>
-        /// 挂号费发票：一条挂号类别收费项目的明细，各支付方式一笔支付；返回发票ID
+        /// 挂号费发票：一条挂号类别收费项目的明细，各支付方式一笔支付，卡（患者账户，支付方式 2）支付的部分从账户扣款（余额须够）；返回发票ID
         /// </summary>
-        private decimal CreateRegisterInvoice(OutPAT outPat, RegisterInfo register, List<OutPayment> payList)
+        internal decimal CreateRegisterInvoice(OutPAT outPat, RegisterInfo register, List<OutPayment> payList)
         {
             DataRow registerClass = GetDALInstance<IRegisterClassDAL>().SelectRegisterClass("0").Tables[0].Select("REGISTER_CLASS_ID = " + register.RegisterClassId)[0];
             OutChargeMain main = new OutChargeMain
@@ -141,6 +142,17 @@ namespace ZYHISBLLMZSK
             foreach (OutPayment payment in payList)
             {
                 mainDAL.InsertOutChargePay(main.InvoiceId, payment.PayType, payment.InAmount - payment.OutAmount);
+            }
+            decimal cardPaid = payList.Where(p => p.PayType == 2).Sum(p => p.InAmount - p.OutAmount);
+            if (cardPaid > 0)
+            {
+                IPatAccountDAL accountDAL = GetDALInstance<IPatAccountDAL>();
+                ZYHISModel.COMM.PatAccount account = accountDAL.SelectPatAccountByOutPatId(outPat.OutPatId);
+                if (account == null || account.Balance < cardPaid)
+                {
+                    throw new Exception("账户余额不足");
+                }
+                accountDAL.AddPatAccountAmount(account, outPat.OutCardId, -cardPaid, 3, main.InvoiceId, register.OperatorId);
             }
             return main.InvoiceId;
         }

@@ -43,6 +43,7 @@ namespace ZYUtilTools
         /// </summary>
         地址信息 = 13,
         Address = 地址信息,
+        GetAddress = 地址信息,
 
         /// <summary>
         /// 民族（表 NATION）；CategoryNation 为另一写法

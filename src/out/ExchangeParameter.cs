@@ -6,9 +6,9 @@ using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.Xml;
 using ZYHISBLLComm.HisUtitlity;
-using OBLALINModel;
-using OBLALINModel.MainPage;
-using PelteTix;
+using ZYHISModel;
+using ZYHISModel.MainPage;
+using ZYUtilTools;
 using ZYHISDAL.DICT;
 using OBLALINMisFactory;
 using ZYHISBLLComm;
@@ -49,7 +49,7 @@ namespace HISWebService
                     strBuilder.Append(GetBackXmlHeader(funcode, "1", outModel.errMessage, outModel.outPat.CreateTime.ToString("yyyy-MM-dd HH:mm:ss"), ""));
                     strBuilder.Append("<Body>");
                     strBuilder.Append("<OutPatientNO>"+outModel.outPat.OutPatCode+"</OutPatientNO><OutPatientID>" + outModel.outPat.OutPatId.ToString() + "</OutPatientID><Money>" + outModel.patAccount.BalanceBack.ToString() + "</Money><CardStatus>" + (outModel.outCards.CardStatus == 1 ? 4 : outModel.outCards.CardStatus).ToString() + "</CardStatus>");
-                    strBuilder.Append("<Name>" + outModel.outPat.PatName + "</Name><Sex>" + outModel.outPat.SexName + "</Sex><Age>" + Age.AgeHelper.GetAge("", outModel.outPat.Birthdate, DateTime.Now, 0, 9999) + "</Age><BankCardNO>"+outModel.outCards.SignBankCardCode+"</BankCardNO>");
+                    strBuilder.Append("<Name>" + outModel.outPat.PatName + "</Name><Sex>" + outModel.outPat.SexName + "</Sex><Age>" + ZYHISBLLComm.Age.AgeHelper.GetAge("", outModel.outPat.Birthdate, DateTime.Now, 0, 9999) + "</Age><BankCardNO>"+outModel.outCards.SignBankCardCode+"</BankCardNO>");
                     strBuilder.Append("<IDCardNo>" + outModel.outPat.PatIdcard + "</IDCardNo><IDCardType>1</IDCardType>");
                     strBuilder.Append("<FeeType>0</FeeType><PhoneNO>" + outModel.outPat.Telphone + "</PhoneNO><Note></Note>");
                 }
@@ -103,7 +103,7 @@ namespace HISWebService
                     strB.Append("<HspID>"+ds.Tables[0].Rows[0]["PAT_IN_HOS_ID"].ToString()+"</HspID><OutPatientNO>"+ds.Tables[0].Rows[0]["PAT_IN_HOS_CODE"].ToString()+"</OutPatientNO>");
                     strB.Append("<Money>" + ds.Tables[0].Rows[0]["TOTAL_PREPAY"].ToString() + "</Money>");
                     strB.Append("<CardStatus>" + (outModel.outCards.CardStatus == 1 ? 4 : outModel.outCards.CardStatus).ToString() + "</CardStatus>");
-                    strB.Append("<Name>" + outModel.outPat.PatName + "</Name><Sex>" + outModel.outPat.SexName + "</Sex><Age>" + Age.AgeHelper.GetAge("", Convert.ToDateTime(ds.Tables[0].Rows[0]["BIRTHDATE"]), DateTime.Now, 0, 9999) + "</Age><BankCardNO>" + outModel.outCards.SignBankCardCode + "</BankCardNO>");
+                    strB.Append("<Name>" + outModel.outPat.PatName + "</Name><Sex>" + outModel.outPat.SexName + "</Sex><Age>" + ZYHISBLLComm.Age.AgeHelper.GetAge("", Convert.ToDateTime(ds.Tables[0].Rows[0]["BIRTHDATE"]), DateTime.Now, 0, 9999) + "</Age><BankCardNO>" + outModel.outCards.SignBankCardCode + "</BankCardNO>");
                     strB.Append("<IDCardNo>" + outModel.outPat.PatIdcard + "</IDCardNo><IDCardType>1</IDCardType>");
                     strB.Append("<FeeType>0</FeeType><PhoneNO>" + outModel.outPat.Telphone + "</PhoneNO>");
                     strB.Append("<DeptID>" + ds.Tables[0].Rows[0]["PAT_CLINIC_ID"].ToString() + "</DeptID><DeptName>" + ds.Tables[0].Rows[0]["DEPT_NAME"].ToString() + "</DeptName><PatientAreaNO>"+ds.Tables[0].Rows[0]["WARD_NAME"].ToString()+"</PatientAreaNO><BedNO>"+ds.Tables[0].Rows[0]["BED_NO"].ToString()+"</BedNO><Note></Note>");

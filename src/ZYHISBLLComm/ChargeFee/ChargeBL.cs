@@ -67,6 +67,11 @@ namespace ZYHISBLLComm.ChargeFee
             return GetDALInstance<IOutOrderChargeTmpDAL>().InsertOutOrderChargeTmp(tmp) > 0;
         }
 
+        public DataSet QueryInvoiceDeatilByDateAndoutPatId(string beginDate, string endDate, decimal outPatId)
+        {
+            return GetDALInstance<IOutChargeMainDAL>().SelectInvoiceDetailByDate(outPatId, beginDate, endDate);
+        }
+
         public DataSet SelectInvoiceMain(string invoiceId)
         {
             return GetDALInstance<IOutChargeCureDAL>().SelectInvoiceDetailIds(Convert.ToDecimal(invoiceId));

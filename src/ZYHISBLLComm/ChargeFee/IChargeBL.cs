@@ -15,6 +15,11 @@ namespace ZYHISBLLComm.ChargeFee
         IList<OutOrderChargeTmp> GetOutOrderChargeTmpListByAutoIdList(string autoIds);
 
         /// <summary>
+        /// 患者开票日期在 beginDate 至 endDate 的发票明细（含退费的负数明细）
+        /// </summary>
+        DataSet QueryInvoiceDeatilByDateAndoutPatId(string beginDate, string endDate, decimal outPatId);
+
+        /// <summary>
         /// 撤销划价：诊疗明细（ID 逗号分隔）置为未执行；有改到的行为 true
         /// </summary>
         bool ModifyInvoiceDetailChargeFlagExec(string invoiceDetailIds);

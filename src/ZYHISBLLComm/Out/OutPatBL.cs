@@ -43,6 +43,14 @@ namespace ZYHISBLLComm.Out
         }
 
         /// <summary>
+        /// 患者在该科室是否初诊：没有该科室的有效挂号
+        /// </summary>
+        public bool CheckIsFirstRegisterAndDisgnoseByDepId(decimal outPatId, string deptId)
+        {
+            return GetDALInstance<IRegisterDAL>().SelectRegisterCountByDept(outPatId, deptId) == 0;
+        }
+
+        /// <summary>
         /// 院内生成的卡号：按卡类型各自流水，10 位
         /// </summary>
         public string GetSpecialOutPatCode(int cardType)

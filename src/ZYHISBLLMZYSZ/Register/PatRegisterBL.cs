@@ -30,6 +30,14 @@ namespace ZYHISBLLMZYSZ.Register
         }
 
         /// <summary>
+        /// 患者当天（库时间）有效的挂号
+        /// </summary>
+        public System.Data.DataSet GetValidRegisterList(decimal outPatId)
+        {
+            return GetDALInstance<IRegisterDAL>().SelectValidRegisterList(outPatId, DataBaseInfo.GetDataBaseNow());
+        }
+
+        /// <summary>
         /// 写入门诊转科记录
         /// </summary>
         public bool AddReferralRecord(ReferralRecord referralRecord)

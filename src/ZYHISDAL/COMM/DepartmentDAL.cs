@@ -35,6 +35,12 @@ namespace ZYHISDAL.COMM
             return Query(sql + " ORDER BY ORDER_NO, DEPT_ID", args.ToArray());
         }
 
+        public DataSet SelectRegisterDepartmentByInputCode(string inputCode, string flagInvalid)
+        {
+            return Query("SELECT DEPT_ID AS ID, DEPT_NAME AS 科室 FROM DEPARTMENT WHERE FLAG_REGISTER = 1 AND FLAG_INVALID = @p1"
+                + " AND ifnull(INPUT_CODE, '') LIKE @p0 || '%' ORDER BY ORDER_NO, DEPT_ID", inputCode ?? "", flagInvalid);
+        }
+
         public OutDeptSpecial SelectOutDeptSpecial(string deptId)
         {
             return First<OutDeptSpecial>(Query("SELECT * FROM OUT_DEPT_SPECIAL WHERE DEPT_ID = @p0", deptId));

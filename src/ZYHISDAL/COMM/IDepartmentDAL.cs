@@ -27,5 +27,10 @@ namespace ZYHISDAL.COMM
         /// 院区的有效科室
         /// </summary>
         System.Data.DataSet SelectDepartmentByHospitalId(string hospitalId);
+
+        /// <summary>
+        /// 挂号科室：ID、科室；inputCode 为输入码开头（空串为全部）
+        /// </summary>
+        DataSet SelectRegisterDepartmentByInputCode(string inputCode, string flagInvalid);
     }
 }

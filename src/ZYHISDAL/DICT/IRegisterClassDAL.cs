@@ -11,5 +11,10 @@ namespace ZYHISDAL.DICT
         /// 作废标志为 flagInvalid（"0" 有效）的挂号类别，按序号排
         /// </summary>
         DataSet SelectRegisterClass(string flagInvalid);
+
+        /// <summary>
+        /// 有效挂号类别及其挂号费：REGISTER_CLASS_ID、REGISTER_CLASS_NAME、amount（初诊挂号费）
+        /// </summary>
+        DataSet SelectRegisterClassAmount();
     }
 }

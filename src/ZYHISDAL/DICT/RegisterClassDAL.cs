@@ -15,5 +15,10 @@ namespace ZYHISDAL.DICT
             return Query("SELECT REGISTER_CLASS_ID, REGISTER_CLASS_NAME, PRICE_FIRST, PRICE_SECOND, CHARGE_ID, ORDER_NO, FLAG_INVALID FROM REGISTER_CLASS"
                 + " WHERE FLAG_INVALID = @p0 ORDER BY ORDER_NO", flagInvalid);
         }
+
+        public DataSet SelectRegisterClassAmount()
+        {
+            return Query("SELECT REGISTER_CLASS_ID, REGISTER_CLASS_NAME, PRICE_FIRST AS amount FROM REGISTER_CLASS WHERE FLAG_INVALID = 0 ORDER BY ORDER_NO");
+        }
     }
 }

@@ -65,9 +65,14 @@ namespace ZYHISDAL.Out
         DataSet SelectInvoiceDetailInfoByConditions(decimal outPatId, System.DateTime beginTime, System.DateTime endTime);
 
         /// <summary>
-        /// 发票（ID 逗号分隔）及其支付合计
+        /// 发票（ID 逗号分隔）及其支付合计；第二张表为其明细（CHARGE_CODE、CHARGE_NAME、SPEC、UNIT、PRICE、QUANTITY、AMOUNT，执行科室 DEPT_NAME）
         /// </summary>
         DataSet SelectInvoiceInfo(string invoiceIds);
+
+        /// <summary>
+        /// 患者开票日期在范围内（含首尾两天）的发票明细，退费的为负数：CHARGE_CODE、CHARGE_NAME、UNIT、QUANTITY、GET_AMOUNT、EXE_DEPT_NAME、BILL_DEPT_NAME
+        /// </summary>
+        DataSet SelectInvoiceDetailByDate(decimal outPatId, string beginDate, string endDate);
 
         /// <summary>
         /// 门诊发票：患者（ID 大于 0 时）、发票号、卡号、操作员、院区为空的不作条件，开票时间在范围内

@@ -56,7 +56,7 @@ namespace ZYHISDAL.Out
         DataSet SelectOutOrderChargeTempForGarneVel(decimal patId);
 
         /// <summary>
-        /// 患者有效的临时收费按开单医生、科室合计
+        /// 患者有效的临时收费按开单医生、科室合计（ID 为“开单科室_医生”，CREATE_TIME 为最早开单时间）
         /// </summary>
         DataSet SelectOutOrderChargeTempForGarneVelByDoc(decimal patId);
 

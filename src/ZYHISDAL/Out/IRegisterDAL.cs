@@ -24,6 +24,16 @@ namespace ZYHISDAL.Out
         /// </summary>
         int SelectRegisterCount(decimal outPatId, string docId, DateTime registerDate);
 
+        /// <summary>
+        /// 患者在该科室的有效挂号数
+        /// </summary>
+        int SelectRegisterCountByDept(decimal outPatId, string deptId);
+
+        /// <summary>
+        /// 患者某日的有效挂号：REGISTER_ID、REGISTER_TYPE_NAME（挂号类别）、DEPT_ID、DEPT_NAME、REGISTER_TIME、AMOUNT
+        /// </summary>
+        DataSet SelectValidRegisterList(decimal outPatId, DateTime registerDate);
+
 
         /// <summary>
         /// 按挂号ID取挂号记录，没有时为 null

@@ -103,7 +103,18 @@ namespace ZYHISDAL.Out
         public DataSet SelectInvoiceInfo(string invoiceIds)
         {
             return Query("SELECT M.*, (SELECT SUM(Y.AMOUNT) FROM OUT_CHARGE_PAY Y WHERE Y.INVOICE_ID = M.INVOICE_ID) AS PAY_AMOUNT FROM OUT_CHARGE_MAIN M"
-                + " WHERE instr(',' || @p0 || ',', ',' || M.INVOICE_ID || ',') > 0 ORDER BY M.INVOICE_ID", invoiceIds);
+                + " WHERE instr(',' || @p0 || ',', ',' || M.INVOICE_ID || ',') > 0 ORDER BY M.INVOICE_ID;"
+                + " SELECT D.INVOICE_ID, D.INVOICE_DETAIL_ID, D.CHARGE_ID, P.CHARGE_CODE, P.CHARGE_NAME, P.SPEC, P.MEASURE_UNIT_NAME AS UNIT, D.PRICE, D.QUANTITY, D.AMOUNT,"
+                + " D.GET_AMOUNT, E.DEPT_NAME FROM OUT_CHARGE_CURE D LEFT JOIN CHARGE_PRICE P ON P.CHARGE_ID = D.CHARGE_ID LEFT JOIN DEPARTMENT E ON E.DEPT_ID = D.EXE_DEPT_ID"
+                + " WHERE instr(',' || @p0 || ',', ',' || D.INVOICE_ID || ',') > 0 ORDER BY D.INVOICE_ID, D.INVOICE_DETAIL_ID", invoiceIds);
+        }
+
+        public DataSet SelectInvoiceDetailByDate(decimal outPatId, string beginDate, string endDate)
+        {
+            return Query("SELECT P.CHARGE_CODE, P.CHARGE_NAME, P.MEASURE_UNIT_NAME AS UNIT, D.QUANTITY, D.GET_AMOUNT, E.DEPT_NAME AS EXE_DEPT_NAME, B.DEPT_NAME AS BILL_DEPT_NAME"
+                + " FROM OUT_CHARGE_CURE D JOIN OUT_CHARGE_MAIN M ON M.INVOICE_ID = D.INVOICE_ID LEFT JOIN CHARGE_PRICE P ON P.CHARGE_ID = D.CHARGE_ID"
+                + " LEFT JOIN DEPARTMENT E ON E.DEPT_ID = D.EXE_DEPT_ID LEFT JOIN DEPARTMENT B ON B.DEPT_ID = D.BILL_DEPT_ID"
+                + " WHERE M.OUT_PAT_ID = @p0 AND date(M.CREATE_TIME) BETWEEN date(@p1) AND date(@p2) ORDER BY M.INVOICE_ID, D.INVOICE_DETAIL_ID", outPatId, beginDate, endDate);
         }
 
         public DataSet SelectInvoiceMainByConditions(decimal outPatId, string invoiceCode, string outPatCode, string operatorId, System.DateTime beginTime, System.DateTime endTime, string hospitalId)

@@ -32,6 +32,18 @@ namespace ZYHISDAL.Out
         }
 
 
+        public int SelectRegisterCountByDept(decimal outPatId, string deptId)
+        {
+            return Convert.ToInt32(Scalar("SELECT COUNT(*) FROM REGISTER WHERE OUT_PAT_ID = @p0 AND DEPT_ID = @p1 AND FLAG_INVALID = 0", outPatId, deptId));
+        }
+
+        public DataSet SelectValidRegisterList(decimal outPatId, DateTime registerDate)
+        {
+            return Query("SELECT R.REGISTER_ID, C.REGISTER_CLASS_NAME AS REGISTER_TYPE_NAME, R.DEPT_ID, D.DEPT_NAME, R.REGISTER_TIME, R.AMOUNT FROM REGISTER R"
+                + " LEFT JOIN REGISTER_CLASS C ON C.REGISTER_CLASS_ID = R.REGISTER_CLASS_ID LEFT JOIN DEPARTMENT D ON D.DEPT_ID = R.DEPT_ID"
+                + " WHERE R.OUT_PAT_ID = @p0 AND R.FLAG_INVALID = 0 AND date(R.REGISTER_TIME) = date(@p1) ORDER BY R.REGISTER_TIME", outPatId, registerDate);
+        }
+
         public RegisterInfo SelectRegisterById(decimal registerId)
         {
             return First<RegisterInfo>(Query("SELECT * FROM REGISTER WHERE REGISTER_ID = @p0", registerId));

@@ -249,7 +249,7 @@ namespace HISWebService.BankHos
                 }
                 else
                 {
-                    string checkstatus= fpc.CheckOutCardsStatus(HisCardNo, 1, ref oc);
+                    string checkstatus= fpc.CheckOutCardsStatus(HisCardNo, 1, out oc);
                     if (checkstatus != "")
                     {
                         strErr = "该就诊卡当前不可用";
@@ -466,9 +466,9 @@ namespace HISWebService.BankHos
                 FaceOutPrepay fo = new FaceOutPrepay(transfer, obj);
                 ZYHISBLLComm.Out.OutPatBL outp = new ZYHISBLLComm.Out.OutPatBL(obj);
                 oc = fpc.GetOutCardsByBankNo(BankCardNo);
-                bool isFirst = outp.CheckIsFirstRegisterAndDisgnoseByDepId(oc.OutPatId, DeptId);
+                bool isFirst = outp.CheckIsFirstRegisterAndDisgnoseByDepId(oc?.OutPatId ?? -1, DeptId);
                 OutCards ocard = null;
-                string checkstatus= fpc.CheckOutCardsStatus(oc.OutCardNo, 1, ref ocard);
+                string checkstatus= fpc.CheckOutCardsStatus(oc?.OutCardNo, 1, out ocard);
                 if (oc == null || checkstatus!="")
                 {
                     result = 0;
@@ -670,7 +670,7 @@ namespace HISWebService.BankHos
             {
                 summs = fpc.GetOutCardsByBankNo(BankCardNo);
                  OutCards ocard = null;
-                 string checkstatus = fpc.CheckOutCardsStatus(summs.OutCardNo, 1, ref ocard);
+                 string checkstatus = fpc.CheckOutCardsStatus(summs?.OutCardNo, 1, out ocard);
                 if (summs == null || checkstatus!="")
                 {
                     strErr = "该就诊卡当前不可用或未签约！";
@@ -749,7 +749,7 @@ namespace HISWebService.BankHos
             {
                 summs = fpc.GetOutCardsByBankNo(BankCardNo);
                  OutCards ocard = null;
-                 string checkstatus = fpc.CheckOutCardsStatus(summs.OutCardNo, 1, ref ocard);
+                 string checkstatus = fpc.CheckOutCardsStatus(summs?.OutCardNo, 1, out ocard);
                 if (summs == null || checkstatus != "")
                 {
                     strErr = "该就诊卡当前不可用或未签约！";
