@@ -255,6 +255,7 @@ namespace ZYHISBLLComm
                 cure.DocSysId = tmp.DocSysId;
                 cure.BillDeptId = tmp.BillDeptId;
                 cure.ExeDeptId = tmp.ExeDeptId;
+                cure.SelfBurdenRatio = tmp.SelfBurdenRatio;
                 cure.Id1 = tmp.Id1;
                 cure.Col1 = tmp.Col1;
                 cure.HospitalId = tmp.HospitalId;

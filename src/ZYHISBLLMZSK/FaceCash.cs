@@ -20,9 +20,8 @@ namespace ZYHISBLLMZSK
     public class FaceCash : AbstractBLL
     {
         /// <summary>
-        /// 发票支付方式（OUT_CHARGE_PAY.PAY_TYPE_ID）：1 现金 2 卡（患者账户）支付
+        /// 发票支付方式（OUT_CHARGE_PAY.PAY_TYPE_ID）：2 卡（患者账户）支付
         /// </summary>
-        private const int PayTypeCash = 1;
         private const int PayTypeCard = 2;
 
         public FaceCash(HISDataObj hisDataObj)
@@ -37,7 +36,7 @@ namespace ZYHISBLLMZSK
 
         /// <summary>
         /// 换卡：原卡须为正常卡，新卡号（同卡类型）不能已在用；新卡接过原卡的患者、账户与主卡标志，原卡置为已换卡（2），
-        /// 患者的当前卡改为新卡；现金（selCash）、账户（blancePay）支付的换卡费开一张发票并从账户扣款，成功时 message 为其发票ID。
+        /// 患者的当前卡改为新卡；selCash 为 "1"（使用账户余额补办）时，blancePay 金额的换卡费开一张发票并从账户余额扣款，成功时 message 为其发票ID。
         /// 成功时 newCardId 为新卡ID；失败时 message 为原因
         /// </summary>
         public bool HuanKa(ref string message, string newOutCardNo, decimal oldOutCardId, string selCash, string blancePay, int newCardType,
@@ -73,11 +72,12 @@ namespace ZYHISBLLMZSK
                 newCardId = dal.SelectOutCards(newOutCardNo, newCardType, 0).OutCardId;
                 tran.LastOperationSuccess = dal.UpdateCardStatus(oldOutCardId, 2, newCardId);
             }
-            if (tran.LastOperationSuccess && Amount(selCash) + Amount(blancePay) > 0)
+            decimal fee = selCash == "1" ? Amount(blancePay) : 0;
+            if (tran.LastOperationSuccess && fee > 0)
             {
                 try
                 {
-                    message = ChargeCardFee(tran, oldCard.OutPatId, newCardId, Amount(selCash), Amount(blancePay)).ToString();
+                    message = ChargeCardFee(tran, oldCard.OutPatId, newCardId, fee).ToString();
                 }
                 catch (Exception ex)
                 {
@@ -90,7 +90,7 @@ namespace ZYHISBLLMZSK
         }
 
         /// <summary>
-        /// 建档建卡：写入患者、卡（卡类型按卡号长度，没有对应长度的为 1）与账户；payment 金额大于 0 时充值；charges 记为患者的临时收费。
+        /// 建档建卡：写入患者、卡（卡类型按卡号长度，没有对应长度的为 1）与账户；payment 金额大于 0 时充值（资金性质取 payment.FundProp，未给为 1 预交金）；charges 记为患者的临时收费。
         /// 返回充值的预交金ID，不充值时为新患者ID；失败为 0。其余参数调用方均传默认值
         /// </summary>
         public decimal AddOutPatient(OutPAT outPat, string isVip, DataTable patList, OutPrepayPaymentRecord payment, List<OutCreateCardCharge> charges,
@@ -137,8 +137,9 @@ namespace ZYHISBLLMZSK
                 return outPat.OutPatId;
             }
             OutPrepayRecord prepay = NewPrepayRecord(outPat.OutPatId, outPat.OutCardId, card.PatAccountId, 1, payment.Amount);
+            prepay.PrepayProp = payment.FundProp > 0 ? payment.FundProp : 1;
             return ExCardRecharge(new List<OutPrepayPaymentRecord> { payment }, prepay,
-                new ParamAddPatAccountRecords { PatId = outPat.OutPatId, CardId = outPat.OutCardId, Amount = payment.Amount, AmountProp = 1, AmountType = 1 });
+                new ParamAddPatAccountRecords { PatId = outPat.OutPatId, CardId = outPat.OutCardId, Amount = payment.Amount, AmountProp = prepay.PrepayProp, AmountType = 1 });
         }
 
         /// <summary>
@@ -287,31 +288,24 @@ namespace ZYHISBLLMZSK
         }
 
         /// <summary>
-        /// 换卡费：开一张发票，现金、账户支付各记一笔，账户支付从账户扣款（余额须够）；返回发票ID
+        /// 换卡费：开一张发票，记一笔卡（账户）支付并从账户扣款（余额须够）；返回发票ID
         /// </summary>
-        private decimal ChargeCardFee(ITransfer tran, decimal outPatId, decimal cardId, decimal cash, decimal balancePay)
+        private decimal ChargeCardFee(ITransfer tran, decimal outPatId, decimal cardId, decimal balancePay)
         {
             IOutChargeMainDAL mainDAL = GetDALInstance<IOutChargeMainDAL>(tran);
             OutChargeMain main = new OutChargeMain
             {
-                OutPatId = outPatId, CardId = cardId, Amount = cash + balancePay, GetAmount = cash + balancePay, InvoiceType = 1, OperatorId = hisDataObj.UserSysId,
+                OutPatId = outPatId, CardId = cardId, Amount = balancePay, GetAmount = balancePay, InvoiceType = 1, OperatorId = hisDataObj.UserSysId,
                 OperatorDeptId = hisDataObj.DeptId, HospitalId = hisDataObj.HospitalId, ChargeTime = hisDataObj.DateTimeNow, CreateTime = hisDataObj.DateTimeNow
             };
+            PatAccount account = GetDALInstance<IPatAccountDAL>(tran).SelectPatAccountByOutPatId(outPatId);
+            if (account == null || account.Balance < balancePay)
+            {
+                throw new Exception("账户余额不足");
+            }
             main.InvoiceId = mainDAL.InsertOutChargeMain(main);
-            if (cash > 0)
-            {
-                mainDAL.InsertOutChargePay(main.InvoiceId, PayTypeCash, cash);
-            }
-            if (balancePay > 0)
-            {
-                PatAccount account = GetDALInstance<IPatAccountDAL>(tran).SelectPatAccountByOutPatId(outPatId);
-                if (account == null || account.Balance < balancePay)
-                {
-                    throw new Exception("账户余额不足");
-                }
-                mainDAL.InsertOutChargePay(main.InvoiceId, PayTypeCard, balancePay);
-                GetDALInstance<IPatAccountDAL>(tran).AddPatAccountAmount(account, cardId, -balancePay, 3, main.InvoiceId, hisDataObj.UserSysId);
-            }
+            mainDAL.InsertOutChargePay(main.InvoiceId, PayTypeCard, balancePay);
+            GetDALInstance<IPatAccountDAL>(tran).AddPatAccountAmount(account, cardId, -balancePay, 3, main.InvoiceId, hisDataObj.UserSysId);
             return main.InvoiceId;
         }
 

@@ -137,7 +137,7 @@ namespace ZYHISBLLMZSK
             {
                 InvoiceId = main.InvoiceId, OutPatId = outPat.OutPatId, CardId = outPat.OutCardId, ChargeId = Convert.ToDecimal(registerClass["CHARGE_ID"]),
                 Price = register.Amount, Quantity = 1, Amount = register.Amount, GetAmount = register.Amount, DocSysId = register.DocId, BillDeptId = register.DeptId,
-                ExeDeptId = register.DeptId, HospitalId = hisDataObj.HospitalId, CreateTime = hisDataObj.DateTimeNow
+                ExeDeptId = register.DeptId, SelfBurdenRatio = 100, HospitalId = hisDataObj.HospitalId, CreateTime = hisDataObj.DateTimeNow
             });
             foreach (OutPayment payment in payList)
             {

@@ -40,6 +40,11 @@ namespace ZYHISModel
         public string ExeDeptId { get; set; }
 
         /// <summary>
+        /// 自负比例（%）
+        /// </summary>
+        public decimal SelfBurdenRatio { get; set; }
+
+        /// <summary>
         /// 收费类型（11 体检）
         /// </summary>
         public decimal Id1 { get; set; }

@@ -64,7 +64,7 @@ namespace ZYHISDAL.Charge
 
         /// <summary>
         /// 入院在日期范围内（为空不作条件）的计费记录：表 0 应收合计 ALL_AMOUNT；表 1 明细（计费记录的列及 GET_AMOUNT 应收、IN_PAT_NAME、
-        /// CHARGE_CLASS_NAME、IN_DEPT_NAME 在院科室、SPEC、UNIT_NAME、DEPT_NAME 执行科室）
+        /// CHARGE_CLASS_NAME、IN_DEPT_NAME 在院科室、SPEC、UNIT_NAME、DEPT_NAME 执行科室、PAT_IN_HOS_CODE、CHARGE_CODE 及发票、核算、病案、收入、财务项目的编码与名称）
         /// </summary>
         DataSet SelectInBillRecordByPatInHosId(decimal patInHosId, string beginDate, string endDate);
 

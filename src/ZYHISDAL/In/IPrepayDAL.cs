@@ -42,9 +42,9 @@ namespace ZYHISDAL.In
         bool AddTotalPrepay(decimal patInHosId, decimal amount);
 
         /// <summary>
-        /// 住院号对应入院在时间范围内的押金记录，每笔支付一行（PAY_TYPE_ID、PAY_TYPE_NAME、PAY_AMOUNT、CARD_CODE、BUSINESS_NO）
+        /// 住院号或门诊卡号（门诊与住院同卡）对应各次入院在时间范围内的押金记录，每笔支付一行（PAY_TYPE_ID、PAY_TYPE_NAME、PAY_AMOUNT、CARD_CODE、BUSINESS_NO）
         /// </summary>
-        DataSet SelectInPrepayRecord(string patInHosCode, DateTime beginTime, DateTime endTime);
+        DataSet SelectInPrepayRecord(string code, DateTime beginTime, DateTime endTime);
 
         /// <summary>
         /// 入院记录是否已有该支付业务号的押金

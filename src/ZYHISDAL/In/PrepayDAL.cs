@@ -48,11 +48,12 @@ namespace ZYHISDAL.In
             return Execute("UPDATE PAT_IN_HOSPITAL SET TOTAL_PREPAY = ifnull(TOTAL_PREPAY, 0) + @p1 WHERE PAT_IN_HOS_ID = @p0", patInHosId, amount) > 0;
         }
 
-        public DataSet SelectInPrepayRecord(string patInHosCode, DateTime beginTime, DateTime endTime)
+        public DataSet SelectInPrepayRecord(string code, DateTime beginTime, DateTime endTime)
         {
             return Query("SELECT R.*, Y.PAY_TYPE_ID, T.PAY_TYPE_NAME, Y.AMOUNT AS PAY_AMOUNT, Y.CARD_CODE, Y.BUSINESS_NO FROM PREPAY_RECORD R"
                 + " JOIN PAT_IN_HOSPITAL P ON P.PAT_IN_HOS_ID = R.PAT_IN_HOS_ID JOIN PREPAY_PAYMENT_RECORD Y ON Y.PREPAY_ID = R.PREPAY_ID"
-                + " LEFT JOIN PAY_TYPE T ON T.PAY_TYPE_ID = Y.PAY_TYPE_ID WHERE P.PAT_IN_HOS_CODE = @p0 AND R.CREATE_TIME BETWEEN @p1 AND @p2 ORDER BY R.PREPAY_ID", patInHosCode, beginTime, endTime);
+                + " LEFT JOIN PAY_TYPE T ON T.PAY_TYPE_ID = Y.PAY_TYPE_ID WHERE (P.PAT_IN_HOS_CODE = @p0 OR P.OUT_PAT_ID IN (SELECT OUT_PAT_ID FROM OUT_CARDS WHERE OUT_CARD_NO = @p0))"
+                + " AND R.CREATE_TIME BETWEEN @p1 AND @p2 ORDER BY R.PREPAY_ID", code, beginTime, endTime);
         }
 
         public bool IsExistPrepayRecord(decimal patInHosId, string businessNo)

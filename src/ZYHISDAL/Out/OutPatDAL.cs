@@ -23,8 +23,8 @@ namespace ZYHISDAL.Out
 
         public OutPAT SelectOutPatByOPID(decimal outPatId)
         {
-            return First<OutPAT>(Query("SELECT O.*, X.SEX_NAME, N.NATION_NAME FROM OUT_PAT O LEFT JOIN SEX X ON X.SEX_ID = O.SEX LEFT JOIN NATION N ON N.NATION_ID = O.NATION_ID"
-                + " WHERE O.OUT_PAT_ID = @p0", outPatId));
+            return First<OutPAT>(Query("SELECT O.*, X.SEX_NAME, N.NATION_NAME, C.CHARGE_CLASS_NAME FROM OUT_PAT O LEFT JOIN SEX X ON X.SEX_ID = O.SEX"
+                + " LEFT JOIN NATION N ON N.NATION_ID = O.NATION_ID LEFT JOIN CHARGE_CLASS C ON C.CHARGE_CLASS_ID = O.CHARGE_CLASS_ID WHERE O.OUT_PAT_ID = @p0", outPatId));
         }
 
         public decimal SelectOutPatIdByIDCard(string idCardNo)
@@ -35,8 +35,8 @@ namespace ZYHISDAL.Out
 
         public OutPAT SelectOutPatByOPCode(string outPatCode, int cardType)
         {
-            return First<OutPAT>(Query("SELECT P.*, X.SEX_NAME FROM OUT_CARDS C JOIN OUT_PAT P ON P.OUT_PAT_ID = C.OUT_PAT_ID LEFT JOIN SEX X ON X.SEX_ID = P.SEX"
-                + " WHERE C.OUT_CARD_NO = @p0 AND C.CARD_TYPE = @p1 AND C.CARD_STATUS = 0 AND P.FLAG_INVALID = 0", outPatCode, cardType));
+            return First<OutPAT>(Query("SELECT P.*, X.SEX_NAME, K.CHARGE_CLASS_NAME FROM OUT_CARDS C JOIN OUT_PAT P ON P.OUT_PAT_ID = C.OUT_PAT_ID LEFT JOIN SEX X ON X.SEX_ID = P.SEX"
+                + " LEFT JOIN CHARGE_CLASS K ON K.CHARGE_CLASS_ID = P.CHARGE_CLASS_ID WHERE C.OUT_CARD_NO = @p0 AND C.CARD_TYPE = @p1 AND C.CARD_STATUS = 0 AND P.FLAG_INVALID = 0", outPatCode, cardType));
         }
 
         public bool InsertOutPat(OutPAT outPat)

@@ -528,6 +528,7 @@ namespace HISWebService.BankHos
                 outModel = IBankHis.ReissuePatCard(inModel, una_patCode, c_selectCash, m_balancePay, ty_where, reason, ref invoiceIdList, ref newCardId);
                 if (outModel.result == "1")
                 {
+                    xmlStr.Append(GetBackXmlHeader("1", ""));
                     xmlStr.Append("<resultlist><result>");
                     xmlStr.Append("<textCode>" + outModel.result + "</textCode>");
                     xmlStr.Append("<invoiceIdList>" + invoiceIdList + "</invoiceIdList>");
