@@ -112,7 +112,10 @@ CREATE TABLE IF NOT EXISTS HOSPITALS (
     START_TIME DATETIME,
     STOP_TIME DATETIME,
     BEF_HOSPITAL_ID TEXT,                 -- 上级院区
-    HOSPITAL_CODE_WANGYI TEXT             -- 网医平台的院区编码
+    HOSPITAL_CODE_WANGYI TEXT,            -- 网医平台的院区编码
+    HOS_ID_VS_ALI_WECHAT TEXT,            -- 移动支付平台的商户号；门诊、住院另有的（不为空或 -1）
+    MZ_MOBILE_PAYMENT_MERCHANTS TEXT DEFAULT '-1',
+    ZY_MOBILE_PAYMENT_MERCHANTS TEXT DEFAULT '-1'
 );
 
 -- 子系统、角色可用的子系统、菜单权限、角色的菜单权限
@@ -2815,14 +2818,17 @@ CREATE TABLE IF NOT EXISTS MOBILE_PAYMENT_RECORD (
     PAY_TYPE INTEGER,
     TRADE_TYPE INTEGER,
     USE_PAYMENT INTEGER,
-    TRADE_STATUS INTEGER,                 -- 4 交易中 1 成功 7 失败
+    TRADE_STATUS INTEGER,                 -- 4 交易中 1 成功 5 已付款、HIS 未结算（异常） 6 已撤销 7 失败
     TRADE_AMOUNT NUMERIC,
     TRADE_NO_HIS TEXT,
     AUTH_CODE TEXT,
     HOSPITAL_ID TEXT,
     OPERATOR_ID TEXT,
     CREATE_TIME DATETIME,
-    TRADE_TIME DATETIME
+    TRADE_TIME DATETIME,
+    TRANSACTION_ID TEXT,                  -- 平台流水号（退款为平台退款号）
+    OPEN_ID TEXT,                         -- 付款人
+    RELATION_TRADE_NO_HIS TEXT            -- 退款（TRADE_TYPE 2）所退的交易
 );
 CREATE TABLE IF NOT EXISTS NET_PAYMENT_VS_INVOICE (
     AUTO_ID INTEGER PRIMARY KEY,

@@ -25,6 +25,7 @@ namespace Stubs
             Mcu.McuServer.Start();
             SmartPharmacy.SmartPharmacyServer.Start();
             CybeNixPay.CybeNixPayServer.Start();
+            NetPay.NetPayServer.Start();
             Console.WriteLine("按 Ctrl+C 结束");
             Thread.Sleep(Timeout.Infinite);
         }

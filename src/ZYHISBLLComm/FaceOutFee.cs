@@ -116,5 +116,21 @@ namespace ZYHISBLLComm
             IOutChargeCureDAL dal = GetDALInstance<IOutChargeCureDAL>();
             return outChargeList.Count(cure => dal.InsertLabOutChargeCure(cure.InvoiceDetailId));
         }
+
+        /// <summary>
+        /// 患者待收的临时收费（OUT_ORDER_CHARGE_TMP 的列）；费别为 -1 时不作条件。其余条件调用方均传默认值
+        /// </summary>
+        public System.Data.DataSet GetDataSetByPatId(decimal patId, int chargeClassId, string isSelf, string registerId, string isGroup)
+        {
+            return GetDALInstance<IOutOrderChargeTmpDAL>().SelectOutOrderChargeTmpDsByPatId(patId, chargeClassId);
+        }
+
+        /// <summary>
+        /// 按 AutoId 取临时收费，没有时为 null
+        /// </summary>
+        public OutOrderChargeTmp GetOutOrderChargeTmpById(decimal autoId)
+        {
+            return GetDALInstance<IOutOrderChargeTmpDAL>().SelectOutOrderChargeTmpById(autoId);
+        }
     }
 }

@@ -21,5 +21,13 @@ namespace ZYHISBLLMZSK
         {
             return GetDALInstance<IRegisterDAL>().UpdateRegisterClearCharge(outPatId);
         }
+
+        /// <summary>
+        /// 收款前调整药房（原为存储过程）：执行设置的语句 sql（@p0 患者、@p1 工作站、@p2 收款员），返回改到的行数；语句出错时抛出
+        /// </summary>
+        public int RunChanePharmacyBeforeCash(string sql, decimal patId, int workStationId, string casherId)
+        {
+            return GetDALInstance<IOutOrderChargeTmpDAL>().ExecChangePharmacySql(sql, patId, workStationId, casherId);
+        }
     }
 }

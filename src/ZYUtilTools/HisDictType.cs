@@ -59,6 +59,11 @@ namespace ZYUtilTools
         /// <summary>
         /// 全部支付方式（表 PAY_TYPE）
         /// </summary>
-        AllPayType = Nations + 1
+        AllPayType = Nations + 1,
+
+        /// <summary>
+        /// 门诊支付方式：同 AllPayType
+        /// </summary>
+        OUT_PAYMENTMETHOD = AllPayType
     }
 }

@@ -29,5 +29,15 @@ namespace ZYHISDAL.Out
         /// 发票明细（ID 逗号分隔）中所在发票由成功的移动支付交易收费的
         /// </summary>
         System.Collections.Generic.IList<string> SelectPaidInvoiceDetailIds(string invoiceDetailIds);
+
+        /// <summary>
+        /// 院内交易号的交易记录（有多条时取最新的），没有时为 null
+        /// </summary>
+        MobilePaymentRecord SelectMobilePaymentRecord(string tradeNoHis);
+
+        /// <summary>
+        /// 交易已成功退款的金额合计（退款记录 TRADE_TYPE 2、TRADE_STATUS 1）
+        /// </summary>
+        decimal SelectRefundedAmount(string tradeNoHis);
     }
 }

@@ -110,5 +110,15 @@ namespace ZYHISDAL.Out
         /// 改临时收费的医嘱ID
         /// </summary>
         bool UpdateOrderId(decimal autoId, decimal orderId);
+
+        /// <summary>
+        /// 患者待收的临时收费（OUT_ORDER_CHARGE_TMP 的列）；费别为 -1 时不作条件
+        /// </summary>
+        DataSet SelectOutOrderChargeTmpDsByPatId(decimal patId, int chargeClassId);
+
+        /// <summary>
+        /// 执行院方设置的收款前调整药房的语句（@p0 患者、@p1 工作站、@p2 收款员），返回改到的行数
+        /// </summary>
+        int ExecChangePharmacySql(string sql, decimal patId, int workStationId, string casherId);
     }
 }

@@ -42,5 +42,16 @@ namespace ZYHISDAL.Out
             }
             return ids;
         }
+
+        public MobilePaymentRecord SelectMobilePaymentRecord(string tradeNoHis)
+        {
+            return First<MobilePaymentRecord>(Query("SELECT * FROM MOBILE_PAYMENT_RECORD WHERE TRADE_NO_HIS = @p0 ORDER BY MOB_PAYMENT_ID DESC", tradeNoHis));
+        }
+
+        public decimal SelectRefundedAmount(string tradeNoHis)
+        {
+            return System.Convert.ToDecimal(Scalar("SELECT IFNULL(SUM(TRADE_AMOUNT), 0) FROM MOBILE_PAYMENT_RECORD WHERE RELATION_TRADE_NO_HIS = @p0"
+                + " AND TRADE_TYPE = 2 AND TRADE_STATUS = 1", tradeNoHis));
+        }
     }
 }

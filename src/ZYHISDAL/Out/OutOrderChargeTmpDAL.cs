@@ -136,5 +136,16 @@ namespace ZYHISDAL.Out
         {
             return Execute("UPDATE OUT_ORDER_CHARGE_TMP SET ORDER_ID = @p1 WHERE AUTO_ID = @p0", autoId, orderId) > 0;
         }
+
+        public DataSet SelectOutOrderChargeTmpDsByPatId(decimal patId, int chargeClassId)
+        {
+            return Query("SELECT * FROM OUT_ORDER_CHARGE_TMP WHERE PAT_ID = @p0 AND IS_INVALID = 0 AND (@p1 = -1 OR CHARGE_CLASS_ID = @p1) ORDER BY AUTO_ID",
+                patId, chargeClassId);
+        }
+
+        public int ExecChangePharmacySql(string sql, decimal patId, int workStationId, string casherId)
+        {
+            return Execute(sql, patId, workStationId, casherId);
+        }
     }
 }

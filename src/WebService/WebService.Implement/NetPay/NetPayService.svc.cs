@@ -373,8 +373,8 @@ namespace HISWebService.NetPay
                 record.TradeTime = mobileRsp.TradeTime;
                 record.TransactionId = mobileRsp.TransactionId;
                 mobileBL.UpdateMobilePaymentRecord(record);
-                cashSuc = dispatcher.CreateCollectFee(ref invoiceIds, outCfmModel, outPayments, currentWorkStation, operatorId,
-                                                                            gatheringBuyer, ref invoiceModels, ref warningText);
+                cashSuc = dispatcher.CreateCollectFee(out invoiceIds, outCfmModel, outPayments, currentWorkStation, operatorId,
+                                                                            gatheringBuyer, out invoiceModels, out warningText);
                 if (cashSuc)
                 {
                     prescriptionIds = StringHelper.GetStrJoinFromList(invoiceIds, ",");
