@@ -26,6 +26,7 @@ namespace Stubs
             SmartPharmacy.SmartPharmacyServer.Start();
             CybeNixPay.CybeNixPayServer.Start();
             NetPay.NetPayServer.Start();
+            MobileDoctor.MobileDoctorServer.Start();
             Console.WriteLine("按 Ctrl+C 结束");
             Thread.Sleep(Timeout.Infinite);
         }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using ZYHISDAL;
 using ZYHISDAL.DICT;
 using ZYHISModel;
@@ -12,6 +13,7 @@ namespace ZYHISBLLComm
     {
         public HISDataObj hisDataObj;
         public ITransfer transfer;
+        private readonly Dictionary<string, Queue<decimal>> serialsPool = new Dictionary<string, Queue<decimal>>();
 
         protected AbstractBLL()
             : this(null, null)
@@ -51,6 +53,36 @@ namespace ZYHISBLLComm
             return ClassBuilder.GetInstance().GetClass<T>(transfer, hisDataObj);
         }
     
+
+        /// <summary>
+        /// 预取 count 个某序列的新值备用；isClear 时先丢掉该序列未用完的值
+        /// </summary>
+        public void CreateGetSerialsPool(string serialName, int count, bool isClear)
+        {
+            Queue<decimal> pool;
+            if (isClear || !serialsPool.TryGetValue(serialName, out pool))
+            {
+                pool = serialsPool[serialName] = new Queue<decimal>();
+            }
+            foreach (decimal serial in GetDALInstance<ICreateSerial>().GetNBewSerials(serialName, count))
+            {
+                pool.Enqueue(serial);
+            }
+        }
+
+        /// <summary>
+        /// 取预取的序列值；用完时再取一个
+        /// </summary>
+        public decimal GetSerialBySerialsPool(string serialName)
+        {
+            Queue<decimal> pool;
+            if (!serialsPool.TryGetValue(serialName, out pool) || pool.Count == 0)
+            {
+                CreateGetSerialsPool(serialName, 1, false);
+                pool = serialsPool[serialName];
+            }
+            return pool.Dequeue();
+        }
 
         /// <summary>
         /// 按系统用户ID取系统用户，没有时为 null

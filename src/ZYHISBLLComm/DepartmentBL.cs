@@ -47,5 +47,22 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<IDepartmentDAL>().SelectDepartmentByHospitalId(hospitalId);
         }
+    
+
+        /// <summary>
+        /// 与科室同院区的门诊药房（逗号相隔）
+        /// </summary>
+        public string GetOutDeptPharmacyDepts(string deptId)
+        {
+            return GetDALInstance<IDepartmentDAL>().SelectOutPharmacyIds(deptId);
+        }
+
+        /// <summary>
+        /// 药房科室（是否静配中心），科室不存在时为 null
+        /// </summary>
+        public PharmacyDepts GetPharmacyDeptModel(string deptId)
+        {
+            return GetDALInstance<IDepartmentDAL>().SelectPharmacyDept(deptId);
+        }
     }
 }

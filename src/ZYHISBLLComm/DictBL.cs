@@ -38,6 +38,24 @@ namespace ZYHISBLLComm
         }
 
         /// <summary>
+        /// 本类字典的项（全部列），有输入时只取有一列以输入开头的项
+        /// </summary>
+        public DataSet GetDictsByInput(string input)
+        {
+            DataTable table = DictCache.GetDictCache(dictType).Copy();
+            foreach (DataRow dr in table.Select())
+            {
+                if (!string.IsNullOrEmpty(input) && !dr.ItemArray.Any(v => v.ToString().StartsWith(input, StringComparison.OrdinalIgnoreCase)))
+                {
+                    table.Rows.Remove(dr);
+                }
+            }
+            DataSet ds = new DataSet();
+            ds.Tables.Add(table);
+            return ds;
+        }
+
+        /// <summary>
         /// 本类字典的项（前三列：ID、名称、输入码），有输入时只取其中一列以输入开头的项
         /// </summary>
         public DataSet GetDictsByInputWithThreeCols(string input)

@@ -45,6 +45,12 @@ namespace ZYHISBLLComm
                     return "DIAGNOSIS";
                 case HisDictType.Nations:
                     return "NATION";
+                case HisDictType.HisAreaDict:
+                    return "CHARGE_CLASS";
+                case HisDictType.INJONE_DOSE_UNIT:
+                    return "USAGES";
+                case HisDictType.INJONE_FREQUENCY:
+                    return "FREQUENCIES";
                 default:
                     return dictType.ToString().ToUpperInvariant();
             }

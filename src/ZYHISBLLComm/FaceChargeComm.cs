@@ -191,6 +191,7 @@ namespace ZYHISBLLComm
             return GetDALInstance<IChargePriceDAL>().SelectChargePriceById(chargeId);
         }
 
+        /// <summary>
         /// 门诊账户金额：AllCharge 为账户全部余额；患者没有账户时抛出异常
         /// </summary>
         public decimal GetOutChargeAmountByCompare(ChargeNameForOut chargeName, decimal outPatId)
@@ -556,6 +557,82 @@ namespace ZYHISBLLComm
                 }
             }
             return items;
+        }
+
+        /// <summary>
+        /// 病区为住院患者申请退药时可退的药品费用（按本科室的医嘱，MAX_COUNT 为可退数量）；inputCode 为药名前缀；卡号参数不作条件
+        /// </summary>
+        public DataSet GetBackDrugByInputCodeForOtherDeptDetail(string inputCode, decimal patInHosId, string deptId, string patCostCardNo, string patCardNo,
+            string isAddInBillRecord)
+        {
+            return GetDALInstance<IBackChargeDAL>().SelectInBillRecordsCanRefund(false, patInHosId, true, deptId, inputCode, true);
+        }
+
+        /// <summary>
+        /// 为住院患者（IN_PAT_ID）申请退费时可退的非药品费用（按本科室的医嘱或执行科室，MAX_COUNT 为可退数量）；
+        /// isCanRefundZeroPrice 为 "1" 时含单价为 0 的项目；其余参数不作条件
+        /// </summary>
+        public DataSet GetPatCoreBillRecordsForBackCostForOtherDeptDetail(string inputCode, decimal inPatId, string deptId, string backCostDeptSSGL,
+            string orderClass, string isCanRefundZeroPrice, string patCardNo, string patCostCardNo)
+        {
+            return GetDALInstance<IBackChargeDAL>().SelectInBillRecordsCanRefund(true, inPatId, false, deptId, inputCode, isCanRefundZeroPrice == "1");
+        }
+
+        /// <summary>
+        /// 写入退药申请（每条记下新的 REFUND_ID）；有写不进的为 false
+        /// </summary>
+        public bool AddBackDrug(List<InRefundRecord> backDrugList)
+        {
+            IBackChargeDAL dal = GetDALInstance<IBackChargeDAL>();
+            return backDrugList.TrueForAll(dal.InsertInRefundRecord);
+        }
+
+        /// <summary>
+        /// 写入其他科室项目的退费申请（每条记下新的 REFUND_ID）；有写不进的为 false
+        /// </summary>
+        public bool AddBackDrugForOtherDept(List<InRefundRecord> backDrugList)
+        {
+            return AddBackDrug(backDrugList);
+        }
+
+        /// <summary>
+        /// 执行科室的退费方式（同 BackChargeBL.GetBackChargeType）
+        /// </summary>
+        public string GetBackChargeType(string deptId)
+        {
+            return GetDALInstance<IBackChargeDAL>().SelectBackChargeType(deptId).ToString();
+        }
+
+        /// <summary>
+        /// 取消退费申请：删去其中状态在 statusList 的；有删去的为 true
+        /// </summary>
+        public bool DropCancelBackChargedRecord(string refundIds, string statusList)
+        {
+            return GetDALInstance<IBackChargeDAL>().DeleteInRefundRecords(refundIds, statusList) > 0;
+        }
+    
+
+        /// <summary>
+        /// 移动端护士（病区 nurseChargeType WARD）按输入码选项目：科室可开的项目与药品（同门诊医生站选项目）
+        /// </summary>
+        public DataSet GetOrdersInfoByInputCodeForXYGZZ(string inputCode, NurseChargeType nurseChargeType, string deptId, string source, int chargeClassId,
+            bool isXy)
+        {
+            ZYHISModel.Order.ParamDocOrderSelect param = new ZYHISModel.Order.ParamDocOrderSelect();
+            param.InputCode = inputCode;
+            param.DeptId = deptId;
+            param.Source = source;
+            param.ChargeClassId = chargeClassId;
+            param.IsXy = isXy;
+            return new Order.OrderChargeSelectBL(hisDataObj).GetOrdersInfoForMzysz(param);
+        }
+
+        /// <summary>
+        /// 移动端医生（门诊）按输入码选项目
+        /// </summary>
+        public DataSet GetOrdersInfoByInputCodeForDoc(ParamSelectOrder param)
+        {
+            return GetOrdersInfoByInputCodeForXYGZZ(param.inputCode, param.nurseChargeType, param.deptId, param.source, param.chargeClassId, param.isXy);
         }
     }
 }

@@ -290,5 +290,29 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<IDocOrderDAL>().DeleteDocOrdersByIds(docOrderIds) > 0;
         }
+
+        /// <summary>
+        /// 患者某状态的医生医嘱数（kind 417 长期、416 临时，其他为全部）
+        /// </summary>
+        public int GetAmountByOrderStatus(int orderStatus, decimal patInHosId, int kind)
+        {
+            return GetAmountByOrderStatusDs(orderStatus, patInHosId, "0", kind == 417 ? 1 : kind == 416 ? 2 : 0).Tables[0].Rows.Count;
+        }
+
+        /// <summary>
+        /// 患者某状态、作废标志为 flagInvalid 的医生医嘱（orderType 1 长期 2 临时，其他为全部）
+        /// </summary>
+        public DataSet GetAmountByOrderStatusDs(int orderStatus, decimal patInHosId, string flagInvalid, int orderType)
+        {
+            return GetDALInstance<IDocOrderDAL>().SelectDocOrderByStatus(orderStatus, patInHosId, flagInvalid, orderType);
+        }
+
+        /// <summary>
+        /// 医嘱单确认：患者的一组医嘱记上确认人与时间
+        /// </summary>
+        public bool SignOrderBill(decimal patInHosId, string orderMainId, string signId, DateTime signTime)
+        {
+            return GetDALInstance<IDocOrderDAL>().UpdateOrderBillSign(patInHosId, orderMainId, signId, signTime) > 0;
+        }
     }
 }

@@ -2,6 +2,9 @@ using System;
 using ZYHISDAL.DICT;
 using ZYHISModel;
 using ZYHISModel.DICT;
+using System.Collections.Generic;
+using System.Data;
+using ZYHISDAL.Drug;
 
 namespace ZYHISBLLComm
 {
@@ -56,6 +59,51 @@ namespace ZYHISBLLComm
         public decimal GetNewDrugPrice(int chargeType, decimal drugSpecId, string exeDeptId)
         {
             return GetDALInstance<IDrugDAL>().SelectNewDrugPrice(chargeType, drugSpecId, exeDeptId);
+        }
+    
+
+        /// <summary>
+        /// 开药时要减库存的药品：库房有该药品价格（drugType 1）或药品规格（其他）时为 {该ID: 数量}，没有时为空
+        /// </summary>
+        public Dictionary<decimal, decimal> GetDrugProduceIdForReduce(string storageId, decimal drugProduceId, decimal quantity, int drugType)
+        {
+            IDrugStockDAL dal = GetDALInstance<IDrugStockDAL>();
+            Dictionary<decimal, decimal> reduce = new Dictionary<decimal, decimal>();
+            if (drugType == 1 ? dal.SelectDrugStockInfoFirm(storageId, drugProduceId) != null : dal.SelectDrugStockInfoSpec(storageId, drugProduceId) != null)
+            {
+                reduce[drugProduceId] = quantity;
+            }
+            return reduce;
+        }
+
+        /// <summary>
+        /// 科室有库存的某药品价格的开药信息，没有时为 null
+        /// </summary>
+        public DrugStockFirmInfo GetDrugStockInfoFirm(string deptId, decimal drugPriceId)
+        {
+            return GetDALInstance<IDrugStockDAL>().SelectDrugStockInfoFirm(deptId, drugPriceId);
+        }
+
+        /// <summary>
+        /// 药房中药品（drugType 1 时 drugSpecId 为药品价格ID）的各批库存：ID、BATCH_NO、QUANTITY、RETAIL_PRICE
+        /// </summary>
+        public DataSet GetDrugBatchInfo(ParamQueryBath param, int drugType)
+        {
+            decimal specId = param.drugSpecId;
+            if (drugType == 1)
+            {
+                DrugPrice price = GetDrugPriceById(param.drugSpecId);
+                specId = price == null ? -1 : price.DrugSpecId;
+            }
+            return GetDALInstance<IDrugStockDAL>().SelectDrugBatchInfo(specId, param.DeptId, param.IsBathZero);
+        }
+
+        /// <summary>
+        /// 处方中不在医保网内的药品（ORDER_NAME）
+        /// </summary>
+        public DataSet getOutNetworkSpecialDrugInfo(string presCode)
+        {
+            return GetDALInstance<ZYHISDAL.Order.IMainOrderDAL>().SelectOutNetworkDrugs(presCode);
         }
     }
 }

@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using ZYHISBLLComm.Order;
+using ZYHISDAL.Clinic;
 using ZYHISDAL.Order;
 using ZYHISModel;
 using ZYUtilTools;
@@ -103,6 +105,223 @@ namespace ZYHISBLLComm
                 }
             }
             return "";
+        }
+
+        /// <summary>
+        /// 核对医嘱能否改为状态 orderStatus（如 3 护士签名）：须都是该患者的、未作废且不在该状态；合格返回 "OK"，否则返回原因
+        /// </summary>
+        public string CheckIsTrue(string inOrderIds, decimal patInHosId, int orderStatus)
+        {
+            IList<decimal> ids = StringHelper.GetDecimalListFromStrJoin(inOrderIds, ',');
+            IList<InOrder> orders = GetDALInstance<IInOrderDAL>().SelectInOrdersByIds(patInHosId, inOrderIds);
+            if (orders.Count != ids.Distinct().Count())
+            {
+                return "医嘱不存在或不是该患者的医嘱！";
+            }
+            foreach (InOrder order in orders)
+            {
+                if (order.OrderStatus == 0)
+                {
+                    return "医嘱[" + order.OrderName + "]已作废！";
+                }
+                if (order.OrderStatus == orderStatus)
+                {
+                    return "医嘱[" + order.OrderName + "]已处理，请刷新！";
+                }
+            }
+            return "OK";
+        }
+
+        /// <summary>
+        /// 护士签名患者的正式医嘱：可签名的状态为 OrderStatusForSurgical（空为新开 1）；isLimitCharge 时预交金须够付本次医嘱。
+        /// 签名的医嘱置为 3 并记签名护士；成功返回 ""，否则返回原因
+        /// </summary>
+        public string SignInOrdersByInChargeForSurgery(ParamNurseSign param)
+        {
+            string ids = StringHelper.GetStrJoinFromList(param.OrderIdList, ",");
+            string statusList = string.IsNullOrEmpty(param.OrderStatusForSurgical) ? "1" : param.OrderStatusForSurgical;
+            ITransfer tf = new Transfer();
+            IInOrderDAL dal = GetDALInstance<IInOrderDAL>(tf);
+            int signed = 0;
+            foreach (decimal patInHosId in param.HosIdList)
+            {
+                if (param.isLimitCharge)
+                {
+                    ParamPatCharge charge = new ParamPatCharge();
+                    charge.PatInHosId = patInHosId;
+                    charge.InOrderIdList = param.OrderIdList;
+                    charge.IsOnlyLimitChargeThisTime = true;
+                    string message = "";
+                    if (!new FaceLimitCharge(tf, hisDataObj).CheckInPatPrepayLeftForClinical(charge, ref message))
+                    {
+                        tf.RollbackTran();
+                        return message;
+                    }
+                }
+                signed += dal.UpdateInOrderSign(patInHosId, ids, statusList, param.OperatorId);
+            }
+            if (signed == 0)
+            {
+                tf.RollbackTran();
+                return "没有可签名的医嘱！";
+            }
+            tf.ExecuteAll();
+            return "";
+        }
+
+        /// <summary>
+        /// 撤销签名：删去患者的这些医嘱；有已执行或已计费的医嘱时一条也不删，为 false
+        /// </summary>
+        public bool DropInOrderByIdList(decimal patInHosId, IList<decimal> inOrderIds)
+        {
+            ITransfer tf = new Transfer();
+            if (GetDALInstance<IInOrderDAL>(tf).DeleteInOrdersNotBilled(patInHosId, StringHelper.GetStrJoinFromList(inOrderIds, ",")) != inOrderIds.Distinct().Count())
+            {
+                tf.RollbackTran();
+                return false;
+            }
+            return tf.ExecuteAll();
+        }
+
+        /// <summary>
+        /// 正式医嘱，没有时为 null
+        /// </summary>
+        public InOrder GetInOrdersByOrderId(decimal inOrderId)
+        {
+            return GetDALInstance<IInOrderDAL>().SelectInOrdersByOrderId(inOrderId);
+        }
+
+        /// <summary>
+        /// 护士停止医嘱（IsAllStop 时停患者全部医嘱），护士科室取上下文；有停止的医嘱为 true
+        /// </summary>
+        public bool NurseInOrderStopById(ParamStopOrder param)
+        {
+            IInOrderDAL dal = GetDALInstance<IInOrderDAL>();
+            string ids = param.IsAllStop ? "" : StringHelper.GetStrJoinFromList(param.OrderIdList, ",");
+            int stopped = 0;
+            foreach (decimal patInHosId in param.HosIdList)
+            {
+                stopped += dal.UpdateInOrderStop(patInHosId, ids, param.StopDocId, param.DocStopTime, param.DocStopTimeSys, param.StopNurseId,
+                    hisDataObj.DeptId, param.NurseStopTime, param.NurseStopTimeSys);
+            }
+            return stopped > 0;
+        }
+    
+
+        /// <summary>
+        /// 要抄转的医生医嘱：这些组及衍生于 relationOrderMainIds 中各组的医嘱
+        /// </summary>
+        public DataTable GetNotCopyDocOrderForCopy(IList<decimal> orderMainIds, IList<decimal> relationOrderMainIds)
+        {
+            return GetDALInstance<IDocOrderDAL>().SelectDocOrderForCopy(StringHelper.GetStrJoinFromList(orderMainIds, ","),
+                StringHelper.GetStrJoinFromList(relationOrderMainIds, ","));
+        }
+
+        /// <summary>
+        /// 抄转：写入正式医嘱（连同扩展，回填 InOrderId），医生医嘱记为已抄转；开启自动执行时按长嘱、临嘱的配置执行非药品医嘱，
+        /// 执行失败的原因记在 ExeErrorMsg（抄转仍有效）。成功返回 ""，否则返回原因且不写入
+        /// </summary>
+        public string DocOrderToInOrder(ParamDocOrderToInOrder param)
+        {
+            ITransfer tf = new Transfer();
+            IInOrderDAL inOrderDAL = GetDALInstance<IInOrderDAL>(tf);
+            IDocOrderDAL docOrderDAL = GetDALInstance<IDocOrderDAL>(tf);
+            foreach (InOrder order in param.InOrderList)
+            {
+                if (!inOrderDAL.InsertInOrders(order))
+                {
+                    tf.RollbackTran();
+                    return "写入正式医嘱[" + order.OrderName + "]失败！";
+                }
+                order.InOrderExtendModel.InOrderId = order.InOrderId;
+                inOrderDAL.InsertInOrderExtend(order.InOrderExtendModel);
+                docOrderDAL.UpdateDocOrderCopySign(order.DocOrderId, hisDataObj.UserSysId, hisDataObj.DateTimeNow);
+            }
+            tf.ExecuteAll();
+            param.IsCopySuccess = true;
+            if (param.IsOpenAutoExec)
+            {
+                foreach (IGrouping<decimal, InOrder> patOrders in param.InOrderList.Where(o => o.OrderProp == (int)InOrder.OrderPropType.Charge
+                    && (o.OrderType == 1 ? param.IsLongAutoExec : param.IsTempAutoExec)).GroupBy(o => o.PatInHosId))
+                {
+                    ParamOrderExec exec = new ParamOrderExec();
+                    exec.DeptId = hisDataObj.DeptId;
+                    exec.OperatorId = hisDataObj.UserSysId;
+                    exec.HosIdList.Add(patOrders.Key);
+                    foreach (InOrder order in patOrders)
+                    {
+                        exec.OrderIdList.Add(order.InOrderId);
+                    }
+                    ITransfer execTf = new Transfer();
+                    string message = NurseExecLongInOrdersById(exec, execTf);
+                    if (message == "")
+                    {
+                        execTf.ExecuteAll();
+                    }
+                    else
+                    {
+                        execTf.RollbackTran();
+                        param.ExeErrorMsg += message;
+                    }
+                }
+            }
+            return "";
+        }
+
+        /// <summary>
+        /// 抄停：医生已申请停止的医嘱（ID 逗号分隔）记为已抄停，正式医嘱随之停止；有抄停的为 true
+        /// </summary>
+        public bool CPStopOrder(string docOrderIds)
+        {
+            if (string.IsNullOrEmpty(docOrderIds.Replace(",", "").Trim()))
+            {
+                return false;
+            }
+            return GetDALInstance<IDocOrderDAL>().UpdateDocOrderCopyStop(docOrderIds, hisDataObj.UserSysId, hisDataObj.DeptId, hisDataObj.DateTimeNow) > 0;
+        }
+
+        /// <summary>
+        /// 校对后续用医嘱从 startTime 开始执行；成功返回 ""，否则返回原因
+        /// </summary>
+        public string ModiInOrderByStartContinued(IList<decimal> inOrderIds, DateTime startTime, decimal patInHosId, string wardId)
+        {
+            return GetDALInstance<IInOrderDAL>().UpdateContinuedInOrderStart(patInHosId, StringHelper.GetStrJoinFromList(inOrderIds, ","), startTime) > 0
+                ? "" : "没有要开始的续用医嘱！";
+        }
+
+        /// <summary>
+        /// 退回：已签名（1）未抄转的各组医嘱退回医生（暂存）并记退回原因；成功返回 ""，否则返回原因
+        /// </summary>
+        public string ModiDocOrderStatusForBack(List<decimal> orderMainIds, string trackMemo)
+        {
+            return GetDALInstance<IDocOrderDAL>().UpdateDocOrderBack(StringHelper.GetStrJoinFromList(orderMainIds, ","), "1", 1, trackMemo) > 0
+                ? "" : "医嘱已抄转或不存在，不能退回！";
+        }
+
+        /// <summary>
+        /// 撤消：已提交（18）未抄转的各组医嘱撤回医生（暂存）并记原因；成功返回 ""，否则返回原因
+        /// </summary>
+        public string ModiDocOrderStatusForStopBack(List<decimal> orderMainIds, string trackMemo)
+        {
+            return GetDALInstance<IDocOrderDAL>().UpdateDocOrderBack(StringHelper.GetStrJoinFromList(orderMainIds, ","), "18", 2, trackMemo) > 0
+                ? "" : "医嘱不是已提交状态，不能撤消！";
+        }
+
+        /// <summary>
+        /// 患者的正式医嘱及执行、计费情况（条件见 ParamNetWorkOrderQuery；isOnlyQueryCure "1" 时不含作废的）
+        /// </summary>
+        public DataSet GetNetWorkOrder(ParamNetWorkOrderQuery param)
+        {
+            return GetDALInstance<IInOrderDAL>().SelectInOrderCharges(StringHelper.GetStrJoinFromList(param.HosIdList, ","), param.DeptId, param.WardId,
+                param.OrderProp, param.OrderType, param.ChargePriceId, param.BedNum, param.beginDate, param.endDate, param.isOnlyQueryCure == "1");
+        }
+
+        /// <summary>
+        /// 婴儿信息（BABY_NAME …）
+        /// </summary>
+        public DataSet SelectBabyById(int babyId)
+        {
+            return GetDALInstance<IInOrderDAL>().SelectBabyById(babyId);
         }
     }
 }

@@ -169,5 +169,59 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<IMainOrderDAL>().DeleteMainOrders(mainOrderIds);
         }
+
+        /// <summary>
+        /// 把主医嘱复制为患者本次挂号、就诊的一张新处方（处方类型取原处方的）；成功时 presCode 为新处方号，否则为原因
+        /// </summary>
+        public bool CopyMainOrders(IList<decimal> mainOrderIds, decimal patId, decimal cardId, decimal registerId, decimal docRegisterId, ref string presCode)
+        {
+            IMainOrderDAL dal = GetDALInstance<IMainOrderDAL>();
+            IList<MainOrders> orders = dal.SelectMainOrders(StringHelper.GetStrJoinFromList(mainOrderIds, ","), -1);
+            if (orders.Count == 0)
+            {
+                presCode = "没有要复制的医嘱！";
+                return false;
+            }
+            OutPrescriptionInfo info = GetDALInstance<IOutPrescriptionInfoDAL>().SelectOutPrescriptionInfo(orders[0].PresCode);
+            foreach (MainOrders order in orders)
+            {
+                order.MainOrderId = 0;
+                order.PatId = patId;
+                order.CardId = cardId;
+                order.RegisterId = registerId;
+                order.DocRegisterId = docRegisterId;
+                order.OrderStatus = 0;
+                order.DocSysId = hisDataObj.UserSysId;
+                order.BillDeptId = hisDataObj.DeptId;
+                order.CreateTime = hisDataObj.DateTimeNow;
+                order.CreateSysTime = hisDataObj.DateTimeNow;
+                order.SignSysId = null;
+            }
+            ZYHISBLLComm.Order.ParamMainOrders param = new ZYHISBLLComm.Order.ParamMainOrders();
+            param.MainOrdersList = orders;
+            param.PatId = patId;
+            param.CardId = cardId;
+            param.PrescriptionType = info == null ? "" : info.PrescriptionType;
+            param.PrintCount = 1;
+            param.PresCustomClassId = "-1";
+            try
+            {
+                presCode = new FaceOutPrescription(transfer, hisDataObj).SaveOutPrescription(param);
+                return true;
+            }
+            catch (System.Exception ex)
+            {
+                presCode = ex.Message;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// 患者的有效处方，新开的在前
+        /// </summary>
+        public List<OutPrescriptionInfo> GetOutPrescriptionInfoByPatId(decimal outPatId)
+        {
+            return GetDALInstance<IMainOrderDAL>().SelectOutPrescriptionInfoByPatId(outPatId);
+        }
     }
 }

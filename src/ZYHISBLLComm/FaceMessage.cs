@@ -137,5 +137,23 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<IMessageRecordDAL>().SelectCybeNixMessage(messageId);
         }
+    
+
+        /// <summary>
+        /// 删去一条提示信息
+        /// </summary>
+        public bool RemoveMessageRecordById(decimal messageId)
+        {
+            return GetDALInstance<IMessageRecordDAL>().DeleteMessageRecord(messageId);
+        }
+
+        /// <summary>
+        /// 医嘱抄转后，病区某类状态为 oldStatus（如 1 未读）的医嘱提示改为已读；有改到的为 true
+        /// </summary>
+        public bool ModifyCopyedDocOrderToReaded(int messageClassId, string wardId, int oldStatus)
+        {
+            return GetDALInstance<IMessageRecordDAL>().UpdateMessageRecordRead(messageClassId, wardId, oldStatus.ToString(), hisDataObj.UserSysId,
+                DataBaseInfo.GetDataBaseNow()) > 0;
+        }
     }
 }

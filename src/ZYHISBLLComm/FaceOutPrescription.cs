@@ -105,5 +105,27 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<IMainOrderDAL>().UpdatePrescriptionStatus(presCode, newStatus) ? "" : "处方[" + presCode + "]不存在";
         }
+    
+
+        /// <summary>
+        /// 要复制的处方：患者一张处方的主医嘱（连同处方信息，见 IMainOrderDAL.SelectMainOrdersForCopy）；处方类型与云处方参数不作条件
+        /// </summary>
+        public System.Data.DataSet GetMainOrders(decimal patId, string presCode, int presType, bool isOutCloudPrescription, bool isAll)
+        {
+            return GetDALInstance<IMainOrderDAL>().SelectMainOrdersForCopy(patId, presCode);
+        }
+
+        /// <summary>
+        /// 医疗医嘱复制时只取诊疗医嘱（ORDER_PROP 2）
+        /// </summary>
+        public System.Data.DataTable ReSetDataSetForCureMainOrder(System.Data.DataSet ds, ref string messageIsLab)
+        {
+            System.Data.DataTable table = ds.Tables[0].Clone();
+            foreach (System.Data.DataRow row in ds.Tables[0].Select("ORDER_PROP = 2"))
+            {
+                table.ImportRow(row);
+            }
+            return table;
+        }
     }
 }

@@ -82,6 +82,14 @@ namespace ZYHISBLLComm
         }
 
         /// <summary>
+        /// 在院或已出院患者的入院记录，都没有时为 null
+        /// </summary>
+        public PatInHospital GetAllHosPatByHosId(decimal patInHosId)
+        {
+            return new InPatsBL(transfer, hisDataObj).GetAllHosPatByHosId(patInHosId);
+        }
+
+        /// <summary>
         /// 按卡号、卡类型取正常卡，没有时为 null
         /// </summary>
         public OutCards GetOutCards(string outCardNo, int cardType)

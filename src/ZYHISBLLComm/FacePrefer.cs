@@ -16,7 +16,7 @@ namespace ZYHISBLLComm
         }
 
         /// <summary>
-        /// 单个收费项目按病人费别的优惠：金额 = 单价 × 数量，优惠 = 金额 × 优惠比例，应收 = 金额 - 优惠
+        /// 单个收费项目按病人费别的优惠：金额 = 单价 × 数量，优惠 = 金额 × 优惠比例（记为第一类优惠），应收 = 金额 - 优惠
         /// </summary>
         /// <param name="item">收费项目</param>
         /// <param name="preferType">1 门诊 2 住院</param>
@@ -27,6 +27,7 @@ namespace ZYHISBLLComm
             value.Amount = Math.Round(item.Price * item.Quantity, 2);
             value.TotalPreferAmount = Math.Round(value.Amount * ratio / 100, 2);
             value.GetAmount = value.Amount - value.TotalPreferAmount;
+            value.PreferAmount1 = value.TotalPreferAmount;
             return value;
         }
     }

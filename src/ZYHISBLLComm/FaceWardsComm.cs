@@ -273,5 +273,22 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<IOutHospitalDAL>().ExistsChangeRecordNoComplete(patInHosId, 2);
         }
+    
+
+        /// <summary>
+        /// 病区中有待抄转医嘱的在院患者
+        /// </summary>
+        public DataSet QueryInPatForCopyDocOrder(string wardId)
+        {
+            return GetDALInstance<ZYHISDAL.Clinic.IDocOrderDAL>().SelectInPatForCopyDocOrder(wardId);
+        }
+
+        /// <summary>
+        /// 病区中在床的在院患者（PAT_IN_HOS_ID、BED_ID）
+        /// </summary>
+        public DataSet QueryBedListInPat(string wardId)
+        {
+            return GetDALInstance<ZYHISDAL.In.IInPatsDAL>().SelectInPatsInWardBeds(wardId);
+        }
     }
 }

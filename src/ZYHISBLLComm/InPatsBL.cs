@@ -201,5 +201,14 @@ namespace ZYHISBLLComm
         {
             return GetDALInstance<IOutHospitalDAL>().SelectOutCardsByPatInHosId(patInHosId);
         }
+    
+
+        /// <summary>
+        /// 在院或已出院患者的基本信息（inPatName、sex、patInHosCode）
+        /// </summary>
+        public DataTable GetAllPatEntityByPatInHosId(decimal patInHosId)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectAllPatEntity(patInHosId);
+        }
     }
 }

@@ -519,3 +519,79 @@ namespace ZYHISBLLComm.PACSWebServiceSoapClient
 namespace ZYHISModel.CardPayment
 {
 }
+
+namespace ZYHISDAL.HSZ
+{
+}
+
+namespace ZYHISDAL.EMR
+{
+}
+
+namespace ZYHISDAL.Interface
+{
+}
+
+namespace ZYHISModel.Interface
+{
+}
+
+namespace ZYHISBLLComm.Interface
+{
+}
+
+namespace ZYHISBLLZYGL.OutHosFeeConfirm
+{
+}
+
+namespace ZYHISModel.OutHosFeeConfirm
+{
+}
+
+namespace ZYHISModel.OutHosRemind
+{
+}
+
+namespace ZYHISModel.PatXTForLab
+{
+}
+
+namespace ZYUtilTools.FTP
+{
+}
+
+namespace HISWebService.MZKS
+{
+}
+
+namespace ZYHISBLLBilling
+{
+}
+
+namespace ZYHISBLLBilling.Inpatient
+{
+}
+
+namespace ZYHISOutDTO
+{
+}
+
+namespace ZYHISWebUtilTools
+{
+}
+
+namespace ZYBLLSSFW
+{
+}
+
+namespace ZYBLLSSFW.ZYHISBLLComm
+{
+}
+
+namespace ZYBLLSSFWDALMZYS
+{
+}
+
+namespace ZYHISModel.Interface.FinFactory
+{
+}

@@ -29,6 +29,14 @@ namespace ZYHISBLLComm
         }
 
         /// <summary>
+        /// 同 GetSystemUserById（系统用户连同科室、角色名）
+        /// </summary>
+        public SystemUser GetSystemUserByIdWithFullInfo(string userSysId)
+        {
+            return GetSystemUserById(userSysId);
+        }
+
+        /// <summary>
         /// 用户的全部系统用户行
         /// </summary>
         public DataSet GetSystemUserDsByUserId(string userId)

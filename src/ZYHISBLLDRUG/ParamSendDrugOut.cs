@@ -25,5 +25,10 @@ namespace ZYHISBLLDRUG
         public int QueryType { get; set; }
 
         public decimal InvoiceId { get; set; }
+
+        /// <summary>
+        /// 按患者申请单（QueryType 2）发药时所发的临时收费 AUTO_ID
+        /// </summary>
+        public System.Collections.Generic.IList<decimal> AutoId { get; set; }
     }
 }

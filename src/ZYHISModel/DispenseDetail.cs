@@ -58,5 +58,10 @@ namespace ZYHISModel
         public decimal ReqMainId { get; set; }
 
         public DateTime ReqTime { get; set; }
+
+        /// <summary>
+        /// 是否已打印
+        /// </summary>
+        public bool IsPrint { get; set; }
     }
 }

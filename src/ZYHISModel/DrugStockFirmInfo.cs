@@ -5,6 +5,8 @@ namespace ZYHISModel
     /// </summary>
     public class DrugStockFirmInfo
     {
+        public decimal DrugId { get; set; }
+
         public string DrugCode { get; set; }
 
         public string DrugName { get; set; }

@@ -5,6 +5,8 @@ namespace ZYHISModel
     /// </summary>
     public class DrugStockSpecInfo
     {
+        public decimal DrugId { get; set; }
+
         public string DrugCode { get; set; }
 
         public string DrugName { get; set; }

@@ -192,5 +192,41 @@ namespace ZYHISModel
         /// "1" 子项目已全部由别的医嘱计过
         /// </summary>
         public string IsChangeItem { get; set; }
+    
+
+        /// <summary>
+        /// 衍生类型
+        /// </summary>
+        public int DeriveType { get; set; }
+
+        public DateTime NextExecTime { get; set; }
+
+        public decimal SpeedMax { get; set; }
+
+        /// <summary>
+        /// 主医嘱性质
+        /// </summary>
+        public int MainOrderProp { get; set; }
+
+        /// <summary>
+        /// 医嘱的单据类型（药品为 -1）
+        /// </summary>
+        public int OrderOrderType { get; set; }
+
+        /// <summary>
+        /// 复制时的领量（不存）
+        /// </summary>
+        public decimal GetCopyQuantity { get; set; }
+
+        /// <summary>
+        /// 医嘱性质（ORDER_PROP）
+        /// </summary>
+        public enum OrderPropType
+        {
+            /// <summary>
+            /// 计价（非药品）医嘱
+            /// </summary>
+            Charge = 2
+        }
     }
 }

@@ -93,5 +93,43 @@ namespace ZYHISModel
         /// 是否须核实（执行科室确认走药）
         /// </summary>
         public bool FlagVerify { get; set; }
+
+        /// <summary>
+        /// 退费方式
+        /// </summary>
+        public enum RefundTypeEnum
+        {
+            /// <summary>
+            /// 护士申请退费
+            /// </summary>
+            NurseApp = 2
+        }
+
+        /// <summary>
+        /// 退费结果类型
+        /// </summary>
+        public enum RefundSureTypeEnum
+        {
+            /// <summary>
+            /// 冲销费用
+            /// </summary>
+            NegativeCharge = 2
+        }
+
+        /// <summary>
+        /// 退费状态：申请即确认、写冲销费用的两种
+        /// </summary>
+        public enum RefundStatusEnum
+        {
+            /// <summary>
+            /// 可直接冲销
+            /// </summary>
+            CanCancelCharge = 2,
+
+            /// <summary>
+            /// 已确认退费
+            /// </summary>
+            PharmacyPass = 7
+        }
     }
 }

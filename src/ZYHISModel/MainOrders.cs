@@ -159,5 +159,73 @@ namespace ZYHISModel
         /// 所选牙位（ToothId 为空时没有）
         /// </summary>
         public MainOrdersVsTooth MainOrdersVsToothList { get; set; }
+    
+
+        public decimal SpeedMax { get; set; }
+
+        /// <summary>
+        /// 药品批次（-1 不指定）
+        /// </summary>
+        public decimal BatchId { get; set; }
+
+        /// <summary>
+        /// 医保（联网）范围标志
+        /// </summary>
+        public int NetworkRangeSign { get; set; }
+
+        /// <summary>
+        /// 所用模板ID
+        /// </summary>
+        public decimal TemplateId { get; set; }
+
+        /// <summary>
+        /// 开立的模块（4 门诊医生站复制）
+        /// </summary>
+        public string ModuleId { get; set; }
+
+        /// <summary>
+        /// 当日用药次数
+        /// </summary>
+        public decimal SameDayMedicationNum { get; set; }
+
+        /// <summary>
+        /// 自费（FLAG_ZI_FEI）
+        /// </summary>
+        public bool IsZiFei { get; set; }
+
+        /// <summary>
+        /// 药品平台ID
+        /// </summary>
+        public string YPID { get; set; }
+
+        /// <summary>
+        /// 外购（FLAG_OUT）
+        /// </summary>
+        public bool IsOut { get; set; }
+
+        /// <summary>
+        /// 中药脚注用法
+        /// </summary>
+        public string HerbalMemoUsageId { get; set; }
+
+        /// <summary>
+        /// 中药加水量
+        /// </summary>
+        public decimal DecoctWithWater { get; set; }
+
+        /// <summary>
+        /// 中药每日剂数
+        /// </summary>
+        public int SetCountPerDay { get; set; }
+
+        /// <summary>
+        /// 用法名称（查询时带出）
+        /// </summary>
+        public string UsageName { get; set; }
+
+        /// <summary>
+        /// 频次名称（查询时带出）
+        /// </summary>
+        public string FrequencyName { get; set; }
     }
 }

@@ -172,5 +172,10 @@ namespace ZYHISModel
         public int PatTypeId { get; set; }
 
         public bool IsVerify { get; set; }
+
+        /// <summary>
+        /// 医嘱来源，-1 非医嘱（如挂号费）
+        /// </summary>
+        public int OrderSource { get; set; }
     }
 }

@@ -96,5 +96,14 @@ namespace ZYHISModel
         public DateTime EmergencyBTime { get; set; }
 
         public DateTime EmergencyETime { get; set; }
+    
+
+        /// <summary>
+        /// 证候名称（同 DiagnoseNameSymptom）
+        /// </summary>
+        public string SyndromeName
+        {
+            get { return DiagnoseNameSymptom; }
+        }
     }
 }

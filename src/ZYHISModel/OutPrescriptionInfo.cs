@@ -78,5 +78,36 @@ namespace ZYHISModel
         /// 证候名称
         /// </summary>
         public string DiagnoseNameSymptom { get; set; }
+    
+
+        /// <summary>
+        /// 中药剂数、每日剂数、加水量、煎药方法、外敷方式及说明
+        /// </summary>
+        public int SetCount { get; set; }
+
+        public int SetCountPerDay { get; set; }
+
+        public decimal DecoctWithWater { get; set; }
+
+        public decimal DecoctingMethodId { get; set; }
+
+        public decimal OintmentSideTypeId { get; set; }
+
+        public string OintmentSideMemo { get; set; }
+
+        public decimal PatWeight { get; set; }
+
+        /// <summary>
+        /// 代办人电话
+        /// </summary>
+        public string AgentPhone { get; set; }
+
+        /// <summary>
+        /// 处方状态（同 PrescriptionStatus）
+        /// </summary>
+        public int PresStatus
+        {
+            get { return PrescriptionStatus; }
+        }
     }
 }

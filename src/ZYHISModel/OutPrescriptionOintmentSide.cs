@@ -5,5 +5,15 @@ namespace ZYHISModel
     /// </summary>
     public class OutPrescriptionOintmentSide
     {
+        public decimal OintmentSideId { get; set; }
+
+        public string OintmentSideMemo { get; set; }
+
+        /// <summary>
+        /// 外敷项目（医嘱字典ID）
+        /// </summary>
+        public decimal OrderDictId { get; set; }
+
+        public decimal Price { get; set; }
     }
 }

@@ -22,5 +22,15 @@ namespace ZYHISModel
         public string PrescriptionType { get; set; }
 
         public DateTime ReqTime { get; set; }
+
+        /// <summary>
+        /// 门诊医嘱明细ID（OUT_ORDER_ID）
+        /// </summary>
+        public decimal OrderId { get; set; }
+
+        /// <summary>
+        /// 发药记录ID
+        /// </summary>
+        public decimal OutRecordId { get; set; }
     }
 }

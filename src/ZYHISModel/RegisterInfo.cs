@@ -111,5 +111,15 @@ namespace ZYHISModel
         /// 是否已收费
         /// </summary>
         public bool IsCharge { get; set; }
+
+        /// <summary>
+        /// 是否已清费（FLAG_CLEAR_CHARGE）
+        /// </summary>
+        public bool IsClearCharge { get; set; }
+
+        /// <summary>
+        /// 是否已结算（FLAG_EXEC_SETTLE）
+        /// </summary>
+        public bool IsExecSettle { get; set; }
     }
 }

@@ -50,6 +50,11 @@ namespace ZYHISModel
         public bool IsPrescribe { get; set; }
 
         /// <summary>
+        /// 医保特病处方权（列 FLAG_MED_SPECIAL）
+        /// </summary>
+        public bool IsMedSpecial { get; set; }
+
+        /// <summary>
         /// 西药处方权（列 FLAG_WEST_PRESCRIBE）
         /// </summary>
         public bool IsWestPrescribe { get; set; }

@@ -64,6 +64,19 @@ namespace ZYUtilTools
         /// <summary>
         /// 门诊支付方式：同 AllPayType
         /// </summary>
-        OUT_PAYMENTMETHOD = AllPayType
+        OUT_PAYMENTMETHOD = AllPayType,
+
+        /// <summary>
+        /// 费别（表 CHARGE_CLASS）
+        /// </summary>
+        HisAreaDict = 100,
+        /// <summary>
+        /// 用法（表 USAGES）
+        /// </summary>
+        INJONE_DOSE_UNIT = 101,
+        /// <summary>
+        /// 频次（表 FREQUENCIES）
+        /// </summary>
+        INJONE_FREQUENCY = 102
     }
 }

@@ -48,6 +48,16 @@ namespace ZYUtilTools
         /// <summary>
         /// 费用检查时：按本次金额动态检查
         /// </summary>
-        dynamic = 5
+        dynamic = 5,
+
+        /// <summary>
+        /// 选项目时：药品（西药、中药）
+        /// </summary>
+        DrugAndHerbal = 21,
+
+        /// <summary>
+        /// 选项目时：门诊处方药品
+        /// </summary>
+        OutDrug = 22
     }
 }

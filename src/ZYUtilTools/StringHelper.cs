@@ -43,6 +43,14 @@ namespace ZYUtilTools
             return string.Join(separator, list);
         }
 
+        /// <summary>
+        /// 同上，isAddSingleQuotes 时每项加单引号
+        /// </summary>
+        public static string GetStrJoinFromList<T>(this IEnumerable<T> list, string separator, bool isAddSingleQuotes)
+        {
+            return isAddSingleQuotes ? string.Join(separator, list.Select(v => "'" + v + "'")) : GetStrJoinFromList(list, separator);
+        }
+
         public static string GetStrJoinSingleQuotesFromStr(string str, char separator)
         {
             return string.Join(",", str.Split(separator).Where(s => s.Trim() != "").Select(s => "'" + s.Trim() + "'"));

@@ -536,7 +536,7 @@ namespace HISWebService.LabInterface
                                 message.DeptId = pih2.PatWardId;
                                 message.MessageClassId = 1;
                                 message.MessageContent = "[" + sbedno2 + "]床病人[" + ipb2.GetInPatNameByHosId(PatInHosId) + "]有新的医嘱!";
-                                message.MessageContentIdVarchar = PatInHosId.ToString();
+                                message.MessageContentIdVarchar = PatInHosId.ToString() + "_18";
                                 message.MessageStatus = "1";
                                 message.MessageTitle = "医嘱校对提示";
                                 message.MessageToType = 100;

@@ -293,7 +293,7 @@ namespace HISWebService.LabInterface
                 ZYHISDAL.Out.IRegisterDAL _registerDAL = ZYHISDAL.ClassBuilder.GetInstance().GetClass<ZYHISDAL.Out.IRegisterDAL>();
                 ZYHISModel.RegisterInfo registerInfo = _registerDAL.SelectRegister(RegisterId);
                 IBankHisFactoryInterFace ObjFac = new BankHisFactoryInterFace();
-                ObjFac.AddBanServiceLog("BusiCode:" + BusiCode + ", OutPatId:" + OutPatId.ToString() + ", CardId:" + CardId.ToString() + ", RegisterId:" + RegisterId.ToString() + ", OrderDocId:" + OrderDocId + ", OrderStatus:" + OrderStatus.ToString() + ",InValue:" + InValue, "RegisterInfo" + ZYUtilTools.Newtonsoft.Json.JsonConvert.SerializeObject(registerInfo), "", "LABOutOrders", "入参");
+                ObjFac.AddBanServiceLog("BusiCode:" + BusiCode + ", OutPatId:" + OutPatId.ToString() + ", CardId:" + CardId.ToString() + ", RegisterId:" + RegisterId.ToString() + ", OrderDocId:" + OrderDocId + ", OrderStatus:" + OrderStatus.ToString() + ",InValue:" + InValue, "RegisterInfo" + Newtonsoft.Json.JsonConvert.SerializeObject(registerInfo), "", "LABOutOrders", "入参");
             }
             catch (Exception ex)
             {
@@ -3657,7 +3657,7 @@ namespace HISWebService.LabInterface
                         throw new CybeNixException("缺少参数", "20001");
                     }
                     //需要参数 mainOrderIdStr
-                    Dictionary<string, string> paramObj = ZYUtilTools.Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(paramJson);
+                    Dictionary<string, string> paramObj = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(paramJson);
                     if (!paramObj.ContainsKey("mainOrderIdStr"))
                     {
                         throw new CybeNixException("缺少参数:mainOrderIdStr", "20001");
@@ -3686,7 +3686,7 @@ namespace HISWebService.LabInterface
                     result.Error("系统错误", "10003");
                     ZYHISDAL.ErrorLog.AddErrorLog("QueryDrugInfoByOrder", exp, "LABService.svc.cs");
                 }
-                string strOut = ZYUtilTools.Newtonsoft.Json.JsonConvert.SerializeObject(result);
+                string strOut = Newtonsoft.Json.JsonConvert.SerializeObject(result);
                 return strOut;
             }
 
@@ -3709,7 +3709,7 @@ namespace HISWebService.LabInterface
                         throw new CybeNixException("缺少参数", "20001");
                     }
                     //需要参数 outOrderId、userSysId
-                    Dictionary<string, string> paramObj = ZYUtilTools.Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(paramJson);
+                    Dictionary<string, string> paramObj = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(paramJson);
                     if (!paramObj.ContainsKey("outOrderId"))
                     {
                         throw new CybeNixException("缺少参数:outOrderId", "20001");
@@ -3745,7 +3745,7 @@ namespace HISWebService.LabInterface
                     result.Error("系统错误", "10003");
                     ZYHISDAL.ErrorLog.AddErrorLog("CancelOutOrderCost", exp, "LABService.svc.cs");
                 }
-                string strOut = ZYUtilTools.Newtonsoft.Json.JsonConvert.SerializeObject(result);
+                string strOut = Newtonsoft.Json.JsonConvert.SerializeObject(result);
 
                 ZYHISBLLComm.EventLog.FaceEvent faceEvent = new ZYHISBLLComm.EventLog.FaceEvent(hisDataObj);
                 faceEvent.InsertHisInterfaceCallLog("CancelOutOrderCost", "0", paramJson, strOut);

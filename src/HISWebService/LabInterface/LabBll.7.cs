@@ -428,7 +428,7 @@ namespace HISWebService.LabInterface
                     if (canBackQuantity < backDrugEntity.Quantity)
                     {
                         resultString.Append("<result>0</result>");
-                        resultString.Append("<ErrMsg>您输入的数量总计超过最大可退数量" + canBackQuantity.ToString() + ",此项目可退数量还剩" + canBackQuantity.ToString() + ",请重新输入！");
+                        resultString.Append("<ErrMsg>您输入的数量总计超过最大可退数量" + canBackQuantity.ToString() + ",此项目可退数量还剩" + canBackQuantity.ToString() + ",请重新输入！</ErrMsg>");
                         resultString.Append("</root>");
                         return resultString.ToString();
                     }

@@ -24,7 +24,7 @@ using ZYHISDAL.Out;
 using Newtonsoft.Json;
 using HISWebService.CardPay;
 using ZYHISBLLDRUG;
-using ZYBLLHSZ;
+using ZYHISBLLHSZ;
 using ZYHISDAL.Drug;
 using ZYHISDAL.HSZ;
 using ZYHISBLLBilling.Inpatient;
@@ -130,7 +130,7 @@ namespace HISWebService.LabInterface
                     }
                     IList<InBillRecord> inBillRecordList = new List<InBillRecord>();
                     string strNewInOrderIdList = "";
-                    inBillRecordList = abInOrder.CreateInBillRecordForExecCureOrder(tmpInOrderList, out strNewInOrderIdList, "0");
+                    inBillRecordList = abInOrder.CreateInBillRecordForExecCureOrder(tmpInOrderList, ref strNewInOrderIdList, "0");
                     foreach (InBillRecord billrecord in inBillRecordList)
                     {
                         billrecord.InBillType = 1;
@@ -175,7 +175,7 @@ namespace HISWebService.LabInterface
                         dispenseMain.PharmacyId = dsExecList.Tables[0].Rows[0]["EXE_DEPT_ID"].ToString();
                         dispenseMain.WardId = hisDataObj.DeptId;
 
-                        if (!iDispense.InsertDispenseMain(dispenseMain))
+                        if (iDispense.InsertDispenseMain(dispenseMain) <= 0)
                         {
                             throw new Exception("写入发药主信息记录时出错！");
                         }
@@ -207,7 +207,7 @@ namespace HISWebService.LabInterface
                             dispenseDetail.ReqTime = hisDataObj.DateTimeNow;
                             dispenseDetail.DrugChargeId = -1;
 
-                            if (!iDispense.InsertDispenseDetail(dispenseDetail))
+                            if (iDispense.InsertDispenseDetail(dispenseDetail) <= 0)
                             {
                                 throw new Exception("写入发药明细信息记录时出错！");
                             }

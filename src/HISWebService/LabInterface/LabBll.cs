@@ -466,7 +466,7 @@ namespace HISWebService.LabInterface
                                 mr.DeptId = pat_inhosp.PatWardId;
                                 mr.MessageClassId = 1;
                                 mr.MessageContent = "[" + bednostr + "]床病人[" + inpbll.GetInPatNameByHosId(PatInHosId) + "]有新的医嘱!";
-                                mr.MessageContentIdVarchar = PatInHosId.ToString();
+                                mr.MessageContentIdVarchar = PatInHosId.ToString() + "_18";
                                 mr.MessageStatus = "1";
                                 mr.MessageTitle = "医嘱校对提示";
                                 mr.MessageToType = 100;

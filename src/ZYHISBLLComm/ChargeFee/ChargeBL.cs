@@ -143,5 +143,11 @@ namespace ZYHISBLLComm.ChargeFee
             new ZYHISBLLDRUG.FaceSendAndRefund(hisDataObj).RefundDrugs(records, hisDataObj.DeptId);
             return records.Count > 0;
         }
+    
+
+        public bool UpdateOutChargeFlagCanRefund(string invoiceDetailIds, int status)
+        {
+            return GetDALInstance<IOutChargeCureDAL>().UpdateFlagCanRefund(invoiceDetailIds, status);
+        }
     }
 }

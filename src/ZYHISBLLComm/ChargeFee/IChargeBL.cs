@@ -73,9 +73,16 @@ namespace ZYHISBLLComm.ChargeFee
         /// 本科室发出的药品退费：药退回原批库存，写冲销费用，退费申请改为已退
         /// </summary>
         bool ExecTrueBackChargeForDrug(string refundIds);
+
+        /// <summary>
         /// 改发票明细（ID 逗号分隔）的执行标志；isCheckExeDept 时只改本科室（执行科室）的，isRecordExecutor 时记执行人（操作员）与时间。
         /// 有改到的为 true
         /// </summary>
         bool ModifyInvoiceChargeDetailFlagExec(string invoiceDetailIds, bool flagExec, bool isCheckExeDept, bool isRecordExecutor);
+
+        /// <summary>
+        /// 诊疗明细（ID 逗号分隔）是否可退费（报告状态）置为 status；有改到的为 true
+        /// </summary>
+        bool UpdateOutChargeFlagCanRefund(string invoiceDetailIds, int status);
     }
 }

@@ -43,5 +43,14 @@ namespace ZYHISBLLComm.DICT
             }
             return "";
         }
+    
+
+        /// <summary>
+        /// 滴速文本：有上限时为 “下限-上限 单位”，否则为 “下限 单位”
+        /// </summary>
+        public string GetSpeedText(string speed, string speedMax, string unit)
+        {
+            return speed + (string.IsNullOrEmpty(speedMax) || speedMax == "-1" ? "" : "-" + speedMax) + " " + unit;
+        }
     }
 }

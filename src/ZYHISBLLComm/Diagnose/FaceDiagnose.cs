@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using ZYHISDAL.Out;
 using ZYHISModel;
 using ZYUtilTools;
+using System.Linq;
 
 namespace ZYHISBLLComm.Diagnose
 {
@@ -23,9 +24,9 @@ namespace ZYHISBLLComm.Diagnose
         /// <summary>
         /// 一次挂号已下的门诊诊断，后下的在前
         /// </summary>
-        public IList<OutPatDiagnose> GetOutPatDiagnoseByRegisterIdPast(decimal registerId)
+        public List<OutPatDiagnose> GetOutPatDiagnoseByRegisterIdPast(decimal registerId)
         {
-            return GetDALInstance<IOutPatDiagnoseDAL>().SelectOutPatDiagnoseByRegisterId(registerId);
+            return GetDALInstance<IOutPatDiagnoseDAL>().SelectOutPatDiagnoseByRegisterId(registerId).ToList();
         }
 
         /// <summary>

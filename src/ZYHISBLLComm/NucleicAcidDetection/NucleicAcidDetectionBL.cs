@@ -16,11 +16,11 @@ namespace ZYHISBLLComm.NucleicAcidDetection
         }
 
         /// <summary>
-        /// 门诊患者结果时间在起止之间（空为不限）的检测，最近的在前
+        /// 门诊患者结果时间不早于 beginTime、条码为 barCode（空为不限）的检测，最近的在前
         /// </summary>
-        public DataSet GetNucleicAcidDetection(decimal outPatId, string beginTime, string endTime)
+        public DataSet GetNucleicAcidDetection(decimal outPatId, string beginTime, string barCode)
         {
-            return GetDALInstance<INucleicAcidDetectionDAL>().SelectNucleicAcidDetection(outPatId, beginTime, endTime);
+            return GetDALInstance<INucleicAcidDetectionDAL>().SelectNucleicAcidDetection(outPatId, beginTime, barCode);
         }
 
         /// <summary>
@@ -37,6 +37,31 @@ namespace ZYHISBLLComm.NucleicAcidDetection
         public DataSet GetNucleicAcidDetectionZY(string patInHosIds, decimal caregiversId, string barCode)
         {
             return GetDALInstance<INucleicAcidDetectionDAL>().SelectNucleicAcidDetectionZY(patInHosIds, caregiversId, barCode);
+        }
+    
+
+        /// <summary>
+        /// 记下门诊患者的核酸检测
+        /// </summary>
+        public bool SaveNucleicAcidDetectionDoc(NucleicAcidDetectionMZ model)
+        {
+            return GetDALInstance<INucleicAcidDetectionDAL>().InsertNucleicAcidDetection(model);
+        }
+
+        /// <summary>
+        /// 改门诊患者某条码的检测结果
+        /// </summary>
+        public bool UpdateNucleicAcidDetectionMZ(NucleicAcidDetectionMZ model)
+        {
+            return GetDALInstance<INucleicAcidDetectionDAL>().UpdateNucleicAcidDetection(model);
+        }
+
+        /// <summary>
+        /// 改住院患者（或陪护人）某条码的检测结果
+        /// </summary>
+        public bool UpdateNucleicAcidDetectionZY(NucleicAcidDetectionZY model)
+        {
+            return GetDALInstance<INucleicAcidDetectionDAL>().UpdateNucleicAcidDetectionZY(model);
         }
     }
 }

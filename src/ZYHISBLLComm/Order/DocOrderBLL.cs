@@ -3,6 +3,8 @@ using ZYHISDAL.Clinic;
 using ZYHISDAL.Order;
 using ZYHISModel;
 using ZYUtilTools;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace ZYHISBLLComm.Order
 {
@@ -56,6 +58,23 @@ namespace ZYHISBLLComm.Order
         public DataTable CheckOrderFREGetAll(decimal patInHosId, int orderType)
         {
             return GetDALInstance<IDocOrderDAL>().SelectUnsignedDocOrders(patInHosId, orderType);
+        }
+    
+
+        /// <summary>
+        /// 各组（组号逗号分隔）的医生医嘱；orderStatus 小于 0 时不限状态
+        /// </summary>
+        public List<DocOrder> GetOrderForTempalteParam(string orderMainIds, int orderStatus)
+        {
+            return GetDALInstance<IDocOrderDAL>().SelectDocOrdersByOrderMainIds(orderMainIds, orderStatus).ToList();
+        }
+
+        /// <summary>
+        /// 复制医嘱后护士执行核对：一组医嘱记上核对人与时间（signType 1 已执行复制、2 未执行复制，核对相同）；有改到的为 true
+        /// </summary>
+        public bool SignCheckDocOrderInfo(string orderMainId, int signType)
+        {
+            return GetDALInstance<IDocOrderDAL>().UpdateDocOrderExeCheck(orderMainId, hisDataObj.UserSysId, hisDataObj.DateTimeNow) > 0;
         }
     }
 }

@@ -180,5 +180,14 @@ namespace ZYHISBLLComm.Order
                 Price = drugPrice.Price, Quantity = req.Quantity, HospitalId = req.HospitalId, CreateTime = createTime, TallyTime = createTime
             };
         }
+    
+
+        /// <summary>
+        /// 患者们已签名、护士尚未抄转的医生医嘱
+        /// </summary>
+        public DataSet GetNotCopyDocOrder(IList<decimal> patInHosIds)
+        {
+            return GetDALInstance<ZYHISDAL.Clinic.IDocOrderDAL>().SelectNotCopyDocOrder(StringHelper.GetStrJoinFromList(patInHosIds, ","));
+        }
     }
 }

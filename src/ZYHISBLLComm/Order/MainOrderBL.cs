@@ -5,6 +5,8 @@ using Newtonsoft.Json;
 using ZYHISDAL;
 using ZYHISModel;
 using ZYHISModel.OUT;
+using System.Data;
+using ZYHISDAL.Order;
 
 namespace ZYHISBLLComm.Order
 {
@@ -41,6 +43,15 @@ namespace ZYHISBLLComm.Order
             {
                 ErrorLog.AddErrorLog("推送消息", ex, "MainOrderBL.pushMassage");
             }
+        }
+    
+
+        /// <summary>
+        /// 患者各处方的主医嘱（MAIN_ORDER_ID、PRES_CODE、ORDER_STATUS、AMOUNT、MEMO）
+        /// </summary>
+        public DataSet GetOrderInfoByOutPatId(decimal outPatId)
+        {
+            return GetDALInstance<IMainOrderDAL>().SelectOrderInfoByOutPatId(outPatId);
         }
     }
 }

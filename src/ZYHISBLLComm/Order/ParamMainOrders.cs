@@ -19,7 +19,7 @@ namespace ZYHISBLLComm.Order
 
         public string PrescriptionType { get; set; }
 
-        public Dictionary<decimal, string> Diagnose { get; set; }
+        public IDictionary<decimal, string> Diagnose { get; set; }
 
         public string PrescriptionMemo { get; set; }
 
@@ -71,5 +71,47 @@ namespace ZYHISBLLComm.Order
         /// 处方的医生接诊记录（保存处方时取自第一条医嘱）
         /// </summary>
         public decimal DocRegisterId { get; set; }
+    
+
+        public decimal PatWeight { get; set; }
+
+        /// <summary>
+        /// 代办人电话
+        /// </summary>
+        public string AgentPhone { get; set; }
+
+        /// <summary>
+        /// 特殊病种（DRG）ID，-1 为没有
+        /// </summary>
+        public string SpecialDrgID { get; set; }
+
+        /// <summary>
+        /// 处方的门诊诊断
+        /// </summary>
+        public OutPatDiagnose OutPatDiagnoseModel { get; set; }
+
+        /// <summary>
+        /// 诊断串
+        /// </summary>
+        public string DiagStr { get; set; }
+
+        /// <summary>
+        /// 中药处方：用法、用法说明、剂数、每日剂数、加水量、煎药方法、外敷方式及说明
+        /// </summary>
+        public string UsageId { get; set; }
+
+        public string UsageMemo { get; set; }
+
+        public int SetCount { get; set; }
+
+        public int SetCountPerDay { get; set; }
+
+        public decimal DecoctWithWater { get; set; }
+
+        public decimal DecoctingMethodId { get; set; }
+
+        public decimal OintmentSideTypeId { get; set; }
+
+        public string OintmentSideMemo { get; set; }
     }
 }

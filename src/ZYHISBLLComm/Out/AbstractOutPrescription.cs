@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
+using ZYHISDAL.Out;
 using ZYHISBLLComm.Order;
 using ZYHISModel;
 using ZYUtilTools;
@@ -14,6 +16,17 @@ namespace ZYHISBLLComm.Out
         protected AbstractOutPrescription(ITransfer transfer, HISDataObj hisDataObj)
             : base(transfer, hisDataObj)
         {
+        }
+
+        /// <summary>
+        /// 卡支付挂号费：患者该次挂号的挂号费临时收费开成发票，从患者账户扣款；cardPaymentIDList 返回发票明细ID
+        /// </summary>
+        public void CardPayRegisterCharge(decimal patId, decimal registerId, out List<decimal> cardPaymentIDList)
+        {
+            List<OutOrderChargeTmp> charges = GetDALInstance<IOutOrderChargeTmpDAL>().SelectOutOrderChargeTmpsByPatId(patId)
+                .Where(t => t.RegisterId == registerId && t.IsRegisterCharge).ToList();
+            ZYHISModel.Charge.ParamCardPayResult result = new FaceOutPrepay(transfer, hisDataObj).CashTmpChargeToInvoiceForWebService(charges, patId, true);
+            cardPaymentIDList = result.outChargeList.Select(c => c.InvoiceDetailId).ToList();
         }
 
         /// <summary>

@@ -262,5 +262,14 @@ namespace ZYHISBLLComm.Out
                 AutoSelected = Convert.ToDecimal(dr["AUTO_SELECTED"])
             }).ToList();
         }
+    
+
+        /// <summary>
+        /// 门诊患者连同其费别的级别（LEVEL）
+        /// </summary>
+        public DataSet SelectOutPatId(decimal outPatId)
+        {
+            return GetDALInstance<IOutPatDAL>().SelectOutPatWithChargeClassLevel(outPatId);
+        }
     }
 }

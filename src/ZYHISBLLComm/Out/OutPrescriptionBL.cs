@@ -91,7 +91,10 @@ namespace ZYHISBLLComm.Out
                 PrescriptionMemo = param.PrescriptionMemo, SufferData = param.SufferData, PrintCount = param.PrintCount, SymptomId = param.SymptomId,
                 SymptomName = param.SymptomName, DiseaseSummary = param.DiseaseSummary, AgentName = param.AgentName, AgentIDCard = param.AgentIDCard,
                 DocSysId = hisDataObj.UserSysId, DeptId = hisDataObj.DeptId, HospitalId = hisDataObj.HospitalId, CreateTime = hisDataObj.DateTimeNow,
-                DiagnoseIdWestMed = -1, DiagnoseNameWestMed = "", DiagnoseIdChinMed = -1, DiagnoseNameChinMed = ""
+                DiagnoseIdWestMed = -1, DiagnoseNameWestMed = "", DiagnoseIdChinMed = -1, DiagnoseNameChinMed = "",
+                UsageId = param.UsageId ?? "", UsageMemo = param.UsageMemo, SetCount = param.SetCount, SetCountPerDay = param.SetCountPerDay,
+                DecoctWithWater = param.DecoctWithWater, DecoctingMethodId = param.DecoctingMethodId, OintmentSideTypeId = param.OintmentSideTypeId,
+                OintmentSideMemo = param.OintmentSideMemo, PatWeight = param.PatWeight, AgentPhone = param.AgentPhone
             };
             if (param.Diagnose != null && param.Diagnose.Count > 0)
             {
@@ -106,6 +109,10 @@ namespace ZYHISBLLComm.Out
                 info.DiagnoseNameChinMed = param.ChinaDiagnose.Values.First();
             }
             GetDALInstance<IMainOrderDAL>().InsertOutPrescriptionInfo(info);
+            foreach (OutPrescriptionOintmentSide side in param.ListOintmentSides ?? new List<OutPrescriptionOintmentSide>())
+            {
+                GetDALInstance<IOutPrescriptionInfoDAL>().InsertOutPrescriptionOintmentSide(presCode, side);
+            }
             //处方号记到处方的各主医嘱上
             foreach (MainOrders mainOrders in param.MainOrdersList)
             {

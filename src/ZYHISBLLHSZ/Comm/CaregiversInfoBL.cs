@@ -22,5 +22,22 @@ namespace ZYHISBLLHSZ.Comm
         {
             return GetDALInstance<ICaregiversInfoDAL>().SelectCaregiversInfoById(caregiversId);
         }
+    
+
+        /// <summary>
+        /// 以该门诊患者身份陪护的有效陪护记录（CAREGIVERS_ID、PAT_IN_HOS_ID …）
+        /// </summary>
+        public System.Data.DataSet GetCaregiversInfoByOutPatId(decimal outPatId)
+        {
+            return GetDALInstance<ICaregiversInfoDAL>().SelectCaregiversInfo(-1, "", -1, outPatId, 0);
+        }
+
+        /// <summary>
+        /// 住院患者的门诊患者ID（OUT_PAT_ID），没有时为空表
+        /// </summary>
+        public System.Data.DataSet GetOutPatByPatInHosId(decimal patInHosId)
+        {
+            return GetDALInstance<IInPatsDAL>().SelectOutPatIdByPatInHosId(patInHosId);
+        }
     }
 }

@@ -53,5 +53,16 @@ namespace ZYHISDAL.COMM
         {
             return ToList<ChargePrice>(Query("SELECT * FROM CHARGE_PRICE WHERE CHARGE_ID IN (" + IdList(chargeIds) + ")"));
         }
+    
+
+        public DataSet SelectSurcharge(decimal chargeId, string surchargeType)
+        {
+            return Query("SELECT * FROM CHARGE_SURCHARGE WHERE CHARGE_ID = @p0 AND SURCHARGE_TYPE = @p1", chargeId, surchargeType);
+        }
+
+        public bool SelectIsDeriveSurchargeType(string spec)
+        {
+            return System.Convert.ToInt32(Scalar("SELECT COUNT(*) FROM CHARGE_SURCHARGE WHERE SPEC = @p0", spec ?? "")) > 0;
+        }
     }
 }

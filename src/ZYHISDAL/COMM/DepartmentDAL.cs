@@ -50,5 +50,25 @@ namespace ZYHISDAL.COMM
         {
             return Query("SELECT * FROM DEPARTMENT WHERE HOSPITAL_ID = @p0 AND FLAG_INVALID = 0 ORDER BY DEPT_CODE", hospitalId);
         }
+    
+
+        public string SelectOutPharmacyIds(string deptId)
+        {
+            return string.Join(",", Query("SELECT P.DEPT_ID FROM PHARMACY_DEPTS P JOIN DEPARTMENT D ON D.DEPT_ID = P.DEPT_ID WHERE P.FLAG_OUT = 1"
+                + " AND IFNULL(D.HOSPITAL_ID, '') = IFNULL((SELECT HOSPITAL_ID FROM DEPARTMENT WHERE DEPT_ID = @p0), '') ORDER BY P.DEPT_ID", deptId)
+                .Tables[0].Rows.Cast<DataRow>().Select(r => r[0].ToString()));
+        }
+
+        public PharmacyDepts SelectPharmacyDept(string deptId)
+        {
+            return First<PharmacyDepts>(Query("SELECT D.DEPT_ID, D.DEPT_NAME, IFNULL(P.FLAG_INFUSION, 0) AS FLAG_INFUSION FROM DEPARTMENT D"
+                + " LEFT JOIN PHARMACY_DEPTS P ON P.DEPT_ID = D.DEPT_ID WHERE D.DEPT_ID = @p0", deptId));
+        }
+
+        public string SelectPharmacyByDeptId(string deptId, int pharmacyType)
+        {
+            return string.Join(",", Query("SELECT PHARMACY_ID FROM DEPT_VS_PHARMACY WHERE DEPT_ID = @p0 AND PHARMACY_TYPE = @p1 ORDER BY PHARMACY_ID",
+                deptId, pharmacyType).Tables[0].Rows.Cast<DataRow>().Select(r => r[0].ToString()));
+        }
     }
 }

@@ -38,5 +38,16 @@ namespace ZYHISDAL.COMM
         /// 指定（ID 逗号分隔）的收费项目
         /// </summary>
         IList<ChargePrice> SelectChargePriceList(string chargeIds);
+    
+
+        /// <summary>
+        /// 计价项目的某类加价（表 CHARGE_SURCHARGE）：CHARGE_ID、SURCHARGE_TYPE、SPEC、PRICE
+        /// </summary>
+        DataSet SelectSurcharge(decimal chargeId, string surchargeType);
+
+        /// <summary>
+        /// 规格是否按毒麻标记加收系数（CHARGE_SURCHARGE 中有该规格的行）
+        /// </summary>
+        bool SelectIsDeriveSurchargeType(string spec);
     }
 }

@@ -32,5 +32,20 @@ namespace ZYHISDAL.COMM
         /// 挂号科室：ID、科室；inputCode 为输入码开头（空串为全部）
         /// </summary>
         DataSet SelectRegisterDepartmentByInputCode(string inputCode, string flagInvalid);
+
+        /// <summary>
+        /// 与科室同院区的门诊药房（逗号相隔）
+        /// </summary>
+        string SelectOutPharmacyIds(string deptId);
+
+        /// <summary>
+        /// 药房科室连同药房属性，科室不存在时为 null
+        /// </summary>
+        PharmacyDepts SelectPharmacyDept(string deptId);
+
+        /// <summary>
+        /// 科室或病区对应的某类（1 住院 2 门诊）药房（逗号相隔）
+        /// </summary>
+        string SelectPharmacyByDeptId(string deptId, int pharmacyType);
     }
 }

@@ -52,5 +52,16 @@ namespace ZYHISDAL.COMM
         /// 白联平台的消息模板
         /// </summary>
         DataSet SelectCybeNixMessage(decimal messageId);
+    
+
+        /// <summary>
+        /// 删去一条提示信息
+        /// </summary>
+        bool DeleteMessageRecord(decimal messageId);
+
+        /// <summary>
+        /// 病区（接收科室）某类状态为 oldStatus 的提示信息改为已读（"2"），记阅读人与时间；返回改到的条数
+        /// </summary>
+        int UpdateMessageRecordRead(int messageClassId, string deptId, string oldStatus, string reader, DateTime readTime);
     }
 }

@@ -23,7 +23,7 @@ namespace ZYHISDAL.COMM
         public DataSet SelectMessageRecord(int messageClassId, string statusList, string deptIds, string sourceDeptIds, string contentIdVarchar, string deptId, string userSysId)
         {
             List<object> args = new List<object> { messageClassId, contentIdVarchar };
-            string sql = "SELECT * FROM MESSAGE_RECORD WHERE MESSAGE_CLASS_ID = @p0 AND MESSAGE_CONTENT_ID_VARCHAR = @p1"
+            string sql = "SELECT *, MESSAGE_ID AS AUTO_ID FROM MESSAGE_RECORD WHERE MESSAGE_CLASS_ID = @p0 AND MESSAGE_CONTENT_ID_VARCHAR = @p1"
                 + In("MESSAGE_STATUS", statusList, args) + In("DEPT_ID", deptIds, args) + In("SOURCE_DEPT", sourceDeptIds, args);
             if (!string.IsNullOrEmpty(deptId) && deptId != "0")
             {
@@ -177,6 +177,18 @@ namespace ZYHISDAL.COMM
         public DataSet SelectCybeNixMessage(decimal messageId)
         {
             return Query("SELECT * FROM CYBE_NIX_MESSAGE WHERE MESSAGE_ID = @p0", messageId);
+        }
+    
+
+        public bool DeleteMessageRecord(decimal messageId)
+        {
+            return Execute("DELETE FROM MESSAGE_RECORD WHERE MESSAGE_ID = @p0", messageId) > 0;
+        }
+
+        public int UpdateMessageRecordRead(int messageClassId, string deptId, string oldStatus, string reader, DateTime readTime)
+        {
+            return Execute("UPDATE MESSAGE_RECORD SET MESSAGE_STATUS = '2', READER = @p3, READ_TIME = @p4 WHERE MESSAGE_CLASS_ID = @p0 AND DEPT_ID = @p1"
+                + " AND MESSAGE_STATUS = @p2", messageClassId, deptId, oldStatus, reader, readTime);
         }
     }
 }

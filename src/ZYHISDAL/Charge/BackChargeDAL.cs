@@ -61,5 +61,26 @@ namespace ZYHISDAL.Charge
             return Execute("UPDATE IN_REFUND_RECORD SET DISPENSE_DETAIL_ID = @p1" + (isExecAffirm ? ", EXEC_AFFIRM_ID = @p2, EXEC_AFFIRM_TIME = @p3" : "")
                 + " WHERE REFUND_ID = @p0", refundId, dispenseDetailId, affirmId, affirmTime) > 0;
         }
+
+        public InRefundRecord SelectInRefundRecord(decimal refundId)
+        {
+            return SelectInRefundRecordById(refundId);
+        }
+
+        public DataSet SelectInBillRecordsCanRefund(bool byInPatId, decimal patId, bool isDrug, string deptId, string inputCode, bool withZeroPrice)
+        {
+            return Query("SELECT * FROM (SELECT B.IN_BILL_ID, B.IN_ORDER_ID, B.CHARGE_PRICE_ID, B.CHARGE_PRICE_NAME, CAST(B.PRICE AS REAL) AS PRICE, B.QUANTITY,"
+                + " IFNULL(P.INVOICE_ITEM_ID, '') AS INVOICE_ITEM_ID, B.EXEC_DEPT_ID, CAST(B.QUANTITY - (SELECT IFNULL(SUM(R.QUANTITY), 0) FROM IN_REFUND_RECORD R"
+                + " WHERE R.IN_BILL_ID = B.IN_BILL_ID) AS REAL) AS MAX_COUNT FROM IN_BILL_RECORD B LEFT JOIN IN_ORDER O ON O.IN_ORDER_ID = B.IN_ORDER_ID"
+                + " LEFT JOIN CHARGE_PRICE P ON P.CHARGE_ID = B.CHARGE_PRICE_ID WHERE B." + (byInPatId ? "IN_PAT_ID" : "PAT_IN_HOS_ID") + " = @p0"
+                + " AND B.QUANTITY > 0 AND IFNULL(B.REFUND_ID, 0) <= 0 AND " + (isDrug ? "O.ORDER_PROP = 1" : "IFNULL(O.ORDER_PROP, 2) <> 1")
+                + " AND @p1 IN (O.ORDER_DEPT_ID, O.NURSE_DEPT_ID, B.EXEC_DEPT_ID) AND IFNULL(B.CHARGE_PRICE_NAME, '') LIKE @p2" + (withZeroPrice ? "" : " AND B.PRICE <> 0")
+                + ") WHERE MAX_COUNT > 0 ORDER BY IN_BILL_ID", patId, deptId, (inputCode ?? "") + "%");
+        }
+
+        public int DeleteInRefundRecords(string refundIds, string statusList)
+        {
+            return Execute("DELETE FROM IN_REFUND_RECORD WHERE REFUND_ID IN (" + IdList(refundIds) + ") AND REFUND_STATUS IN (" + IdList(statusList) + ")");
+        }
     }
 }

@@ -120,5 +120,85 @@ namespace ZYHISDAL.Clinic
             Execute("DELETE FROM DOC_ORDER_EXTEND WHERE DOC_ORDER_ID IN (" + IdList(docOrderIds) + ")");
             return Execute("DELETE FROM DOC_ORDER WHERE DOC_ORDER_ID IN (" + IdList(docOrderIds) + ")");
         }
+
+        public DataSet SelectNotCopyDocOrder(string patInHosIds)
+        {
+            return Query("SELECT * FROM DOC_ORDER WHERE PAT_IN_HOS_ID IN (" + IdList(patInHosIds) + ") AND ORDER_STATUS = 1 AND FLAG_INVALID = 0"
+                + " AND FLAG_COPY_SIGN = 0 ORDER BY ORDER_MAIN_ID, DOC_ORDER_ID");
+        }
+
+        public DataSet SelectInPatForCopyDocOrder(string wardId)
+        {
+            return Query("SELECT P.PAT_IN_HOS_ID, P.PAT_IN_HOS_CODE, B.BED_NO, I.IN_PAT_NAME, S.SEX_NAME, P.PAT_AGE, G.DIAGNOSIS_NAME AS MAIN_DIAG_NAME,"
+                + " P.PAT_IN_TIME FROM PAT_IN_HOSPITAL P JOIN IN_PATS I ON I.IN_PAT_ID = P.IN_PAT_ID LEFT JOIN BED B ON B.BED_ID = P.BED_ID"
+                + " LEFT JOIN SEX S ON S.SEX_ID = I.SEX LEFT JOIN DIAGNOSIS G ON G.DIAGNOSIS_ID = P.PAT_MAIN_DIAGNOSE_ID"
+                + " WHERE P.PAT_WARD_ID = @p0 AND P.PAT_IN_STATUS = 1 AND EXISTS (SELECT 1 FROM DOC_ORDER D WHERE D.PAT_IN_HOS_ID = P.PAT_IN_HOS_ID"
+                + " AND D.ORDER_STATUS = 1 AND D.FLAG_INVALID = 0 AND D.FLAG_COPY_SIGN = 0) ORDER BY B.BED_NO", wardId);
+        }
+
+        public DataTable SelectDocOrderForCopy(string orderMainIds, string relationOrderMainIds)
+        {
+            return Query("SELECT D.PAT_IN_HOS_ID, D.IN_PAT_ID, D.ORDER_MAIN_ID, D.ORDER_STATUS, D.BABY_ID, D.ORDER_ID, D.DOC_ORDER_ID, D.DOSAGE_UNIT,"
+                + " D.DRUG_SPEC_ID, D.DURATION_INTERVAL_TIMESPAN_ID, D.EXE_DEPT_ID, D.QUANTITY, D.PACKAGE_UNIT_NAME, D.FLAG_CONTINUED,"
+                + " CASE WHEN IFNULL(D.RELATION_ORDER_MAIN_ID, -1) > 0 AND D.RELATION_ORDER_MAIN_ID <> D.ORDER_MAIN_ID THEN 1 ELSE 0 END AS FLAG_DERIVE,"
+                + " 0 AS DERIVE_TYPE, D.FLAG_NONCOM, D.FLAG_STATUS2, D.FLAG_STATUS4, D.FLAG_STATUS5, D.FLAG_TAKEMED, D.MEMO, D.ORDER_CLASS_ID, D.ORDER_CLASS_NAME,"
+                + " D.ORDER_DEPT_ID, D.ORDER_DOC_ID, D.ORDER_SHOW, D.ORDER_NO, D.ORDER_PROP, D.ORDER_SOURCE, D.ORDER_SPECIAL, D.ORDER_TEXT, D.ORDER_TYPE,"
+                + " D.PRICE, D.RELATION_ORDER_MAIN_ID, D.SPEC, D.SPECIAL_STATUS, D.SPECIAL_TYPE, D.SPEED, D.SPEED AS SPEED_END, D.SPEED_TEXT, D.STOP_DEPT_ID,"
+                + " D.STOP_DOC_ID, D.DRUG_CHARGE_TYPE, D.SELF_BURDEN_RATIO, D.ORDER_PROP AS MAIN_ORDER_PROP, D.PAIRS, D.USAGE_ID, D.DOSAGE, D.FREQUENCY_ID,"
+                + " -1 AS DISPENSE_ID, D.SKIN_TEST_TYPE_ID, D.SKIN_TEST, -1 AS ORDER_ORDER_TYPE, 0 AS FLAG_NETWORKING_ITEM,"
+                + " IFNULL(E.NET_WORKING_UP_LOAD_TYPE, 1) AS FLAG_NETWORKING_UPLOAD, D.FLAG_ADD, D.INSERT_TIME FROM DOC_ORDER D"
+                + " LEFT JOIN DOC_ORDER_EXTEND E ON E.DOC_ORDER_ID = D.DOC_ORDER_ID WHERE D.FLAG_INVALID = 0 AND (D.ORDER_MAIN_ID IN (" + IdList(orderMainIds) + ")"
+                + (string.IsNullOrEmpty(relationOrderMainIds) ? "" : " OR D.RELATION_ORDER_MAIN_ID IN (" + IdList(relationOrderMainIds) + ")")
+                + ") ORDER BY D.PAT_IN_HOS_ID, D.ORDER_MAIN_ID, D.DOC_ORDER_ID").Tables[0];
+        }
+
+        public bool UpdateDocOrderCopySign(decimal docOrderId, string nurseId, DateTime copyTime)
+        {
+            return Execute("UPDATE DOC_ORDER SET FLAG_COPY_SIGN = 1, COPY_SIGN_TIME = @p2, NURSE_SIGN_ID = @p1 WHERE DOC_ORDER_ID = @p0",
+                docOrderId, nurseId, copyTime) > 0;
+        }
+
+        public int UpdateDocOrderCopyStop(string docOrderIds, string nurseId, string nurseDeptId, DateTime copyTime)
+        {
+            string ids = IdList(docOrderIds);
+            Execute("UPDATE IN_ORDER SET STOP_DOC_ID = (SELECT D.STOP_DOC_ID FROM DOC_ORDER D WHERE D.DOC_ORDER_ID = IN_ORDER.DOC_ORDER_ID),"
+                + " STOP_DEPT_ID = (SELECT D.STOP_DEPT_ID FROM DOC_ORDER D WHERE D.DOC_ORDER_ID = IN_ORDER.DOC_ORDER_ID),"
+                + " STOP_TIME = (SELECT D.STOP_TIME FROM DOC_ORDER D WHERE D.DOC_ORDER_ID = IN_ORDER.DOC_ORDER_ID), STOP_NURSE_ID = @p0,"
+                + " STOP_NURSE_DEPT_ID = @p1, NURSE_STOP_TIME = @p2, NURSE_STOP_TIME_SYS = @p2 WHERE DOC_ORDER_ID IN (SELECT DOC_ORDER_ID FROM DOC_ORDER"
+                + " WHERE DOC_ORDER_ID IN (" + ids + ") AND STOP_TYPE = 1 AND FLAG_COPY_STOP = 0)", nurseId, nurseDeptId, copyTime);
+            return Execute("UPDATE DOC_ORDER SET FLAG_COPY_STOP = 1, COPY_STOP_TIME = @p1, NURSE_STOP_ID = @p0 WHERE DOC_ORDER_ID IN (" + ids + ")"
+                + " AND STOP_TYPE = 1 AND FLAG_COPY_STOP = 0", nurseId, copyTime);
+        }
+
+        public int UpdateDocOrderBack(string orderMainIds, string statusList, int backStatus, string memo)
+        {
+            return Execute("UPDATE DOC_ORDER SET ORDER_STATUS = 9, BACK_STATUS = @p0, MEMO2 = @p1 WHERE ORDER_MAIN_ID IN (" + IdList(orderMainIds) + ")"
+                + " AND ORDER_STATUS IN (" + IdList(statusList) + ") AND FLAG_COPY_SIGN = 0 AND FLAG_INVALID = 0", backStatus, memo);
+        }
+
+        public DataSet SelectDocOrderByStatus(int orderStatus, decimal patInHosId, string flagInvalid, int orderType)
+        {
+            return Query("SELECT * FROM DOC_ORDER WHERE ORDER_STATUS = @p0 AND PAT_IN_HOS_ID = @p1 AND FLAG_INVALID = @p2 AND (@p3 NOT IN (1, 2) OR ORDER_TYPE = @p3)"
+                + " ORDER BY DOC_ORDER_ID", orderStatus, patInHosId, flagInvalid, orderType);
+        }
+
+        public int UpdateOrderBillSign(decimal patInHosId, string orderMainId, string signId, DateTime signTime)
+        {
+            return Execute("UPDATE DOC_ORDER SET ORDER_BILL_SIGN_ID = @p2, ORDER_BILL_SIGN_TIME = @p3 WHERE PAT_IN_HOS_ID = @p0 AND ORDER_MAIN_ID = @p1",
+                patInHosId, orderMainId, signId, signTime);
+        }
+
+        public IList<DocOrder> SelectDocOrdersByOrderMainIds(string orderMainIds, int orderStatus)
+        {
+            return ToList<DocOrder>(Query("SELECT * FROM DOC_ORDER WHERE ORDER_MAIN_ID IN (" + IdList(orderMainIds) + ") AND (@p0 < 0 OR ORDER_STATUS = @p0)"
+                + " ORDER BY ORDER_MAIN_ID, DOC_ORDER_ID", orderStatus));
+        }
+
+        public int UpdateDocOrderExeCheck(string orderMainId, string operatorId, DateTime checkTime)
+        {
+            Execute("INSERT OR IGNORE INTO DOC_ORDER_EXTEND (DOC_ORDER_ID) SELECT DOC_ORDER_ID FROM DOC_ORDER WHERE ORDER_MAIN_ID = @p0", orderMainId);
+            return Execute("UPDATE DOC_ORDER_EXTEND SET EXE_CHECK_OPERATOR_ID = @p1, EXE_CHECK_TIME = @p2 WHERE DOC_ORDER_ID IN"
+                + " (SELECT DOC_ORDER_ID FROM DOC_ORDER WHERE ORDER_MAIN_ID = @p0)", orderMainId, operatorId, checkTime);
+        }
     }
 }

@@ -22,7 +22,7 @@ namespace ZYHISDAL.DICT
 
         public DataSet SelectDictTable(string tableName)
         {
-            return Query("SELECT * FROM " + tableName + " ORDER BY " + tableName + "_ID");
+            return Query("SELECT * FROM " + tableName + " ORDER BY 1");
         }
 
         public decimal SelectDictIdByName(string tableName, string name)
@@ -66,6 +66,11 @@ namespace ZYHISDAL.DICT
         public DataSet SelectFundPropByExternalUse(bool isExternal)
         {
             return Query("SELECT FUND_PROP_ID, FUND_PROP_NAME, FLAG_BACK FROM FUND_PROP WHERE FLAG_EXTERNAL_USE = @p0 ORDER BY FUND_PROP_ID", isExternal);
+        }
+
+        public DataSet SelectDictInUseRange(string tableName, int useRange)
+        {
+            return Query("SELECT * FROM " + tableName + " WHERE IFNULL(IN_USE_RANGE, 0) IN (0, @p0) ORDER BY ORDER_NO, 1", useRange);
         }
     }
 }

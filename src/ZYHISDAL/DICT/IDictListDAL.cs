@@ -52,5 +52,10 @@ namespace ZYHISDAL.DICT
         /// 院外使用标志为 isExternal 的资金属性
         /// </summary>
         DataSet SelectFundPropByExternalUse(bool isExternal);
+
+        /// <summary>
+        /// 字典表（USAGES、FREQUENCIES）中可用于某范围的项：IN_USE_RANGE 为空、0 或等于 useRange
+        /// </summary>
+        DataSet SelectDictInUseRange(string tableName, int useRange);
     }
 }

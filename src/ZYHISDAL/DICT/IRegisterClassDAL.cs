@@ -16,5 +16,10 @@ namespace ZYHISDAL.DICT
         /// 有效挂号类别及其挂号费：REGISTER_CLASS_ID、REGISTER_CLASS_NAME、amount（初诊挂号费）
         /// </summary>
         DataSet SelectRegisterClassAmount();
+
+        /// <summary>
+        /// 挂号类别的挂号费：收费项目ID → 初诊（isFirst）或复诊挂号费；没有设收费项目时为空
+        /// </summary>
+        System.Collections.Generic.IDictionary<decimal, decimal> SelectRCChargeByRCID(int registerClassId, bool isFirst);
     }
 }

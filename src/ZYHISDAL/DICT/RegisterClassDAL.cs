@@ -20,5 +20,16 @@ namespace ZYHISDAL.DICT
         {
             return Query("SELECT REGISTER_CLASS_ID, REGISTER_CLASS_NAME, PRICE_FIRST AS amount FROM REGISTER_CLASS WHERE FLAG_INVALID = 0 ORDER BY ORDER_NO");
         }
+
+        public System.Collections.Generic.IDictionary<decimal, decimal> SelectRCChargeByRCID(int registerClassId, bool isFirst)
+        {
+            System.Collections.Generic.Dictionary<decimal, decimal> charges = new System.Collections.Generic.Dictionary<decimal, decimal>();
+            foreach (DataRow row in Query("SELECT CHARGE_ID, CAST(" + (isFirst ? "PRICE_FIRST" : "PRICE_SECOND") + " AS REAL) AS PRICE FROM REGISTER_CLASS"
+                + " WHERE REGISTER_CLASS_ID = @p0 AND CHARGE_ID > 0", registerClassId).Tables[0].Rows)
+            {
+                charges[System.Convert.ToDecimal(row["CHARGE_ID"])] = System.Convert.ToDecimal(row["PRICE"]);
+            }
+            return charges;
+        }
     }
 }

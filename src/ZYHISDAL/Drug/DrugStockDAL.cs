@@ -120,7 +120,7 @@ namespace ZYHISDAL.Drug
         /// <summary>
         /// 开药信息的列：药品编码、名称、收费类型、包装单位、剂量单位与换算
         /// </summary>
-        private const string DrugColumns = "SELECT D.DRUG_CODE, D.DRUG_NAME, D.CHARGE_TYPE, D.MEASURE_UNIT_NAME AS DOSE_UNIT_NAME,"
+        private const string DrugColumns = "SELECT D.DRUG_ID, D.DRUG_CODE, D.DRUG_NAME, D.CHARGE_TYPE, D.MEASURE_UNIT_NAME AS DOSE_UNIT_NAME,"
             + " IFNULL(D.DOSE_PER_UNIT, 1) AS DOSE_PER_UNIT, IFNULL(S.AMOUNT_PER_PACKAGE, 1) AS AMOUNT_PER_PACKAGE, ";
 
         public DrugStockFirmInfo SelectDrugStockFirmInfoForLABService(string deptId, decimal drugProduceId, decimal drugPriceId)
@@ -143,6 +143,28 @@ namespace ZYHISDAL.Drug
             return First<DrugStorageInfo>(Query(DrugColumns + "S.RETAIL_PRICE AS CURRENT_PRICE, S.DRUG_SPEC AS PACKAGE_SPEC, S.MEASURE_UNIT_NAME AS PACKAGE_UNIT"
                 + " FROM PHARMACY_DRUG_STOCK B JOIN DRUG_SPEC S ON S.DRUG_SPEC_ID = B.DRUG_STOCK_ID_SPEC JOIN DRUG D ON D.DRUG_ID = S.DRUG_ID"
                 + " WHERE B.DEPT_ID = @p0 AND S.DRUG_SPEC_ID = @p1 AND B.QUANTITY > 0 AND S.FLAG_INVALID = 0 LIMIT 1", deptId, drugProduceId));
+        }
+    
+
+        public DrugStockFirmInfo SelectDrugStockInfoFirm(string deptId, decimal drugPriceId)
+        {
+            return First<DrugStockFirmInfo>(Query(DrugColumns + "P.PRICE, IFNULL(P.SPEC, S.DRUG_SPEC) AS PACKAGE_SPEC, P.PACKAGE_UNIT_NAME AS PACKAGE_UNIT"
+                + " FROM DRUG_PRICE P JOIN DRUG_SPEC S ON S.DRUG_SPEC_ID = P.DRUG_SPEC_ID JOIN DRUG D ON D.DRUG_ID = S.DRUG_ID"
+                + " JOIN DRUG_STOCK K ON K.DEPT_ID = @p0 AND K.DRUG_ID = D.DRUG_ID WHERE P.DRUG_PRICE_ID = @p1 AND S.FLAG_INVALID = 0", deptId, drugPriceId));
+        }
+
+        public DrugStorageInfo SelectOneDrugStorageInfoByDrugInventoryId(decimal drugInventoryId, string deptId)
+        {
+            return First<DrugStorageInfo>(Query(DrugColumns + "S.RETAIL_PRICE AS CURRENT_PRICE, S.DRUG_SPEC AS PACKAGE_SPEC, S.MEASURE_UNIT_NAME AS PACKAGE_UNIT"
+                + " FROM PHARMACY_DRUG_STOCK B JOIN DRUG_SPEC S ON S.DRUG_SPEC_ID = B.DRUG_STOCK_ID_SPEC JOIN DRUG D ON D.DRUG_ID = S.DRUG_ID"
+                + " WHERE B.ID = @p0 AND B.DEPT_ID = @p1", drugInventoryId, deptId));
+        }
+
+        public DataSet SelectDrugBatchInfo(decimal drugSpecId, string deptId, bool withZero)
+        {
+            return Query("SELECT B.ID, B.BATCH_NO, B.QUANTITY, CAST(S.RETAIL_PRICE AS REAL) AS RETAIL_PRICE FROM PHARMACY_DRUG_STOCK B"
+                + " JOIN DRUG_SPEC S ON S.DRUG_SPEC_ID = B.DRUG_STOCK_ID_SPEC WHERE B.DRUG_STOCK_ID_SPEC = @p0 AND B.DEPT_ID = @p1"
+                + (withZero ? "" : " AND B.QUANTITY > 0") + " ORDER BY B.ID", drugSpecId, deptId);
         }
     }
 }

@@ -94,5 +94,21 @@ namespace ZYHISDAL.Drug
         /// 名称、编码或输入码相符的有效药品规格及其在科室（空为全部科室）的库存：DRUG_ID、DRUG_CODE、DRUG_NAME、DRUG_SPEC_ID、DRUG_SPEC、RETAIL_PRICE、STOCK_AMOUNT
         /// </summary>
         DataSet SelectDrugSelInfo(string inputCode, string deptId);
+    
+
+        /// <summary>
+        /// 科室有库存的某药品价格（DRUG_PRICE_ID）的开药信息，没有时为 null
+        /// </summary>
+        DrugStockFirmInfo SelectDrugStockInfoFirm(string deptId, decimal drugPriceId);
+
+        /// <summary>
+        /// 科室某条库存（PHARMACY_DRUG_STOCK.ID）的开药信息，没有时为 null
+        /// </summary>
+        DrugStorageInfo SelectOneDrugStorageInfoByDrugInventoryId(decimal drugInventoryId, string deptId);
+
+        /// <summary>
+        /// 科室某药品规格的各批库存：ID、BATCH_NO、QUANTITY、RETAIL_PRICE；withZero 时含数量为 0 的
+        /// </summary>
+        DataSet SelectDrugBatchInfo(decimal drugSpecId, string deptId, bool withZero);
     }
 }

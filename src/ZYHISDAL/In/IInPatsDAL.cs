@@ -198,5 +198,21 @@ namespace ZYHISDAL.In
         /// 按住院号取最近一次入院记录（带费别可否交押金），没有时为 null
         /// </summary>
         PatInHospital SelectPatInHospital(string patInHosCode);
+    
+
+        /// <summary>
+        /// 病区中在床的在院患者：PAT_IN_HOS_ID、BED_ID
+        /// </summary>
+        DataSet SelectInPatsInWardBeds(string wardId);
+
+        /// <summary>
+        /// 在院或已出院患者的基本信息：inPatName、sex、patInHosCode（一行）
+        /// </summary>
+        DataTable SelectAllPatEntity(decimal patInHosId);
+
+        /// <summary>
+        /// 住院患者的门诊患者ID：OUT_PAT_ID
+        /// </summary>
+        DataSet SelectOutPatIdByPatInHosId(decimal patInHosId);
     }
 }

@@ -285,5 +285,24 @@ namespace ZYHISDAL.In
         {
             return First<PatInHospital>(Query(PatInHospitalSql + " WHERE P.PAT_IN_HOS_CODE = @p0 ORDER BY P.PAT_IN_HOS_ID DESC", patInHosCode));
         }
+    
+
+        public DataSet SelectInPatsInWardBeds(string wardId)
+        {
+            return Query("SELECT PAT_IN_HOS_ID, BED_ID FROM PAT_IN_HOSPITAL WHERE PAT_WARD_ID = @p0 AND PAT_IN_STATUS = 1 AND IFNULL(BED_ID, 0) > 0"
+                + " ORDER BY BED_ID", wardId);
+        }
+
+        public DataTable SelectAllPatEntity(decimal patInHosId)
+        {
+            return Query("SELECT I.IN_PAT_NAME AS inPatName, I.SEX AS sex, P.PAT_IN_HOS_CODE AS patInHosCode FROM PAT_IN_HOSPITAL P"
+                + " JOIN IN_PATS I ON I.IN_PAT_ID = P.IN_PAT_ID WHERE P.PAT_IN_HOS_ID = @p0", patInHosId).Tables[0];
+        }
+
+        public DataSet SelectOutPatIdByPatInHosId(decimal patInHosId)
+        {
+            return Query("SELECT I.OUT_PAT_ID FROM PAT_IN_HOSPITAL P JOIN IN_PATS I ON I.IN_PAT_ID = P.IN_PAT_ID WHERE P.PAT_IN_HOS_ID = @p0"
+                + " AND IFNULL(I.OUT_PAT_ID, -1) > 0", patInHosId);
+        }
     }
 }

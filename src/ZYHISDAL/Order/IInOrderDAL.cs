@@ -116,5 +116,46 @@ namespace ZYHISDAL.Order
         /// 写执行失败记录（每条医嘱一行）
         /// </summary>
         bool InsertOrderExeFail(IList<InOrder> inOrders, int failType, string operatorId, DateTime createTime);
+
+        /// <summary>
+        /// 患者指定医嘱（ID 逗号分隔）已执行的费用（原费用，不含冲销）连同医嘱：IN_BILL_ID、IN_ORDER_ID、ORDER_MAIN_ID、ORDER_TYPE、ORDER_NAME、
+        /// SPEC、GET_UNIT、GET_QUANTITY、PRICE、EXE_DEPT_ID、NURSE_DEPT_ID
+        /// </summary>
+        DataSet SelectInOrderInBillDs(decimal patInHosId, string inOrderIds);
+
+        /// <summary>
+        /// 护士签名：患者指定医嘱中状态在 statusList（逗号相隔）的置为 3（已签名）并记签名护士，返回签名的条数
+        /// </summary>
+        int UpdateInOrderSign(decimal patInHosId, string inOrderIds, string statusList, string nurseId);
+
+        /// <summary>
+        /// 删去患者指定医嘱中未执行（状态不为 7）、没有费用的医嘱及其扩展，返回删去的条数
+        /// </summary>
+        int DeleteInOrdersNotBilled(decimal patInHosId, string inOrderIds);
+
+        /// <summary>
+        /// 护士停止患者尚未停止、未作废的医嘱（inOrderIds 为空时全部）：记医生、护士停止时间与停止人，返回停止的条数
+        /// </summary>
+        int UpdateInOrderStop(decimal patInHosId, string inOrderIds, string stopDocId, DateTime stopTime, DateTime stopTimeSys, string nurseId,
+            string nurseDeptId, DateTime nurseStopTime, DateTime nurseStopTimeSys);
+    
+
+        /// <summary>
+        /// 患者续用（FLAG_CONTINUED）的指定医嘱从 startTime 开始执行，返回改到的条数
+        /// </summary>
+        int UpdateContinuedInOrderStart(decimal patInHosId, string inOrderIds, DateTime startTime);
+
+        /// <summary>
+        /// 正式医嘱及其执行、计费情况（住院号、床号、姓名、性别、年龄、费别、医生医嘱名称与开立时间、开单科室与医生、执行科室、执行护士、婴儿名），
+        /// 条件空串或不大于 0 为不限：patInHosIds 逗号分隔；exeDeptId 执行科室；wardId 病区；orderProp、orderType、chargePriceId；
+        /// bedNo 床号；beginDate、endDate 开立时间；onlyValid 时不含作废（状态 0）的医嘱
+        /// </summary>
+        DataSet SelectInOrderCharges(string patInHosIds, string exeDeptId, string wardId, int orderProp, int orderType, decimal chargePriceId, string bedNo,
+            string beginDate, string endDate, bool onlyValid);
+
+        /// <summary>
+        /// 婴儿：BABY_ID、PAT_IN_HOS_ID、BABY_NAME、BABY_STATUS
+        /// </summary>
+        DataSet SelectBabyById(decimal babyId);
     }
 }

@@ -101,8 +101,41 @@ namespace ZYHISDAL.Order
         /// 患者的门诊医生站处方医嘱：presCodes 为逗号隔开的处方号
         /// </summary>
         IList<MainOrders> SelectMZYSZCFOrderByPresCode(string presCodes, decimal patId);
+
+        /// <summary>
         /// 主医嘱（ID 逗号分隔）中有效且处方未签名（PRESCRIPTION_STATUS -1）的条数
         /// </summary>
         int SelectUnsignedCount(string mainOrderIds);
+
+        /// <summary>
+        /// 写入门诊医嘱执行记录（表 ORDER_EXEC_RECORD）
+        /// </summary>
+        bool InsertOrderExecRecord(OrderExecRecord record);
+
+        /// <summary>
+        /// 主医嘱（ID 逗号分隔）中的药品连同处方的诊断：处方号、金额、收费类型、毒性标志、诊断类型与诊断；ID 串不对时为 null
+        /// </summary>
+        List<OrderDrugInfo> SelectDrugInfoByOrder(string mainOrderIds);
+
+        /// <summary>
+        /// 患者的有效处方，新开的在前
+        /// </summary>
+        List<OutPrescriptionInfo> SelectOutPrescriptionInfoByPatId(decimal patId);
+
+        /// <summary>
+        /// 患者各处方的主医嘱：MAIN_ORDER_ID、PRES_CODE、ORDER_STATUS、AMOUNT、MEMO
+        /// </summary>
+        DataSet SelectOrderInfoByOutPatId(decimal patId);
+    
+
+        /// <summary>
+        /// 患者一张处方的有效主医嘱连同处方信息（代办人、体重、中药剂数与煎法、外敷方式）与牙位，列名为复制处方所用
+        /// </summary>
+        DataSet SelectMainOrdersForCopy(decimal patId, string presCode);
+
+        /// <summary>
+        /// 处方中不在医保网内（药品非联网项目）的药品：ORDER_NAME
+        /// </summary>
+        DataSet SelectOutNetworkDrugs(string presCode);
     }
 }

@@ -45,6 +45,8 @@ namespace ZYHISDAL.Order
         /// 门诊医嘱明细，没有时为 null
         /// </summary>
         OutOrders SelectOutOrderById(decimal outOrderId);
+
+        /// <summary>
         /// 患者某卡下主医嘱（ID 逗号分隔）中有未收临时收费的有效明细（OUT_ORDER_ID、ORDER_NAME …）
         /// </summary>
         DataSet SelectUnchargedOutOrders(decimal patId, decimal cardId, string mainOrderIds);
@@ -73,5 +75,26 @@ namespace ZYHISDAL.Order
         /// 患者的有效明细中列 column（OUT_ORDERS 的列名）等于 value 的
         /// </summary>
         IList<OutOrders> SelectOutOrdersByCol(decimal patId, string column, string value);
+
+        /// <summary>
+        /// 门诊医嘱明细由状态 oldStatus 改为 newStatus 并记执行时间；不在 oldStatus 时为 false
+        /// </summary>
+        bool UpdateOutOrderForExec(decimal outOrderId, DateTime exeTime, int oldStatus, int newStatus);
+    
+
+        /// <summary>
+        /// 同 SelectOutOrderById
+        /// </summary>
+        OutOrders SelectOutOrders(decimal outOrderId);
+
+        /// <summary>
+        /// 删去门诊医嘱明细转入的临时收费（ORDER_ID 为 OUT_ORDER_ID）
+        /// </summary>
+        bool DeleteTempChargeByOrderId(decimal outOrderId);
+
+        /// <summary>
+        /// 门诊医嘱明细改为某状态
+        /// </summary>
+        bool UpdateOutOrderStatus(decimal outOrderId, int orderStatus);
     }
 }

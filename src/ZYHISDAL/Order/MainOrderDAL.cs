@@ -150,8 +150,61 @@ namespace ZYHISDAL.Order
 
         public IList<MainOrders> SelectMZYSZCFOrderByPresCode(string presCodes, decimal patId)
         {
-            return ToList<MainOrders>(Query("SELECT * FROM MAIN_ORDERS WHERE FLAG_INVALID = 0 AND PAT_ID = @p1"
-                + " AND ',' || @p0 || ',' LIKE '%,' || PRES_CODE || ',%' ORDER BY PRES_CODE, MAIN_ORDER_ID", presCodes, patId));
+            return ToList<MainOrders>(Query("SELECT M.*, U.USAGE_NAME, F.FREQUENCY_NAME FROM MAIN_ORDERS M LEFT JOIN USAGES U ON U.USAGE_ID = M.USAGE_ID"
+                + " LEFT JOIN FREQUENCIES F ON F.FREQUENCY_ID = M.FREQUENCY_ID WHERE M.FLAG_INVALID = 0 AND M.PAT_ID = @p1"
+                + " AND ',' || REPLACE(@p0, '''', '') || ',' LIKE '%,' || M.PRES_CODE || ',%' ORDER BY M.PRES_CODE, M.MAIN_ORDER_ID", presCodes, patId));
+        }
+    
+
+        public bool InsertOrderExecRecord(OrderExecRecord record)
+        {
+            return Insert("ORDER_EXEC_RECORD", record) > 0;
+        }
+
+        public List<OrderDrugInfo> SelectDrugInfoByOrder(string mainOrderIds)
+        {
+            try
+            {
+                return ToList<OrderDrugInfo>(Query("SELECT M.MAIN_ORDER_ID, M.PRES_CODE AS PRES_NO, M.ORDER_NAME, M.SPEC, M.UNIT, CAST(M.PRICE AS REAL) AS PRICE,"
+                    + " CAST(M.QUANTITY AS REAL) AS QUANTITY, CAST(M.AMOUNT AS REAL) AS AMOUNT, M.CHARGE_TYPE, IFNULL(D.FLAG_POISON, 0) AS FLAG_POISON,"
+                    + " 0 AS DIAGNOSE_TYPE, IFNULL(P.DIAGNOSE_NAME_WEST_MED, '') AS DIAGNOSE_NAME1,"
+                    + " IFNULL(P.DIAGNOSE_NAME_CHIN_MED, '') AS DIAGNOSE_NAME_CHIN_MED FROM MAIN_ORDERS M LEFT JOIN OUT_PRESCRIPTION_INFO P ON P.PRES_CODE = M.PRES_CODE"
+                    + " LEFT JOIN DRUG_SPEC S ON S.DRUG_SPEC_ID = M.DRUG_PRODUCE_ID LEFT JOIN DRUG D ON D.DRUG_ID = S.DRUG_ID"
+                    + " WHERE M.ORDER_PROP = 1 AND M.FLAG_INVALID = 0 AND M.MAIN_ORDER_ID IN (" + IdList(mainOrderIds) + ") ORDER BY M.PRES_CODE, M.MAIN_ORDER_ID")).ToList();
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
+        }
+
+        public List<OutPrescriptionInfo> SelectOutPrescriptionInfoByPatId(decimal patId)
+        {
+            return ToList<OutPrescriptionInfo>(Query("SELECT * FROM OUT_PRESCRIPTION_INFO WHERE PAT_ID = @p0 AND FLAG_INVALID = 0"
+                + " ORDER BY CREATE_TIME DESC, PRES_CODE DESC", patId)).ToList();
+        }
+
+        public DataSet SelectOrderInfoByOutPatId(decimal patId)
+        {
+            return Query("SELECT MAIN_ORDER_ID, PRES_CODE, ORDER_STATUS, CAST(AMOUNT AS REAL) AS AMOUNT, MEMO FROM MAIN_ORDERS"
+                + " WHERE PAT_ID = @p0 AND FLAG_INVALID = 0 AND IFNULL(PRES_CODE, '') <> '' ORDER BY MAIN_ORDER_ID", patId);
+        }
+    
+
+        public DataSet SelectMainOrdersForCopy(decimal patId, string presCode)
+        {
+            return Query("SELECT M.*, M.SAME_DAY_MEDICATION_NUM AS SAMEDAY_MEDICATION_NUM, M.FLAG_ZI_FEI AS FLAG_ZIFEI, M.FLAG_ZI_FEI AS IsZiFei,"
+                + " M.FLAG_RESCUE_ORDER AS FLAG_RESCUE, T.TOOTH_ID AS ToothId, T.TOOTH_IMG AS ToothImg, P.PRESCRIPTION_MEMO, P.AGENT_ID_CARD AS AGENT_IDENTITY_CARD,"
+                + " P.AGENT_NAME, P.AGENT_PHONE AS AGENT_TELEPHONE, P.PAT_WEIGHT, P.USAGE_MEMO, P.OINTMENT_SIDE_TYPE_ID, P.OINTMENT_SIDE_MEMO, P.DECOCTING_METHOD_ID"
+                + " FROM MAIN_ORDERS M JOIN OUT_PRESCRIPTION_INFO P ON P.PRES_CODE = M.PRES_CODE"
+                + " LEFT JOIN MAIN_ORDERS_VS_TOOTH T ON T.MAIN_ORDER_ID = M.MAIN_ORDER_ID AND T.FLAG_INVALID = 0"
+                + " WHERE M.PAT_ID = @p0 AND M.PRES_CODE = @p1 AND M.FLAG_INVALID = 0 ORDER BY M.ORDER_MAIN_ID, M.MAIN_ORDER_ID", patId, presCode);
+        }
+
+        public DataSet SelectOutNetworkDrugs(string presCode)
+        {
+            return Query("SELECT M.ORDER_NAME FROM MAIN_ORDERS M JOIN DRUG_SPEC S ON S.DRUG_SPEC_ID = M.DRUG_PRODUCE_ID JOIN DRUG D ON D.DRUG_ID = S.DRUG_ID"
+                + " WHERE M.PRES_CODE = @p0 AND M.ORDER_PROP = 1 AND M.FLAG_INVALID = 0 AND D.FLAG_NETWORKING_ITEM = 0 ORDER BY M.MAIN_ORDER_ID", presCode);
         }
 
         public int SelectUnsignedCount(string mainOrderIds)

@@ -23,9 +23,12 @@ namespace ZYHISDAL.Order
                 + " IFNULL(O.ORDER_TYPE, 0) AS CHARGE_TYPE, -1 AS DRUG_ID, O.EXE_DEPT_ID, E.DEPT_NAME AS DeptName, NULL AS STOCK_VIRTUAL,"
                 + " 0 AS FLAG_WARNING, 1 AS AMOUNT_PER_PACKAGE, '' AS MIN_PACKAGE_NAME, -1 AS ANTICANCER_LEVEL, '' AS CUSTOM_CLASSIFICATION_ID,"
                 + " IFNULL(O.NETWORKING_PAT_CLASS_ID_STR, '') AS NETWORKING_PAT_CLASS_ID_STR, IFNULL(O.NETWORKING_ITEM_MEMO, '') AS NETWORKING_ITEM_MEMO,"
-                + " '' AS CHARGE_TYPE_NAME, '' AS ZFBL, '' AS IsNetItem, '' AS LIMIT_MEMO"
+                + " '' AS CHARGE_TYPE_NAME, '' AS ZFBL, '' AS IsNetItem, '' AS LIMIT_MEMO, '' AS DOSE_UNIT_NAME, '' AS PRODUC_AREA_NAME,"
+                + " -1 AS DRUG_PRODUCE_ID, 100 AS SELF_BURDEN_RATIO, 1 AS DOSE_PER_UNIT"
                 + " FROM DICT_ORDERS O LEFT JOIN DEPARTMENT E ON E.DEPT_ID = O.EXE_DEPT_ID"
                 + " WHERE O.FLAG_INVALID = 0 AND (O.INPUT_CODE LIKE @p0 || '%' OR O.ORDERS_NAME LIKE @p0 || '%')"
+                + (param.OrderProperty == OrderPropertyEnum.DrugAndHerbal ? " AND 0 = 1" : "")
+                + (string.IsNullOrEmpty(param.OrderVsDeptOrderIdStr) ? "" : " AND O.ORDER_ID IN (" + IdList(param.OrderVsDeptOrderIdStr) + ")")
                 + string.Format(type, "O.ORDER_TYPE")
                 + " AND (@p4 <= 0 OR IFNULL(O.LIMIT_SEX_ID, -1) IN (-1, @p4)) AND (@p5 = 0 OR O.HOSPITAL_ID = @p6)";
             List<string> pharmacies = (param.PharmacyIdStr ?? "").Split(',').Select(p => p.Trim(' ', '\'')).Where(p => p != "" && p != "-1").ToList();
@@ -35,8 +38,10 @@ namespace ZYHISDAL.Order
                     + " D.CHARGE_TYPE, D.DRUG_ID, S.DEPT_ID, E.DEPT_NAME, S.STOCK_VIRTUAL,"
                     + " CASE WHEN S.STOCK_VIRTUAL <= IFNULL(S.STOCK_LOWER_LIMIT, 0) THEN 1 ELSE 0 END, IFNULL(D.AMOUNT_PER_PACKAGE, 1),"
                     + " IFNULL(D.MEASURE_UNIT_NAME, ''), IFNULL(D.ANTICANCER_LEVEL, -1), IFNULL(D.CUSTOM_CLASSIFICATION_ID, ''),"
-                    + " IFNULL(D.NETWORKING_PAT_CLASS_ID_STR, ''), IFNULL(D.NETWORKING_ITEM_MEMO, ''), '', '', '', ''"
+                    + " IFNULL(D.NETWORKING_PAT_CLASS_ID_STR, ''), IFNULL(D.NETWORKING_ITEM_MEMO, ''), '', '', '', '', IFNULL(D.MEASURE_UNIT_NAME, ''),"
+                    + " IFNULL(A.PRODUC_AREA_NAME, ''), -1, 100, IFNULL(D.DOSE_PER_UNIT, 1)"
                     + " FROM DRUG D JOIN DRUG_STOCK S ON S.DRUG_ID = D.DRUG_ID LEFT JOIN DEPARTMENT E ON E.DEPT_ID = S.DEPT_ID"
+                    + " LEFT JOIN PRODUC_AREA A ON A.PRODUC_AREA_ID = D.PRODUC_AREA_ID"
                     + " WHERE D.FLAG_INVALID = 0 AND (D.INPUT_CODE LIKE @p0 || '%' OR D.DRUG_NAME LIKE @p0 || '%')"
                     + string.Format(type, "D.CHARGE_TYPE")
                     + " AND (@p5 = 0 OR E.HOSPITAL_ID = @p6)"

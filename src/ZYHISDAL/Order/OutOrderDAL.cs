@@ -102,5 +102,27 @@ namespace ZYHISDAL.Order
             }
             return ToList<OutOrders>(Query("SELECT * FROM OUT_ORDERS WHERE PAT_ID = @p0 AND FLAG_INVALID = 0 AND " + column + " = @p1 ORDER BY OUT_ORDER_ID", patId, value));
         }
+
+        public bool UpdateOutOrderForExec(decimal outOrderId, DateTime exeTime, int oldStatus, int newStatus)
+        {
+            return Execute("UPDATE OUT_ORDERS SET ORDER_STATUS = @p3, EXE_TIME = @p1 WHERE OUT_ORDER_ID = @p0 AND ORDER_STATUS = @p2",
+                outOrderId, exeTime, oldStatus, newStatus) > 0;
+        }
+    
+
+        public OutOrders SelectOutOrders(decimal outOrderId)
+        {
+            return SelectOutOrderById(outOrderId);
+        }
+
+        public bool DeleteTempChargeByOrderId(decimal outOrderId)
+        {
+            return Execute("DELETE FROM OUT_ORDER_CHARGE_TMP WHERE ORDER_ID = @p0", outOrderId) >= 0;
+        }
+
+        public bool UpdateOutOrderStatus(decimal outOrderId, int orderStatus)
+        {
+            return Execute("UPDATE OUT_ORDERS SET ORDER_STATUS = @p1 WHERE OUT_ORDER_ID = @p0", outOrderId, orderStatus) > 0;
+        }
     }
 }

@@ -51,6 +51,8 @@ namespace ZYHISDAL.Out
         /// 诊疗与药品明细（ID 逗号分隔）置为已执行；有改到的行为 true
         /// </summary>
         bool UpdateFlagExecForOutChargeExe(string invoiceDetailIds);
+
+        /// <summary>
         /// 原发票明细（ID 逗号分隔）退费实际退回的金额：冲销负明细与重开明细的实收之和取负
         /// </summary>
         decimal SelectRefundedAmount(string oldInvoiceDetailIds);
@@ -69,5 +71,10 @@ namespace ZYHISDAL.Out
         /// 发票明细的计价项目为检验项目（FLAG_LAB）时写入检验收费明细（LAB_OUT_CHARGE_CURE），写入时为 true
         /// </summary>
         bool InsertLabOutChargeCure(decimal invoiceDetailId);
+
+        /// <summary>
+        /// 诊疗明细（ID 逗号分隔）的可退费标志置为 status；有改到的为 true
+        /// </summary>
+        bool UpdateFlagCanRefund(string invoiceDetailIds, int status);
     }
 }

@@ -120,5 +120,10 @@ namespace ZYHISDAL.Out
         /// 执行院方设置的收款前调整药房的语句（@p0 患者、@p1 工作站、@p2 收款员），返回改到的行数
         /// </summary>
         int ExecChangePharmacySql(string sql, decimal patId, int workStationId, string casherId);
+
+        /// <summary>
+        /// 一条门诊医嘱明细（ORDER_ID 为 OUT_ORDER_ID）转入的有效临时收费
+        /// </summary>
+        IList<OutOrderChargeTmp> SelectOutOrderChargeTmpsByOrderId(decimal orderId);
     }
 }

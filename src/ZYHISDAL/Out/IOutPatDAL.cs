@@ -78,5 +78,21 @@ namespace ZYHISDAL.Out
         /// 身份证号对应的有效患者（带卡、账户与各字典名称），按建档时间倒序
         /// </summary>
         DataSet SelectOutPatInfoByCardId(string idCardNo);
+
+        /// <summary>
+        /// 写入急诊绿色通道患者
+        /// </summary>
+        bool InsertEmergencyCentral(ZYHISModel.OUT.GreenChannelCenter greenChannelCenter);
+
+        /// <summary>
+        /// 改患者的急诊绿色通道记录（挂号、状态、时间、备用与扩展字段、结算标志，记修改人与修改时间）；没有该患者的记录时为 false
+        /// </summary>
+        bool UpdateEmergencyCentral(ZYHISModel.OUT.GreenChannelCenter greenChannelCenter);
+    
+
+        /// <summary>
+        /// 门诊患者连同其费别的级别（LEVEL）
+        /// </summary>
+        DataSet SelectOutPatWithChargeClassLevel(decimal outPatId);
     }
 }

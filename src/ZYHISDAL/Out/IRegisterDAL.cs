@@ -39,6 +39,11 @@ namespace ZYHISDAL.Out
         /// 按挂号ID取挂号记录，没有时为 null
         /// </summary>
         RegisterInfo SelectRegisterById(decimal registerId);
+
+        /// <summary>
+        /// 同 SelectRegisterById
+        /// </summary>
+        RegisterInfo SelectRegister(decimal registerId);
     
 
         bool InsertRegister(RegisterInfo registerInfo);

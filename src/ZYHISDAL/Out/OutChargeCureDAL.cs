@@ -94,5 +94,10 @@ namespace ZYHISDAL.Out
                 + " SELECT D.INVOICE_DETAIL_ID, D.INVOICE_ID, D.OUT_PAT_ID, D.ORDER_ID, D.CHARGE_ID, D.QUANTITY, D.AMOUNT, D.EXE_DEPT_ID, D.CREATE_TIME"
                 + " FROM OUT_CHARGE_CURE D JOIN CHARGE_PRICE P ON P.CHARGE_ID = D.CHARGE_ID WHERE D.INVOICE_DETAIL_ID = @p0 AND P.FLAG_LAB = 1", invoiceDetailId) > 0;
         }
+
+        public bool UpdateFlagCanRefund(string invoiceDetailIds, int status)
+        {
+            return Execute("UPDATE OUT_CHARGE_CURE SET FLAG_CAN_REFUND = @p0 WHERE INVOICE_DETAIL_ID IN (" + IdList(invoiceDetailIds) + ")", status) > 0;
+        }
     }
 }

@@ -147,5 +147,10 @@ namespace ZYHISDAL.Out
         {
             return Execute(sql, patId, workStationId, casherId);
         }
+
+        public IList<OutOrderChargeTmp> SelectOutOrderChargeTmpsByOrderId(decimal orderId)
+        {
+            return ToList<OutOrderChargeTmp>(Query("SELECT * FROM OUT_ORDER_CHARGE_TMP WHERE ORDER_ID = @p0 AND IS_INVALID = 0 ORDER BY AUTO_ID", orderId));
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using ZYHISModel;
+using ZYHISModel.OUT;
 using ZYUtilTools;
 
 namespace ZYHISDAL.Out
@@ -182,6 +183,27 @@ namespace ZYHISDAL.Out
                 + " LEFT JOIN PROVINCE PR ON PR.PROVINCE_ID = O.PROVINCE_ID LEFT JOIN CITY CI ON CI.CITY_ID = O.CITY_ID LEFT JOIN TOWN TW ON TW.TOWN_ID = O.TOWN_ID"
                 + " LEFT JOIN NATIVE_PLACE NP ON NP.NATIVE_PLACE_ID = O.NATIVE_PLACE_ID LEFT JOIN NATION NA ON NA.NATION_ID = O.NATION_ID"
                 + " WHERE O.PAT_IDCARD = @p0 AND O.FLAG_INVALID = 0 ORDER BY O.CREATE_TIME DESC, O.OUT_PAT_ID DESC", idCardNo);
+        }
+
+        public bool InsertEmergencyCentral(ZYHISModel.OUT.GreenChannelCenter greenChannelCenter)
+        {
+            return Insert("GREEN_CHANNEL_CENTER", greenChannelCenter) > 0;
+        }
+
+        public bool UpdateEmergencyCentral(ZYHISModel.OUT.GreenChannelCenter greenChannelCenter)
+        {
+            GreenChannelCenter g = greenChannelCenter;
+            return Execute("UPDATE GREEN_CHANNEL_CENTER SET REGISTER_ID = @p1, GREEN_CHANNEL_STATUS = @p2, CENTRAL_STATUS = @p3, VALIDITY_TIME = @p4,"
+                + " OPERATOR_ID = @p5, OPERATOR_DEPT_ID = @p6, MODIFY_TIME = @p7, STANDBY = @p8, EXTENSION = @p9, FLAGSETTLE = @p10 WHERE OUTPATID = @p0",
+                g.Outpatid, g.RegisterId, g.GreenChannelStatus, g.CentralStatus, g.ValidityTime, g.OperatorId, g.OperatorDeptId, g.ModifyTime, g.Standby,
+                g.Extension, g.Flagsettle) > 0;
+        }
+    
+
+        public DataSet SelectOutPatWithChargeClassLevel(decimal outPatId)
+        {
+            return Query("SELECT O.*, IFNULL(C.LEVEL, 0) AS LEVEL FROM OUT_PAT O LEFT JOIN CHARGE_CLASS C ON C.CHARGE_CLASS_ID = O.CHARGE_CLASS_ID"
+                + " WHERE O.OUT_PAT_ID = @p0", outPatId);
         }
     }
 }

@@ -48,6 +48,11 @@ namespace ZYHISDAL.Out
         {
             return First<RegisterInfo>(Query("SELECT * FROM REGISTER WHERE REGISTER_ID = @p0", registerId));
         }
+
+        public RegisterInfo SelectRegister(decimal registerId)
+        {
+            return SelectRegisterById(registerId);
+        }
     
 
         public bool InsertRegister(RegisterInfo registerInfo)

@@ -9,5 +9,10 @@ namespace ZYHISModel.COMM
         /// 医嘱提取方式
         /// </summary>
         public string OrderRetrievalMethod { get; set; }
+
+        /// <summary>
+        /// 默认门诊药房（逗号相隔）
+        /// </summary>
+        public string DefaultPharmacyId { get; set; }
     }
 }

@@ -520,7 +520,7 @@ namespace HISWebService.LabInterface
                                         DeptId = php.PatWardId,
                                         MessageClassId = 1,
                                         MessageContent = "[" + bedName + "]床病人[" + ipbll.GetInPatNameByHosId(PatInHosId) + "]" + "有新的医嘱!",
-                                        MessageContentIdVarchar = PatInHosId.ToString(),
+                                        MessageContentIdVarchar = PatInHosId.ToString() + "_18",
                                         MessageStatus = "1",
                                         MessageTitle = "医嘱校对提示",
                                         MessageToType = 100,

@@ -417,7 +417,7 @@ namespace HISWebService.LabInterface
                                     messageRecord.DeptId = patInHospital1.PatWardId;
                                     messageRecord.MessageClassId = 1;
                                     messageRecord.MessageContent = "[" + str4 + "]床病人[" + inPatsBl.GetInPatNameByHosId(PatInHosId) + "]有新的医嘱!";
-                                    messageRecord.MessageContentIdVarchar = PatInHosId.ToString();
+                                    messageRecord.MessageContentIdVarchar = PatInHosId.ToString() + "_18";
                                     messageRecord.MessageStatus = "1";
                                     messageRecord.MessageTitle = "医嘱校对提示";
                                     messageRecord.MessageToType = 100;

@@ -10,7 +10,7 @@
   using ZYHISDAL.EMR;
   using ZYHISDAL.Interface;
   using ZYHISDAL.Order;
-  using ZYHISMODEL_COMM;
+  using ZYHISModel.COMM;
   using ZYHISModel;
   using ZYHISModel.COMM;
   using ZYHISModel.Interface;

@@ -34,7 +34,7 @@ namespace HISWebService.LabInterface
                 }
                 if (hisDataObj == null)
                 {
-                    hisDataObj = new ZYHISModel.HISDataObj(this.LocDataBaseInfo.GetDataBaseNow());
+                    hisDataObj = new ZYHISModel.HISDataObj(LocDataBaseInfo.GetDataBaseNow());
                 }
                 hisDataObj.UserSysId = UserSysId;
                 //获取医护人员登录信息模型
