@@ -332,7 +332,7 @@ namespace ZYHISBLLMZSK
         }
 
         /// <summary>
-        /// 开订单：要收的临时收费（须都是患者待收的）按分票票号各开一张待结算发票（状态 2，明细归入订单）与一个待支付订单
+        /// 开订单：要收的临时收费（须都是患者待收的）按分票票号各开一张待结算发票（状态 2，发票号取序列 OUT_INVOICE_CODE，明细归入订单）与一个待支付订单
         /// （订单号为时间加序号，应收、优惠为发票的），临时收费记下订单、不再待收。成功时 tradeIds 为新订单ID。
         /// 支付由平台在订单上记下，此处的支付（非现金、0 元）、工作站、单据号与 errMsg 本方法不用
         /// </summary>
@@ -373,6 +373,7 @@ namespace ZYHISBLLMZSK
                         OutPatId = collectFeeModel.OutPatId, CardId = group.First().CardId, ChargeClassId = group.First().ChargeClassId, Amount = group.Sum(t => t.Amount),
                         PreferentialAmount = group.Sum(t => t.PreferentialAmount), MedInsuranceAmount = group.Sum(t => t.MedInsuranceAmount), GetAmount = trade.Amount,
                         InvoiceStatus = 2, InvoiceType = 1, InvoiceGroupId = -1, RelationId = -1, OperatorId = hisDataObj.UserSysId, OperatorDeptId = hisDataObj.DeptId,
+                        InvoiceCode = GetDALInstance<ICreateSerial>(tran).GetNewSerial("OUT_INVOICE_CODE").ToString(),
                         HospitalId = hisDataObj.HospitalId, ChargeTime = hisDataObj.DateTimeNow, CreateTime = hisDataObj.DateTimeNow, TallySerial = -1,
                         TallySerialDept = -1, TallySerialFinance = -1
                     };
