@@ -63,7 +63,7 @@ namespace ZYHISBLLComm
     
 
         /// <summary>
-        /// 开药时要减库存的药品：库房有该药品价格（drugType 1）或药品规格（其他）时为 {该ID: 数量}，没有时为空
+        /// 开药时要减库存的药品规格：库房有该规格（drugType 1 按厂家价，其他按规格）时为 {该规格: 数量}，没有时为空
         /// </summary>
         public Dictionary<decimal, decimal> GetDrugProduceIdForReduce(string storageId, decimal drugProduceId, decimal quantity, int drugType)
         {
@@ -77,25 +77,19 @@ namespace ZYHISBLLComm
         }
 
         /// <summary>
-        /// 科室有库存的某药品价格的开药信息，没有时为 null
+        /// 科室有库存的某药品规格按最新厂家价的开药信息，没有时为 null
         /// </summary>
-        public DrugStockFirmInfo GetDrugStockInfoFirm(string deptId, decimal drugPriceId)
+        public DrugStockFirmInfo GetDrugStockInfoFirm(string deptId, decimal drugSpecId)
         {
-            return GetDALInstance<IDrugStockDAL>().SelectDrugStockInfoFirm(deptId, drugPriceId);
+            return GetDALInstance<IDrugStockDAL>().SelectDrugStockInfoFirm(deptId, drugSpecId);
         }
 
         /// <summary>
-        /// 药房中药品（drugType 1 时 drugSpecId 为药品价格ID）的各批库存：ID、BATCH_NO、QUANTITY、RETAIL_PRICE
+        /// 药房中药品规格的各批库存：ID、BATCH_NO、QUANTITY、RETAIL_PRICE（药品选择方式不影响）
         /// </summary>
         public DataSet GetDrugBatchInfo(ParamQueryBath param, int drugType)
         {
-            decimal specId = param.drugSpecId;
-            if (drugType == 1)
-            {
-                DrugPrice price = GetDrugPriceById(param.drugSpecId);
-                specId = price == null ? -1 : price.DrugSpecId;
-            }
-            return GetDALInstance<IDrugStockDAL>().SelectDrugBatchInfo(specId, param.DeptId, param.IsBathZero);
+            return GetDALInstance<IDrugStockDAL>().SelectDrugBatchInfo(param.drugSpecId, param.DeptId, param.IsBathZero);
         }
 
         /// <summary>

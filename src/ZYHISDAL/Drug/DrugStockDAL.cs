@@ -146,11 +146,12 @@ namespace ZYHISDAL.Drug
         }
     
 
-        public DrugStockFirmInfo SelectDrugStockInfoFirm(string deptId, decimal drugPriceId)
+        public DrugStockFirmInfo SelectDrugStockInfoFirm(string deptId, decimal drugSpecId)
         {
             return First<DrugStockFirmInfo>(Query(DrugColumns + "P.PRICE, IFNULL(P.SPEC, S.DRUG_SPEC) AS PACKAGE_SPEC, P.PACKAGE_UNIT_NAME AS PACKAGE_UNIT"
                 + " FROM DRUG_PRICE P JOIN DRUG_SPEC S ON S.DRUG_SPEC_ID = P.DRUG_SPEC_ID JOIN DRUG D ON D.DRUG_ID = S.DRUG_ID"
-                + " JOIN DRUG_STOCK K ON K.DEPT_ID = @p0 AND K.DRUG_ID = D.DRUG_ID WHERE P.DRUG_PRICE_ID = @p1 AND S.FLAG_INVALID = 0", deptId, drugPriceId));
+                + " JOIN DRUG_STOCK K ON K.DEPT_ID = @p0 AND K.DRUG_ID = D.DRUG_ID WHERE P.DRUG_SPEC_ID = @p1 AND S.FLAG_INVALID = 0"
+                + " ORDER BY P.DRUG_PRICE_ID DESC LIMIT 1", deptId, drugSpecId));
         }
 
         public DrugStorageInfo SelectOneDrugStorageInfoByDrugInventoryId(decimal drugInventoryId, string deptId)

@@ -97,9 +97,9 @@ namespace ZYHISDAL.Drug
     
 
         /// <summary>
-        /// 科室有库存的某药品价格（DRUG_PRICE_ID）的开药信息，没有时为 null
+        /// 科室有库存的某药品规格按其最新药品价格（厂家价）的开药信息，没有时为 null
         /// </summary>
-        DrugStockFirmInfo SelectDrugStockInfoFirm(string deptId, decimal drugPriceId);
+        DrugStockFirmInfo SelectDrugStockInfoFirm(string deptId, decimal drugSpecId);
 
         /// <summary>
         /// 科室某条库存（PHARMACY_DRUG_STOCK.ID）的开药信息，没有时为 null

@@ -106,6 +106,9 @@ namespace HISWebService.Tests.LabInterface
             Assert.Equal((string)output.Element("OrderMainIdStr"), order["ORDER_MAIN_ID"].ToString());
             Assert.Equal(1, Rows("SELECT * FROM DOC_ORDER_EXTEND WHERE DOC_ORDER_ID = @p0", docOrderId).Count);
             Assert.Equal("[12]床病人[王芳]有新的医嘱!", Rows("SELECT MESSAGE_CONTENT FROM MESSAGE_RECORD WHERE DEPT_ID = 'W1'")[0][0]);
+            //未读的新医嘱提示（按 入院ID_18 查找）已有时不再写
+            Ok(new LabBll().LabInDocOrders(50, "1001", "D1", 1, LabItem()));
+            Assert.Equal("50_18", Assert.Single(Rows("SELECT MESSAGE_CONTENT_ID_VARCHAR FROM MESSAGE_RECORD WHERE DEPT_ID = 'W1'").Cast<System.Data.DataRow>())[0]);
         }
 
         [Fact]

@@ -174,6 +174,31 @@ namespace HISWebService.Tests.LabInterface
         }
 
         [Fact]
+        public void LABOutOrdersCopyNew_CopiesAWestPrescriptionAtTheNewFirmPrice()
+        {
+            Exec("INSERT INTO DRUG (DRUG_ID, DRUG_NAME, MEASURE_UNIT_NAME) VALUES (400, '阿莫西林', 'g')");
+            Exec("INSERT INTO DRUG_SPEC (DRUG_SPEC_ID, DRUG_ID, DRUG_SPEC) VALUES (420, 400, '0.25g*24')");
+            Exec("INSERT INTO DRUG_PRICE (DRUG_PRICE_ID, DRUG_SPEC_ID, PRICE) VALUES (410, 420, 12.5), (411, 420, 14)");
+            Exec("INSERT INTO DRUG_STOCK (DEPT_ID, DRUG_ID, STOCK_VIRTUAL) VALUES ('PH', 400, 10)");
+            Exec("INSERT INTO SPEED_UNIT (SPEED_UNIT_NAME, PARAM_VALUE) VALUES ('滴/分', 1)");
+            Exec("INSERT INTO OUT_PRESCRIPTION_INFO (PRES_CODE, PAT_ID, PRESCRIPTION_TYPE, AGENT_NAME) VALUES ('P1', 5, '西药处方', '')");
+            Exec("INSERT INTO MAIN_ORDERS (MAIN_ORDER_ID, PAT_ID, PRES_CODE, ORDER_ID, ORDER_NAME, ORDER_MAIN_ID, ORDER_PROP, ORDER_SOURCE, DAYS_COUNT, PRICE, QUANTITY,"
+                + " UNIT, SPEC, CHARGE_TYPE, CHARGE_CLASS_ID, SELF_BURDEN_RATIO, SKIN_TEST, SKIN_TEST_TYPE_ID, SPEED, SPEED_TEXT, SPEED_MAX, DOSE, DOSE_UNIT, USAGE_ID,"
+                + " FREQUENCY_ID, RECIPE_ID, DRUG_PRODUCE_ID, DRUG_SELECT_TYPE, EXE_DEPT_ID) VALUES (90, 5, 'P1', 410, '阿莫西林', 1, 1, 2, 3, 12.5, 2, '盒',"
+                + " '0.25g*24', 11, 1, 100, -1, -1, 40, '40-60 滴/分', 60, 0.5, 'g', 1, 2, -1, 420, 1, 'PH')");
+            Exec("INSERT INTO OUT_PAT_DIAGNOSE (REGISTER_ID, OUT_PAT_ID, DIAGNOSE_ID1, DIAGNOSE_NAME1) VALUES (60, 5, 5, '肺炎')");
+            XElement output = Root(new LABService().LABOutOrdersCopyNew("P1", "5", "西药处方", "2001", "40", "60", "7"));
+            Assert.True((string)output.Element("FlagSuc") == "1", (string)output.Element("ErrMsg"));
+            var copy = Rows("SELECT * FROM MAIN_ORDERS WHERE PRES_CODE = @p0", (string)output.Element("ReturnValue"))[0];
+            Assert.Equal(14m, Convert.ToDecimal(copy["PRICE"]));
+            Assert.Equal(40m, Convert.ToDecimal(copy["SPEED"]));
+            Assert.Equal(60m, Convert.ToDecimal(copy["SPEED_MAX"]));
+            Assert.Equal(3L, copy["DAYS_COUNT"]);
+            Assert.Equal(60L, copy["DOC_REGISTER_ID"]);
+            Assert.Equal("西药处方", Scalar("SELECT PRESCRIPTION_TYPE FROM OUT_PRESCRIPTION_INFO WHERE PRES_CODE = @p0", copy["PRES_CODE"]));
+        }
+
+        [Fact]
         public void GetOrderInfoByOutPatId_TellsWhatIsStillToPay()
         {
             decimal unpaid = LabPrescription(1);
