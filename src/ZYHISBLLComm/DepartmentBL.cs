@@ -41,6 +41,22 @@ namespace ZYHISBLLComm
         }
 
         /// <summary>
+        /// 科室的门诊特性（性别、年龄限制），没有设置时为不限
+        /// </summary>
+        public OutDeptSpecial GetOutDeptSpecialInfo(string deptId)
+        {
+            return GetDALInstance<IDepartmentDAL>().SelectOutDeptSpecial(deptId) ?? new OutDeptSpecial { DeptId = deptId };
+        }
+
+        /// <summary>
+        /// 科室（ID 逗号分隔）
+        /// </summary>
+        public System.Data.DataSet SelectDeptByDeptIds(string deptIds)
+        {
+            return GetDALInstance<IDepartmentDAL>().SelectDeptByDeptIds(deptIds);
+        }
+
+        /// <summary>
         /// 院区的有效科室
         /// </summary>
         public System.Data.DataSet GetDeptMain(string hospitalId)

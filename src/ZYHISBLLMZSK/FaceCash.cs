@@ -35,6 +35,23 @@ namespace ZYHISBLLMZSK
         }
 
         /// <summary>
+        /// 各发票明细要退的数量：原数量（sourceCounts）减去已退的（back），没有可退的明细不列
+        /// </summary>
+        public Dictionary<decimal, decimal> CreateRefundPay(Dictionary<decimal, decimal> back, Dictionary<decimal, decimal> sourceCounts)
+        {
+            Dictionary<decimal, decimal> refund = new Dictionary<decimal, decimal>();
+            foreach (KeyValuePair<decimal, decimal> source in sourceCounts)
+            {
+                decimal count = source.Value - (back.ContainsKey(source.Key) ? back[source.Key] : 0);
+                if (count > 0)
+                {
+                    refund[source.Key] = count;
+                }
+            }
+            return refund;
+        }
+
+        /// <summary>
         /// 换卡：原卡须为正常卡，新卡号（同卡类型）不能已在用；新卡接过原卡的患者、账户与主卡标志，原卡置为已换卡（2），
         /// 患者的当前卡改为新卡；selCash 为 "1"（使用账户余额补办）时，blancePay 金额的换卡费开一张发票并从账户余额扣款，成功时 message 为其发票ID。
         /// 成功时 newCardId 为新卡ID；失败时 message 为原因

@@ -29,5 +29,19 @@ namespace ZYHISBLLMZSK
         {
             return GetDALInstance<IOutOrderChargeTmpDAL>().ExecChangePharmacySql(sql, patId, workStationId, casherId);
         }
+
+        /// <summary>
+        /// 挂号后的院方处理（原为存储过程）：执行 ConfigMZSK 的 OutStoredExec/AfterRegister 语句（@p0 患者ID、@p1 挂号ID、@p2 操作员、
+        /// @p3 工作站、@p4 医保结算单号），其结果放在 message；没有设置时不做
+        /// </summary>
+        public bool RunStoreAfterRegister(decimal outPatId, decimal registerId, string userSysId, int workStationId, string netWorkBillNo, ref string message)
+        {
+            string sql = ConfigMZSK.GetConfigValueForValue("OutStoredExec", "AfterRegister");
+            if (sql != "")
+            {
+                message = System.Convert.ToString(GetDALInstance<IRegisterDAL>().ExecSql(sql, outPatId, registerId, userSysId, workStationId, netWorkBillNo));
+            }
+            return true;
+        }
     }
 }

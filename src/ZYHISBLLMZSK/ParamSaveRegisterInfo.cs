@@ -13,5 +13,7 @@ namespace ZYHISBLLMZSK
         /// 挂号类型（调用方均不给）
         /// </summary>
         public object RType { get; set; }
+
+        public WorkStation WorkStationInfo { get; set; }
     }
 }

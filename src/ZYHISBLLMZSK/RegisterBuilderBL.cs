@@ -125,36 +125,57 @@ namespace ZYHISBLLMZSK
         internal decimal CreateRegisterInvoice(OutPAT outPat, RegisterInfo register, List<OutPayment> payList)
         {
             DataRow registerClass = GetDALInstance<IRegisterClassDAL>().SelectRegisterClass("0").Tables[0].Select("REGISTER_CLASS_ID = " + register.RegisterClassId)[0];
-            OutChargeMain main = new OutChargeMain
+            OutCharge charge = new OutCharge
             {
-                OutPatId = outPat.OutPatId, CardId = outPat.OutCardId, ChargeClassId = outPat.ChargeClassId, Amount = register.Amount, GetAmount = register.Amount,
-                InvoiceType = 1, OperatorId = register.OperatorId, OperatorDeptId = register.OperatorDeptId, HospitalId = hisDataObj.HospitalId,
-                ChargeTime = hisDataObj.DateTimeNow, CreateTime = hisDataObj.DateTimeNow
+                OutPatId = outPat.OutPatId, CardId = outPat.OutCardId, ChargeId = Convert.ToDecimal(registerClass["CHARGE_ID"]), Price = register.Amount, Quantity = 1,
+                Amount = register.Amount, GetAmount = register.Amount, DocSysId = register.DocId, BillDeptId = register.DeptId, ExeDeptId = register.DeptId,
+                SelfBurdenRatio = 100, HospitalId = hisDataObj.HospitalId, CreateTime = hisDataObj.DateTimeNow
             };
-            IOutChargeMainDAL mainDAL = GetDALInstance<IOutChargeMainDAL>();
-            main.InvoiceId = mainDAL.InsertOutChargeMain(main);
-            GetDALInstance<IOutChargeCureDAL>().InsertOutChargeCure(new OutChargeCure
+            new RegisterChargeBL(transfer, hisDataObj).SaveRegisterCharge(new ParamSaveRegisterCharge
             {
-                InvoiceId = main.InvoiceId, OutPatId = outPat.OutPatId, CardId = outPat.OutCardId, ChargeId = Convert.ToDecimal(registerClass["CHARGE_ID"]),
-                Price = register.Amount, Quantity = 1, Amount = register.Amount, GetAmount = register.Amount, DocSysId = register.DocId, BillDeptId = register.DeptId,
-                ExeDeptId = register.DeptId, SelfBurdenRatio = 100, HospitalId = hisDataObj.HospitalId, CreateTime = hisDataObj.DateTimeNow
+                OutPatInfo = outPat, RegisterInfo = register, PayList = payList, ChargeList = new List<OutCharge> { charge }
             });
-            foreach (OutPayment payment in payList)
+            return charge.InvoiceId;
+        }
+
+        /// <summary>
+        /// 退号（在参数的事务上做并提交）：挂号作废并记下原因，占用的号源放回；挂号费发票按 RefundPay 红冲（退回原支付），
+        /// 余下的明细重开。失败时回滚，ex 为原因
+        /// </summary>
+        public ResultOutRefund InvalidRegister(ParamInvalidRegister paramInvalidRegister)
+        {
+            ResultOutRefund result = new ResultOutRefund();
+            ITransfer tf = paramInvalidRegister.Transfer;
+            RegisterInfo register = paramInvalidRegister.Register;
+            try
             {
-                mainDAL.InsertOutChargePay(main.InvoiceId, payment.PayType, payment.InAmount - payment.OutAmount);
-            }
-            decimal cardPaid = payList.Where(p => p.PayType == 2).Sum(p => p.InAmount - p.OutAmount);
-            if (cardPaid > 0)
-            {
-                IPatAccountDAL accountDAL = GetDALInstance<IPatAccountDAL>();
-                ZYHISModel.COMM.PatAccount account = accountDAL.SelectPatAccountByOutPatId(outPat.OutPatId);
-                if (account == null || account.Balance < cardPaid)
+                IRegisterDAL registerDAL = GetDALInstance<IRegisterDAL>(tf);
+                if (!registerDAL.UpdateRegisterInvalid(register.RegisterId, register.InvalidCause))
                 {
-                    throw new Exception("账户余额不足");
+                    throw new Exception("挂号已作废");
                 }
-                accountDAL.AddPatAccountAmount(account, outPat.OutCardId, -cardPaid, 3, main.InvoiceId, register.OperatorId);
+                if (!string.IsNullOrEmpty(register.TimePonit))
+                {
+                    registerDAL.UpdateTimeDianFree(register.TimePonit);
+                }
+                if (paramInvalidRegister.RefundPay.Count > 0)
+                {
+                    OutChargeMain reissue = new FaceOutPrepay(tf, paramInvalidRegister.HisDataObj).RefundInvoice(register.InvoiceId, paramInvalidRegister.RefundPay,
+                        new List<OutPayment>(), "");
+                    result.PrintInvoiceIdList = reissue == null ? "" : reissue.InvoiceId.ToString();
+                }
+                if (!tf.ExecuteAll())
+                {
+                    throw new Exception("提交事务失败");
+                }
+                result.IsSucess = true;
             }
-            return main.InvoiceId;
+            catch (Exception ex)
+            {
+                tf.RollbackTran();
+                result.ex = ex;
+            }
+            return result;
         }
     }
 }

@@ -121,5 +121,15 @@ namespace ZYHISModel
         /// 是否已结算（FLAG_EXEC_SETTLE）
         /// </summary>
         public bool IsExecSettle { get; set; }
+
+        /// <summary>
+        /// 医保结算单号
+        /// </summary>
+        public string NetWorkBillNo { get; set; }
+
+        /// <summary>
+        /// 作废原因
+        /// </summary>
+        public string InvalidCause { get; set; }
     }
 }

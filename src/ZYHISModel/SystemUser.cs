@@ -25,6 +25,11 @@ namespace ZYHISModel
         /// </summary>
         public string UserName { get; set; }
 
+        /// <summary>
+        /// 手机号
+        /// </summary>
+        public string Telphone { get; set; }
+
         public string DeptId { get; set; }
 
         public string HospitalId { get; set; }

@@ -157,7 +157,7 @@ namespace ZYHISBLLComm.Charge
         /// </summary>
         public ZYHISModel.DICT.PayType SelectPayTypeBySysUsageId(int sysUsageId)
         {
-            return GetDALInstance<ZYHISDAL.DICT.IPayTypeDAL>().SelectPayTypeBySysUsageId(sysUsageId);
+            return GetDALInstance<ZYHISDAL.COMM.IPayTypeDAL>().SelectPayTypeBySysUsageId(sysUsageId);
         }
 
         /// <summary>
@@ -193,6 +193,14 @@ namespace ZYHISBLLComm.Charge
             record.OpenId = openId;
             record.TradeTime = success ? tradeTime : hisDataObj.DateTimeNow;
             UpdateMobilePaymentRecord(record);
+        }
+
+        /// <summary>
+        /// 交易对应的单据（INVOICE_ID、INVOICE_TYPE）
+        /// </summary>
+        public DataSet SelectNetPaymentVsInvoiceId(decimal mobPaymentId)
+        {
+            return GetDALInstance<IMobilePaymentRecordDAL>().SelectNetPaymentVsInvoice(mobPaymentId);
         }
     }
 }

@@ -82,6 +82,20 @@ namespace ZYHISBLLComm.Out
         }
 
         /// <summary>
+        /// 患者ID（不为 "-1"）给出时取该患者；否则按卡、身份证找患者，都没有时建档
+        /// </summary>
+        public abstract OutPAT CheckPatInfoAndCreatePat(string cardNo, string idCardNo, string cardType, string patName, string telphone, string birthDate,
+            string sexId, string nationId, string address, string company, string outPatId);
+
+        /// <summary>
+        /// 按发票ID取发票，没有时为 null
+        /// </summary>
+        public OutChargeMain getInvoiceMainInfo(decimal invoiceId)
+        {
+            return GetDALInstance<IOutChargeMainDAL>().SelectChargeMainById(invoiceId);
+        }
+
+        /// <summary>
         /// 按卡ID取卡，没有时为 null
         /// </summary>
         public OutCards GetOutCards(decimal outCardId)

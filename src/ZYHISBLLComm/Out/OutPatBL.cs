@@ -201,6 +201,34 @@ namespace ZYHISBLLComm.Out
         }
 
         /// <summary>
+        /// 患者ID（不为 "-1"）给出时取该有效患者，没有时报错；否则按卡、身份证找患者，都没有时建档（收费类别 1）。
+        /// 患者没有记下年龄时带出按出生日期算的当前年龄
+        /// </summary>
+        public override OutPAT CheckPatInfoAndCreatePat(string cardNo, string idCardNo, string cardType, string patName, string telphone, string birthDate,
+            string sexId, string nationId, string address, string company, string outPatId)
+        {
+            OutPAT outPat;
+            if (outPatId != "-1")
+            {
+                outPat = GetOutPat(Convert.ToDecimal(outPatId), 0);
+                if (outPat == null)
+                {
+                    throw new Exception("无患者信息");
+                }
+            }
+            else
+            {
+                outPat = CheckPatInfoAndCreatePat(cardNo, idCardNo, cardType, patName, telphone, birthDate, sexId, nationId, address, company, "",
+                    true, 1, true, true, "", "", -1, false, "", "", "", "", "");
+            }
+            if (string.IsNullOrEmpty(outPat.Age))
+            {
+                outPat.Age = ZYHISBLLComm.Age.AgeHelper.GetAge("", outPat.Birthdate, hisDataObj.DateTimeNow);
+            }
+            return outPat;
+        }
+
+        /// <summary>
         /// 身份证号为 idCardNo 的有效患者的正常卡
         /// </summary>
         public DataSet GetCardListByPatIdCardNo(string idCardNo)

@@ -70,5 +70,15 @@ namespace ZYHISDAL.COMM
             return string.Join(",", Query("SELECT PHARMACY_ID FROM DEPT_VS_PHARMACY WHERE DEPT_ID = @p0 AND PHARMACY_TYPE = @p1 ORDER BY PHARMACY_ID",
                 deptId, pharmacyType).Tables[0].Rows.Cast<DataRow>().Select(r => r[0].ToString()));
         }
+
+        public Department SelectDepartmentByCode(string deptCode)
+        {
+            return First<Department>(Query("SELECT * FROM DEPARTMENT WHERE DEPT_CODE = @p0 AND FLAG_INVALID = 0", deptCode));
+        }
+
+        public DataSet SelectDeptByDeptIds(string deptIds)
+        {
+            return Query("SELECT * FROM DEPARTMENT WHERE instr(',' || @p0 || ',', ',' || DEPT_ID || ',') > 0 ORDER BY DEPT_ID", deptIds);
+        }
     }
 }

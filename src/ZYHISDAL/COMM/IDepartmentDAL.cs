@@ -47,5 +47,15 @@ namespace ZYHISDAL.COMM
         /// 科室或病区对应的某类（1 住院 2 门诊）药房（逗号相隔）
         /// </summary>
         string SelectPharmacyByDeptId(string deptId, int pharmacyType);
+
+        /// <summary>
+        /// 按科室编码取有效科室，没有时为 null
+        /// </summary>
+        Department SelectDepartmentByCode(string deptCode);
+
+        /// <summary>
+        /// 科室（ID 逗号分隔）
+        /// </summary>
+        DataSet SelectDeptByDeptIds(string deptIds);
     }
 }

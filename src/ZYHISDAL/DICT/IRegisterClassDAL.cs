@@ -21,5 +21,15 @@ namespace ZYHISDAL.DICT
         /// 挂号类别的挂号费：收费项目ID → 初诊（isFirst）或复诊挂号费；没有设收费项目时为空
         /// </summary>
         System.Collections.Generic.IDictionary<decimal, decimal> SelectRCChargeByRCID(int registerClassId, bool isFirst);
+
+        /// <summary>
+        /// 挂号类别免费：初诊、复诊价均为 0
+        /// </summary>
+        bool RegisterClassIsFree(int registerClassId);
+
+        /// <summary>
+        /// 挂号类别收费后写挂号记录（FLAG_ADD_REGISTER）
+        /// </summary>
+        bool SelectIsAddRegister(int registerClassId);
     }
 }

@@ -31,5 +31,16 @@ namespace ZYHISDAL.DICT
             }
             return charges;
         }
+
+        public bool RegisterClassIsFree(int registerClassId)
+        {
+            return System.Convert.ToInt32(Scalar("SELECT COUNT(*) FROM REGISTER_CLASS WHERE REGISTER_CLASS_ID = @p0"
+                + " AND PRICE_FIRST = 0 AND PRICE_SECOND = 0", registerClassId)) > 0;
+        }
+
+        public bool SelectIsAddRegister(int registerClassId)
+        {
+            return System.Convert.ToInt32(Scalar("SELECT COUNT(*) FROM REGISTER_CLASS WHERE REGISTER_CLASS_ID = @p0 AND FLAG_ADD_REGISTER = 1", registerClassId)) > 0;
+        }
     }
 }

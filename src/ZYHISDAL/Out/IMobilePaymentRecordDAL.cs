@@ -39,5 +39,10 @@ namespace ZYHISDAL.Out
         /// 交易已成功退款的金额合计（退款记录 TRADE_TYPE 2、TRADE_STATUS 1）
         /// </summary>
         decimal SelectRefundedAmount(string tradeNoHis);
+
+        /// <summary>
+        /// 交易对应的单据：INVOICE_ID、INVOICE_TYPE
+        /// </summary>
+        DataSet SelectNetPaymentVsInvoice(decimal mobPaymentId);
     }
 }

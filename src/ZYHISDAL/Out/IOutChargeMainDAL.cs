@@ -88,9 +88,17 @@ namespace ZYHISDAL.Out
         /// 删去发票及其支付（已删时也算成功）
         /// </summary>
         bool DeleteOutChargeMain(decimal invoiceId);
+
+        /// <summary>
         /// 发票的支付：PayType、InAmount（金额）、PayTypePal
         /// </summary>
         System.Collections.Generic.IList<OutPayment> SelectOutChargePays(decimal invoiceId);
+
+        /// <summary>
+        /// 发票的明细 INVOICE_DETAIL_ID、QUANTITY：payInOutType 为 "1"（收款）时取正数量的明细，否则负数量的；
+        /// balanceType 为 "0"（未退）时只取正常发票的，否则已退发票的
+        /// </summary>
+        DataSet SelectOutChargeInvoiceDetailsRegister(System.Collections.Generic.IList<decimal> invoiceIds, string payInOutType, string balanceType);
 
         /// <summary>
         /// 改发票状态（0 正常 1 已退）

@@ -92,5 +92,10 @@ namespace ZYHISDAL.Out
         /// 院区的排班，带科室、医生（级别、职称）、挂号类别、班次（CYCLE_ID）与班次起止时间；科室、医生为空串不作条件，日期为空串时取今日起
         /// </summary>
         DataSet SelectWorkDocSchedule(string hospitalId, string deptId, string docId, string workDate);
+
+        /// <summary>
+        /// 就诊时间所在的班次（CYCLE_ID）：当日排班中起止时间含此时刻的
+        /// </summary>
+        DataSet SelectCycleByTime(DateTime registerTime);
     }
 }

@@ -82,5 +82,25 @@ namespace ZYHISDAL.Out
         /// 号源（时间点）置为已挂号（POOL_STATUS 30）
         /// </summary>
         bool UpdateTimeDianUsed(string timeDianId);
+
+        /// <summary>
+        /// 挂号费发票为此发票的挂号，没有时为 null
+        /// </summary>
+        RegisterInfo SelectRegisterbyInvoiceId(decimal invoiceId);
+
+        /// <summary>
+        /// 有效的挂号作废并记下原因；有改到的行为 true
+        /// </summary>
+        bool UpdateRegisterInvalid(decimal registerId, string invalidCause);
+
+        /// <summary>
+        /// 号源（时间点）放回为可用（POOL_STATUS 40）
+        /// </summary>
+        bool UpdateTimeDianFree(string timeDianId);
+
+        /// <summary>
+        /// 执行院方设置的语句，返回其第一行第一列
+        /// </summary>
+        object ExecSql(string sql, params object[] args);
     }
 }

@@ -53,5 +53,10 @@ namespace ZYHISDAL.Out
             return System.Convert.ToDecimal(Scalar("SELECT IFNULL(SUM(TRADE_AMOUNT), 0) FROM MOBILE_PAYMENT_RECORD WHERE RELATION_TRADE_NO_HIS = @p0"
                 + " AND TRADE_TYPE = 2 AND TRADE_STATUS = 1", tradeNoHis));
         }
+
+        public DataSet SelectNetPaymentVsInvoice(decimal mobPaymentId)
+        {
+            return Query("SELECT INVOICE_ID, INVOICE_TYPE FROM NET_PAYMENT_VS_INVOICE WHERE MOB_PAYMENT_ID = @p0 ORDER BY AUTO_ID", mobPaymentId);
+        }
     }
 }

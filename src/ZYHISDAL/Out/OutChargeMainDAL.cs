@@ -64,6 +64,13 @@ namespace ZYHISDAL.Out
                 + " WHERE instr(',' || @p0 || ',', ',' || D.INVOICE_ID || ',') > 0 AND R.QUANTITY < 0 ORDER BY R.INVOICE_DETAIL_ID", invoiceIds);
         }
 
+        public DataSet SelectOutChargeInvoiceDetailsRegister(System.Collections.Generic.IList<decimal> invoiceIds, string payInOutType, string balanceType)
+        {
+            return Query("SELECT D.INVOICE_DETAIL_ID, D.QUANTITY FROM OUT_CHARGE_CURE D JOIN OUT_CHARGE_MAIN M ON M.INVOICE_ID = D.INVOICE_ID"
+                + " WHERE instr(',' || @p0 || ',', ',' || D.INVOICE_ID || ',') > 0 AND (D.QUANTITY > 0) = (@p1 = '1') AND (M.INVOICE_STATUS = 0) = (@p2 = '0')"
+                + " ORDER BY D.INVOICE_DETAIL_ID", string.Join(",", invoiceIds), payInOutType, balanceType);
+        }
+
         public OutChargeMain SelectChargeMainById(decimal invoiceId)
         {
             return First<OutChargeMain>(Query("SELECT * FROM OUT_CHARGE_MAIN WHERE INVOICE_ID = @p0", invoiceId));

@@ -172,6 +172,12 @@ namespace ZYHISDAL.Out
                 hospitalId, beginDate, endDate);
         }
 
+        public DataSet SelectCycleByTime(DateTime registerTime)
+        {
+            return Query("SELECT DISTINCT CYCLE_ID FROM OUT_WATCH_SCHEDULE_NEW WHERE date(WORK_DATE) = date(@p0)"
+                + " AND strftime('%H:%M', @p0) BETWEEN WATCH_SCHEDULE_BEGIN_TIME AND WATCH_SCHEDULE_END_TIME ORDER BY CYCLE_ID", registerTime);
+        }
+
         public DataSet SelectWorkDocSchedule(string hospitalId, string deptId, string docId, string workDate)
         {
             return Query("SELECT S.WATCH_SCHEDULE_ID, date(S.WORK_DATE) AS WORK_DATE, S.DEPT_ID, D.DEPT_NAME, S.USER_SYS_ID, U.UESR_NAME,"

@@ -55,6 +55,26 @@ namespace ZYHISDAL.Out
         }
     
 
+        public RegisterInfo SelectRegisterbyInvoiceId(decimal invoiceId)
+        {
+            return First<RegisterInfo>(Query("SELECT * FROM REGISTER WHERE INVOICE_ID = @p0 ORDER BY REGISTER_ID", invoiceId));
+        }
+
+        public bool UpdateRegisterInvalid(decimal registerId, string invalidCause)
+        {
+            return Execute("UPDATE REGISTER SET FLAG_INVALID = 1, INVALID_CAUSE = @p1 WHERE REGISTER_ID = @p0 AND FLAG_INVALID = 0", registerId, invalidCause) > 0;
+        }
+
+        public bool UpdateTimeDianFree(string timeDianId)
+        {
+            return Execute("UPDATE REGISTER_RESOURCE_POOL SET POOL_STATUS = 40 WHERE REGISTER_RESOURCE_POOL_ID = @p0", timeDianId) > 0;
+        }
+
+        public object ExecSql(string sql, params object[] args)
+        {
+            return Scalar(sql, args);
+        }
+
         public bool InsertRegister(RegisterInfo registerInfo)
         {
             registerInfo.RegisterId = Insert("REGISTER", registerInfo, "FLAG_FIRST", registerInfo.IsFirst);

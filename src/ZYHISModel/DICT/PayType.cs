@@ -16,5 +16,13 @@ namespace ZYHISModel.DICT
         /// 系统用途：1 现金 2 临时收款 3 银行卡 10 支付宝 11 微信 …
         /// </summary>
         public int SysUsageId { get; set; }
+
+        /// <summary>
+        /// 系统用途（同 SysUsageId）
+        /// </summary>
+        public int UsageType
+        {
+            get { return SysUsageId; }
+        }
     }
 }

@@ -409,7 +409,7 @@ namespace HISWebService.BankHos
 
                     if (!chargeExist2 && chargelist1.Count == 0)
                     {
-                        IRegisterClassDAL iRegisterClassDAL = ClassBuilder.GetInstance().GetClass<IRegisterClassDAL>(tf);
+                        ZYHISDAL.DICT.IRegisterClassDAL iRegisterClassDAL = ClassBuilder.GetInstance().GetClass<ZYHISDAL.DICT.IRegisterClassDAL>(tf);
                         prc.RegisterInfo.IsCharge = iRegisterClassDAL.RegisterClassIsFree(prc.RegisterInfo.RegisterClassId);
                     }
 
