@@ -2070,7 +2070,6 @@ namespace HISWebService.LabInterface
                         }
                         else
                         {
-                            strOut.Append("<ErrCode></ErrCode>");
                             throw new Exception("UserSysId输入不正确");
                         }
                     }

@@ -931,7 +931,7 @@ namespace HISWebService.LabInterface
                         transfer.LastOperationSuccess = false;
                         transfer.RollbackTran();
                         errPatInHosId.Add(currentPatInHosId);
-                        errDesc = errDesc + currentPatInHosId.ToString() + "#" + ex.Message + "&";
+                        errDesc = errDesc + currentPatInHosId.ToString() + "#" + ex.Message + "&amp;";
                     }
                 }
                 //进行批量执行 <---------------------------------------- 结束

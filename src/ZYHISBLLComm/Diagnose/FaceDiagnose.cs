@@ -22,11 +22,11 @@ namespace ZYHISBLLComm.Diagnose
         }
 
         /// <summary>
-        /// 一次挂号已下的门诊诊断，后下的在前
+        /// 一次医生接诊（医生挂号ID）已下的门诊诊断，后下的在前
         /// </summary>
-        public List<OutPatDiagnose> GetOutPatDiagnoseByRegisterIdPast(decimal registerId)
+        public List<OutPatDiagnose> GetOutPatDiagnoseByRegisterIdPast(decimal docRegisterId)
         {
-            return GetDALInstance<IOutPatDiagnoseDAL>().SelectOutPatDiagnoseByRegisterId(registerId).ToList();
+            return GetDALInstance<IOutPatDiagnoseDAL>().SelectOutPatDiagnoseByDocRegisterId(docRegisterId).ToList();
         }
 
         /// <summary>

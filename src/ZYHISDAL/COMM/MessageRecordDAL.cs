@@ -23,7 +23,8 @@ namespace ZYHISDAL.COMM
         public DataSet SelectMessageRecord(int messageClassId, string statusList, string deptIds, string sourceDeptIds, string contentIdVarchar, string deptId, string userSysId)
         {
             List<object> args = new List<object> { messageClassId, contentIdVarchar };
-            string sql = "SELECT *, MESSAGE_ID AS AUTO_ID FROM MESSAGE_RECORD WHERE MESSAGE_CLASS_ID = @p0 AND MESSAGE_CONTENT_ID_VARCHAR = @p1"
+            string sql = "SELECT *, MESSAGE_ID AS AUTO_ID FROM MESSAGE_RECORD WHERE MESSAGE_CLASS_ID = @p0 AND MESSAGE_CONTENT_ID_VARCHAR"
+                + (contentIdVarchar.Contains("%") ? " LIKE @p1" : " = @p1")
                 + In("MESSAGE_STATUS", statusList, args) + In("DEPT_ID", deptIds, args) + In("SOURCE_DEPT", sourceDeptIds, args);
             if (!string.IsNullOrEmpty(deptId) && deptId != "0")
             {

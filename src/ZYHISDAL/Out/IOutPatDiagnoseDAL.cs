@@ -9,9 +9,9 @@ namespace ZYHISDAL.Out
     public interface IOutPatDiagnoseDAL
     {
         /// <summary>
-        /// 一次挂号下的诊断，后下的在前
+        /// 一次医生接诊下的诊断，后下的在前
         /// </summary>
-        IList<OutPatDiagnose> SelectOutPatDiagnoseByRegisterId(decimal registerId);
+        IList<OutPatDiagnose> SelectOutPatDiagnoseByDocRegisterId(decimal docRegisterId);
 
         /// <summary>
         /// 一次挂号下某医生的诊断（最后下的），没有时为 null

@@ -14,9 +14,9 @@ namespace ZYHISDAL.Out
         {
         }
 
-        public IList<OutPatDiagnose> SelectOutPatDiagnoseByRegisterId(decimal registerId)
+        public IList<OutPatDiagnose> SelectOutPatDiagnoseByDocRegisterId(decimal docRegisterId)
         {
-            return ToList<OutPatDiagnose>(Query("SELECT * FROM OUT_PAT_DIAGNOSE WHERE REGISTER_ID = @p0 ORDER BY AUTO_ID DESC", registerId));
+            return ToList<OutPatDiagnose>(Query("SELECT * FROM OUT_PAT_DIAGNOSE WHERE DOC_REGISTER_ID = @p0 ORDER BY AUTO_ID DESC", docRegisterId));
         }
 
         public OutPatDiagnose SelectOutPatDiagnoseByRegisterId(decimal registerId, string docId)

@@ -122,11 +122,13 @@ namespace HISWebService.Tests.LabInterface
         public void LabBatchInOrdersExe_BillsEachPatientAndNamesThoseThatFailed()
         {
             string xml = "<Data><InOrderIdStr PatInHosId=\"50\">700</InOrderIdStr><InOrderIdStr PatInHosId=\"51\">701</InOrderIdStr></Data>";
-            //错误串以 & 相隔，原样写在 ErrMsg 中
+            //错误串以 & 相隔
             string output = new LabBll().LabBatchInOrdersExe(xml, "3001", "");
             Assert.StartsWith("<output><FlagSuc>2</FlagSuc>", output);
             Assert.Contains("<Details><Data><DetailsItem id=\"50\"><Detail><IN_ORDER_ID>700</IN_ORDER_ID>", output);
-            Assert.Contains("<FailPatInHosIds>51</FailPatInHosIds><ErrMsg>51#患者 [13]床 李强 费用不足，不能执行项目！&</ErrMsg>", output);
+            XElement parsed = XElement.Parse(output);
+            Assert.Equal("51", (string)parsed.Element("FailPatInHosIds"));
+            Assert.Equal("51#患者 [13]床 李强 费用不足，不能执行项目！&", (string)parsed.Element("ErrMsg"));
             Assert.Equal(20m, BillSum(700));
             Assert.Equal(0m, BillSum(701));
             Assert.Equal("工作人员系统账号信息已经作废！", Fail(new LabBll().LabBatchInOrdersExe(xml, "3009", "")));

@@ -107,8 +107,7 @@ namespace HISWebService.Tests.LabInterface
             Assert.Equal(register["REGISTER_ID"], Scalar("SELECT REGISTER_ID FROM DOC_REGISTER WHERE DOC_ID = '2001'"));
             Assert.Equal("AppointmentClinicAddRegisters", Scalar("SELECT METHOD_NAME FROM BANK_SERVICE_LOG"));
             Assert.Equal("-1", (string)Root(new LABService().AppointmentClinicAddRegisters(inValue.Replace(">5<", ">99<"))).Element("registerId"));
-            Assert.EndsWith("<ErrCode></ErrCode><root><flagSuc>0</flagSuc><registerId>-1</registerId></root>",
-                new LABService().AppointmentClinicAddRegisters(inValue.Replace("2001", "7777")));
+            Assert.Equal("0", (string)Root(new LABService().AppointmentClinicAddRegisters(inValue.Replace("2001", "7777"))).Element("flagSuc"));
         }
 
         [Fact]
@@ -161,7 +160,7 @@ namespace HISWebService.Tests.LabInterface
         {
             string presCode = PresCodeOf(LabPrescription(1));
             Exec("UPDATE DICT_ORDERS SET PRICE = 25 WHERE ORDER_ID = 200");
-            Exec("INSERT INTO OUT_PAT_DIAGNOSE (REGISTER_ID, DOC_REGISTER_ID, OUT_PAT_ID, DIAGNOSE_ID1, DIAGNOSE_NAME1) VALUES (60, 60, 5, 5, '肺炎')");
+            Exec("INSERT INTO OUT_PAT_DIAGNOSE (REGISTER_ID, DOC_REGISTER_ID, OUT_PAT_ID, DIAGNOSE_ID1, DIAGNOSE_NAME1) VALUES (40, 60, 5, 5, '肺炎')");
             XElement output = Root(new LABService().LABOutOrdersCopyNew(presCode, "5", "医疗医嘱", "2001", "40", "60", "7"));
             Assert.True((string)output.Element("FlagSuc") == "1", (string)output.Element("ErrMsg"));
             string newCode = (string)output.Element("ReturnValue");
@@ -186,7 +185,7 @@ namespace HISWebService.Tests.LabInterface
                 + " UNIT, SPEC, CHARGE_TYPE, CHARGE_CLASS_ID, SELF_BURDEN_RATIO, SKIN_TEST, SKIN_TEST_TYPE_ID, SPEED, SPEED_TEXT, SPEED_MAX, DOSE, DOSE_UNIT, USAGE_ID,"
                 + " FREQUENCY_ID, RECIPE_ID, DRUG_PRODUCE_ID, DRUG_SELECT_TYPE, EXE_DEPT_ID) VALUES (90, 5, 'P1', 410, '阿莫西林', 1, 1, 2, 3, 12.5, 2, '盒',"
                 + " '0.25g*24', 11, 1, 100, -1, -1, 40, '40-60 滴/分', 60, 0.5, 'g', 1, 2, -1, 420, 1, 'PH')");
-            Exec("INSERT INTO OUT_PAT_DIAGNOSE (REGISTER_ID, OUT_PAT_ID, DIAGNOSE_ID1, DIAGNOSE_NAME1) VALUES (60, 5, 5, '肺炎')");
+            Exec("INSERT INTO OUT_PAT_DIAGNOSE (REGISTER_ID, DOC_REGISTER_ID, OUT_PAT_ID, DIAGNOSE_ID1, DIAGNOSE_NAME1) VALUES (40, 60, 5, 5, '肺炎')");
             XElement output = Root(new LABService().LABOutOrdersCopyNew("P1", "5", "西药处方", "2001", "40", "60", "7"));
             Assert.True((string)output.Element("FlagSuc") == "1", (string)output.Element("ErrMsg"));
             var copy = Rows("SELECT * FROM MAIN_ORDERS WHERE PRES_CODE = @p0", (string)output.Element("ReturnValue"))[0];

@@ -114,6 +114,16 @@ namespace HISWebService.Tests.LabInterface
         }
 
         [Fact]
+        public void BackDocOrderService_AddsNoRejectMessageWhileTheDoctorHasOneOnThePatient()
+        {
+            DocOrder(610, 61, 1);
+            Exec("INSERT INTO MESSAGE_RECORD (MESSAGE_CLASS_ID, DEPT_ID, USER_SYS_ID, MESSAGE_CONTENT_ID_VARCHAR, MESSAGE_STATUS) VALUES (3, 'D1', '3003', '3003_50_1', '1')");
+            Assert.Equal("1", (string)Root(new LABService().BackDocOrderService("61", "", "3001")).Element("result"));
+            Assert.Equal("3003_50_1", Scalar("SELECT MESSAGE_CONTENT_ID_VARCHAR FROM MESSAGE_RECORD WHERE MESSAGE_CLASS_ID = 3"));
+            Assert.Single(Rows("SELECT * FROM MESSAGE_RECORD WHERE MESSAGE_CLASS_ID = 3"));
+        }
+
+        [Fact]
         public void CancelBackCost_DropsTheRequestsNotYetRefunded()
         {
             Exec("INSERT INTO IN_REFUND_RECORD (REFUND_ID, PAT_IN_HOS_ID, REFUND_STATUS) VALUES (80, 50, 3), (81, 50, 7), (82, 50, 6)");

@@ -204,7 +204,7 @@ namespace HISWebService.Tests.PatSetting
         public void GetOutPatInfoListsThePatientWithAccountAndDiagnose()
         {
             Patient(5, "C005");
-            Exec("INSERT INTO OUT_PAT_DIAGNOSE (REGISTER_ID, OUT_PAT_ID, DIAGNOSE_ID_WEST_MED, DIAGNOSE_NAME_WEST_MED) VALUES (40, 5, 1006, '上呼吸道感染')");
+            Exec("INSERT INTO OUT_PAT_DIAGNOSE (REGISTER_ID, DOC_REGISTER_ID, OUT_PAT_ID, DIAGNOSE_ID_WEST_MED, DIAGNOSE_NAME_WEST_MED) VALUES (30, 40, 5, 1006, '上呼吸道感染')");
 
             XElement answer = Call(new Service().GetOutPatInfo("<root><outPatCode>C005</outPatCode><outPatName></outPatName><chargeClassId>0</chargeClassId>"
                 + "<personCard></personCard><tel></tel><hospitalId>H1</hospitalId><cardType>1</cardType><DocRegisterId>40</DocRegisterId></root>"));

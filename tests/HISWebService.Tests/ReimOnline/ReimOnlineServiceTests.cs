@@ -175,7 +175,7 @@ namespace HISWebService.Tests.ReimOnline
             Assert.Contains("<TradeStatus>1</TradeStatus><OutPatId>9</OutPatId><ChargeClassId>1</ChargeClassId>", answer);
             Assert.Contains("<OperatorId>1</OperatorId><OperatorDeptId>D1</OperatorDeptId><Amount>90</Amount><PreferentialAmount>10</PreferentialAmount>", answer);
             Assert.DoesNotContain("<TradeId>999</TradeId>", answer);
-            Assert.Equal(1, answer.Split(new[] { "<Trade " }, StringSplitOptions.None).Length - 1);
+            Assert.Equal(trade, (string)Assert.Single(Root(answer).Element("TradeList").Elements("Trade")).Attribute("TradeId"));
         }
 
         [Fact]

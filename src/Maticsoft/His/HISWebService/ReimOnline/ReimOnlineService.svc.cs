@@ -401,7 +401,7 @@ namespace HISWebService.ReimOnline
                         getTradeCodeBl.GetTradeOrder(Convert.ToDecimal(tradeIdsArr[i]));
                     if (tradeOrder != null)
                     {
-                        sb.Append("<Trade TradeId=" + tradeOrder.TradeId.ToString() + ">");
+                        sb.Append("<Trade TradeId=\"" + tradeOrder.TradeId.ToString() + "\">");
                         sb.Append("<TradeId>" + tradeOrder.TradeId.ToString() + "</TradeId>");
                         sb.Append("<TradeCode>" + tradeOrder.TradeCode + "</TradeCode>");
                         sb.Append("<TradeType>" + tradeOrder.TradeType.ToString() + "</TradeType>");
