@@ -69,6 +69,11 @@ namespace ZYHISDAL.Out
         bool UpdateRegisterForDiagnose(decimal registerId, bool isFirst, int registerClassId);
 
         /// <summary>
+        /// 医生收取或取消挂号费：收取标志（FLAG_CHARGE）与挂号费金额
+        /// </summary>
+        bool UpdateRegisterCharge(decimal registerId, bool isCharge, decimal amount);
+
+        /// <summary>
         /// 患者有效且不再有未收临时收费的挂号置为已清费；有改到的行为 true
         /// </summary>
         bool UpdateRegisterClearCharge(decimal outPatId);

@@ -105,6 +105,11 @@ namespace ZYHISDAL.Out
                 registerId, isFirst, registerClassId) > 0;
         }
 
+        public bool UpdateRegisterCharge(decimal registerId, bool isCharge, decimal amount)
+        {
+            return Execute("UPDATE REGISTER SET FLAG_CHARGE = @p1, AMOUNT = @p2 WHERE REGISTER_ID = @p0", registerId, isCharge, amount) > 0;
+        }
+
         public bool UpdateRegisterClearCharge(decimal outPatId)
         {
             return Execute("UPDATE REGISTER SET FLAG_CLEAR_CHARGE = 1 WHERE OUT_PAT_ID = @p0 AND FLAG_INVALID = 0 AND FLAG_CLEAR_CHARGE = 0"

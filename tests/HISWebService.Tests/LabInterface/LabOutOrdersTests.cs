@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using HISWebService.LabInterface;
@@ -9,8 +11,10 @@ namespace HISWebService.Tests.LabInterface
     /// <summary>
     /// LAB 接口门诊医嘱：LABService 的 LABOutOrders（业务 1–7）、诊断保存、签名、取消、删除、回更处方状态所调的 LabBll 方法
     /// </summary>
-    public class LabOutOrdersTests : TestDatabase
+    public class LabOutOrdersTests : TestDatabase, IDisposable
     {
+        private readonly Dictionary<string, string> savedConfigs = new Dictionary<string, string>();
+
         public LabOutOrdersTests()
         {
             Exec("INSERT INTO USERS_SYS (USER_SYS_ID, USER_ID, DEPT_ID, HOSPITAL_ID) VALUES ('2001', '2001', 'D1', 'H1'), ('2002', '2002', 'D2', 'H1')");
@@ -28,6 +32,56 @@ namespace HISWebService.Tests.LabInterface
             Exec("INSERT INTO DRUG_PRICE (DRUG_PRICE_ID, DRUG_SPEC_ID, SPEC, PACKAGE_UNIT_NAME, PRICE) VALUES (410, 420, '0.25g*24', '盒', 12.5)");
             Exec("INSERT INTO DRUG_STOCK (DEPT_ID, DRUG_ID, STOCK_VIRTUAL) VALUES ('PH', 400, 10)");
             Exec("INSERT INTO DIAGNOSIS (DIAGNOSIS_ID, DIAGNOSIS_NAME) VALUES (5, '肺炎'), (6, '咳嗽')");
+        }
+
+        public void Dispose()
+        {
+            foreach (KeyValuePair<string, string> saved in savedConfigs)
+            {
+                if (saved.Value == null)
+                {
+                    File.Delete(saved.Key);
+                }
+                else
+                {
+                    File.WriteAllText(saved.Key, saved.Value);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 改写 Config/&lt;config&gt;.xml 的一个键，用例结束时还原
+        /// </summary>
+        private void SetConfig(string config, string section, string key, string value)
+        {
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", config + ".xml");
+            if (!savedConfigs.ContainsKey(path))
+            {
+                savedConfigs[path] = File.Exists(path) ? File.ReadAllText(path) : null;
+            }
+            XDocument doc = File.Exists(path) ? XDocument.Load(path) : new XDocument(new XElement("Config"));
+            if (doc.Root.Element(section) == null)
+            {
+                doc.Root.Add(new XElement(section));
+            }
+            doc.Root.Element(section).SetElementValue(key, value);
+            doc.Save(path);
+        }
+
+        /// <summary>
+        /// 医生控制挂号费、可取消或更改挂号类别费用；挂号类别 1 普通（初诊 10 复诊 6）、2 专家（初诊 30 复诊 20）
+        /// </summary>
+        private void RegisterFees()
+        {
+            SetConfig("ConfigContent", "Content", "OutDocControlRegisterCharge", "1");
+            SetConfig("ConfigMZYSZ", "Register", "IsCanCancelOrUpdateRegisterClassCharge", "1");
+            Exec("INSERT INTO REGISTER_CLASS (REGISTER_CLASS_ID, REGISTER_CLASS_NAME, PRICE_FIRST, PRICE_SECOND, CHARGE_ID) VALUES (1, '普通', 10, 6, 500), (2, '专家', 30, 20, 501)");
+            Exec("INSERT INTO CHARGE_PRICE (CHARGE_ID, CHARGE_NAME, PRICE, CHARGE_TYPE, MEASURE_UNIT_NAME) VALUES (500, '普通挂号费', 10, 101, '次'), (501, '专家挂号费', 30, 101, '次')");
+        }
+
+        private static string SaveDiagnose(decimal registerId, string more)
+        {
+            return new LabBll().OutSaveDiagnose("2001", 5, registerId, 60, "<root><DiagId1>5</DiagId1><DiagName1>肺炎</DiagName1>" + more + "</root>");
         }
 
         private static XElement Ok(string answer)
@@ -288,6 +342,41 @@ namespace HISWebService.Tests.LabInterface
             Assert.Equal(1, Rows("SELECT * FROM OUT_PAT_DIAGNOSE").Count);
             Assert.Equal("挂号类别不允许为空！", Fail(new LabBll().OutSaveDiagnose("2001", 5, 40, 60, "<root><DiagId1>5</DiagId1></root>")));
             Assert.Equal("DiagName3参数不允许为空！", Fail(new LabBll().OutSaveDiagnose("2001", 5, 40, 60, "<root><RegisterClassId>2</RegisterClassId><DiagId3>5</DiagId3></root>")));
+        }
+
+        [Fact]
+        public void OutSaveDiagnose_TakesTheRegisterFeeOnceThenRechargesItForANewClassOrCancelsIt()
+        {
+            RegisterFees();
+            Ok(SaveDiagnose(40, "<RegisterClassId>1</RegisterClassId><isTakeCharge>1</isTakeCharge>"));
+            Ok(SaveDiagnose(40, "<RegisterClassId>1</RegisterClassId><isTakeCharge>1</isTakeCharge>"));
+            var fee = Rows("SELECT * FROM OUT_ORDER_CHARGE_TMP");
+            Assert.Equal(1, fee.Count);
+            Assert.Equal(new object[] { 500L, 10m, 10m, true, 40L, -1L, "2001" },
+                new[] { fee[0]["CHARGE_ID"], fee[0]["PRICE"], fee[0]["GET_AMOUNT"], fee[0]["IS_REGISTER_CHARGE"], fee[0]["REGISTER_ID"], fee[0]["ORDER_SOURCE"], fee[0]["DOC_SYS_ID"] });
+            Assert.Equal(new object[] { true, 10m }, Rows("SELECT FLAG_CHARGE, AMOUNT FROM REGISTER WHERE REGISTER_ID = 40")[0].ItemArray);
+            Ok(SaveDiagnose(40, "<RegisterClassId>2</RegisterClassId><FlagFirst>0</FlagFirst>"));
+            Assert.Equal(new object[] { 501L, 20m }, Rows("SELECT CHARGE_ID, PRICE FROM OUT_ORDER_CHARGE_TMP")[0].ItemArray);
+            Assert.Equal(new object[] { 2L, true, 20m }, Rows("SELECT REGISTER_CLASS_ID, FLAG_CHARGE, AMOUNT FROM REGISTER WHERE REGISTER_ID = 40")[0].ItemArray);
+            Ok(SaveDiagnose(40, "<RegisterClassId>2</RegisterClassId><isTakeCharge>1</isTakeCharge><IsCancelCharge>1</IsCancelCharge>"));
+            Assert.Empty(Rows("SELECT * FROM OUT_ORDER_CHARGE_TMP"));
+            Assert.Equal(new object[] { false, 0m }, Rows("SELECT FLAG_CHARGE, AMOUNT FROM REGISTER WHERE REGISTER_ID = 40")[0].ItemArray);
+        }
+
+        [Fact]
+        public void OutSaveDiagnose_KeepsAPaidRegisterFeeAndNeedsTheRegisterAndTheSettings()
+        {
+            RegisterFees();
+            Exec("UPDATE REGISTER SET FLAG_CHARGE = 1, AMOUNT = 10 WHERE REGISTER_ID = 40");
+            Assert.Equal("挂号费已缴，不能取消！", Fail(SaveDiagnose(40, "<RegisterClassId>1</RegisterClassId><IsCancelCharge>1</IsCancelCharge>")));
+            Assert.Empty(Rows("SELECT * FROM OUT_PAT_DIAGNOSE"));
+            Assert.Equal("挂号记录[41]不存在！", Fail(SaveDiagnose(41, "<RegisterClassId>1</RegisterClassId><isTakeCharge>1</isTakeCharge>")));
+            SetConfig("ConfigContent", "Content", "OutDocControlRegisterCharge", "0");
+            SetConfig("ConfigMZYSZ", "Register", "IsCanCancelOrUpdateRegisterClassCharge", "0");
+            Exec("UPDATE REGISTER SET FLAG_CHARGE = 0 WHERE REGISTER_ID = 40");
+            Ok(SaveDiagnose(40, "<RegisterClassId>2</RegisterClassId><isTakeCharge>1</isTakeCharge><IsCancelCharge>1</IsCancelCharge>"));
+            Assert.Empty(Rows("SELECT * FROM OUT_ORDER_CHARGE_TMP"));
+            Assert.Equal(new object[] { 1L, false, 10m }, Rows("SELECT REGISTER_CLASS_ID, FLAG_CHARGE, AMOUNT FROM REGISTER WHERE REGISTER_ID = 40")[0].ItemArray);
         }
 
         [Fact]
