@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using ZYHISDAL;
 using ZYHISDAL.DICT;
@@ -105,6 +106,30 @@ namespace ZYHISBLLComm
             IDictDAL dal = GetDALInstance<IDictDAL>(transfer);
             dal.DictType = dictType;
             return dal;
+        }
+
+        /// <summary>
+        /// 在本对象的一个新事务中执行：成功提交，异常回滚后再抛出
+        /// </summary>
+        protected T InTransfer<T>(Func<T> work)
+        {
+            ITransfer outer = transfer;
+            transfer = new Transfer();
+            try
+            {
+                T result = work();
+                transfer.ExecuteAll();
+                return result;
+            }
+            catch
+            {
+                transfer.RollbackTran();
+                throw;
+            }
+            finally
+            {
+                transfer = outer;
+            }
         }
     }
 }

@@ -396,28 +396,5 @@ namespace ZYHISBLLDRUG
             return taken;
         }
 
-        /// <summary>
-        /// 在一个事务中执行：成功提交，异常回滚后再抛出
-        /// </summary>
-        private T InTransfer<T>(Func<T> work)
-        {
-            ITransfer outer = transfer;
-            transfer = new Transfer();
-            try
-            {
-                T result = work();
-                transfer.ExecuteAll();
-                return result;
-            }
-            catch
-            {
-                transfer.RollbackTran();
-                throw;
-            }
-            finally
-            {
-                transfer = outer;
-            }
-        }
     }
 }

@@ -430,30 +430,6 @@ namespace HISWebService.Drug
             hisDataObj.SystemUser = user;
         }
 
-        /// <summary>
-        /// 在一个事务中执行：成功提交，异常回滚后再抛出
-        /// </summary>
-        private string InTransfer(Func<string> work)
-        {
-            ITransfer outer = transfer;
-            transfer = new Transfer();
-            try
-            {
-                string result = work();
-                transfer.ExecuteAll();
-                return result;
-            }
-            catch
-            {
-                transfer.RollbackTran();
-                throw;
-            }
-            finally
-            {
-                transfer = outer;
-            }
-        }
-
         private static XmlNode Root(string xml)
         {
             XmlDocument doc = new XmlDocument();
