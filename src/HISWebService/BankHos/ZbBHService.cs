@@ -114,17 +114,13 @@ namespace HISWebService.BankHos
                 }
                 else
                 {
-                    sb.Append(XmlHeader());
-                    sb.Append("<errorMsg>当日无排班科室</errorMsg>");
-                    sb.Append("</row></dataset></data>");
+                    sb.Append(ErrorRow("当日无排班科室"));
                 }
             }
             catch (Exception ex)
             {
                 sb.Clear();
-                sb.Append(XmlHeader());
-                sb.Append("<errorMsg>参数错误：" + ex.Message + "</errorMsg>");
-                sb.Append("</row></dataset></data>");
+                sb.Append(ErrorRow("参数错误：" + ex.Message));
             }
             webservice.AddBanServiceLog(InparmXml, sb.ToString(), webModel.UserSysId, "QueryAllDeptAdDate", "获取某日有排班的挂号科室");
             return sb.ToString();
@@ -181,17 +177,13 @@ namespace HISWebService.BankHos
                 }
                 else
                 {
-                    sb.Append(XmlHeader());
-                    sb.Append("<errorMsg>此科室当日无医生排班</errorMsg>");
-                    sb.Append("</row></dataset></data>");
+                    sb.Append(ErrorRow("此科室当日无医生排班"));
                 }
             }
             catch (Exception ex)
             {
                 sb.Clear();
-                sb.Append(XmlHeader());
-                sb.Append("<errorMsg>" + ex.Message + "</errorMsg>");
-                sb.Append("</row></dataset></data>");
+                sb.Append(ErrorRow(ex.Message));
             }
             webservice.AddBanServiceLog(InparmXml, sb.ToString(), webModel.UserSysId, "QuerySectionRegProDocNameAdDate", "查询挂号科室某日排班");
             return sb.ToString();
@@ -225,9 +217,7 @@ namespace HISWebService.BankHos
             catch (Exception ex)
             {
                 sb.Clear();
-                sb.Append(XmlHeader());
-                sb.Append("<errorMsg>参数异常：" + ex.Message + "</errorMsg>");
-                sb.Append("</row></dataset></data>");
+                sb.Append(ErrorRow("参数异常：" + ex.Message));
             }
             webservice.AddBanServiceLog(InparmXml, sb.ToString(), webModel.UserSysId, "ConfirmRegAdDate", "按日期确认挂号");
             return sb.ToString();
@@ -285,17 +275,13 @@ namespace HISWebService.BankHos
                 }
                 else
                 {
-                    sb.Append(XmlHeader());
-                    sb.Append("<errorMsg>该医生当日无号源</errorMsg>");
-                    sb.Append("</row></dataset></data>");
+                    sb.Append(ErrorRow("该医生当日无号源"));
                 }
             }
             catch (Exception ex)
             {
                 sb.Clear();
-                sb.Append(XmlHeader());
-                sb.Append("<errorMsg>参数异常：" + ex.Message + "</errorMsg>");
-                sb.Append("</row></dataset></data>");
+                sb.Append(ErrorRow("参数异常：" + ex.Message));
             }
             webservice.AddBanServiceLog(InparmXml, sb.ToString(), webModel.UserSysId, "GetAdDatePaperNumList", "获取医生某日可领取及领取记录");
             return sb.ToString();
@@ -350,9 +336,7 @@ namespace HISWebService.BankHos
             catch (Exception ex)
             {
                 sb.Clear();
-                sb.Append(XmlHeader());
-                sb.Append("<errorMsg>参数异常：" + ex.Message + "</errorMsg>");
-                sb.Append("</row></dataset></data>");
+                sb.Append(ErrorRow("参数异常：" + ex.Message));
             }
             webservice.AddBanServiceLog(InparmXml, sb.ToString(), webModel.UserSysId, "TakeAdDatePaperNum", "领取号");
             return sb.ToString();
@@ -393,9 +377,7 @@ namespace HISWebService.BankHos
             catch (Exception ex)
             {
                 sb.Clear();
-                sb.Append(XmlHeader());
-                sb.Append("<errorMsg>参数异常：" + ex.Message + "</errorMsg>");
-                sb.Append("</row></dataset></data>");
+                sb.Append(ErrorRow("参数异常：" + ex.Message));
             }
             webservice.AddBanServiceLog(InparmXml, sb.ToString(), webModel.UserSysId, "PayUnpayPaperNum", "缴费已领取号");
             return sb.ToString();
@@ -497,9 +479,7 @@ namespace HISWebService.BankHos
             catch (Exception ex)
             {
                 sb.Clear();
-                sb.Append(XmlHeader());
-                sb.Append("<errorMsg>参数错误：" + ex.Message + "</errorMsg>");
-                sb.Append("</row></dataset></data>");
+                sb.Append(ErrorRow("参数错误：" + ex.Message));
             }
             webservice.AddBanServiceLog(InparmXml, sb.ToString(), webModel.UserSysId, "ReturnBankCardTradeInfoByDate", "根据时间获取银行卡退款记录");
             return sb.ToString();
@@ -535,9 +515,7 @@ namespace HISWebService.BankHos
             catch (Exception ex)
             {
                 sb.Clear();
-                sb.Append(XmlHeader());
-                sb.Append("<errorMsg>参数错误：" + ex.Message + "</errorMsg>");
-                sb.Append("</row></dataset></data>");
+                sb.Append(ErrorRow("参数错误：" + ex.Message));
             }
             webservice.AddBanServiceLog(InparmXml, sb.ToString(), webModel.UserSysId, "QueryChargeInfoByXXXNo", "根据住院号获取银行收费记录");
             return sb.ToString();
@@ -551,9 +529,7 @@ namespace HISWebService.BankHos
             StringBuilder sb = new StringBuilder();
             if (rowArray.Length == 0)
             {
-                sb.Append(XmlHeader());
-                sb.Append("<errorMsg>" + emptyMsg + "</errorMsg>");
-                sb.Append("</row></dataset></data>");
+                sb.Append(ErrorRow(emptyMsg));
                 return sb.ToString();
             }
             decimal sumAmount = 0;
@@ -577,5 +553,13 @@ namespace HISWebService.BankHos
         }
 
         #endregion
+
+        /// <summary>
+        /// 只有一行错误信息的应答
+        /// </summary>
+        private string ErrorRow(string errorMsg)
+        {
+            return XmlHeader() + "<errorMsg>" + errorMsg + "</errorMsg></row></dataset></data>";
+        }
     }
 }
