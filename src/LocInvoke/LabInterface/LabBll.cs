@@ -552,6 +552,7 @@ namespace HISWebService.LabInterface
                     }
                 }
                 #endregion
+                transfer.ExecuteAll();
             }
             catch (Exception ex)
             {

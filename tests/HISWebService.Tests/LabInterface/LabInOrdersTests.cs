@@ -203,17 +203,29 @@ namespace HISWebService.Tests.LabInterface
             Assert.Equal(2, Rows("SELECT * FROM DOC_ORDER_EXTEND").Count);
         }
 
+        /// <summary>
+        /// 如宿主：经 LABService.LABInOrders，调用结束时回滚丢下的事务
+        /// </summary>
+        private static string ByHost(string busiCode, params string[] datas)
+        {
+            string answer = new LABService().LABInOrders(busiCode, 50, "1001", "D1", 7, Root(datas));
+            ZYUtilTools.Transfer.RollbackAbandoned();
+            return answer;
+        }
+
         [Fact]
         public void LabInOrderForDrug_InHospitalPatientGetsTheDrugExecutedAndBilled()
         {
-            string answer = new LabBll().LabInOrderForDrug(50, "1001", "D1", 7, Root(Drug()));
-            XElement output = Ok(answer);
+            XElement output = Ok(ByHost("6", Drug()));
             decimal inOrderId = (decimal)output.Element("ReturnValue");
             Assert.Equal(inOrderId.ToString(), (string)output.Element("chargeIdVsOrderIdList").Element("chargeIdVsOrderId").Element("inOrderId"));
             var order = Rows("SELECT * FROM IN_ORDER WHERE IN_ORDER_ID = @p0", inOrderId)[0];
             Assert.Equal("阿莫西林", order["ORDER_NAME"]);
             Assert.Equal(7L, Convert.ToInt64(order["ORDER_STATUS"]));
             Assert.Equal(25m, Convert.ToDecimal(Rows("SELECT AMOUNT FROM IN_BILL_RECORD WHERE IN_ORDER_ID = @p0", inOrderId)[0][0]));
+            Assert.Equal(25m, Convert.ToDecimal(Rows("SELECT TOTAL_COSTS FROM PAT_IN_HOSPITAL WHERE PAT_IN_HOS_ID = 50")[0][0]));
+            Assert.Equal("计费人员系统账号信息已经作废！", Fail(ByHost("6", Drug(), Drug().Replace(">1002<", ">1009<"))));
+            Assert.Single(Rows("SELECT * FROM IN_ORDER"));
         }
 
         [Fact]
@@ -232,10 +244,12 @@ namespace HISWebService.Tests.LabInterface
         [Fact]
         public void LabInOrderForDrug_Old_ReturnsTheBillOfEachOrder()
         {
-            XElement output = Ok(new LabBll().LabInOrderForDrug_(50, "1001", "D1", 7, Root(Drug())));
+            XElement output = Ok(ByHost("8", Drug()));
             XElement pair = output.Element("chargeIdVsOrderIdList").Element("chargeIdVsOrderId");
             Assert.Equal("410", (string)pair.Element("chargeId"));
-            Assert.Equal(Rows("SELECT IN_BILL_ID FROM IN_BILL_RECORD")[0][0].ToString(), (string)pair.Element("inBillId"));
+            Assert.Equal(Rows("SELECT IN_BILL_ID FROM IN_BILL_RECORD WHERE IN_ORDER_ID = @p0", (string)pair.Element("inOrderId"))[0][0].ToString(), (string)pair.Element("inBillId"));
+            Assert.Equal("计费人员系统账号信息已经作废！", Fail(ByHost("8", Drug(), Drug().Replace(">1002<", ">1009<"))));
+            Assert.Single(Rows("SELECT * FROM IN_ORDER"));
         }
 
         [Fact]

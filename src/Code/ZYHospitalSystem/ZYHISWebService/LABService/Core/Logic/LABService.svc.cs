@@ -488,6 +488,7 @@ namespace HISWebService.LabInterface
                             return getReturnXmlStr(code, "", summary, "");
                         }
                     }
+                    transfer.ExecuteAll();
 
                 }
                 catch (Exception ex)
