@@ -116,6 +116,8 @@ namespace HISWebService.PatSetting
                 }
                 else if (IdOutPatIdByCardNo != -1)
                     IdOutPatId = IdOutPatIdByCardNo;
+                else if (CardNo == "")
+                    IdOutPatId = IdOutPatIdByIdCard;
 
                 sb.Append("<IsSuccess>1</IsSuccess>");
                 sb.Append("<ErrMsg></ErrMsg>");

@@ -75,6 +75,7 @@ namespace HISWebService.Tests.PatSetting
             //卡与身份证不是同一人时以卡为准
             Assert.Equal("5", Ok(Call(new Service().GetOutPatId("<root><CardNo>C005</CardNo><CardType>1</CardType><IDCardNo>220</IDCardNo></root>"))));
             Assert.Equal("-1", Ok(Call(new Service().GetOutPatId("<root><CardNo>C999</CardNo><CardType>1</CardType><IDCardNo></IDCardNo></root>"))));
+            Assert.Equal("6", Ok(Call(new Service().GetOutPatId("<root><CardNo></CardNo><CardType></CardType><IDCardNo>220</IDCardNo></root>"))));
         }
 
         [Fact]
