@@ -84,6 +84,8 @@ namespace HISWebService
         {
             List<ServiceHost> hosts = new List<ServiceHost>();
             XDocument config = XDocument.Load(typeof(Program).Assembly.Location + ".config");
+            //每个宿主的监听循环各占一个线程池线程，Mono 的线程池增长很慢：先放宽其下限，首次调用才不致久等
+            ThreadPool.SetMinThreads(200, 200);
             foreach (XElement service in config.Descendants("services").Elements("service"))
             {
                 Type type = typeof(Program).Assembly.GetType((string)service.Attribute("name"), true);
@@ -91,11 +93,15 @@ namespace HISWebService
                 Uri address = new Uri("http://127.0.0.1:" + port + "/" + type.Name + ".svc");
                 ServiceHost host = new ServiceHost(type, address);
                 host.AddServiceEndpoint(contract, new BasicHttpBinding(), "");
+                //服务类在字段中存本次调用的状态：每次调用一个新对象（Mono 在无会话时不会自行如此）
+                host.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.PerCall;
                 if (host.Description.Behaviors.Find<ServiceMetadataBehavior>() == null)
                 {
                     host.Description.Behaviors.Add(new ServiceMetadataBehavior { HttpGetEnabled = true });
                 }
                 host.Description.Behaviors.Add(new EndOfCallBehavior());
+                //HTTP 的通道监听一次只给一个通道，多等一个通道只多占一个线程池线程：每个服务只等一个
+                host.Description.Behaviors.Add(new ServiceThrottlingBehavior { MaxConcurrentSessions = 1 });
                 host.Open();
                 DropSchemasWithoutNamespace(host);
                 hosts.Add(host);

@@ -15,6 +15,7 @@ namespace HISWebService.Tests.Foundation
         [Fact]
         public void EveryServiceOfAppConfigAnswersItsWsdlAndASoapCall()
         {
+            Exec("INSERT INTO USERS_SYS (USER_SYS_ID, USER_ID, DEPT_ID, HOSPITAL_ID) VALUES ('U1', 'U1', 'E1', 'H1')");
             System.Exception failure = null;
             Thread thread = new Thread(() =>
             {
@@ -45,16 +46,24 @@ namespace HISWebService.Tests.Foundation
                 {
                     Assert.Contains("wsdl:definitions", client.DownloadString(host.BaseAddresses[0] + "?wsdl"));
                 }
-                client.Headers.Add("Content-Type", "text/xml; charset=utf-8");
-                client.Headers.Add("SOAPAction", "\"http://tempuri.org/IBigDataService/ModifyOrderLimitInvalid\"");
-                string answer = client.UploadString("http://127.0.0.1:8790/BigDataService.svc",
-                    "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><ModifyOrderLimitInvalid xmlns=\"http://tempuri.org/\"><autoIds>1</autoIds></ModifyOrderLimitInvalid></s:Body></s:Envelope>");
-                Assert.Contains("&lt;IsSuccess&gt;0&lt;/IsSuccess&gt;", answer);
+                Assert.Contains("&lt;IsSuccess&gt;0&lt;/IsSuccess&gt;", Soap(client, "BigDataService", "ModifyOrderLimitInvalid", "<autoIds>1</autoIds>"));
+                //每次调用一个新的服务对象：前一调用的操作员不留给下一调用
+                string save = "<xmlStr>&lt;root&gt;&lt;UserSysId&gt;{0}&lt;/UserSysId&gt;&lt;OutPatId&gt;99&lt;/OutPatId&gt;&lt;DeptId&gt;K1&lt;/DeptId&gt;&lt;/root&gt;</xmlStr>";
+                Assert.Contains("未获取到患者信息", Soap(client, "JiZhenService", "ExecInPatsSaveJz", string.Format(save, "U1")));
+                Assert.Contains("未获取到操作人员信息", Soap(client, "JiZhenService", "ExecInPatsSaveJz", string.Format(save, "U9")));
             }
             finally
             {
                 hosts.ForEach(h => h.Close());
             }
+        }
+
+        private static string Soap(WebClient client, string service, string operation, string body)
+        {
+            client.Headers["Content-Type"] = "text/xml; charset=utf-8";
+            client.Headers["SOAPAction"] = "\"http://tempuri.org/I" + service + "/" + operation + "\"";
+            return client.UploadString("http://127.0.0.1:8790/" + service + ".svc", "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><"
+                + operation + " xmlns=\"http://tempuri.org/\">" + body + "</" + operation + "></s:Body></s:Envelope>");
         }
     }
 }
