@@ -43,13 +43,14 @@ namespace ZYHISBLLMZSK
             }
             decimal fee = Convert.ToDecimal(charge[1]);
             List<OutCharge> charges = new List<OutCharge>();
-            if (fee == 0)
-            {
-                return charges;
-            }
             RegisterInfo register = paramGetRegisterCharge.RegisterInfo;
             OutPAT outPat = paramGetRegisterCharge.OutPatInfo;
             DataRow registerClass = GetDALInstance<IRegisterClassDAL>().SelectRegisterClass("0").Tables[0].Select("REGISTER_CLASS_ID = " + register.RegisterClassId)[0];
+            //免费的挂号类别：有收费项目时给出 0 元的项目（可开 0 元发票），没有收费项目时不产生费用
+            if (fee == 0 && Convert.ToDecimal(registerClass["CHARGE_ID"]) == -1)
+            {
+                return charges;
+            }
             charges.Add(new OutCharge
             {
                 OutPatId = outPat.OutPatId, CardId = outPat.OutCardId, ChargeId = Convert.ToDecimal(registerClass["CHARGE_ID"]), Price = fee, Quantity = 1, Amount = fee,

@@ -21,7 +21,7 @@ namespace HISWebService.Tests.BankHos
             Exec("INSERT INTO OUT_DEPT_SPECIAL (DEPT_ID, SEX_LIMIT) VALUES ('K2', 2)");
             Exec("INSERT INTO OUT_DEPT_SPECIAL (DEPT_ID, AGE_LIMIT) VALUES ('K3', 14)");
             Exec("INSERT INTO REGISTER_CLASS (REGISTER_CLASS_ID, REGISTER_CLASS_NAME, PRICE_FIRST, PRICE_SECOND, CHARGE_ID, FLAG_ADD_REGISTER) VALUES"
-                + " (3, '专家号', 20, 15, 101, 1), (4, '义诊', 0, 0, -1, 1), (5, '病历本', 2, 2, 102, 0)");
+                + " (3, '专家号', 20, 15, 101, 1), (4, '义诊', 0, 0, -1, 1), (5, '病历本', 2, 2, 102, 0), (6, '免费号', 0, 0, 103, 1)");
             Exec("INSERT INTO PAY_TYPE (PAY_TYPE_ID, PAY_TYPE_NAME, SYS_USAGE_ID) VALUES (1, '现金', 1), (6, '微信', 6)");
             Exec("INSERT INTO OUT_CARD_TYPE (CARD_TYPE_ID, CARD_TYPE_NAME, CARD_LENGTH) VALUES (1, '就诊卡', 8)");
             Exec("INSERT INTO SEX VALUES (1, '男'), (2, '女')");
@@ -126,6 +126,19 @@ namespace HISWebService.Tests.BankHos
             Assert.Equal("-1", (string)book.Element("registerId"));
             Assert.Equal(0, Rows("SELECT * FROM REGISTER").Count);
             Assert.Equal(2m, Row("SELECT GET_AMOUNT FROM OUT_CHARGE_MAIN WHERE INVOICE_ID = @p0", (string)book.Element("invoiceId"))[0]);
+        }
+
+        [Fact]
+        public void ExecAppointmentRegisterOfAFreeClassWritesAZeroInvoiceWhenChargeIsZeroIsProduceInvoice()
+        {
+            SetConfig("RegisterSet", "ChargeIsZeroIsProduceInvoice", "1");
+
+            XElement free = Register(registerClassId: 6, amount: "0");
+
+            Assert.Equal("10001", (string)free.Element("flagSuc"));
+            DataRow invoice = Row("SELECT M.INVOICE_ID, M.GET_AMOUNT, D.CHARGE_ID, D.AMOUNT FROM OUT_CHARGE_MAIN M JOIN OUT_CHARGE_CURE D ON D.INVOICE_ID = M.INVOICE_ID");
+            Assert.Equal(new object[] { 0m, 103L, 0m }, invoice.ItemArray.Skip(1));
+            Assert.Equal(invoice[0], Row("SELECT INVOICE_ID FROM REGISTER WHERE REGISTER_CLASS_ID = 6")[0]);
         }
 
         [Fact]
