@@ -47,7 +47,7 @@ namespace ZYHISDAL.Out
         {
             if (newOutCardId > 0)
             {
-                Execute("UPDATE OUT_PAT SET OUT_CARD_ID = @p1 WHERE OUT_CARD_ID = @p0", outCardId, newOutCardId);
+                Execute("UPDATE OUT_PAT SET OUT_CARD_ID = @p1, OUT_PAT_CODE = (SELECT OUT_CARD_NO FROM OUT_CARDS WHERE OUT_CARD_ID = @p1) WHERE OUT_CARD_ID = @p0", outCardId, newOutCardId);
             }
             return Execute("UPDATE OUT_CARDS SET CARD_STATUS = @p1 WHERE OUT_CARD_ID = @p0", outCardId, cardStatus) > 0;
         }

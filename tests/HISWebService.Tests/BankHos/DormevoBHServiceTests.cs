@@ -192,6 +192,19 @@ namespace HISWebService.Tests.BankHos
         }
 
         [Fact]
+        public void AfterACardChangeTheStayAndTheIdCardCheckGoWithTheNewCard()
+        {
+            InPatient(1);
+            Assert.Equal("1", Status(service.ReissuePatCard(Reissue("0000000012", "9", "0", "0", null))));
+
+            foreach (string request in new[] { "<CTYPE0>2</CTYPE0><CARDNO>0000000012</CARDNO>", "<CTYPE0>4</CTYPE0><CARDNO>ZY000007</CARDNO>" })
+            {
+                Assert.Equal("ZY000007", Value(service.GetPatInHosInfo(Req(request)), "ZYH000"));
+            }
+            Assert.Equal("0000000012", Value(service.CheckIdCardNo(Req("<CTYPE0>1</CTYPE0><CARDNO>440101198005011234</CARDNO>")), "OUTPATCODE"));
+        }
+
+        [Fact]
         public void ReissuePatCardRefusesAnUnknownCardOrOperatorAndWritesNothingWhenTheBalanceIsShort()
         {
             Assert.Contains("患者信息不存在", service.ReissuePatCard(Reissue("0000000012", "99", "1", "5", null)));
