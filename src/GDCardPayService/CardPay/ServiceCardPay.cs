@@ -2762,7 +2762,7 @@ namespace HISWebService.CardPay
                 outParam = bankHisFactory.RevokeNetworkSettle(formEntity, invoiceIdAry);
                 if (outParam.result == "1")
                 {
-                    sb.Append("<Status>1</Status><ResultMsg>" + outParam.invoiceMainIds + "</ResultMsg><HisOpTime>" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "</HisOpTime>");
+                    sb.Append("<Status>1</Status><ResultMsg>" + string.Join(",", outParam.invoiceMainIds) + "</ResultMsg><HisOpTime>" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "</HisOpTime>");
                 }
                 else
                 {

@@ -632,21 +632,23 @@ namespace HISWebService.Tests.CardPay
         }
 
         [Fact]
-        public void RevockNetworkSettleRestoresTheOriginalInvoice()
+        public void RevockNetworkSettleRestoresTheOriginalInvoiceUnderFreshIds()
         {
+            //库中已有其他操作写入的发票与明细（库自动编号）
             Exec("INSERT INTO PAT_ACCOUNT_RECORDS (RECORD_ID, PAT_ACCOUNT_ID, OUT_PAT_ID, CARD_ID, AMOUNT, AMOUNT_TYPE) VALUES (50, 9, 9, 90, 0, 3)");
-            Exec("INSERT INTO OUT_CHARGE_MAIN (INVOICE_ID, OUT_PAT_ID, CARD_ID, AMOUNT, GET_AMOUNT, MED_INSURANCE_AMOUNT, INVOICE_TYPE, RELATION_ID, INVOICE_CODE)"
-                + " VALUES (101, 9, 90, 30, 30, 0, 1, -1, 'A1'), (102, 9, 90, 30, 10, 20, 1, 101, 'A2')");
-            Exec("INSERT INTO OUT_CHARGE_MED (INVOICE_DETAIL_ID, INVOICE_ID, OUT_PAT_ID, CHARGE_ID, QUANTITY, AMOUNT, GET_AMOUNT, ACCOUNT_RECORDS_ID)"
-                + " VALUES (201, 101, 9, 1, 1, 20, 20, 50), (202, 102, 9, 1, 1, 20, 20, 50)");
-            Exec("INSERT INTO OUT_CHARGE_CURE (INVOICE_DETAIL_ID, INVOICE_ID, OUT_PAT_ID, CHARGE_ID, QUANTITY, AMOUNT, GET_AMOUNT, ACCOUNT_RECORDS_ID)"
-                + " VALUES (301, 101, 9, 3, 2, 10, 10, 50), (302, 102, 9, 3, 2, 10, 10, 50)");
+            Exec("INSERT INTO OUT_CHARGE_MAIN (OUT_PAT_ID, CARD_ID, AMOUNT, GET_AMOUNT, MED_INSURANCE_AMOUNT, INVOICE_TYPE, RELATION_ID, INVOICE_CODE)"
+                + " VALUES (9, 90, 30, 30, 0, 1, -1, 'A1'), (9, 90, 30, 10, 20, 1, 1, 'A2')");
+            Exec("INSERT INTO OUT_CHARGE_MED (INVOICE_ID, OUT_PAT_ID, CHARGE_ID, QUANTITY, AMOUNT, GET_AMOUNT, ACCOUNT_RECORDS_ID)"
+                + " VALUES (1, 9, 1, 1, 20, 20, 50), (2, 9, 1, 1, 20, 20, 50)");
+            Exec("INSERT INTO OUT_CHARGE_CURE (INVOICE_ID, OUT_PAT_ID, CHARGE_ID, QUANTITY, AMOUNT, GET_AMOUNT, ACCOUNT_RECORDS_ID)"
+                + " VALUES (1, 9, 3, 2, 10, 10, 50), (2, 9, 3, 2, 10, 10, 50)");
 
-            XElement header = Xml(Call(s => s.RevockNetworkSettle("<Request><InvoiceId>102</InvoiceId><OperatorId>U1</OperatorId></Request>"))).Element("Header");
+            XElement header = Xml(Call(s => s.RevockNetworkSettle("<Request><InvoiceId>2</InvoiceId><OperatorId>U1</OperatorId></Request>"))).Element("Header");
 
             Assert.Equal("1", (string)header.Element("Status"));
-            Assert.Equal(-30m, Value("SELECT AMOUNT FROM OUT_CHARGE_MAIN WHERE RELATION_ID = 102 AND INVOICE_TYPE = 40001"));
-            Assert.Equal(2, Rows("SELECT * FROM OUT_CHARGE_MAIN WHERE RELATION_ID = 102").Count);
+            Assert.Equal(-30m, Value("SELECT AMOUNT FROM OUT_CHARGE_MAIN WHERE RELATION_ID = 2 AND INVOICE_TYPE = 40001"));
+            Assert.Equal(Value("SELECT INVOICE_ID FROM OUT_CHARGE_MAIN WHERE RELATION_ID = 2 AND INVOICE_TYPE = 1").ToString(), (string)header.Element("ResultMsg"));
+            Assert.Equal(4, Rows("SELECT INVOICE_ID FROM OUT_CHARGE_MED WHERE INVOICE_ID > 2 UNION ALL SELECT INVOICE_ID FROM OUT_CHARGE_CURE WHERE INVOICE_ID > 2").Count);
             Assert.Equal("2", (string)Xml(Call(s => s.RevockNetworkSettle("<Request><InvoiceId>999</InvoiceId><OperatorId>U1</OperatorId></Request>"))).Element("Header").Element("Status"));
         }
 
