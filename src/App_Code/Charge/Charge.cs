@@ -155,7 +155,7 @@ namespace HISWebService.Charge
                     sb.Append(@"<ChargePriceInfo>");
                     sb.Append(@"<ChargeId>" + dr["CHARGE_ID"].ToString());
                     sb.Append(@"</ChargeId><ChargeCode>" + dr["CHARGE_CODE"].ToString());
-                    sb.Append(@"</ChargeCode><ChargeName>" + dr["CHARGE_NAME"].ToString());
+                    sb.Append(@"</ChargeCode><ChargeName>" + System.Security.SecurityElement.Escape(dr["CHARGE_NAME"].ToString()));
                     sb.Append(@"</ChargeName><InputCode>" + dr["INPUT_CODE"].ToString());
                     sb.Append(@"</InputCode><Price>" + dr["PRICE"].ToString());
                     sb.Append(@"</Price><Spec>" + dr["SPEC"].ToString());
@@ -177,14 +177,14 @@ namespace HISWebService.Charge
                     sb.Append(@"</FlagOut><FlagClinic>" + dr["FLAG_CLINIC"].ToString());
                     sb.Append(@"</FlagClinic><ChargeType>" + dr["CHARGE_TYPE"].ToString());
                     sb.Append(@"</ChargeType><ExeDeptId>" + dr["EXE_DEPT_ID"].ToString());
-                    sb.Append(@"</ExeDeptId><ExeDeptName>" + dr["DEPT_NAME"].ToString());
+                    sb.Append(@"</ExeDeptId><ExeDeptName>" + System.Security.SecurityElement.Escape(dr["DEPT_NAME"].ToString()));
                     sb.Append(@"</ExeDeptName><PubType>" + dr["PUB_TYPE"].ToString());
                     sb.Append(@"</PubType>");
                     sb.Append(@"<ChargePriceChildInfo>");
                     foreach (DataRow childDr in chargePriceChildDs.Tables[0].Select("CHARGE_PRICE_ID =" + dr["CHARGE_ID"].ToString()))
                     {
                         sb.Append(@"<ChildPriceId>" + childDr["CHILD_PRICE_ID"].ToString());
-                        sb.Append(@"</ChildPriceId ><ChildChargeName>" + childDr["CHARGE_NAME"].ToString());
+                        sb.Append(@"</ChildPriceId ><ChildChargeName>" + System.Security.SecurityElement.Escape(childDr["CHARGE_NAME"].ToString()));
                         sb.Append(@"</ChildChargeName><ChildPrice>" + childDr["CHILD_PRICE"].ToString());
                         sb.Append(@"</ChildPrice><ChildAmount>" + childDr["CHILD_AMOUNT"].ToString());
                         sb.Append(@"</ChildAmount>");
@@ -343,7 +343,7 @@ namespace HISWebService.Charge
                         outOrderChargeTmp.PreferentialAmount = 0;
                         outOrderChargeTmp.PreferAmount1 = 0;
                     }
-                    outOrderChargeTmp.Price = Convert.ToDecimal(xn.SelectNodes("payPrice")[0].InnerText) + outOrderChargeTmp.PreferentialAmount;
+                    outOrderChargeTmp.Price = Convert.ToDecimal(xn.SelectNodes("payPrice")[0].InnerText) + (outOrderChargeTmp.Quantity == 0 ? 0 : outOrderChargeTmp.PreferentialAmount / outOrderChargeTmp.Quantity);
                     outOrderChargeTmp.ChargeId = Convert.ToDecimal(xn.SelectNodes("chargeId")[0].InnerText);
                     //实际计费费用=单价*数量
                     if (outOrderChargeTmp.Quantity == 1)
@@ -353,7 +353,7 @@ namespace HISWebService.Charge
                     }
                     else
                     {
-                        outOrderChargeTmp.Amount = (Convert.ToDecimal(xn.SelectNodes("payPrice")[0].InnerText) + outOrderChargeTmp.PreferentialAmount) * outOrderChargeTmp.Quantity;
+                        outOrderChargeTmp.Amount = Convert.ToDecimal(xn.SelectNodes("payPrice")[0].InnerText) * outOrderChargeTmp.Quantity + outOrderChargeTmp.PreferentialAmount;
                         outOrderChargeTmp.GetAmount = Convert.ToDecimal(xn.SelectNodes("payPrice")[0].InnerText) * outOrderChargeTmp.Quantity;
                     }
                     outOrderChargeTmp.MedInsuranceAmount = 0;
@@ -803,7 +803,7 @@ namespace HISWebService.Charge
                 {
                     foreach (DataRow dr in dataset.Tables[0].Rows)
                     {
-                        if (!arrstring.Contains(dr["INVOICE_ID"].ToString() + ","))
+                        if (!("," + arrstring).Contains("," + dr["INVOICE_ID"].ToString() + ","))
                         {
                             arrstring = arrstring + dr["INVOICE_ID"].ToString() + ",";
                         }
@@ -846,7 +846,7 @@ namespace HISWebService.Charge
                     {
                         foreach (DataRow dr in dataset.Tables[0].Rows)
                         {
-                            if (!arrstring1.Contains(dr["INVOICE_ID"].ToString() + ","))
+                            if (!("," + arrstring1).Contains("," + dr["INVOICE_ID"].ToString() + ","))
                             {
                                 arrstring1 = arrstring1 + dr["INVOICE_ID"].ToString() + ",";
                             }
@@ -1080,7 +1080,7 @@ namespace HISWebService.Charge
                 reqBackObj.CardId = -1;
                 flag = blComm.CancelRefundRequest(reqBackObj);
                 errorMsg = reqBackObj.Error;
-                sb.Append(@"<resultStatus>1</resultStatus><errorInfo>" + @"</errorInfo>");
+                sb.Append(flag ? @"<resultStatus>1</resultStatus><errorInfo></errorInfo>" : @"<resultStatus>0</resultStatus><errorInfo>" + errorMsg + @"</errorInfo>");
             }
             catch (Exception ex)
             {
