@@ -391,6 +391,14 @@ namespace HISWebService.LabInterface
                 outpat = facePatComm.GetSingleOutPATById(outcard.OutPatId);
 
             }
+            if (outcard == null || outpat == null)
+            {
+                sb.Append("<root>");
+                sb.Append("<IsSuccess>0</IsSuccess>");
+                sb.Append("<ErrorMsg>未找到门诊卡信息</ErrorMsg>");
+                sb.Append("</root>");
+                return sb.ToString();
+            }
             ZYHISBLLMZYSZ.Register.CanBeUsedRegisterParam param = new ZYHISBLLMZYSZ.Register.CanBeUsedRegisterParam();
             param.deptId = hisDataObj.DeptId;
             param.docId = hisDataObj.UserSysId;
