@@ -1449,7 +1449,7 @@ namespace HISWebService.PrilaLixService
                             TimeSpan subTimeTemp = currentTime.Subtract(resultTime);
                             string detectionResult = patDetectionRows[0]["DETECTION_RESULT"].ToString();
 
-                            if (subTimeTemp.Days > 1)
+                            if (subTimeTemp.TotalHours > 24)
                             {
                                 isCheckOutHos = false;
                             }
@@ -2064,9 +2064,12 @@ namespace HISWebService.PrilaLixService
 
                     if (b)
                     {
-                        resultStr.Append("<IsSuccess>1</IsSuccess>");
-                        resultStr.Append("<ErrMsg></ErrMsg>");
-                        resultStr.Append("</root>");
+                        if (dataNode == xmlData[xmlData.Count - 1])
+                        {
+                            resultStr.Append("<IsSuccess>1</IsSuccess>");
+                            resultStr.Append("<ErrMsg></ErrMsg>");
+                            resultStr.Append("</root>");
+                        }
                     }
                     else
                     {
@@ -2082,6 +2085,7 @@ namespace HISWebService.PrilaLixService
                         }
                         resultStr.Append("<ErrMsg>").Append(mainTempStr).Append("床位费用设置表失败！</ErrMsg>");
                         resultStr.Append("</root>");
+                        return resultStr.ToString();
                     }
                 }
 
