@@ -362,8 +362,8 @@ namespace HISWebService.LabInterface
                     strSqlOut.Append("OrderType:'" + arr[i]["ORDER_TYPE"].ToString() + "',");
                     strSqlOut.Append("OrderProp:'" + arr[i]["ORDER_PROP"].ToString() + "',");
                     strSqlOut.Append("OrderSource:'" + arr[i]["ORDER_SOURCE"].ToString() + "',");
-                    strSqlOut.Append("OrderName:'" + arr[i]["ORDER_NAME"].ToString() + "',");
-                    strSqlOut.Append("OrderText:'" + arr[i]["ORDER_TEXT"].ToString() + "',");
+                    strSqlOut.Append("OrderName:'" + arr[i]["ORDER_NAME"].ToString().Replace((char)39, (char)8217) + "',");
+                    strSqlOut.Append("OrderText:'" + arr[i]["ORDER_TEXT"].ToString().Replace((char)39, (char)8217) + "',");
                     strSqlOut.Append("OrderShow:'" + arr[i]["ORDER_SHOW"].ToString() + "',");
                     strSqlOut.Append("Price:'" + arr[i]["PRICE_FLOAT"].ToString() + "',");
                     strSqlOut.Append("DrugSpecId:'" + arr[i]["DRUG_SPEC_ID"].ToString() + "',");
@@ -383,7 +383,7 @@ namespace HISWebService.LabInterface
                     strSqlOut.Append("OrderDocId:'" + arr[i]["ORDER_DOC_ID"].ToString() + "',");
                     strSqlOut.Append("OrderStatus:'" + arr[i]["ORDER_STATUS"].ToString() + "',");
                     strSqlOut.Append("BabyId:'" + arr[i]["BABY_ID"].ToString() + "',");
-                    strSqlOut.Append("Memo:'" + arr[i]["MEMO"].ToString() + "',");
+                    strSqlOut.Append("Memo:'" + arr[i]["MEMO"].ToString().Replace((char)39, (char)8217) + "',");
                     strSqlOut.Append("Speed:'" + actualSpeed.ToString("0.00") + "',");
                     strSqlOut.Append("SpeedText:'" + paramText + "',");
                     strSqlOut.Append("FlagTakeMed:" + Convert.ToInt32(arr[i]["FLAG_TAKEMED"]).ToString() + ",");
@@ -419,7 +419,7 @@ namespace HISWebService.LabInterface
 
                     strSqlOut.Append("IsNetWorkingItem:" + NetWorkingItem + ",");
                     strSqlOut.Append("IsNetWorkingUpLoad:" + NetWorkingUpload + ",");
-                    strSqlOut.Append("firstExeTime:" + arr[i]["FIRST_EXE_TIME"]?.ToString());
+                    strSqlOut.Append("firstExeTime:'" + arr[i]["FIRST_EXE_TIME"]?.ToString() + "'");
                     strSqlOut.Append(",IsSpareComputeConfig:" + (Convert.ToBoolean(arr[i]["FLAG_SPARE_COMPUTE"]) ? "1" : "0"));
                     strSqlOut.Append(",DocOrderId:" + arr[i]["DOC_ORDER_ID"]?.ToString());
 
