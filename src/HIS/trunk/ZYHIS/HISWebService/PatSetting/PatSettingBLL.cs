@@ -109,7 +109,7 @@ namespace HISWebService.PatSetting
                         xmlStr.Append("<PatInfo>");
                         xmlStr.Append("<OutPatId>" + dr["OUT_PAT_ID"]?.ToString() + "</OutPatId>");
                         xmlStr.Append("<OutPatCode>" + dr["OUT_PAT_CODE"]?.ToString() + "</OutPatCode>");
-                        xmlStr.Append("<InPatName>" + dr["IN_PAT_NAME"]?.ToString() + "</InPatName>");
+                        xmlStr.Append("<InPatName>" + System.Security.SecurityElement.Escape(dr["IN_PAT_NAME"]?.ToString()) + "</InPatName>");
                         xmlStr.Append("<InPatId>" + dr["IN_PAT_ID"]?.ToString() + "</InPatId>");
                         xmlStr.Append("<PatInHosId>" + dr["PAT_IN_HOS_ID"]?.ToString() + "</PatInHosId>");
                         xmlStr.Append("<PatInHosCode>" + dr["PAT_IN_HOS_CODE"]?.ToString() + "</PatInHosCode>");
@@ -132,12 +132,12 @@ namespace HISWebService.PatSetting
                         xmlStr.Append("<Sex>" + dr["SEX"]?.ToString() + "</Sex>");
                         xmlStr.Append("<SexName>" + dr["SEX_NAME"]?.ToString() + "</SexName>");
                         xmlStr.Append("<AddressId>" + dr["ADDRESS_ID"]?.ToString() + "</AddressId>");
-                        xmlStr.Append("<AddressName>" + dr["ADDRESS_NAME"]?.ToString() + "</AddressName>");
+                        xmlStr.Append("<AddressName>" + System.Security.SecurityElement.Escape(dr["ADDRESS_NAME"]?.ToString()) + "</AddressName>");
                         xmlStr.Append("<ChargeClassId>" + dr["CHARGE_CLASS_ID"]?.ToString() + "</ChargeClassId>");
                         xmlStr.Append("<ChargeClassName>" + dr["CHARGE_CLASS_NAME"]?.ToString() + "</ChargeClassName>");
                         xmlStr.Append("<PatMainDiagnoseId>" + dr["PAT_MAIN_DIAGNOSE_ID"]?.ToString() + "</PatMainDiagnoseId>");
                         xmlStr.Append("<DiagnosisCode>" + dr["DIAGNOSIS_CODE"]?.ToString() + "</DiagnosisCode>");
-                        xmlStr.Append("<MainDiagName>" + dr["MAIN_DIAG_NAME"]?.ToString() + "</MainDiagName>");
+                        xmlStr.Append("<MainDiagName>" + System.Security.SecurityElement.Escape(dr["MAIN_DIAG_NAME"]?.ToString()) + "</MainDiagName>");
                         xmlStr.Append("<BirthDate>" + dr["BIRTHDATE"]?.ToString() + "</BirthDate>");
                         xmlStr.Append("<PatAge>" + dr["PAT_AGE"]?.ToString() + "</PatAge>");
                         xmlStr.Append("<PatInStatus>" + dr["PAT_IN_STATUS"]?.ToString() + "</PatInStatus>");
@@ -206,7 +206,7 @@ namespace HISWebService.PatSetting
                         xmlStr.Append("<PatInfo>");
                         xmlStr.Append("<OUT_PAT_ID>" + dr["OUT_PAT_ID"]?.ToString() + "</OUT_PAT_ID>");
                         xmlStr.Append("<OUT_PAT_CODE>" + dr["OUT_PAT_CODE"]?.ToString() + "</OUT_PAT_CODE>");
-                        xmlStr.Append("<IN_PAT_NAME>" + dr["IN_PAT_NAME"]?.ToString() + "</IN_PAT_NAME>");
+                        xmlStr.Append("<IN_PAT_NAME>" + System.Security.SecurityElement.Escape(dr["IN_PAT_NAME"]?.ToString()) + "</IN_PAT_NAME>");
                         xmlStr.Append("<IN_PAT_ID>" + dr["IN_PAT_ID"]?.ToString() + "</IN_PAT_ID>");
                         xmlStr.Append("<PAT_IN_HOS_ID>" + dr["PAT_IN_HOS_ID"]?.ToString() + "</PAT_IN_HOS_ID>");
                         xmlStr.Append("<PAT_IN_HOS_CODE>" + dr["PAT_IN_HOS_CODE"]?.ToString() + "</PAT_IN_HOS_CODE>");
@@ -229,12 +229,12 @@ namespace HISWebService.PatSetting
                         xmlStr.Append("<SEX>" + dr["SEX"]?.ToString() + "</SEX>");
                         xmlStr.Append("<SEX_NAME>" + dr["SEX_NAME"]?.ToString() + "</SEX_NAME>");
                         xmlStr.Append("<ADDRESS_ID>" + dr["ADDRESS_ID"]?.ToString() + "</ADDRESS_ID>");
-                        xmlStr.Append("<ADDRESS_NAME>" + dr["ADDRESS_NAME"]?.ToString() + "</ADDRESS_NAME>");
+                        xmlStr.Append("<ADDRESS_NAME>" + System.Security.SecurityElement.Escape(dr["ADDRESS_NAME"]?.ToString()) + "</ADDRESS_NAME>");
                         xmlStr.Append("<CHARGE_CLASS_ID>" + dr["CHARGE_CLASS_ID"]?.ToString() + "</CHARGE_CLASS_ID>");
                         xmlStr.Append("<CHARGE_CLASS_NAME>" + dr["CHARGE_CLASS_NAME"]?.ToString() + "</CHARGE_CLASS_NAME>");
                         xmlStr.Append("<PAT_MAIN_DIAGNOSE_ID>" + dr["PAT_MAIN_DIAGNOSE_ID"]?.ToString() + "</PAT_MAIN_DIAGNOSE_ID>");
                         xmlStr.Append("<DIAGNOSIS_CODE>" + dr["DIAGNOSIS_CODE"]?.ToString() + "</DIAGNOSIS_CODE>");
-                        xmlStr.Append("<MAIN_DIAG_NAME>" + dr["MAIN_DIAG_NAME"]?.ToString() + "</MAIN_DIAG_NAME>");
+                        xmlStr.Append("<MAIN_DIAG_NAME>" + System.Security.SecurityElement.Escape(dr["MAIN_DIAG_NAME"]?.ToString()) + "</MAIN_DIAG_NAME>");
                         xmlStr.Append("<BIRTHDATE>" + dr["BIRTHDATE"]?.ToString() + "</BIRTHDATE>");
                         xmlStr.Append("<PAT_AGE>" + dr["PAT_AGE"]?.ToString() + "</PAT_AGE>");
                         xmlStr.Append("<PAT_IN_STATUS>" + dr["PAT_IN_STATUS"]?.ToString() + "</PAT_IN_STATUS>");
