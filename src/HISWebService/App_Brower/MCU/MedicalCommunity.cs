@@ -967,7 +967,7 @@ namespace HISWebService.MedicalCommunity
                     List<string> returnSuccess = new List<string>();
 
                     #region "药品类型"
-                    if (tempIn.FunParam["DrugClasses"] != null
+                    if (tempIn.FunParam.ContainsKey("DrugClasses") && tempIn.FunParam["DrugClasses"] != null
                         && tempIn.FunParam["DrugClasses"].Rows.Count > 0)
                     {
                         sum++;
@@ -983,7 +983,7 @@ namespace HISWebService.MedicalCommunity
                     #endregion
 
                     #region "剂量单位"
-                    if (tempIn.FunParam["DoseUnits"] != null
+                    if (tempIn.FunParam.ContainsKey("DoseUnits") && tempIn.FunParam["DoseUnits"] != null
                         && tempIn.FunParam["DoseUnits"].Rows.Count > 0)
                     {
                         sum++;
@@ -998,7 +998,7 @@ namespace HISWebService.MedicalCommunity
                     #endregion
 
                     #region "药品单位"
-                    if (tempIn.FunParam["MeasureUnit"] != null
+                    if (tempIn.FunParam.ContainsKey("MeasureUnit") && tempIn.FunParam["MeasureUnit"] != null
                         && tempIn.FunParam["MeasureUnit"].Rows.Count > 0)
                     {
                         sum++;
@@ -1013,7 +1013,7 @@ namespace HISWebService.MedicalCommunity
                     #endregion
 
                     #region "剂型"
-                    if (tempIn.FunParam["DrugForms"] != null
+                    if (tempIn.FunParam.ContainsKey("DrugForms") && tempIn.FunParam["DrugForms"] != null
                         && tempIn.FunParam["DrugForms"].Rows.Count > 0)
                     {
                         sum++;
@@ -1028,7 +1028,7 @@ namespace HISWebService.MedicalCommunity
                     #endregion
 
                     #region "厂商"
-                    if (tempIn.FunParam["Firms"] != null
+                    if (tempIn.FunParam.ContainsKey("Firms") && tempIn.FunParam["Firms"] != null
                         && tempIn.FunParam["Firms"].Rows.Count > 0)
                     {
                         sum++;
@@ -1043,7 +1043,7 @@ namespace HISWebService.MedicalCommunity
                     #endregion
 
                     #region "产地"
-                    if (tempIn.FunParam["ProducAreas"] != null
+                    if (tempIn.FunParam.ContainsKey("ProducAreas") && tempIn.FunParam["ProducAreas"] != null
                         && tempIn.FunParam["ProducAreas"].Rows.Count > 0)
                     {
                         sum++;
@@ -1196,7 +1196,7 @@ namespace HISWebService.MedicalCommunity
                                 DrugType = drugType,  //类型
                                 FirmId = (int)comFirms.LocalFirmId,//厂商
                                 ReceiverId = item.ConfirmOperatorId,//审批人
-                                ProcurementId = reqoperator.DeptId, //采购 科室
+                                ProcurementId = reqoperator == null ? "" : reqoperator.DeptId, //采购 科室
                                 BuyerId = item.ReqOperatorId,//请求人=采购人
                                 CreateTime = hisDataObj.DateTimeNow,//createtime
                                 Source = "外购",//Source
@@ -1226,6 +1226,7 @@ namespace HISWebService.MedicalCommunity
                             DataTable tempInStorageDetail = inStorageinfo.Clone();
 
                             bool controlCodeFalg = false;
+                            bool itemAutoControlCode = false;
                             foreach (McuInStorageDetails det in item.Details)
                             {
 
@@ -1295,7 +1296,7 @@ namespace HISWebService.MedicalCommunity
                                 tempInStorageDetail.Rows.Add(indetailrow);
 
                                 if (indetailrow["ControlCode"].ToString().Length > 0)
-                                    isAutoControlCode = true;
+                                    itemAutoControlCode = isAutoControlCode = true;
 
 
 
@@ -1314,7 +1315,7 @@ namespace HISWebService.MedicalCommunity
                             #region "入库单记账（入库记账成功单据表（IN_STORAGE_MAIN，IN_STORAGE_DETAIL））"
                             if (tallyRe == "")
                             {
-                                if (!isAutoControlCode)
+                                if (!itemAutoControlCode)
                                 {
                                     IList<decimal> inStorageIds = new List<decimal>(new decimal[] 
                                 { paramInStorage.InStorageMainModel.InStorageId });
@@ -1333,9 +1334,11 @@ namespace HISWebService.MedicalCommunity
                             }
                             #endregion
                         } 
-                        catch(Exception)
+                        catch(Exception itemException)
                         {
-
+                            ReObj.IsSuc = false;
+                            ReObj.ErrMsg += itemException.Message + Environment.NewLine;
+                            ErrorLog.AddErrorLog("", InParam, itemException, "AutoInStorage");
                         }
                     }
 
@@ -1564,6 +1567,7 @@ namespace HISWebService.MedicalCommunity
                         ("", "2", "2");
                     #endregion
 
+                    List<string> success = new List<string>();
                     foreach (McuBackStorage item in tempIn.FunParam)
                     {
                         try
@@ -1683,10 +1687,10 @@ namespace HISWebService.MedicalCommunity
 
                             if (re == "")
                             {
+                                success.Add(item.MainId);
                                 ReObj.Result = new
                                 {
-                                    mainid = new List<string>()
-                                     { item.MainId }
+                                    mainid = success
                                 };
                             }
                             else
@@ -1697,6 +1701,8 @@ namespace HISWebService.MedicalCommunity
                         }
                         catch(Exception itemException)
                         {
+                            ReObj.IsSuc = false;
+                            ReObj.ErrMsg += itemException.Message + Environment.NewLine;
                             ErrorLog.AddErrorLog("", InParam, itemException, "SetMcuMenu");
                         }
                     }
@@ -1939,7 +1945,7 @@ namespace HISWebService.MedicalCommunity
                         }
 
 
-                        if (list == null || list.Tables[0].Rows.Count == 0 || !logic)
+                        if (dtOut.Rows.Count == 0)
                         {
                             ReObj.IsSuc = false;
                             ReObj.ErrMsg = "没有查询到对应的库存！";
