@@ -181,6 +181,7 @@ namespace HISWebService.BankHos
             BankHisOutParam returnparam = new BankHisOutParam();
             DataSet ds = null;
             bool flagRecord = false;
+            bool reimSaved = false;
 
             try
             {
@@ -314,6 +315,7 @@ namespace HISWebService.BankHos
                                 outNetwork.AmountPos = intFee;                             // POS支付金额
                                 wbLoginFormEntity.OutNetworkSettleMain = outNetwork;
                                 bll.SaveReimSettle(wbLoginFormEntity);
+                                reimSaved = true;
                             }
                             catch (Exception Ex)
                             {
@@ -328,8 +330,9 @@ namespace HISWebService.BankHos
                     {
                         if (returnparam.result == "1")
                         {//如果存储过程没有抛出异常且返回值==1充值必成功
+                            bool headerWritten = returnXml.Length > 0;
 
-                            if (strRechargeType == "1") //更新医保结算表(医保在线模式自动保存数据到表,但是支付渠道不判断处理该信息,因此代码在此补全)
+                            if (strRechargeType == "1" && !reimSaved) //更新医保结算表(医保在线模式自动保存数据到表,但是支付渠道不判断处理该信息,因此代码在此补全)
                             {
                                 try
                                 {
@@ -391,9 +394,13 @@ namespace HISWebService.BankHos
                                 }
                             }
 
-                            returnXml.Append(GetBackXmlHeader("1", returnparam.errMessage, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), wbLoginFormEntity.outPat.MedNo));
-                            //交易完成后插入交易完成记录
-                            bll.UpdateBanSettleRecord(outPat.OutPatId, bankCardNo, intFee, pBankTranSerNo, ds.Tables[0].Rows[0]["OUT_PREPAY_ID"].ToString(), 2, ds.Tables[0].Rows[0]["PREPAY_CODE"].ToString());
+                            if (!headerWritten)
+                            {
+                                bool hasRow = ds != null && ds.Tables[0].Rows.Count > 0;
+                                returnXml.Append(GetBackXmlHeader("1", returnparam.errMessage, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), wbLoginFormEntity.outPat.MedNo));
+                                //交易完成后插入交易完成记录
+                                bll.UpdateBanSettleRecord(outPat.OutPatId, bankCardNo, intFee, pBankTranSerNo, hasRow ? ds.Tables[0].Rows[0]["OUT_PREPAY_ID"].ToString() : "", 2, hasRow ? ds.Tables[0].Rows[0]["PREPAY_CODE"].ToString() : "");
+                            }
                         }
                         else
                         {//此时无法确定充值是否成功，需要人工核查原因，解决
@@ -862,7 +869,7 @@ namespace HISWebService.BankHos
                             bll.UpdateBanSettleRecord(wbLoginFormEntity.PrepayPara.PrepayRecordModel.PatInHosId,
                                 "", 0, pBankTranSerNo, "", 3, "");
                         }
-                        else
+                        else if (returnXml.Length == 0)
                         {
                             try
                             {
