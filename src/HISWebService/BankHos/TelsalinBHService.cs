@@ -194,7 +194,9 @@ namespace HISWebService.BankHos
                             if (Convert.ToDateTime(ds.Tables[0].Rows[i]["CREATE_TIME"]) >=
                                 Convert.ToDateTime(xmlFormEntity.beginDate) &&
                                 Convert.ToDateTime(ds.Tables[0].Rows[i]["CREATE_TIME"])
-                                <= Convert.ToDateTime(xmlFormEntity.endDate))
+                                <= (Convert.ToDateTime(xmlFormEntity.endDate).TimeOfDay == TimeSpan.Zero
+                                    ? Convert.ToDateTime(xmlFormEntity.endDate).AddDays(1).AddTicks(-1)
+                                    : Convert.ToDateTime(xmlFormEntity.endDate)))
                             {
                                 xmlFormEntity.invoiceMainIds = new decimal[1];
                                 xmlFormEntity.invoiceMainIds[0] = decimal.Parse(ds.Tables[0].Rows[i]["INVOICE_ID"].ToString());
@@ -939,7 +941,7 @@ namespace HISWebService.BankHos
                             objFactory.UpdateBanSettleRecord(xmlFormEntity.PrepayPara.PrepayRecordModel.PatInHosId, "",
                                 0m, flowNo, "",3, "");
                         }
-                        else
+                        else if (sb.Length == 0)
                         {
                             sb.Append(GetBackXmlHeader("0", bOutParam.errMessage));
                             sb.Append("<ResultData><ReceiptNo>" + bOutParam.businessNo + "</ReceiptNo>");
