@@ -371,7 +371,14 @@ namespace HISWebService.BankHos
                 }
                 if (RegistPaperNum(xmldom, webModel, paperArray[0], adDate, "1", "PayUnpayPaperNum", sb).result == "1")
                 {
-                    appointmentDAL.UpdateAppointmentStatus(paperArray[0]["APPOINTMENT_ID"].ToString(), 1);
+                    try
+                    {
+                        appointmentDAL.UpdateAppointmentStatus(paperArray[0]["APPOINTMENT_ID"].ToString(), 1);
+                    }
+                    catch (Exception)
+                    {
+                        // 挂号与缴费已完成，保留成功应答
+                    }
                 }
             }
             catch (Exception ex)
@@ -438,7 +445,14 @@ namespace HISWebService.BankHos
                 sb.Append("<errorMsg></errorMsg>");
                 if (payMode == "2")
                 {
-                    webservice.AddBanSettleRecord(webModel.outPatId, cardNo, chargeFee, backNum, backTime, posId, methodName, "5", "-1", 2, "");
+                    try
+                    {
+                        webservice.AddBanSettleRecord(webModel.outPatId, cardNo, chargeFee, backNum, backTime, posId, methodName, "5", "-1", 2, "");
+                    }
+                    catch (Exception)
+                    {
+                        // 挂号与缴费已完成，保留成功应答
+                    }
                 }
             }
             else
