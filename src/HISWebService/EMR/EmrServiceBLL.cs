@@ -259,7 +259,7 @@ namespace HISWebService.EMR
                 clinicsModel.InPatId = patInHospitalModel.InPatId;
                 if (inResidentId == "" ||inResidentId == "-1")
                 {
-                    clinicsModel.InHosDocId = wardInDoctorId;
+                    inResidentId = wardInDoctorId;
                 }
                 else
                 {
@@ -488,6 +488,10 @@ namespace HISWebService.EMR
                     if (returnMsg != "")
                     {
                         throw new Exception(returnMsg);
+                    }
+                    else
+                    {
+                        throw new Exception("换床失败！");
                     }
                 }
                 localTransfer.ExecuteAll();
