@@ -153,6 +153,7 @@ namespace HISWebService.LabInterface
                 recipedataSet = DictCache.GetDictCache(HisDictType.RECIPE).DataSet.Copy();
                 ZYHISBLLComm.FaceOutPrescription FacePresBll;
                 string IsShowFeeConfig;
+                decimal LastMainOrderNo = decimal.MinValue;
 
                 foreach (XmlNode node in nodelist)
                 {
@@ -636,7 +637,8 @@ namespace HISWebService.LabInterface
                     TempMainOrders.ExeTime = NowTime;
                     MainOrderId = ICS.GetNewSerial("OUT_ORDER_ID");
                    decimal TempMainOrderNo = (decimal)MainBLL.SelectMaxMainOrderNo(OutPatId, CardId);
-                    TempMainOrderNo = TempMainOrderNo + 1;
+                    TempMainOrderNo = Math.Max(TempMainOrderNo, LastMainOrderNo) + 1;
+                    LastMainOrderNo = TempMainOrderNo;
                     TempMainOrders.MainOrderId = MainOrderId;
                     TempMainOrders.MainOrderNo = TempMainOrderNo;
                     try
