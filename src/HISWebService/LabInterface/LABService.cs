@@ -2298,7 +2298,7 @@ namespace HISWebService.LabInterface
                 string strOrderMainId1 = faceMainOrder1.CreatePresCode(listpat);
                 if (flagSuc)
                 {
-                    strOut.Append("<?xml version=\"1.0\" encoding=\"utf-8\" standalone=\"yes\" ?><output><FlagSuc>1</FlagSuc><ReturnValue>preScode</ReturnValue><ErrMsg></ErrMsg></output>");
+                    strOut.Append("<?xml version=\"1.0\" encoding=\"utf-8\" standalone=\"yes\" ?><output><FlagSuc>1</FlagSuc><ReturnValue>" + tagPresCode + "</ReturnValue><ErrMsg></ErrMsg></output>");
                 }
                 else
                 {
