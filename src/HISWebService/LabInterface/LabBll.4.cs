@@ -240,6 +240,15 @@ namespace HISWebService.LabInterface
                             }
                         }
                         ReturnResult = ReturnErrorMsg == "" ? "1" : "0";
+                        if (ReturnErrorMsg == "")
+                        {
+                            transfer.ExecuteAll();//提交事务
+                        }
+                        else
+                        {
+                            transfer.LastOperationSuccess = false;
+                            transfer.RollbackTran();//回滚
+                        }
 
                         return getReturnXmlStrDetail(ReturnResult, "", ReturnErrorMsg, InOrderIdListDetail);
                     }
