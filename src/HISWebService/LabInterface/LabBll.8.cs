@@ -110,6 +110,7 @@ namespace HISWebService.LabInterface
             try
             {
                 strInOrderIdList = StringHelper.GetStrJoinFromList(inOrderList, ",");
+                string strAllInOrderIdList = strInOrderIdList;
                 foreach (decimal patInHos in inPatList)
                 {
                     PatInHospital inPatModel = faceInPat.GetAllHosPatByHosId(patInHos);
@@ -118,7 +119,7 @@ namespace HISWebService.LabInterface
                         throw new Exception("获取患者信息失败！");
                     }
 
-                    IList<InOrder> tmpInOrderList = abInOrder.GetInOrderList(patInHos, strInOrderIdList);
+                    IList<InOrder> tmpInOrderList = abInOrder.GetInOrderList(patInHos, strAllInOrderIdList);
                     if (tmpInOrderList.Count == 0)
                     {
                         throw new Exception("获取患者医嘱信息失败！");
