@@ -418,6 +418,12 @@ namespace HISWebService.PatSetting
                     IsSuc = bll.AddNewOutPatient(outPat, outCards, new DataTable(), true);
                 }
 
+                if (!IsSuc)
+                {
+                    tffer.LastOperationSuccess = false;
+                    throw new Exception("创建患者信息失败");
+                }
+
                 tffer.ExecuteAll();
 
                 sb.Append("<IsSuccess>1</IsSuccess>");
@@ -816,7 +822,7 @@ namespace HISWebService.PatSetting
                 }
 
 
-                if (GetXmlNodeValue(xd, "root", "CardNo") != null)
+                if (GetXmlNode(xd, "root", "IsCreateSpecialCard") != null)
                 {
                     IsCreateSpecialCard = GetXmlNodeValue(xd, "root", "IsCreateSpecialCard").ToString().Trim();
                 }
@@ -1043,6 +1049,12 @@ namespace HISWebService.PatSetting
                 else
                 {
                     IsSuc = bll.AddNewOutPatient(outPat, outCards, new DataTable(), true);
+                }
+
+                if (!IsSuc)
+                {
+                    tffer.LastOperationSuccess = false;
+                    throw new Exception("创建患者信息失败");
                 }
 
                 if (IdentityList != null && IdentityList.Trim() != "")
@@ -1322,7 +1334,7 @@ namespace HISWebService.PatSetting
                 InPatsBL bll = new InPatsBL(tffer, hisDataObj);
                 OutPatBL bllout = new OutPatBL(tffer, hisDataObj);
                 ParamInPats ParamInPats = new ParamInPats();
-                IInPatsDAL idal = base.GetDALInstance<IInPatsDAL>(transfer);
+                IInPatsDAL idal = base.GetDALInstance<IInPatsDAL>(tffer);
 
                 sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\" standalone=\"yes\" ?><root>");
                 decimal inPatId = decimal.MinusOne;
@@ -1350,7 +1362,7 @@ namespace HISWebService.PatSetting
                 InPats inPatInfo = bll.GetInPats(inPatId);
                 OutPAT patInfo = bllout.GetSingleOutPATById(outPatId);
                 PatInHospital Hosinfo = bll.GetPatInHosInfoByInHosCode(inHosCode);
-                PatInHospital HosOutinfo = bll.GetPatOutHospital(Convert.ToDecimal(InHosId));//出院病案表 查询
+                PatInHospital HosOutinfo = isInHospital == "2" ? bll.GetPatOutHospital(Convert.ToDecimal(InHosId)) : null;//出院病案表 查询
 
                 string BirthDate = "";
                 string PatAge = "";
