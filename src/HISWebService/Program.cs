@@ -67,16 +67,24 @@ namespace HISWebService
                     //已关闭
                     return;
                 }
-                MemoryStream body = new MemoryStream();
-                context.Request.InputStream.CopyTo(body);
-                int status;
-                string type;
-                byte[] answer = pageHost.Process(context.Request.HttpMethod, context.Request.Url.AbsolutePath.TrimStart('/'),
-                    context.Request.Url.Query.TrimStart('?'), context.Request.ContentType, body.ToArray(), Transfer.ConnectionString, out status, out type);
-                context.Response.StatusCode = status;
-                context.Response.ContentType = type;
-                context.Response.OutputStream.Write(answer, 0, answer.Length);
-                context.Response.Close();
+                try
+                {
+                    MemoryStream body = new MemoryStream();
+                    context.Request.InputStream.CopyTo(body);
+                    int status;
+                    string type;
+                    byte[] answer = pageHost.Process(context.Request.HttpMethod, context.Request.Url.AbsolutePath.TrimStart('/'),
+                        context.Request.Url.Query.TrimStart('?'), context.Request.ContentType, body.ToArray(), Transfer.ConnectionString, out status, out type);
+                    context.Response.StatusCode = status;
+                    context.Response.ContentType = type;
+                    context.Response.OutputStream.Write(answer, 0, answer.Length);
+                    context.Response.Close();
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e);
+                    context.Response.Abort();
+                }
             }
         }
 
