@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Text;
 
@@ -161,11 +162,11 @@ namespace HISWebService.ServiceforHLHT.DTO
         public override string ToString()
         {
             StringBuilder str = new StringBuilder();
-            str.Append(@" <ClinicalDocument xmlns=""urn:hl7-org:v3"" xmlns:mif=""urn:hl7-org:v3/mif"" xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xsi:schemaLocation=""urn:hl7-org:v3 ..\sdschemas\SDA.xsd""> <realmCode code=""CN""/> <typeId root=""2.16.840.1.113883.1.3"" extension=""POCD_MT000040""/> <templateId root=""2.16.156.10011.2.1.1.72""/> <id root=""2.16.156.10011.1.1"" extension=""2764""/> <code code=""C0052"" codeSystem=""2.16.156.10011.2.4"" codeSystemName=""卫生信息共享文档规范编码体系""/> <title>住院医嘱</title>");
-            str.Append(@" <effectiveTime value=""20181225144620""/> <confidentialityCode code=""N"" codeSystem=""2.16.840.1.113883.5.25"" codeSystemName=""Confidentiality"" displayName=""正常访问保密级别""/> <languageCode code=""zh-CN""/> <setId/> <versionNumber/> <recordTarget typeCode=""RCT"" contextControlCode=""OP""> <patientRole classCode=""PAT"">");
+            str.AppendFormat(@" <ClinicalDocument xmlns=""urn:hl7-org:v3"" xmlns:mif=""urn:hl7-org:v3/mif"" xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xsi:schemaLocation=""urn:hl7-org:v3 ..\sdschemas\SDA.xsd""> <realmCode code=""CN""/> <typeId root=""2.16.840.1.113883.1.3"" extension=""POCD_MT000040""/> <templateId root=""2.16.156.10011.2.1.1.72""/> <id root=""2.16.156.10011.1.1"" extension=""{0}""/> <code code=""C0052"" codeSystem=""2.16.156.10011.2.4"" codeSystemName=""卫生信息共享文档规范编码体系""/> <title>住院医嘱</title>", Guid.NewGuid().ToString("N"));
+            str.AppendFormat(@" <effectiveTime value=""{0}""/> <confidentialityCode code=""N"" codeSystem=""2.16.840.1.113883.5.25"" codeSystemName=""Confidentiality"" displayName=""正常访问保密级别""/> <languageCode code=""zh-CN""/> <setId/> <versionNumber/> <recordTarget typeCode=""RCT"" contextControlCode=""OP""> <patientRole classCode=""PAT"">", DateTime.Now.ToString("yyyyMMddHHmmss"));
             str.AppendFormat(@"<id root=""2.16.156.10011.1.12"" extension=""{0}""/> <telecom value=""{1}""/> <patient classCode=""PSN"" determinerCode=""INSTANCE""> ",InPatCode,Telecom);
             str.AppendFormat(@"<id root=""2.16.156.10011.1.3"" extension=""{0}""/>",CardId);
-            str.AppendFormat(@"<name>{0}</name>",PatName);
+            str.AppendFormat(@"<name>{0}</name>",System.Security.SecurityElement.Escape(PatName));
             str.AppendFormat(@"<administrativeGenderCode code=""{0}""  displayName=""{1}"" codeSystem=""{2}"" codeSystemName=""{3}""/>",Sex.code,Sex.name,Sex.syscode,Sex.sysname);
             str.AppendFormat(@"<age value=""{0}"" unit=""{1}""/></patient>",Age[0],Age[1]);
             str.AppendFormat(@"<providerOrganization><id root=""2.16.156.10011.1.5"" extension=""{0}""/><name>{1}</name></providerOrganization>",HospCode,HospName);
