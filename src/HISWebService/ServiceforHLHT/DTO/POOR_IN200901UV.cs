@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Security;
 using System.Text;
 
 namespace HISWebService.ServiceforHLHT.DTO
@@ -267,7 +268,7 @@ namespace HISWebService.ServiceforHLHT.DTO
             str.Append(@"<controlActProcess classCode=""CACT"" moodCode=""EVN""> <code code=""POOR_TE200901UV"" codeSystem=""2.16.840.1.113883.1.6""/> <subject typeCode=""SUBJ""> <substanceAdministrationRequest classCode=""SBADM"" moodCode=""RQO"">");
             str.AppendFormat(@"<id root=""2.16.156.10011.1.28"" extension=""{0}""/>",OrderId);
             str.AppendFormat(@"<code code=""{0}"" displayName=""{1}"" codeSystem=""2.16.156.10011.2.3.1.268""/>",OrderType.code,OrderType.name);
-            str.AppendFormat(@"<text>{0}</text>",Text);
+            str.AppendFormat(@"<text>{0}</text>",SecurityElement.Escape(Text));
             str.Append(@"<statusCode code=""active""/>");
             str.AppendFormat(@"<effectiveTime xsi:type=""IVL_TS""> <low value=""{0}""/> <high value=""{1}""/> </effectiveTime>",BeginDateTime,EndDateTime);
             str.AppendFormat(@"<effectiveTime xsi:type=""PIVL_TS"" operator=""A""> <period value=""{0}"" unit=""{1}""/> </effectiveTime> ",DateValue,DateValueUnit);
@@ -276,31 +277,31 @@ namespace HISWebService.ServiceforHLHT.DTO
             str.AppendFormat(@"<doseCheckQuantity xsi:type=""RTO_QTY_QTY""> <numerator xsi:type=""PQ"" unit=""{0}"" value=""{1}""/> <denominator xsi:type=""PQ"" unit=""{2}"" value=""{3}""/> </doseCheckQuantity>",NumeratorUnit,Numerator,DenominatorUnit,Denominator);
             str.AppendFormat(@"<administrationUnitCode code=""{0}"" displayName=""{1}"" codeSystem=""{2}"" codeSystemName=""{3}""/>",Dosage.code,Dosage.name,Dosage.syscode,Dosage.sysname);
             str.Append(@"<consumable2 typeCode=""CSM"" contextControlCode=""ON""> <medication1 classCode=""ADMM""> <administerableMedicine classCode=""MMAT"" determinerCode=""KIND"">");
-            str.AppendFormat(@"<name>{0}</name>",DrugName);
+            str.AppendFormat(@"<name>{0}</name>",SecurityElement.Escape(DrugName));
             str.AppendFormat(@"<asContent classCode=""CONT""> <containerPackagedMedicine classCode=""HOLD"" determinerCode=""KIND""> <capacityQuantity unit=""{0}"" value=""{1}""/> </containerPackagedMedicine> </asContent>",DrugSpecUnit,DrugSpec);
             str.Append(@"</administerableMedicine> </medication1> </consumable2> <author typeCode=""AUT"" contextControlCode=""OP"">");
             str.AppendFormat(@"<time value=""{0}""/> <signatureCode code=""S""/>",InsertTime);
-            str.AppendFormat(@"<signatureText>{0}</signatureText>",OrderDocName);
+            str.AppendFormat(@"<signatureText>{0}</signatureText>",SecurityElement.Escape(OrderDocName));
             str.Append(@"<assignedEntity classCode=""ASSIGNED"">");
             str.AppendFormat(@"<id root=""2.16.156.10011.1.4"" extension=""{0}""/>",OrderDocId);
-            str.AppendFormat(@"<assignedPerson classCode=""PSN"" determinerCode=""INSTANCE""> <name>{0}</name> </assignedPerson>",OrderDocName);
-            str.AppendFormat(@"<representedOrganization classCode=""ORG"" determinerCode=""INSTANCE""> <id root=""2.16.156.10011.1.26"" extension=""{0}""/> <name>{1}</name> </representedOrganization>",OrderDeptId,OrderDeptName);
+            str.AppendFormat(@"<assignedPerson classCode=""PSN"" determinerCode=""INSTANCE""> <name>{0}</name> </assignedPerson>",SecurityElement.Escape(OrderDocName));
+            str.AppendFormat(@"<representedOrganization classCode=""ORG"" determinerCode=""INSTANCE""> <id root=""2.16.156.10011.1.26"" extension=""{0}""/> <name>{1}</name> </representedOrganization>",OrderDeptId,SecurityElement.Escape(OrderDeptName));
             str.Append(@"</assignedEntity> </author> <verifier typeCode=""VRF"" contextControlCode=""OP"">");
             str.AppendFormat(@"<time value=""{0}""/> <signatureCode code=""S""/> ",CheckTime);
-            str.AppendFormat(@"<signatureText>{0}</signatureText> <assignedEntity classCode=""ASSIGNED"">",CheckOperatorName);
+            str.AppendFormat(@"<signatureText>{0}</signatureText> <assignedEntity classCode=""ASSIGNED"">",SecurityElement.Escape(CheckOperatorName));
             str.AppendFormat(@"<id root=""2.16.156.10011.1.4"" extension=""{0}""/><assignedPerson classCode=""PSN"" determinerCode=""INSTANCE"">",CheckOperatorId);
-            str.AppendFormat(@"<name>{0}</name> </assignedPerson> </assignedEntity> </verifier>",CheckOperatorName);
+            str.AppendFormat(@"<name>{0}</name> </assignedPerson> </assignedEntity> </verifier>",SecurityElement.Escape(CheckOperatorName));
             str.Append(@"<subjectOf6 typeCode=""SUBJ"" contextConductionInd=""false""> <seperatableInd value=""false""/> <annotation>");
-            str.AppendFormat(@"<text>{0}</text> <statusCode code=""completed""/> <author>",Memo);
+            str.AppendFormat(@"<text>{0}</text> <statusCode code=""completed""/> <author>",SecurityElement.Escape(Memo));
             str.Append(@"<assignedEntity classCode=""ASSIGNED"">");
             str.AppendFormat(@"<id root=""2.16.156.10011.1.4"" extension=""{0}""/> <assignedPerson classCode=""PSN"" determinerCode=""INSTANCE""> ",OrderDocId);
-            str.AppendFormat(@"<name>{0}</name> </assignedPerson> <representedOrganization classCode=""ORG"" determinerCode=""INSTANCE"">",OrderDocName);
-            str.AppendFormat(@"<id root=""2.16.156.10011.1.26"" extension=""{0}""/> <name>{1}</name>",OrderDeptId,OrderDeptName);
+            str.AppendFormat(@"<name>{0}</name> </assignedPerson> <representedOrganization classCode=""ORG"" determinerCode=""INSTANCE"">",SecurityElement.Escape(OrderDocName));
+            str.AppendFormat(@"<id root=""2.16.156.10011.1.26"" extension=""{0}""/> <name>{1}</name>",OrderDeptId,SecurityElement.Escape(OrderDeptName));
             str.Append(@"</representedOrganization> </assignedEntity> </author> </annotation> </subjectOf6> <componentOf1 contextConductionInd=""false""> <encounter classCode=""ENC"" moodCode=""EVN"">");
             str.Append(@"<id/> <statusCode code=""active""/> <subject typeCode=""SBJ""> <patient classCode=""PAT"">");
-            str.AppendFormat(@"<id root=""2.16.156.10011.1.10"" extension=""{0}""/> <id root=""2.16.156.10011.1.12"" extension=""{1}""/><telecom>{2}</telecom>",RegisterCode,PatInHosCode,Telecom);
+            str.AppendFormat(@"<id root=""2.16.156.10011.1.10"" extension=""{0}""/> <id root=""2.16.156.10011.1.12"" extension=""{1}""/><telecom>{2}</telecom>",RegisterCode,PatInHosCode,SecurityElement.Escape(Telecom));
             str.Append(@"<statusCode code=""active""/> <patientPerson classCode=""PSN"" determinerCode=""INSTANCE"">");
-            str.AppendFormat(@"<id root=""2.16.156.10011.1.3"" extension=""{0}""/> <name use=""L"">{1}</name>",IdCard,PatName);
+            str.AppendFormat(@"<id root=""2.16.156.10011.1.3"" extension=""{0}""/> <name use=""L"">{1}</name>",IdCard,SecurityElement.Escape(PatName));
             str.AppendFormat(@"<administrativeGenderCode code=""{0}"" codeSystem=""{1}"" displayName=""{2}"" codeSystemName=""{3}""/> <birthTime value=""{4}""/> ",Sex.code,Sex.syscode,Sex.name,Sex.sysname ,BirthTime);
             foreach (HealthRecords hrr in HealthRecordss)
             {
