@@ -75,13 +75,13 @@ namespace HISWebService.ServiceforHLHT.DTO
                 sb.AppendFormat("<statusCode code=\"active\"/><effectiveTime value=\"{0}\"/>",effectiveTime);
 
            
-                sb.AppendFormat("<patientPerson> <id root=\"2.16.156.10011.1.3\" extension=\"{0}\"/> <name use=\"L\">{1}</name> </patientPerson>",IdCard,PatName);
+                sb.AppendFormat("<patientPerson> <id root=\"2.16.156.10011.1.3\" extension=\"{0}\"/> <name use=\"L\">{1}</name> </patientPerson>",System.Security.SecurityElement.Escape(IdCard),System.Security.SecurityElement.Escape(PatName));
 
             sb.Append("</patient> </subject1> <custodian typeCode=\"CST\"> <assignedEntity classCode=\"ASSIGNED\">");
             
                 sb.AppendFormat("<id root=\"2.16.156.10011.0.3.2\" extension=\"{0}\"/>",UserSysId);
           
-                sb.AppendFormat("<assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"><name use=\"L\">{0}</name></assignedPerson>",UserSysName);
+                sb.AppendFormat("<assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"><name use=\"L\">{0}</name></assignedPerson>",System.Security.SecurityElement.Escape(UserSysName));
 
             sb.Append("</assignedEntity> </custodian> <replacementOf typeCode=\"RPLC\"> <priorRegistration classCode=\"REG\" moodCode=\"EVN\"> <statusCode code=\"obsolete\"/> <subject1 typeCode=\"SBJ\">");
          
