@@ -71,7 +71,7 @@ namespace HISWebService.ServiceforHLHT.DTO
             sb.AppendFormat("<livingSubjectName>");
             sb.AppendFormat("<value>");
             sb.AppendFormat("<item>");
-            sb.AppendFormat("<part value = \"{0}\"/>",livingSubjectName);
+            sb.AppendFormat("<part value = \"{0}\"/>",System.Security.SecurityElement.Escape(livingSubjectName));
             sb.AppendFormat("</item>");
             sb.AppendFormat("</value>");
             sb.AppendFormat("<semanticsText/>");
