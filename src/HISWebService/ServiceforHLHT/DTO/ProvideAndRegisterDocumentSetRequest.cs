@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Security;
 using System.Text;
 
 namespace HISWebService.ServiceforHLHT.DTO
@@ -127,60 +128,60 @@ namespace HISWebService.ServiceforHLHT.DTO
         {
             StringBuilder sb = new StringBuilder();
             sb.Append("<ProvideAndRegisterDocumentSetRequest xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns=\"urn:hl7-org:v3\" xsi:schemaLocation=\"urn:hl7-org:v3 ../multicacheschemas/ProvideAndRegisterDocumentSetRequest.xsd\">");
-            sb.AppendFormat("<ID root=\"请求消息OID\" extension=\"{0}\"/>", Id);
+            sb.AppendFormat("<ID root=\"请求消息OID\" extension=\"{0}\"/>", SecurityElement.Escape(Id));
            
-                sb.AppendFormat("<SourcePatientID>{0}</SourcePatientID>", SourcePatientID);
+                sb.AppendFormat("<SourcePatientID>{0}</SourcePatientID>", SecurityElement.Escape(SourcePatientID));
             
-                sb.AppendFormat("<SourcePatientName>{0}</SourcePatientName>", SourcePatientName);
+                sb.AppendFormat("<SourcePatientName>{0}</SourcePatientName>", SecurityElement.Escape(SourcePatientName));
        
-                sb.AppendFormat("<HealthCardId>{0}</HealthCardId>", HealthCardId);
+                sb.AppendFormat("<HealthCardId>{0}</HealthCardId>", SecurityElement.Escape(HealthCardId));
            
-                sb.AppendFormat("<IdentityId>{0}</IdentityId>", IdentityId);
+                sb.AppendFormat("<IdentityId>{0}</IdentityId>", SecurityElement.Escape(IdentityId));
             
-            sb.AppendFormat("<IdentityId>{0}</IdentityId>", IdentityId);
+            sb.AppendFormat("<IdentityId>{0}</IdentityId>", SecurityElement.Escape(IdentityId));
 
-            sb.AppendFormat("<Organization id=\"{0}\">", organization);
+            sb.AppendFormat("<Organization id=\"{0}\">", SecurityElement.Escape(organization));
            
-                sb.AppendFormat("<Name>{0}</Name>", HospName);
+                sb.AppendFormat("<Name>{0}</Name>", SecurityElement.Escape(HospName));
          
-                sb.AppendFormat("<TelephoneNumber areaCode=\"028\" number=\"{0}\"/>", TelephoneNumber);
+                sb.AppendFormat("<TelephoneNumber areaCode=\"028\" number=\"{0}\"/>", SecurityElement.Escape(TelephoneNumber));
          
-                sb.AppendFormat("<EmailAddress address=\"{0}\"/>", HospEmailAddress);
+                sb.AppendFormat("<EmailAddress address=\"{0}\"/>", SecurityElement.Escape(HospEmailAddress));
            
-                sb.AppendFormat("<Address city=\"{2}\" country=\"{0}\" postalCode=\"{5}\" stateOrProvince=\"{1}\" street=\"{3}\" streetNumber=\"{4}\"/>", HospAddress);
+                sb.AppendFormat("<Address city=\"{2}\" country=\"{0}\" postalCode=\"{5}\" stateOrProvince=\"{1}\" street=\"{3}\" streetNumber=\"{4}\"/>", HospAddress == null ? null : HospAddress.Select(a => (object)SecurityElement.Escape(a)).ToArray());
            
             sb.Append("</Organization> <RegistryPackage> <SubmissionSet targetObject=\"Document.1\" availabilityStatus=\"Submitted\">");
            
-                sb.AppendFormat("<SubmissionTime>{0}</SubmissionTime>", SubmissionTime);
+                sb.AppendFormat("<SubmissionTime>{0}</SubmissionTime>", SecurityElement.Escape(SubmissionTime));
             
             sb.Append("<UniqueId>1.3.6.1.4.1.21367.2005.3.9999.33</UniqueId><SourceId>3670984664</SourceId>");
             
-                sb.AppendFormat("<Comments>{0}。</Comments><Title>{1}</Title>", String.Join(",", Comments),Title);
+                sb.AppendFormat("<Comments>{0}。</Comments><Title>{1}</Title>", SecurityElement.Escape(String.Join(",", Comments)), SecurityElement.Escape(Title));
             
-                sb.AppendFormat("<CreateTime>{0}</CreateTime>", CreateTime);
+                sb.AppendFormat("<CreateTime>{0}</CreateTime>", SecurityElement.Escape(CreateTime));
             
-                sb.AppendFormat("<ServerOrganization>{0}</ServerOrganization>", ServerOrganization);
+                sb.AppendFormat("<ServerOrganization>{0}</ServerOrganization>", SecurityElement.Escape(ServerOrganization));
             
-                sb.AppendFormat("<EpisodeID>{0}</EpisodeID>", EpisodeID);
+                sb.AppendFormat("<EpisodeID>{0}</EpisodeID>", SecurityElement.Escape(EpisodeID));
             
-                sb.AppendFormat("<InTime>{0}</InTime>", InTime);
+                sb.AppendFormat("<InTime>{0}</InTime>", SecurityElement.Escape(InTime));
             
-                sb.AppendFormat("<OutTime>{0}</OutTime>", OutTime);
+                sb.AppendFormat("<OutTime>{0}</OutTime>", SecurityElement.Escape(OutTime));
             
-                sb.AppendFormat("<AdmissionDepart>{0}</AdmissionDepart>", AdmissionDepart);
+                sb.AppendFormat("<AdmissionDepart>{0}</AdmissionDepart>", SecurityElement.Escape(AdmissionDepart));
             
-                sb.AppendFormat("<AdmissionDoctor>{0}</AdmissionDoctor>", AdmissionDoctor);
+                sb.AppendFormat("<AdmissionDoctor>{0}</AdmissionDoctor>", SecurityElement.Escape(AdmissionDoctor));
             
-                sb.AppendFormat("<AdmissionType>{0}</AdmissionType>", AdmissionType);
+                sb.AppendFormat("<AdmissionType>{0}</AdmissionType>", SecurityElement.Escape(AdmissionType));
             
-                sb.AppendFormat("<DiagnosisResult>{0}</DiagnosisResult>", DiagnosisResult);
+                sb.AppendFormat("<DiagnosisResult>{0}</DiagnosisResult>", SecurityElement.Escape(DiagnosisResult));
             
                 sb.AppendFormat("<Author> <AuthorName>{0}</AuthorName> <AuthorInstitution>{1}</AuthorInstitution> <AuthorSpecialty>{2}</AuthorSpecialty> <AuthorRole>{3}</AuthorRole> </Author>", 
-                    AuthorName,AuthorInstitution,AuthorSpecialty,AuthorRole);
+                    SecurityElement.Escape(AuthorName), SecurityElement.Escape(AuthorInstitution), SecurityElement.Escape(AuthorSpecialty), SecurityElement.Escape(AuthorRole));
          
             sb.Append("</SubmissionSet> </RegistryPackage>");
             
-                sb.AppendFormat("<Document id=\"{0}\" mimeType=\"text/xml\" parentDocumentRelationship=\"APND\" parentDocumentId=\"{1}\">", DocOrderId, Id);
+                sb.AppendFormat("<Document id=\"{0}\" mimeType=\"text/xml\" parentDocumentRelationship=\"APND\" parentDocumentId=\"{1}\">", SecurityElement.Escape(DocOrderId), SecurityElement.Escape(Id));
             
                 sb.AppendFormat("<Content>{0}</Content> </Document> </ProvideAndRegisterDocumentSetRequest>", Content);
 
