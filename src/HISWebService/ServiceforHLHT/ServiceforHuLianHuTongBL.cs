@@ -251,9 +251,9 @@ namespace HISWebService.ServiceforHLHT
             porder.Patient.PatientPerson.employerOrganizationContactPartyTelecom = xmldoc.SelectSingleNode("//data//employerOrganizationContactTelecom").InnerText;
 
             //asOtherIDs
+            porder.Patient.PatientPerson.asOtherIDs = new List<ServiceforHLHT.DTO.IntercommectionAbs.P_asOtherIDs>();
             foreach (XmlElement ix in xmldoc.SelectNodes(@"/data/asOtherIDs/card"))
             {
-                porder.Patient.PatientPerson.asOtherIDs = new List<ServiceforHLHT.DTO.IntercommectionAbs.P_asOtherIDs>();
                 porder.Patient.PatientPerson.asOtherIDs.Add(new ServiceforHLHT.DTO.IntercommectionAbs.P_asOtherIDs()
                 {
                     Id = ix.SelectSingleNode("Code").InnerText,
@@ -262,9 +262,9 @@ namespace HISWebService.ServiceforHLHT
             }
 
             //asOtherIDs
+            porder.Patient.PatientPerson.asOtherIDs = new List<ServiceforHLHT.DTO.IntercommectionAbs.P_asOtherIDs>();
             foreach (XmlElement ix in xmldoc.SelectNodes(@"/data/asOtherIDs/card"))
             {
-                porder.Patient.PatientPerson.asOtherIDs = new List<ServiceforHLHT.DTO.IntercommectionAbs.P_asOtherIDs>();
                 porder.Patient.PatientPerson.asOtherIDs.Add(new ServiceforHLHT.DTO.IntercommectionAbs.P_asOtherIDs()
                 {
                     Id = ix.SelectSingleNode("Code").InnerText,
@@ -382,9 +382,9 @@ namespace HISWebService.ServiceforHLHT
             porder.Patient.PatientPerson.employerOrganizationContactPartyTelecom = xmldoc.SelectSingleNode("//data//employerOrganizationContactTelecom").InnerText;
 
             //asOtherIDs
+            porder.Patient.PatientPerson.asOtherIDs = new List<ServiceforHLHT.DTO.IntercommectionAbs.P_asOtherIDs>();
             foreach (XmlElement ix in xmldoc.SelectNodes(@"/data/asOtherIDs/card"))
             {
-                porder.Patient.PatientPerson.asOtherIDs = new List<ServiceforHLHT.DTO.IntercommectionAbs.P_asOtherIDs>();
                 porder.Patient.PatientPerson.asOtherIDs.Add(new ServiceforHLHT.DTO.IntercommectionAbs.P_asOtherIDs()
                 {
                     Id = ix.SelectSingleNode("Code").InnerText,
@@ -504,6 +504,8 @@ namespace HISWebService.ServiceforHLHT
             catch (Exception e)
             {
                 dal.InsertHlHtLog("error-PatientRegistryFindCandidatesQuery", e.ToString(), 0, "PatientRegistryFindCandidatesQuery");
+                IsSucc = false;
+                ErrorStr = e.Message;
             }
         }
 
@@ -1119,6 +1121,8 @@ namespace HISWebService.ServiceforHLHT
             catch (Exception e)
             {
                 dal.InsertHlHtLog("error-AmbulatoryEncounterStarted", e.ToString(), 0, "AmbulatoryEncounterStarted");
+                IsSucc = false;
+                ErrorStr = e.Message;
             }
         }
 
@@ -1713,6 +1717,11 @@ namespace HISWebService.ServiceforHLHT
                 #endregion
                 //invoke the remote service by ws
                 rpstxml = webseviceinter.ExecHIPMessageServer(Action, porder.ToString());
+                SetReturnXml(true, rpstxml);
+                if (!IsSucc)
+                {
+                    return;
+                }
             }
 
             IsSucc = true;
@@ -2047,6 +2056,11 @@ namespace HISWebService.ServiceforHLHT
                 porder.Content = ConvertBase64(yaoji);
                 #endregion
                 string rpstxml = webseviceinter.ExecHIPMessageServer("ProvideAndRegisterDocumentSet-b", porder.ToString());
+                SetReturnXml(true, rpstxml);
+                if (!IsSucc)
+                {
+                    return;
+                }
 
             }
             IsSucc = true;
@@ -2101,6 +2115,8 @@ namespace HISWebService.ServiceforHLHT
             catch (Exception e)
             {
                 dal.InsertHlHtLog("error-ProvideAndRegisterDocumentSet_Simple", e.ToString(), 0, "ProvideAndRegisterDocumentSet_Simple");
+                IsSucc = false;
+                ErrorStr = e.Message;
             }
 
         }
@@ -2274,9 +2290,9 @@ namespace HISWebService.ServiceforHLHT
             porder.Patient.PatientPerson.employerOrganizationContactPartyTelecom = xmldoc.SelectSingleNode("//data//employerOrganizationContactTelecom").InnerText;
 
             //asOtherIDs
+            porder.Patient.PatientPerson.asOtherIDs = new List<ServiceforHLHT.DTO.IntercommectionAbs.P_asOtherIDs>();
             foreach (XmlElement ix in xmldoc.SelectNodes(@"/data/asOtherIDs/card"))
             {
-                porder.Patient.PatientPerson.asOtherIDs = new List<ServiceforHLHT.DTO.IntercommectionAbs.P_asOtherIDs>();
                 porder.Patient.PatientPerson.asOtherIDs.Add(new ServiceforHLHT.DTO.IntercommectionAbs.P_asOtherIDs()
                 {
                     Id = ix.SelectSingleNode("Code").InnerText,
@@ -2285,9 +2301,9 @@ namespace HISWebService.ServiceforHLHT
             }
 
             //asOtherIDs
+            porder.Patient.PatientPerson.asOtherIDs = new List<ServiceforHLHT.DTO.IntercommectionAbs.P_asOtherIDs>();
             foreach (XmlElement ix in xmldoc.SelectNodes(@"/data/asOtherIDs/card"))
             {
-                porder.Patient.PatientPerson.asOtherIDs = new List<ServiceforHLHT.DTO.IntercommectionAbs.P_asOtherIDs>();
                 porder.Patient.PatientPerson.asOtherIDs.Add(new ServiceforHLHT.DTO.IntercommectionAbs.P_asOtherIDs()
                 {
                     Id = ix.SelectSingleNode("Code").InnerText,
@@ -2406,9 +2422,9 @@ namespace HISWebService.ServiceforHLHT
             porder.Patient.PatientPerson.employerOrganizationContactPartyTelecom = xmldoc.SelectSingleNode("//data//employerOrganizationContactTelecom").InnerText;
 
             //asOtherIDs
+            porder.Patient.PatientPerson.asOtherIDs = new List<ServiceforHLHT.DTO.IntercommectionAbs.P_asOtherIDs>();
             foreach (XmlElement ix in xmldoc.SelectNodes(@"/data/asOtherIDs/card"))
             {
-                porder.Patient.PatientPerson.asOtherIDs = new List<ServiceforHLHT.DTO.IntercommectionAbs.P_asOtherIDs>();
                 porder.Patient.PatientPerson.asOtherIDs.Add(new ServiceforHLHT.DTO.IntercommectionAbs.P_asOtherIDs()
                 {
                     Id = ix.SelectSingleNode("Code").InnerText,
