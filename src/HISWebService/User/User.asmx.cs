@@ -1098,7 +1098,7 @@ namespace HISWebService.User
                 user.BlackPic = new byte[1];//没用黑图
                 user.RedPic = new byte[1];//没用红图
                 user.UserTelPhone = "";
-                user.UserIdcard = "";
+                user.UserIdcard = user.UserIdcard ?? "";
                 user.Speicalty = "";
                 user.Introduction = "";//简介
                 user.QualificationsCode = "";//执业编码
@@ -1118,10 +1118,18 @@ namespace HISWebService.User
                     if (userFlag)
                     {
                         bool flag = userBLL.InvalidUser(user);
+                        if (!flag)
+                        {
+                            throw new Exception("作废用户失败");
+                        }
                     }
                     else
                     {
                         bool flag = userBLL.ModiUser(user);
+                        if (!flag)
+                        {
+                            throw new Exception("修改用户失败");
+                        }
                     }
                     userId = user.UserId;
                 }
