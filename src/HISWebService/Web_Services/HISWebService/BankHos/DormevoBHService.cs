@@ -844,7 +844,7 @@ namespace HISWebService.BankHos
                     }
                     catch (Exception)
                     {
-                        if (outModel.result == "1")
+                        if (xmlStr.Length == 0 && outModel.result == "1")
                         {
                             xmlStr.Append(GetBackXmlHeader("1", outModel.errMessage));
                             //调用查询余额习惯是查询信息和余额一起查询 而不是用充值是返回的信息 为了确保以后充值能够正常返回余额
@@ -860,7 +860,7 @@ namespace HISWebService.BankHos
                             inModel.payModelList[0].OutPrepayId.ToString(), Convert.ToInt32("2"),
                             prepayIdsOutModel.PrepayCode.ToString());
                         }
-                        else
+                        else if (xmlStr.Length == 0)
                         {
                             xmlStr.Append(GetBackXmlHeader("2", outModel.errMessage));
                             xmlStr.Append("<resultlist><result>");
@@ -1064,7 +1064,7 @@ namespace HISWebService.BankHos
                             IBankHis.UpdateBanSettleRecord(inModel.PrepayPara.PrepayRecordModel.PatInHosId, cardNo, 0, businessNo,
                             "", Convert.ToInt32("3"), "");
                         }
-                        else
+                        else if (xmlStr.Length == 0)
                         {
                             xmlStr.Append(GetBackXmlHeader("1", bankHisPreModel.errMessage));
                             xmlStr.Append("<resultlist><result>");
@@ -1159,7 +1159,7 @@ namespace HISWebService.BankHos
                         for (int i = 0; i < invoiceMainDs.Tables[0].Rows.Count; i++)
                         {
                             if (Convert.ToDateTime(invoiceMainDs.Tables[0].Rows[i]["CREATE_TIME"]) >= Convert.ToDateTime(inModel.beginDate)
-                                && Convert.ToDateTime(invoiceMainDs.Tables[0].Rows[i]["CREATE_TIME"]) <= Convert.ToDateTime(inModel.endDate))
+                                && Convert.ToDateTime(invoiceMainDs.Tables[0].Rows[i]["CREATE_TIME"]) <= Convert.ToDateTime(inModel.endDate).AddDays(1).AddSeconds(-1))
                             {
                                 xmlStr.Append("<result><SFLSH0>" + invoiceMainDs.Tables[0].Rows[i]["INVOICE_CODE"].ToString()
                                     + "</SFLSH0><DJLSH0>" + invoiceMainDs.Tables[0].Rows[i]["INVOICE_ID"].ToString() + "</DJLSH0>");
@@ -2074,7 +2074,7 @@ namespace HISWebService.BankHos
                     OutPrepayPaymentRecord payMode2 = new OutPrepayPaymentRecord() { PayTypeId = Convert.ToInt32(payTypeId), Amount = chargeFee, CardCode = cardNo, BusinessNo = BusiNo };
                     return payMode2;
                 default:
-                    return new OutPrepayPaymentRecord();
+                    return new OutPrepayPaymentRecord() { PayTypeId = Convert.ToInt32(payTypeId), Amount = chargeFee, CardCode = cardNo, BusinessNo = BusiNo };
             }
         }
 
