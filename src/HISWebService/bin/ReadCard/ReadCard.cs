@@ -182,20 +182,23 @@ namespace HISWebService.ReadCard
             outValue.Append("<?xml version=\"1.0\" encoding=\"utf-8\" standalone=\"yes\" ?><root>");
             //声明好返回值变量，暂时为空。
 
-            readXml.LoadXml(inValue);
             string oldCardNo ="" ;
             string newCardNo = "";
             string patIdCardNo = "";
             int cardType = 1;
             try
             {
+                readXml.LoadXml(inValue);
                 oldCardNo = readXml.SelectSingleNode("/root/oldCardNo").InnerText;
                 newCardNo = readXml.SelectSingleNode("/root/newCardNo").InnerText;
                 patIdCardNo = readXml.SelectSingleNode("/root/patIdCardNo").InnerText;
             }
             catch
             {
-                throw new Exception("输入参数不正确，请确认！");
+                outValue.Append("<IsSuccess>0</IsSuccess>");
+                outValue.Append("<ErrMsg>输入参数不正确，请确认！</ErrMsg>");
+                outValue.Append("</root>");
+                return outValue.ToString();
             }
             try
             {
