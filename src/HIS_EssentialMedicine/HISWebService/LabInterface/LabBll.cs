@@ -100,7 +100,7 @@ namespace HISWebService.LabInterface
                     {
                         DiagnosisInfoStr += _OutPatDiagnose.DiagnoseIdWestMed.ToString() + "_" + _OutPatDiagnose.DiagnoseNameWestMed + ",";
                         DiagnosisInfoStr += _OutPatDiagnose.DiagnoseId6.ToString() + "_" + _OutPatDiagnose.DiagnoseName6 + ",";
-                        DiagnosisInfoStr += _OutPatDiagnose.DiagnoseId6.ToString() + "_" + _OutPatDiagnose.DiagnoseName6 + ",";
+                        DiagnosisInfoStr += _OutPatDiagnose.DiagnoseId5.ToString() + "_" + _OutPatDiagnose.DiagnoseName5 + ",";
                         DiagnosisInfoStr += _OutPatDiagnose.DiagnoseId1.ToString() + "_" + _OutPatDiagnose.DiagnoseName1 + ",";
                         DiagnosisInfoStr += _OutPatDiagnose.DiagnoseId2.ToString() + "_" + _OutPatDiagnose.DiagnoseName2 + ",";
                         DiagnosisInfoStr += _OutPatDiagnose.DiagnoseId3.ToString() + "_" + _OutPatDiagnose.DiagnoseName3;
@@ -243,7 +243,7 @@ namespace HISWebService.LabInterface
 
                     decimal _MainOrderId = _FaceCreateSerial.GetNewSerial("OUT_ORDER_ID");
                     decimal _MainOrderNo = (decimal)_MainOrdersDAL.SelectMaxMainOrderNo(OutPatId, CardId);
-                    _MainOrderNo += 1;
+                    _MainOrderNo += 1 + _MainOrdersList.Count;
                     _MainOrders.MainOrderId = _MainOrderId;
                     _MainOrders.MainOrderNo = _MainOrderNo;
                     _MainOrders.DocRegisterId = DocRegisterId;
