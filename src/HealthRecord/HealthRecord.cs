@@ -199,7 +199,7 @@ namespace HISWebService.HealthRecord
                     else
                     {
                         outPatId = SavePatInfo(outPAT);
-                        ReturnValue = "1";
+                        ReturnValue = outPatId == -1 ? "0" : "1";
                     }
                 }
                 catch (Exception ex)
@@ -273,7 +273,7 @@ namespace HISWebService.HealthRecord
                             else
                             {
                                 outPatId = SavePatInfo(outPAT);
-                                ReturnValue = "1";
+                                ReturnValue = outPatId == -1 ? "0" : "1";
                             }
                         }
                         catch (Exception ex)
@@ -314,7 +314,7 @@ namespace HISWebService.HealthRecord
                         else
                         {
                             outPatId = SavePatInfo(outPAT);
-                            ReturnValue = "1";
+                            ReturnValue = outPatId == -1 ? "0" : "1";
                         }
                     }
                     catch (Exception ex)
