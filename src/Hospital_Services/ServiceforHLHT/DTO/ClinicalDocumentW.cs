@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Text;
+using System.Security;
 
 namespace HISWebService.ServiceforHLHT.DTO
 {
@@ -51,7 +52,7 @@ namespace HISWebService.ServiceforHLHT.DTO
             sb.Append(
                 "\t<recordTarget typeCode=\"RCT\" contextControlCode=\"OP\"> <patientRole classCode=\"PAT\"> ");
             sb.AppendFormat("<id root=\"2.16.156.10011.1.11\" extension=\"{0}\"/>", RegisterId);
-            sb.AppendFormat("<id root=\"2.16.156.10011.1.20\" extension=\"{0}\"/> <patient classCode=\"PSN\" determinerCode=\"INSTANCE\"> <id root=\"2.16.156.10011.1.3\" extension=\"{1}\"/> <name>{2}</name> <administrativeGenderCode code=\"{3}\" displayName=\"{4}\" codeSystem=\"{5}\" codeSystemName=\"{6}\"/> <age unit=\"岁\" value=\"{7}\"></age> </patient> ", PresCode, IdCardNo, OutPatName, Sex.code, Sex.name, Sex.syscode, Sex.sysname, Age);
+            sb.AppendFormat("<id root=\"2.16.156.10011.1.20\" extension=\"{0}\"/> <patient classCode=\"PSN\" determinerCode=\"INSTANCE\"> <id root=\"2.16.156.10011.1.3\" extension=\"{1}\"/> <name>{2}</name> <administrativeGenderCode code=\"{3}\" displayName=\"{4}\" codeSystem=\"{5}\" codeSystemName=\"{6}\"/> <age unit=\"岁\" value=\"{7}\"></age> </patient> ", PresCode, IdCardNo, SecurityElement.Escape(OutPatName), Sex.code, Sex.name, Sex.syscode, Sex.sysname, Age);
             sb.AppendFormat(
                 @"<providerOrganization> <id root=""2.16.156.10011.1.26""/> <name>{0}</name> <asOrganizationPartOf> <wholeOrganization> <id root=""2.16.156.10011.1.5"" extension=""{1}""/> <name>{2}</name> </wholeOrganization> </asOrganizationPartOf> </providerOrganization></patientRole></recordTarget>",
                 DeptName,HospId ,HospName);
@@ -71,7 +72,7 @@ namespace HISWebService.ServiceforHLHT.DTO
                     "\t<component> <structuredBody> ");
             sb.AppendFormat(
                 "<component> <section> <code code=\"29548-5\" displayName=\"Diagnosis\" codeSystem=\"2.16.840.1.113883.6.1\" codeSystemName=\"LOINC\"/> <text/> <entry> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE05.01.024.00\" displayName=\"{0}\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\"/> <value xsi:type=\"CD\" code=\"K75.901\" displayName=\"{0}\" codeSystem=\"2.16.156.10011.2.3.3.11\" codeSystemName=\"ICD-10\"></value> </observation> </entry> </section> </component>",
-                WestDiagnosisName);
+                SecurityElement.Escape(WestDiagnosisName));
             sb.Append(
                 "<component> <section> <code code=\"10160-0\" codeSystem=\"2.16.840.1.113883.6.1\" displayName=\"HISTORY OF MEDICATION USE\" codeSystemName=\"LOINC\"/> <text/> ");
             sb.AppendFormat("<entry> <substanceAdministration classCode=\"SBADM\" moodCode=\"EVN\"> <text/> <routeCode code=\"{0}\" displayName=\"{1}\" codeSystem=\"{2}\" codeSystemName=\"{3}\"/> ", MedicationUse.code,MedicationUse.name,MedicationUse.syscode,MedicationUse.sysname);
@@ -90,7 +91,7 @@ namespace HISWebService.ServiceforHLHT.DTO
             sb.AppendFormat("<entry> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE08.50.056.00\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\" displayName=\"处方药品组号\"/> <value xsi:type=\"INT\" value=\"{0}\"></value> </observation> </entry> ",
                PresGroupId);
             sb.AppendFormat("<entry> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE06.00.179.00\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\" displayName=\"处方备注信息\"/> <value xsi:type=\"ST\">{0}</value> </observation> </entry> ",
-               Memo);   
+               SecurityElement.Escape(Memo));   
             sb.Append("</section> </component> ");
             sb.Append("<component> <section> <code code=\"48768-6\" displayName=\"PAYMENT SOURCES\" codeSystem=\"2.16.840.1.113883.6.1\" codeSystemName=\"LOINC\"/> <text/> <entry> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE07.00.004.00\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\" displayName=\"处方药品金额\"/> ");
             sb.AppendFormat("<value xsi:type=\"MO\" value=\"{0}\" currency=\"元\"></value> </observation> </entry> </section> </component> </structuredBody> </component> </ClinicalDocument> ",
