@@ -544,7 +544,7 @@ namespace HISWebService.LabInterface
                                 if (j == dsBill.Tables[0].Rows.Count - 1)
                                 {
 
-                                    dicInOrderIdVsInBillId.Add(arrInOrderId[i].ToString(), inBillId.Substring(0, inBillId.Length - 1));
+                                    dicInOrderIdVsInBillId.Add(arrInOrderId[i].ToString(), inBillId.TrimEnd(','));
                                     inBillId = "";
                                 }
                             }
