@@ -147,8 +147,14 @@ namespace HISWebService.ReimOnline
             }
             sb.Append("</root>");
 
-            IBankHisFactoryInterFace ibankHisFace = new BankHisFactoryInterFace();
-            ibankHisFace.AddBanServiceLog(autoIds, sb.ToString(), this.hisDataObj.UserSysId, "CreateTradeOrder", "根据临时计价产生订单出入参");
+            try
+            {
+                IBankHisFactoryInterFace ibankHisFace = new BankHisFactoryInterFace();
+                ibankHisFace.AddBanServiceLog(autoIds, sb.ToString(), this.hisDataObj.UserSysId, "CreateTradeOrder", "根据临时计价产生订单出入参");
+            }
+            catch
+            {
+            }
             return sb.ToString();
         }
 
@@ -361,7 +367,7 @@ namespace HISWebService.ReimOnline
                 }
                 else
                 {
-                    sb.Append("<IsSuc>1</IsSuc><ErrMsg>取消订单失败</ErrMsg>");
+                    sb.Append("<IsSuc>0</IsSuc><ErrMsg>取消订单失败</ErrMsg>");
                 }
             }
             catch (Exception ex)
@@ -433,6 +439,7 @@ namespace HISWebService.ReimOnline
             catch (Exception ex)
             {
                 ErrorLog.AddErrorLog("ReimOnline", ex, "GetTradeOrder");
+                sb.Append("</TradeList>");
                 sb.Append("<IsSuc>0</IsSuc><ErrMsg>");
                 sb.Append(ex.Message + "</ErrMsg>");
             }
@@ -716,7 +723,7 @@ namespace HISWebService.ReimOnline
                 }
                 else
                 {
-                    sb.Append("<IsSuc>1</IsSuc><ErrMsg>取消订单失败：" + res + "</ErrMsg>");
+                    sb.Append("<IsSuc>0</IsSuc><ErrMsg>取消订单失败：" + res + "</ErrMsg>");
                 }
             }
             catch (Exception ex)
