@@ -248,6 +248,14 @@ namespace HISWebService.LabInterface
 
                 OBLALINModel.ChargePrice chargePriceModel = commbll.GetChargePriceById(Convert.ToDecimal(chargePriceId));
                 OBLALINModel.PatInHospital patInHos = bll.GetPatInHospital(Convert.ToDecimal(patInHosId));
+                if (patInHos == null)
+                {
+                    return getReturnXmlStr("0", "", "获取住院病人信息失败！", "");
+                }
+                if (chargePriceModel == null)
+                {
+                    return getReturnXmlStr("0", "", "获取收费项目信息失败！", "");
+                }
                 OBLALINModel.InBillRecord record = new OBLALINModel.InBillRecord()
                 {
                     InBillMainId = 0,
@@ -312,7 +320,7 @@ namespace HISWebService.LabInterface
                 List<OBLALINModel.InBillRecord> list = new List<InBillRecord>();
                 list.Add(record);
                 isSuc = commbll.AddInBillRecord(list);
-                isSuc = transfer.TryCommitTran();
+                isSuc = isSuc && transfer.TryCommitTran();
                 if (!isSuc)
                 {
                     transfer.RollbackTran();
