@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using System.Security;
 
 namespace HISWebService.ServiceforHLHT.DTO
 {
@@ -35,6 +36,11 @@ namespace HISWebService.ServiceforHLHT.DTO
             public string endTime;
         }
 
+        private static string Esc(object value)
+        {
+            return SecurityElement.Escape(Convert.ToString(value));
+        }
+
         /// <summary>
         /// ToString
         /// </summary>
@@ -55,22 +61,22 @@ namespace HISWebService.ServiceforHLHT.DTO
             sb.Append("<code code=\"PRPM_TE401010UV01\" codeSystem=\"2.16.840.1.113883.1.6\"/>");
             sb.Append("<subject typeCode=\"SUBJ\"> <registrationRequest classCode=\"REG\" moodCode=\"RQO\"> <statusCode code=\"active\"/>");
             sb.Append("<subject1 typeCode=\"SBJ\"> <assignedEntity classCode=\"ASSIGNED \">");
-            sb.AppendFormat("<id root=\"2.16.156.10011.1.26\" extension=\"{0}\"/>", NewDeptId);
-            sb.AppendFormat("<code code=\"{0}\" displayName=\"{1}\" codeSystem=\"{2}\"  codeSystemName=\"{3}\"/>", NewDeptType.code,NewDeptType.name,NewDeptType.syscode,NewDeptType.sysname);
-            sb.AppendFormat("<name>{0}</name>", NewDeptName);
-            sb.AppendFormat("<addr>{0}</addr>", Addr);
-            sb.AppendFormat("<telecom>{0}</telecom>", Telecom);
+            sb.AppendFormat("<id root=\"2.16.156.10011.1.26\" extension=\"{0}\"/>", Esc(NewDeptId));
+            sb.AppendFormat("<code code=\"{0}\" displayName=\"{1}\" codeSystem=\"{2}\"  codeSystemName=\"{3}\"/>", Esc(NewDeptType.code),Esc(NewDeptType.name),Esc(NewDeptType.syscode),Esc(NewDeptType.sysname));
+            sb.AppendFormat("<name>{0}</name>", Esc(NewDeptName));
+            sb.AppendFormat("<addr>{0}</addr>", Esc(Addr));
+            sb.AppendFormat("<telecom>{0}</telecom>", Esc(Telecom));
             sb.Append("<statusCode code=\"active\"/>");
-            sb.AppendFormat("<effectiveTime> <low value=\"{0}\"/> <high value=\"{1}\"/> </effectiveTime>", EffectiveTime.beginTime, EffectiveTime.endTime);
+            sb.AppendFormat("<effectiveTime> <low value=\"{0}\"/> <high value=\"{1}\"/> </effectiveTime>", Esc(EffectiveTime.beginTime), Esc(EffectiveTime.endTime));
             sb.Append("<assignedPrincipalOrganization classCode=\"ORG\" determinerCode=\"INSTANCE\">");
-            sb.AppendFormat("<name>{0}</name> <asAffiliate classCode=\"AFFL\"> <code/> <effectiveTime/> ", HospName);
+            sb.AppendFormat("<name>{0}</name> <asAffiliate classCode=\"AFFL\"> <code/> <effectiveTime/> ", Esc(HospName));
             sb.AppendFormat("<scoper2 classCode=\"ORG\" determinerCode=\"INSTANCE\"> <id root=\"2.16.156.10011.1.26\" extension=\"{0}\"/> <name>{1}</name> </scoper2>",
-                                                                                             HospCode,HospName);
+                                                                                             Esc(HospCode),Esc(HospName));
             sb.Append("</asAffiliate> </assignedPrincipalOrganization> </assignedEntity> </subject1> ");
             sb.Append("<author typeCode=\"AUT\"> <assignedEntity classCode=\"ASSIGNED\">");
-            sb.AppendFormat("<id root=\"2.16.156.10011.1.4\" extension=\"{0}\"/> <assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{1}</name> </assignedPerson>", UserSysId, UserName);
-            sb.AppendFormat("<representedOrganization classCode=\"ORG\" determinerCode=\"INSTANCE\"> <id root=\"2.16.156.10011.1.26\" extension=\"{0}\"/> <name>{1}</name>", SysDeptId, SysDeptName);
-            sb.AppendFormat("<contactParty classCode=\"CON\"> <contactPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{0}</name> </contactPerson> </contactParty>", UserName);
+            sb.AppendFormat("<id root=\"2.16.156.10011.1.4\" extension=\"{0}\"/> <assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{1}</name> </assignedPerson>", Esc(UserSysId), Esc(UserName));
+            sb.AppendFormat("<representedOrganization classCode=\"ORG\" determinerCode=\"INSTANCE\"> <id root=\"2.16.156.10011.1.26\" extension=\"{0}\"/> <name>{1}</name>", Esc(SysDeptId), Esc(SysDeptName));
+            sb.AppendFormat("<contactParty classCode=\"CON\"> <contactPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{0}</name> </contactPerson> </contactParty>", Esc(UserName));
             sb.Append("</representedOrganization> </assignedEntity> </author> </registrationRequest> </subject> </controlActProcess> </PRPM_IN401030UV01>");
             return sb.ToString();
         }
