@@ -42,10 +42,10 @@ namespace HISWebService.ServiceforHLHT.DTO
         public override string ToString()
         {
             StringBuilder sb = new StringBuilder();
-            sb.Append("<PRPM_IN401030UV01 xmlns=\"urn:hl7-org:v3\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" ITSVersion=\"XML_1.0\"  xsi:schemaLocation=\"urn:hl7-org:v3 ../multicacheschemas/PRPM_IN401030UV01.xsd\">");
+            sb.Append("<PRPM_IN403010UV01 xmlns=\"urn:hl7-org:v3\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" ITSVersion=\"XML_1.0\"  xsi:schemaLocation=\"urn:hl7-org:v3 ../multicacheschemas/PRPM_IN403010UV01.xsd\">");
             sb.AppendFormat("<id root=\"040CD76A-ED0E-400B-9FD3-60387BCDE0EB\" extension=\"{0}\"/>", Id);
             sb.AppendFormat("<creationTime value=\"{0}\"/>", CreationTime);
-            sb.Append("<interactionId root=\"2.16.840.1.113883.1.6\" extension=\"PRPM_IN401030UV01\"/> ");
+            sb.Append("<interactionId root=\"2.16.840.1.113883.1.6\" extension=\"PRPM_IN403010UV01\"/> ");
             sb.Append("<processingCode code=\"P\"/> ");
             sb.Append("<processingModeCode code=\"I\"/> ");
             sb.Append("<acceptAckCode code=\"AL\"/> ");
@@ -57,21 +57,21 @@ namespace HISWebService.ServiceforHLHT.DTO
             sb.Append("<subject1 typeCode=\"SBJ\"> <assignedEntity classCode=\"ASSIGNED \">");
             sb.AppendFormat("<id root=\"2.16.156.10011.1.26\" extension=\"{0}\"/>", NewDeptId);
             sb.AppendFormat("<code code=\"{0}\" displayName=\"{1}\" codeSystem=\"{2}\"  codeSystemName=\"{3}\"/>", NewDeptType.code, NewDeptType.name, NewDeptType.syscode, NewDeptType.sysname);
-            sb.AppendFormat("<name>{0}</name>", NewDeptName);
+            sb.AppendFormat("<name>{0}</name>", System.Security.SecurityElement.Escape(NewDeptName));
             sb.AppendFormat("<addr>{0}</addr>", Addr);
             sb.AppendFormat("<telecom>{0}</telecom>", Telecom);
             sb.Append("<statusCode code=\"active\"/>");
             sb.AppendFormat("<effectiveTime> <low value=\"{0}\"/> <high value=\"{1}\"/> </effectiveTime>", EffectiveTime.beginTime, EffectiveTime.endTime);
             sb.Append("<assignedPrincipalOrganization classCode=\"ORG\" determinerCode=\"INSTANCE\">");
-            sb.AppendFormat("<name>{0}</name> <asAffiliate classCode=\"AFFL\"> <code/> <effectiveTime/> ", HospName);
+            sb.AppendFormat("<name>{0}</name> <asAffiliate classCode=\"AFFL\"> <code/> <effectiveTime/> ", System.Security.SecurityElement.Escape(HospName));
             sb.AppendFormat("<affiliatedPrincipalOrganization classCode=\"ORG\" determinerCode=\"INSTANCE\"> <id root=\"2.16.156.10011.1.26\" extension=\"{0}\"/> <name>{1}</name> </affiliatedPrincipalOrganization>",
-                                                                                             HospCode, HospName);
+                                                                                             HospCode, System.Security.SecurityElement.Escape(HospName));
             sb.Append("</asAffiliate> </assignedPrincipalOrganization> </assignedEntity> </subject1> ");
             sb.Append("<author typeCode=\"AUT\"> <assignedEntity classCode=\"ASSIGNED\">");
-            sb.AppendFormat("<id root=\"2.16.156.10011.1.4\" extension=\"{0}\"/> <assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{1}</name> </assignedPerson>", UserSysId, UserName);
-            sb.AppendFormat("<representedOrganization classCode=\"ORG\" determinerCode=\"INSTANCE\"> <id root=\"2.16.156.10011.1.26\" extension=\"{0}\"/> <name>{1}</name>", SysDeptId, SysDeptName);
-            sb.AppendFormat("<contactParty classCode=\"CON\"> <contactPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{0}</name> </contactPerson> </contactParty>", UserName);
-            sb.Append("</representedOrganization> </assignedEntity> </author> </registrationRequest> </subject> </controlActProcess> </PRPM_IN401030UV01>");
+            sb.AppendFormat("<id root=\"2.16.156.10011.1.4\" extension=\"{0}\"/> <assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{1}</name> </assignedPerson>", UserSysId, System.Security.SecurityElement.Escape(UserName));
+            sb.AppendFormat("<representedOrganization classCode=\"ORG\" determinerCode=\"INSTANCE\"> <id root=\"2.16.156.10011.1.26\" extension=\"{0}\"/> <name>{1}</name>", SysDeptId, System.Security.SecurityElement.Escape(SysDeptName));
+            sb.AppendFormat("<contactParty classCode=\"CON\"> <contactPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{0}</name> </contactPerson> </contactParty>", System.Security.SecurityElement.Escape(UserName));
+            sb.Append("</representedOrganization> </assignedEntity> </author> </registrationRequest> </subject> </controlActProcess> </PRPM_IN403010UV01>");
             return sb.ToString();
         }
     }
