@@ -74,7 +74,7 @@ namespace HISWebService.ServiceforHLHT.DTO
             sb.Append("<!--processingCode - 处理代码。标识此消息是否是产品、训练、调试系统的一部分。D：调试；P：产品；T：训练-->");
             sb.Append("<processingCode code =\"P\" />");
             sb.Append("<!--processingModeCode - 处理模型代码。定义此消息是一个文档处理还是一个初始装载的一部分。A：存档；I：初始装载；R：从存档中恢复；T：当前处理，间隔传递。-->");
-            sb.Append("<processingMode/>");
+            sb.Append("<processingModeCode/>");
             sb.Append("<!--acceptAckCode - 接收确认类型 AL：总是确认；NE：从不确认；ER：仅在错误 / 或拒绝时确认；SU：仅在成功完成时确认。-->");
             sb.Append("<acceptAckCode code = \"AL\" />");
 
@@ -103,7 +103,7 @@ namespace HISWebService.ServiceforHLHT.DTO
             sb.Append("<assignedPerson classCode = \"PSN\" determinerCode = \"INSTANCE\">");
             sb.Append("<name>");
             sb.Append("<item>");
-            sb.AppendFormat("<part value = \"{0}\"/>", AssignedPersonname);
+            sb.AppendFormat("<part value = \"{0}\"/>", System.Security.SecurityElement.Escape(AssignedPersonname));
             sb.Append("</item>");
             sb.Append("</name>");
             sb.Append("</assignedPerson>");
@@ -156,7 +156,7 @@ namespace HISWebService.ServiceforHLHT.DTO
             sb.Append("<!--出诊医生姓名-->");
             sb.Append("<name>");
             sb.Append("<item>");
-            sb.AppendFormat("<part value = \"{0}\"/>", IdentifiedEntityPersonname);
+            sb.AppendFormat("<part value = \"{0}\"/>", System.Security.SecurityElement.Escape(IdentifiedEntityPersonname));
             sb.Append("</item>");
             sb.Append("</name>");
             sb.Append("</Person>");
