@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Security;
 using System.Text;
 using System.Xml;
 using ZYHISBLLComm;
@@ -141,10 +142,10 @@ namespace HISWebService.OAS
                 {
                     throw new Exception("创建手术通知单失败");
                 }
+                transfer.ExecuteAll();
                 returnsb.Append("<IsSuccess>1</IsSuccess>");
                 returnsb.Append("<SurgeryInformId>" + surgeryInfoId.ToString() + "</SurgeryInformId>");
                 returnsb.Append("<ErrMsg>" + "创建手术通知单成功" + "</ErrMsg>");
-                transfer.ExecuteAll();
             }
             catch (Exception ex)
             {
@@ -230,15 +231,15 @@ namespace HISWebService.OAS
                 returnsb.Append("<InBillRecors>");
                 foreach (DataRow dr in ds.Tables[0].Rows)
                 {
-                    returnsb.Append("<InBillRecord id=\"" + dr["IN_BILL_ID"]?.ToString() + "\">");
-                    returnsb.Append("<InOrderId>" + dr["IN_ORDER_ID"]?.ToString() + "</InOrderId>");
-                    returnsb.Append("<ChargePriceId>" + dr["CHARGE_PRICE_ID"]?.ToString() + "</ChargePriceId>");
-                    returnsb.Append("<ChargePriceName>" + dr["CHARGE_PRICE_NAME"]?.ToString() + "</ChargePriceName>");
-                    returnsb.Append("<Price>" + dr["PRICE"]?.ToString() + "</Price>");
-                    returnsb.Append("<Quantity>" + dr["QUANTITY"]?.ToString() + "</Quantity>");
-                    returnsb.Append("<Amount>" + dr["AMOUNT"]?.ToString() + "</Amount>");
-                    returnsb.Append("<GetAmount>" + dr["GET_AMOUNT"]?.ToString() + "</GetAmount>");
-                    returnsb.Append("<PreferAmount>" + dr["PREFER_AMOUNT"]?.ToString() + "</PreferAmount>");
+                    returnsb.Append("<InBillRecord id=\"" + SecurityElement.Escape(dr["IN_BILL_ID"]?.ToString()) + "\">");
+                    returnsb.Append("<InOrderId>" + SecurityElement.Escape(dr["IN_ORDER_ID"]?.ToString()) + "</InOrderId>");
+                    returnsb.Append("<ChargePriceId>" + SecurityElement.Escape(dr["CHARGE_PRICE_ID"]?.ToString()) + "</ChargePriceId>");
+                    returnsb.Append("<ChargePriceName>" + SecurityElement.Escape(dr["CHARGE_PRICE_NAME"]?.ToString()) + "</ChargePriceName>");
+                    returnsb.Append("<Price>" + SecurityElement.Escape(dr["PRICE"]?.ToString()) + "</Price>");
+                    returnsb.Append("<Quantity>" + SecurityElement.Escape(dr["QUANTITY"]?.ToString()) + "</Quantity>");
+                    returnsb.Append("<Amount>" + SecurityElement.Escape(dr["AMOUNT"]?.ToString()) + "</Amount>");
+                    returnsb.Append("<GetAmount>" + SecurityElement.Escape(dr["GET_AMOUNT"]?.ToString()) + "</GetAmount>");
+                    returnsb.Append("<PreferAmount>" + SecurityElement.Escape(dr["PREFER_AMOUNT"]?.ToString()) + "</PreferAmount>");
                     returnsb.Append("</InBillRecord>");
                     GetAmount += Convert.ToDecimal(dr["GET_AMOUNT"]);
                 }
