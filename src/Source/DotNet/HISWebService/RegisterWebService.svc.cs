@@ -390,7 +390,7 @@ namespace HISWebService.BankHos
                         prc.RegisterInfo.TallyTime = hisDataObj.DateTimeNow;
                         prc.InvoiceXMLStr = registerChargeBL.SaveRegisterCharge(psrc);
                     }
-                    if (chargeExist2 || chargeZero == "1")
+                    if ((chargeExist2 || chargeZero == "1") && chargelist1.Count > 0)
                     {
 
                         invoiceId2 = chargelist1[0].InvoiceId;
@@ -464,12 +464,19 @@ namespace HISWebService.BankHos
 
                     if (isOwnExp && chargeZero == "1")
                     {
-                        mobilePaymentRecord.TradeStatus = (int)MobileTradeStatus.Complete;
-                        mobilePaymentRecord.TradeTime = hisDataObj.DateTimeNow;
-                        mobilePaymentBL.UpdateMobilePaymentRecord(mobilePaymentRecord);
-                        Dictionary<decimal, int> dict = new Dictionary<decimal, int>();
-                        dict.Add(psri.RegisterInfo.InvoiceId, (int)MobileTradePayOut.INVOICE);
-                        mobilePaymentBL.InsertNetPaymentVsInvoice(mobilePaymentRecord.MobPaymentId, dict);
+                        try
+                        {
+                            mobilePaymentRecord.TradeStatus = (int)MobileTradeStatus.Complete;
+                            mobilePaymentRecord.TradeTime = hisDataObj.DateTimeNow;
+                            mobilePaymentBL.UpdateMobilePaymentRecord(mobilePaymentRecord);
+                            Dictionary<decimal, int> dict = new Dictionary<decimal, int>();
+                            dict.Add(psri.RegisterInfo.InvoiceId, (int)MobileTradePayOut.INVOICE);
+                            mobilePaymentBL.InsertNetPaymentVsInvoice(mobilePaymentRecord.MobPaymentId, dict);
+                        }
+                        catch (Exception e2)
+                        {
+                            ErrorLog.AddErrorLog("ExecAppointmentRegister", e2, "RegisterWebService");
+                        }
                     }
 
                     #region  执行挂号之后存储过程
