@@ -369,7 +369,14 @@ namespace HISWebService.BankHos
                     sb.Append("<errorMsg></errorMsg>");
                     if(payMode=="2")
                     {
-                        webService.AddBanSettleRecord(webModel.outPatId, cardNo, chargeFee, backNum, backTime, posId, "OpRegist", "5", "-1", 2, "");
+                        try
+                        {
+                            webService.AddBanSettleRecord(webModel.outPatId, cardNo, chargeFee, backNum, backTime, posId, "OpRegist", "5", "-1", 2, "");
+                        }
+                        catch (Exception)
+                        {
+                            // 挂号与缴费已完成，保留成功应答
+                        }
                     }
                 }
                 else
@@ -604,6 +611,11 @@ namespace HISWebService.BankHos
                 if (checkCard != "")//如果该患者卡状态有问题
                 {
                     checkStr = "该就诊卡当前不可用";
+                    sb.Clear();
+                    sb.Append(XmlHeader());
+                    sb.Append("<isContract>0</isContract>");
+                    sb.Append("<errorMsg>" + checkStr + "</errorMsg>");
+                    sb.Append("</row></dataset></data>");
                 }
                 else
                 {
@@ -628,6 +640,14 @@ namespace HISWebService.BankHos
                             sb.Clear();
                             sb.Append(XmlHeader());
                             sb.Append("<isContract>1</isContract>");
+                            sb.Append("<errorMsg></errorMsg>");
+                            sb.Append("</row></dataset></data>");
+                        }
+                        else
+                        {
+                            sb.Clear();
+                            sb.Append(XmlHeader());
+                            sb.Append("<isContract>0</isContract>");
                             sb.Append("<errorMsg></errorMsg>");
                             sb.Append("</row></dataset></data>");
                         }
@@ -724,6 +744,12 @@ namespace HISWebService.BankHos
                     if (checkCard != "")//如果该患者卡状态有问题
                     {
                         checkStr = "该就诊卡当前不可用";
+                        sb.Clear();
+                        sb.Append(XmlHeader());
+                        sb.Append("<isSuccess>0</isSuccess>");
+                        sb.Append("<PatientCard>" + "" + "</PatientCard>");
+                        sb.Append("<errorMsg>" + checkStr + "</errorMsg>");
+                        sb.Append("</row></dataset></data>");
                     }
                     else
                     {
@@ -970,7 +996,7 @@ namespace HISWebService.BankHos
 
                 //新增
                 webModel.outPayMentModel.Add(ExchangeOutPay(PayMode, CardNo, amount));
-                webModel.NetBillNo = xmldom.SelectSingleNode("/data/dataset/row/refNum").InnerText;//流水号
+                webModel.NetBillNo = xmldom.SelectSingleNode("/data/dataset/row/refNum") != null ? xmldom.SelectSingleNode("/data/dataset/row/refNum").InnerText : backNum;//流水号
 
                 //先查询流水号是否已经收过费 2016-12-03 为了防止第三方订单已经收费过
                 try
@@ -1547,7 +1573,7 @@ namespace HISWebService.BankHos
                             sb.Append("<errorMsg>" + paramBP.errMessage + "</errorMsg>");
                             webservice.UpdateBanSettleRecord(webModel.PrepayPara.PrepayRecordModel.PatInHosId, cardNo, 0, backBusnessNO, "", 3, "");
                         }
-                        else
+                        else if (sb.Length == 0)
                         {
                             try
                             {
@@ -1770,7 +1796,7 @@ namespace HISWebService.BankHos
 
                 //新增
                 webModel.payModelList.Add(ExchangeOutPrePay(PayMode, CardNo, amount, backNum));
-                webModel.NetBillNo = xmldom.SelectSingleNode("/data/dataset/row/refNum").InnerText;
+                webModel.NetBillNo = xmldom.SelectSingleNode("/data/dataset/row/refNum") != null ? xmldom.SelectSingleNode("/data/dataset/row/refNum").InnerText : backNum;
                 //先查询流水号是否已经收过费 2016-12-03 为了防止第三方订单已经收费过
                 IBankHisFactoryInterFace browservice = new BankHisFactoryInterFace();
                 BankHisOutParam billbackParam = new BankHisOutParam();
@@ -1821,7 +1847,7 @@ namespace HISWebService.BankHos
                     }
                     catch (Exception ex)
                     {
-                        if (billbackParam.result == "1")
+                        if (sb.Length == 0 && billbackParam.result == "1")
                         {
                             //写门诊三方费用结算表记录,sql语句固定条件
                             if (PayMode == "2")
@@ -1879,9 +1905,10 @@ namespace HISWebService.BankHos
                             sb.Append("<KFAmount>" + billbackParam.businessAmount.ToString() + "</KFAmount>");
                             sb.Append("<errorMsg>" + billbackParam.errMessage + "</errorMsg>");
                             sb.Append("<RcptNo>" + webModel.outPat.MedNo.ToString() + "</RcptNo>");
-                            browservice.UpdateBanSettleRecord(webModel.outPatId, CardNo, amount, backNum, ds.Tables[0].Rows[0]["OUT_PREPAY_ID"].ToString(), 2, ds.Tables[0].Rows[0]["PREPAY_CODE"].ToString());
+                            bool hasRow = ds != null && ds.Tables[0].Rows.Count > 0;
+                            browservice.UpdateBanSettleRecord(webModel.outPatId, CardNo, amount, backNum, hasRow ? ds.Tables[0].Rows[0]["OUT_PREPAY_ID"].ToString() : "", 2, hasRow ? ds.Tables[0].Rows[0]["PREPAY_CODE"].ToString() : "");
                         }
-                        else
+                        else if (sb.Length == 0)
                         {
                             sb.Append(XmlHeader());
                             sb.Append("<isSuccess>false</isSuccess>");
@@ -2108,10 +2135,10 @@ namespace HISWebService.BankHos
                 case "4":
                     return bceAmount;
                 case "5":
-                    d = bceAmount - Convert.ToInt32(bceAmount);
+                    d = bceAmount - Math.Truncate(bceAmount);
                     if (d > Convert.ToDecimal(0.75))
                     {
-                        return Convert.ToInt32(bceAmount) + 1;
+                        return Math.Truncate(bceAmount) + 1;
                     }
                     if (d == 0)
                     {
@@ -2119,7 +2146,7 @@ namespace HISWebService.BankHos
                     }
                     else
                     {
-                        return Convert.ToInt32(bceAmount) + Convert.ToDecimal(0.5);
+                        return Math.Truncate(bceAmount) + Convert.ToDecimal(0.5);
                     }
                 default:
                     break;
