@@ -176,7 +176,7 @@ namespace HISWebService.BankHos
                 }
                 sbrtnXML.Append("<output>");
                 sbrtnXML.Append("<ReturnValue>" + (outPat != null && outPat.PatName != null ? "1" : "0") + "</ReturnValue>");
-                sbrtnXML.Append("<ErrMsg>" + strErr + "</ErrMsg>");
+                sbrtnXML.Append("<ErrMsg>" + System.Security.SecurityElement.Escape(strErr) + "</ErrMsg>");
                 if (outPat != null && outPat.PatName != null && outPat.PatName != "")
                 {
                     sbrtnXML.Append("<BankCardNo>" + oc.SignBankCardCode + "</BankCardNo>");
@@ -244,6 +244,10 @@ namespace HISWebService.BankHos
                         outPat.TownId = "370124";
                         outPat.OutPatCode = dl.GetSpecialOutPatCode(1);
                         outPat.OutPatId = SignContractNoHis(outPat, BankCardNo);
+                        if (outPat.OutPatId == -1)
+                        {
+                            strErr = "患者签约失败！";
+                        }
                         outPat.ManageType = 1;
 
                 }
