@@ -329,6 +329,14 @@ namespace HISWebService
             decimal outCardId = xmlForm.outPat.OutCardId;
             string patInHosId = Convert.ToString(xmlForm.patInHosId);
             string strReturn = faceCash.ReissueCard(ref invoiceId, outCardId, outCardNoNew, selCash, blancePay, cardType, ref newCardId, changeCardFromWhere, patInHosId, reason, "");
+            if (strReturn == "")
+            {
+                transferRoll.ExecuteAll();
+            }
+            else
+            {
+                transferRoll.RollbackTran();
+            }
 
             string strResult = strReturn == "" ? "ok" : strReturn;
             return strResult;
@@ -848,7 +856,12 @@ namespace HISWebService
             GetHisDataObj(xmlForm);
            
             InvoiceCodeSetOperatorBL invoiceMainOperatorBl = new InvoiceCodeSetOperatorBL(hisDataObj);
-            return invoiceMainOperatorBl.GetInvoiceMainByConditions(xmlForm.outPatId, "", xmlForm.OutPatCode, 0, "", DateTime.Parse(xmlForm.beginDate), DateTime.Parse(xmlForm.endDate), 1, "0", "", false, -1, 8, "", "", "", 0, -1, -1, "", 0, 0, 0, 0, 1, false, "-1", "", "0", "-1", -1, "");
+            DateTime endDate = DateTime.Parse(xmlForm.endDate);
+            if (endDate.TimeOfDay == TimeSpan.Zero)
+            {
+                endDate = endDate.AddDays(1).AddSeconds(-1);
+            }
+            return invoiceMainOperatorBl.GetInvoiceMainByConditions(xmlForm.outPatId, "", xmlForm.OutPatCode, 0, "", DateTime.Parse(xmlForm.beginDate), endDate, 1, "0", "", false, -1, 8, "", "", "", 0, -1, -1, "", 0, 0, 0, 0, 1, false, "-1", "", "0", "-1", -1, "");
 
         }
 
@@ -1558,10 +1571,13 @@ namespace HISWebService
                         throw new Exception("发票冲0出错(写入负发票药品明细表出错)");
                     }
                 }
-                ZYHISModel.COMM.PatAccountRecords model0 = dalRecord.SelectPatAccountRecordsById(outMedList[0].AccountRecordsId);
-                model0.CreditAmount = -1 * totalAmount;
-                model0.Balance = 0;
-                patAccountRecordsBL.AddPatAccountRecordsByConsumption(model0, invoDeta);
+                if (outMedList.Count > 0)
+                {
+                    ZYHISModel.COMM.PatAccountRecords model0 = dalRecord.SelectPatAccountRecordsById(outMedList[0].AccountRecordsId);
+                    model0.CreditAmount = -1 * totalAmount;
+                    model0.Balance = 0;
+                    patAccountRecordsBL.AddPatAccountRecordsByConsumption(model0, invoDeta);
+                }
 
                 IList<OutChargeMed> outMedList2 = dalOutMed.SelectOutChargeMedsByInvoiceId(invId);
                 decimal totalAmount2 = 0;
@@ -1592,10 +1608,13 @@ namespace HISWebService
                         throw new Exception("还原原发票药品明细表出错");
                     }
                 }
-                ZYHISModel.COMM.PatAccountRecords model2 = dalRecord.SelectPatAccountRecordsById(outMedList2[0].AccountRecordsId);
-                model2.CreditAmount = -1 * totalAmount2;
-                model2.Balance = 0;
-                patAccountRecordsBL.AddPatAccountRecordsByConsumption(model2, invoDeta2);
+                if (outMedList2.Count > 0)
+                {
+                    ZYHISModel.COMM.PatAccountRecords model2 = dalRecord.SelectPatAccountRecordsById(outMedList2[0].AccountRecordsId);
+                    model2.CreditAmount = -1 * totalAmount2;
+                    model2.Balance = 0;
+                    patAccountRecordsBL.AddPatAccountRecordsByConsumption(model2, invoDeta2);
+                }
                 #endregion
                 #region 诊疗
                 decimal curTtotalAmount = 0;
@@ -1626,10 +1645,13 @@ namespace HISWebService
                         throw new Exception("发票冲0出错(写入负发票医疗项目明细表出错)");
                     }
                 }
-                ZYHISModel.COMM.PatAccountRecords model3 = dalRecord.SelectPatAccountRecordsById(outMedList3[0].AccountRecordsId);
-                model3.CreditAmount = -1 * curTtotalAmount;
-                model3.Balance = 0;
-                patAccountRecordsBL.AddPatAccountRecordsByConsumption(model3, cureInvoDeta);
+                if (outMedList3.Count > 0)
+                {
+                    ZYHISModel.COMM.PatAccountRecords model3 = dalRecord.SelectPatAccountRecordsById(outMedList3[0].AccountRecordsId);
+                    model3.CreditAmount = -1 * curTtotalAmount;
+                    model3.Balance = 0;
+                    patAccountRecordsBL.AddPatAccountRecordsByConsumption(model3, cureInvoDeta);
+                }
 
                 decimal curTtotalAmount1 = 0;
                 string cureInvoDeta1 = "";
@@ -1659,10 +1681,13 @@ namespace HISWebService
                         throw new Exception("还原原发票医疗明细表出错");
                     }
                 }
-                ZYHISModel.COMM.PatAccountRecords model30 = dalRecord.SelectPatAccountRecordsById(outMedList30[0].AccountRecordsId);
-                model30.CreditAmount = -1 * curTtotalAmount1;
-                model30.Balance = 0;
-                patAccountRecordsBL.AddPatAccountRecordsByConsumption(model30, cureInvoDeta1);
+                if (outMedList30.Count > 0)
+                {
+                    ZYHISModel.COMM.PatAccountRecords model30 = dalRecord.SelectPatAccountRecordsById(outMedList30[0].AccountRecordsId);
+                    model30.CreditAmount = -1 * curTtotalAmount1;
+                    model30.Balance = 0;
+                    patAccountRecordsBL.AddPatAccountRecordsByConsumption(model30, cureInvoDeta1);
+                }
 
                 #endregion
                 #region 支付
