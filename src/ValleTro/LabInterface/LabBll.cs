@@ -175,9 +175,9 @@ namespace HISWebService.LabInterface
                             decimal sourceBaby = System.Convert.ToDecimal(drs[j]["BABY_ID"]);
 
                             string SpeedText = "";
-                            if (dt.Rows[j]["SPEED_TEXT"].ToString() != "")
+                            if (drs[j]["SPEED_TEXT"].ToString() != "")
                             {
-                                SpeedText = speedUnitBll.GetUnitBySpeedText(dt.Rows[j]["SPEED_TEXT"].ToString());
+                                SpeedText = speedUnitBll.GetUnitBySpeedText(drs[j]["SPEED_TEXT"].ToString());
                             }
                             decimal speed = decimal.MinusOne;
                             decimal mySpeedId = decimal.MinusOne;
@@ -186,13 +186,13 @@ namespace HISWebService.LabInterface
                                 if (SpeedText == item.Key)
                                 {
                                     mySpeedId = item.Value;
-                                    if (dt.Rows[j]["SPEED"].ToString() == "0" || dt.Rows[j]["SPEED"].ToString() == "-1")
+                                    if (drs[j]["SPEED"].ToString() == "0" || drs[j]["SPEED"].ToString() == "-1")
                                     {
                                         speed = decimal.MinusOne;
                                     }
                                     else
                                     {
-                                        speed = System.Convert.ToDecimal(dt.Rows[j]["SPEED"]) / mySpeedId;
+                                        speed = System.Convert.ToDecimal(drs[j]["SPEED"]) / mySpeedId;
                                     }
                                     break;
                                 }
