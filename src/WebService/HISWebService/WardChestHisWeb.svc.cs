@@ -488,7 +488,8 @@ namespace HISWebService.Drug
                     }
                     else
                     {
-                        if (!dicStockBill.ContainsKey(outDeptId))
+                        string billKey = outDeptId + "_" + drugId;
+                        if (!dicStockBill.ContainsKey(billKey))
                         {
                             ParamStockRemvoalBillSave ParamStockBill = new ParamStockRemvoalBillSave();
                             ParamStockBill.DeptIn = drugId;
@@ -497,19 +498,19 @@ namespace HISWebService.Drug
                             ParamStockBill.Mark = "病区柜接口自动生成";
                             ParamStockBill.IsRefund = false;
 
-                            dicStockBill.Add(outDeptId, ParamStockBill);
+                            dicStockBill.Add(billKey, ParamStockBill);
                         }
                         ParamStockRemvoalDetail newModel = new ParamStockRemvoalDetail();
                         newModel.DetailMemo = "";
                         newModel.DrugSpecId = Convert.ToDecimal(druginfo);
                         newModel.Quantity = num;
                         newModel.StockId = Convert.ToDecimal(stockId);
-                        if (dicStockBill[outDeptId].Details == null)
-                            dicStockBill[outDeptId].Details = new List<ParamStockRemvoalDetail>();
-                        dicStockBill[outDeptId].Details.Add(newModel);
+                        if (dicStockBill[billKey].Details == null)
+                            dicStockBill[billKey].Details = new List<ParamStockRemvoalDetail>();
+                        dicStockBill[billKey].Details.Add(newModel);
 
-                        if (!dicStockIdAndSDrugPackageDept.ContainsKey(stockId))
-                            dicStockIdAndSDrugPackageDept.Add(stockId, key);
+                        if (!dicStockIdAndSDrugPackageDept.ContainsKey(billKey + "_" + stockId))
+                            dicStockIdAndSDrugPackageDept.Add(billKey + "_" + stockId, key);
                         break;
                     }
                 }
@@ -519,13 +520,13 @@ namespace HISWebService.Drug
             {
                 decimal id = -1;
                 ParamStockRemvoalBillSave parStockBill = dicStockBill[key];
-                DepartmentType deptType = dicDeptType[key];
+                DepartmentType deptType = dicDeptType[parStockBill.DeptOut];
                 int outClassId = deptType == DepartmentType.Storage ? 10 : (deptType == DepartmentType.Pharmacy ? 0 : -1);
                 string failMes = SRBL.SaveOutStorgeBill2(parStockBill, deptType, outClassId, ref id);
                 for (int j = 0; j < parStockBill.Details.Count; j++) 
                 {
                     ParamStockRemvoalDetail stockRem = parStockBill.Details[j];
-                    string sIndex = dicStockIdAndSDrugPackageDept[stockRem.StockId.ToString("G0")];
+                    string sIndex = dicStockIdAndSDrugPackageDept[key + "_" + stockRem.StockId.ToString("G0")];
                     if (id > 0)
                     {
                         dicDrugSendOK.Add(sIndex, new List<string>());
@@ -819,7 +820,7 @@ namespace HISWebService.Drug
                         case "BILL_MAIN_ID":
                             outMainId = Convert.ToDecimal(nodeValue);
                             break;
-                        case "StorageDeptId":
+                        case "BillType":
                             phixam = nodeValue;
                             break;
                         default:        //其他参数不用处理
