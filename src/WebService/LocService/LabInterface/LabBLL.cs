@@ -170,7 +170,7 @@ namespace HISWebService.LabInterface
                     if (GetXmlNode(node, "data", "FlagContinued") != null)
                     {
                         string val = GetXmlNodeValue(node, "data", "FlagContinued");
-                        flagIsContinued = Convert.ToBoolean(val == string.Empty ? "false" : val);
+                        flagIsContinued = val == "1" || val.Trim().ToUpper() == "TRUE";
                     }
                     if (GetXmlNode(node, "data", "FlagStatus4") != null && GetXmlNodeValue(node, "data", "FlagStatus4") != "")
                     {
