@@ -426,6 +426,8 @@ namespace HISWebService.NetPay
                 {
                     if (netPay.CancelMobilePayment(mobileReq))
                     {
+                        record.TradeStatus = 6;
+                        mobileBL.UpdateMobilePaymentRecord(record);
                         return "<root><flagSuc>10004</flagSuc><errMsg>HIS结算失败，支付撤销成功！</errMsg></root>";
                     }
                     else
