@@ -227,7 +227,7 @@ namespace HISWebService.WebServiceForPelsaDex
             strb.Append("<output>");
             strb.Append("<FlagSuc>" + FlagSuc + "</FlagSuc>");
             strb.Append("<ReturnValue>" + ReturnValue + "</ReturnValue>");
-            strb.Append("<ErrMsg>" + ErrMsg + "</ErrMsg>");
+            strb.Append("<ErrMsg>" + System.Security.SecurityElement.Escape(ErrMsg) + "</ErrMsg>");
             strb.Append("</output>");
             return strb.ToString();
         }
