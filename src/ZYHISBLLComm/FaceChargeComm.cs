@@ -269,7 +269,7 @@ namespace ZYHISBLLComm
                 IOutOrderChargeTmpDAL tmpDAL = GetDALInstance<IOutOrderChargeTmpDAL>(tran);
                 List<decimal> autoIds = chargeTmpIds.Concat(otherChargeTmpIds).ToList();
                 List<OutOrderChargeTmp> tmps = tmpDAL.SelectOutOrderChargeTmpsByPatId(outPatId)
-                    .Where(t => autoIds.Contains(t.AutoId) || (orderIds.Count > 0 ? orderIds.Contains(t.OrderId) : autoIds.Count == 0 && t.ExeDeptId == hisDataObj.DeptId)).ToList();
+                    .Where(t => autoIds.Contains(t.AutoId) || (orderIds.Count > 0 ? orderIds.Contains(t.OrderId) : t.ExeDeptId == hisDataObj.DeptId)).ToList();
                 if (tmps.Count == 0)
                 {
                     return "没有要收费的项目";
