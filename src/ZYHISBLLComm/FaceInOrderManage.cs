@@ -165,7 +165,10 @@ namespace ZYHISBLLComm
                 tf.RollbackTran();
                 return "没有可签名的医嘱！";
             }
-            tf.ExecuteAll();
+            if (!tf.ExecuteAll())
+            {
+                return "护士签名医嘱失败！";
+            }
             return "";
         }
 
@@ -237,7 +240,10 @@ namespace ZYHISBLLComm
                 inOrderDAL.InsertInOrderExtend(order.InOrderExtendModel);
                 docOrderDAL.UpdateDocOrderCopySign(order.DocOrderId, hisDataObj.UserSysId, hisDataObj.DateTimeNow);
             }
-            tf.ExecuteAll();
+            if (!tf.ExecuteAll())
+            {
+                return "抄转医嘱失败！";
+            }
             param.IsCopySuccess = true;
             if (param.IsOpenAutoExec)
             {
