@@ -55,7 +55,7 @@ namespace ZYHISBLLComm
             {
                 return CashTmpChargeToInvoice(chargeTmpList, patId, isCardPay, true);
             }
-            return CreateInvoice(LoadChargeTmps(chargeTmpList, patId), patId, payments, true);
+            return CashTmpChargeToInvoice(chargeTmpList, patId, payments);
         }
 
         /// <summary>
