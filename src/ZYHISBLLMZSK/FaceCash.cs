@@ -103,7 +103,12 @@ namespace ZYHISBLLMZSK
                     return false;
                 }
             }
-            return tran.ExecuteAll();
+            if (!tran.ExecuteAll())
+            {
+                message = "换卡失败！";
+                return false;
+            }
+            return true;
         }
 
         /// <summary>
@@ -213,9 +218,9 @@ namespace ZYHISBLLMZSK
                 tran.RollbackTran();
                 throw;
             }
-            if (tran != transfer)
+            if (tran != transfer && !tran.ExecuteAll())
             {
-                tran.ExecuteAll();
+                throw new Exception("充值保存失败");
             }
             return prepayRecord.OutPrepayId;
         }
