@@ -39,7 +39,10 @@ namespace ZYHISBLLMZSK
             try
             {
                 OutChargeMain reissue = new FaceOutPrepay(tran, hisDataObj).RefundInvoice(invoiceId, new Dictionary<decimal, decimal>(), medPayments, netBillNo);
-                tran.ExecuteAll();
+                if (!tran.ExecuteAll())
+                {
+                    throw new Exception("发票" + invoiceId + "退费重开保存失败");
+                }
                 return new ResultOutRefund { IsSucess = true, PrintInvoiceIdList = reissue.InvoiceId.ToString() };
             }
             catch (Exception)
