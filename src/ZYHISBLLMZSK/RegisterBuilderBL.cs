@@ -115,7 +115,11 @@ namespace ZYHISBLLMZSK
                 transfer.RollbackTran();
                 return "程序错误|" + ex.Message;
             }
-            transfer.ExecuteAll();
+            if (!transfer.ExecuteAll())
+            {
+                transfer.RollbackTran();
+                return "程序错误|提交事务失败";
+            }
             return (register.InvoiceId > 0 ? register.InvoiceId.ToString() : "不含费用") + "|" + register.RegisterId + "|" + outPat.OutPatId + "|" + outPat.OutCardId + "|" + register.Amount;
         }
 
