@@ -34,6 +34,7 @@ namespace ZYUtilTools
                 {
                     System.Type type = System.Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
                     p.SetValue(model, type == typeof(bool) ? child.InnerText == "1" || child.InnerText.ToLower() == "true"
+                        : type.IsEnum ? System.Enum.Parse(type, child.InnerText)
                         : System.Convert.ChangeType(child.InnerText, type));
                 }
             }
