@@ -118,20 +118,26 @@ namespace ZYUtilTools
             {
                 return true;
             }
+            bool done = false;
             try
             {
                 Run(Connection, "RELEASE " + savepoint);
+                done = true;
                 return true;
             }
             catch (SqliteException ex)
             {
                 //外层保存点已先提交时本保存点已随之提交
-                return ex.Message.Contains("no such savepoint");
+                done = ex.Message.Contains("no such savepoint");
+                return done;
             }
             finally
             {
-                savepoint = null;
-                openSavepoints = Math.Max(0, openSavepoints - 1);
+                if (done)
+                {
+                    savepoint = null;
+                    openSavepoints = Math.Max(0, openSavepoints - 1);
+                }
             }
         }
 
