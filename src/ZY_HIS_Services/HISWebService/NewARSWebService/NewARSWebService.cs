@@ -655,7 +655,7 @@ namespace HISWebService.NewARSWebService
                 this.hisDataObj = new HISDataObj(LocDataBaseInfo.GetDataBaseNow());
                 //(1)加号
                 //走bll
-                OutWatchScheduleBL bll = new OutWatchScheduleBL(hisDataObj);
+                OutWatchScheduleBL bll = new OutWatchScheduleBL(itransfer, hisDataObj);
                 bool iresult = bll.AddRegistrationLimitsInfo(request.SchedulingCode, Convert.ToInt32(request.SourceNumber));
                 //(2)下沉号源
                 if (iresult)
@@ -1408,7 +1408,14 @@ namespace HISWebService.NewARSWebService
             }
 
             strXml.Append("</root>");
-            hisInterFace.AddBanServiceLog(xml, strXml.ToString(), entity.UserSysId, "NewARSWebService.ExecRegister", "执行挂号");
+            try
+            {
+                hisInterFace.AddBanServiceLog(xml, strXml.ToString(), entity.UserSysId, "NewARSWebService.ExecRegister", "执行挂号");
+            }
+            catch (Exception er)
+            {
+                ErrorLog.AddErrorLog("ExecRegister", xml + ":" + strXml.ToString(), "写入执行挂号出参失败！");
+            }
             return strXml.ToString();
 
         }
@@ -1684,7 +1691,7 @@ namespace HISWebService.NewARSWebService
 
             if (ds != null && ds.Tables[0].Rows.Count > 0)
             {
-                strXml.Append("<IsSuccess></IsSuccess>");
+                strXml.Append("<IsSuccess>1</IsSuccess>");
                 strXml.Append("<ErrMsg></ErrMsg>");
                 strXml.Append("<Dept>");
                 foreach (DataRow dr in ds.Tables[0].Rows)
