@@ -378,7 +378,10 @@ namespace HISWebService.BankHos
                     sbrtn.Append("<RespCode>10000</RespCode>");
                     sbrtn.Append("<RespMessage>成功</RespMessage>");
 
-                    foreach (DataRow drdoc in Ds.Tables[0].Rows)
+                    string sDocFilter = "";
+                    if (sDocCode != "") sDocFilter = "USER_SYS_ID = '" + sDocCode.Replace("'", "''") + "'";
+                    if (sDocName != "") sDocFilter += (sDocFilter != "" ? " AND " : "") + "UESR_NAME LIKE '%" + sDocName.Replace("'", "''") + "%'";
+                    foreach (DataRow drdoc in Ds.Tables[0].Select(sDocFilter))
                     {
                         sbrtn.Append("<Doctor><DocCode>" + drdoc["USER_SYS_ID"].ToString());
                         sbrtn.Append("</DocCode><DocName>" + drdoc["UESR_NAME"].ToString());
@@ -500,7 +503,7 @@ namespace HISWebService.BankHos
                     foreach (DataRow drSch in Ds.Tables[0].Rows)
                     {
                         sbrtn.Append("<Sch><SID>" + drSch["WATCH_SCHEDULE_ID"].ToString());
-                        sbrtn.Append("</SID><Date>" + drSch["WORK_DATE"].ToString());
+                        sbrtn.Append("</SID><Date>" + Convert.ToDateTime(drSch["WORK_DATE"]).ToString("yyyy-MM-dd"));
                         sbrtn.Append("</Date><TID>" + "1");
                         sbrtn.Append("</TID><STime>" + Convert.ToDateTime(drSch["CYCLE_START"]).ToString("HH:mm:ss"));
                         sbrtn.Append("</STime><ETime>" + Convert.ToDateTime(drSch["CYCLE_END"]).ToString("HH:mm:ss"));
