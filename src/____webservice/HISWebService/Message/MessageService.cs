@@ -717,6 +717,11 @@ namespace HISWebService.Message
             {
                 errMsg = e.Message;
                 ErrorLog.AddErrorLog("EMRMessage", e, "MessageService");
+                isAddResult = false;
+            }
+            if (isAddResult == false)
+            {
+                throw (new Exception(errMsg));
             }
 
 
