@@ -278,6 +278,7 @@ namespace HISWebService.LabInterface
                 {
                     throw new Exception("工作人员系统账号信息已经作废！");
                 }
+                this.hisDataObj.DeptId = OperatorMap.DeptId; //发送部门id 
                 hisDataObj.HospitalId = OperatorMap.HospitalId;
                 if (!string.IsNullOrEmpty(InValue))
                 {
