@@ -73,6 +73,11 @@ namespace HISWebService.ServiceforHLHT.DTO
         public string ResourceSlottimeFrameremainNumber { get; set; }
 
         
+        private static string Esc(string s)
+        {
+            return System.Security.SecurityElement.Escape(s);
+        }
+
         public override string ToString()
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
@@ -86,7 +91,7 @@ namespace HISWebService.ServiceforHLHT.DTO
             sb.Append("<!--processingCode - 处理代码。标识此消息是否是产品、训练、调试系统的一部分。D：调试；P：产品；T：训练-->");
             sb.Append("<processingCode code =\"P\"/>");
             sb.Append("<!--processingModeCode - 处理模型代码。定义此消息是一个文档处理还是一个初始装载的一部分。A：存档；I：初始装载；R：从存档中恢复；T：当前处理，间隔传递。-->");
-            sb.Append("<processingMode/>"); 
+            sb.Append("<processingModeCode/>"); 
             sb.Append("<!--acceptAckCode - 接收确认类型 AL：总是确认；NE：从不确认；ER：仅在错误 / 或拒绝时确认；SU：仅在成功完成时确认。-->");
             sb.Append("<acceptAckCode code = \"AL\"/>");
             sb.Append("<receiver typeCode = \"RCV\">");
@@ -107,12 +112,12 @@ namespace HISWebService.ServiceforHLHT.DTO
             sb.Append("<dataEnterer typeCode = \"ENT\">");
             sb.Append("<assignedPerson classCode = \"ASSIGNED\">");
             sb.Append("<id>");
-            sb.AppendFormat("<item root = \"2.16.156.10011.1.4\" extension = \"{0}\"/>",AssignedPersonid);
+            sb.AppendFormat("<item root = \"2.16.156.10011.1.4\" extension = \"{0}\"/>",Esc(AssignedPersonid));
             sb.Append("</id>");
             sb.Append("<assignedPerson classCode = \"PSN\" determinerCode = \"INSTANCE\">");
             sb.Append("<name>");
             sb.Append("<item>");
-            sb.AppendFormat("<part value = \"{0}\"/>",AssignedPersonname);
+            sb.AppendFormat("<part value = \"{0}\"/>",Esc(AssignedPersonname));
             sb.Append("</item>");
             sb.Append("</name>");
             sb.Append("</assignedPerson>");
@@ -124,21 +129,21 @@ namespace HISWebService.ServiceforHLHT.DTO
             sb.Append("<resourceSlot classCode = \"SLOT\" moodCode = \"EVN\">");
             sb.Append("<id>");
             sb.Append("<!--排班标识-->");
-            sb.AppendFormat("<item root = \"2.16.156.10011.2.5.1.20\" extension = \"{0}\"/>",ResourceSlotid);
+            sb.AppendFormat("<item root = \"2.16.156.10011.2.5.1.20\" extension = \"{0}\"/>",Esc(ResourceSlotid));
             sb.Append("</id>");
             sb.Append("<!--亚专业-->");
-            sb.AppendFormat("<profession code = \"{0}\" codeSystem = \"2.16.156.10011.2.3.2.62\" codeSystemName = \"医疗卫生机构业务科室分类与代码表\">",ResourceSlotprofession);
-            sb.AppendFormat("<displayName value = \"{0}\"/>",ResourceSlotprofessiondisplayName);
+            sb.AppendFormat("<profession code = \"{0}\" codeSystem = \"2.16.156.10011.2.3.2.62\" codeSystemName = \"医疗卫生机构业务科室分类与代码表\">",Esc(ResourceSlotprofession));
+            sb.AppendFormat("<displayName value = \"{0}\"/>",Esc(ResourceSlotprofessiondisplayName));
             sb.Append("</profession>");
             sb.Append("<!--资源总数-->");
-            sb.AppendFormat("<totalNumber value = \"{0}\"/>",ResourceSlottotalNumber);
+            sb.AppendFormat("<totalNumber value = \"{0}\"/>",Esc(ResourceSlottotalNumber));
             sb.Append("<deptId>");
             sb.Append("<!--科室标识-->");
-            sb.AppendFormat("<item root = \"2.16.156.10011.1.26\" extension = \"{0}\"/>",ResourceSlotdeptId);
+            sb.AppendFormat("<item root = \"2.16.156.10011.1.26\" extension = \"{0}\"/>",Esc(ResourceSlotdeptId));
             sb.Append("</deptId>");
             sb.Append("<!--资源级别-->");
-            sb.AppendFormat("<code code = \"{0}\" codeSystem = \"2.16.156.10011.2.5.1.21\" codeSystemName = \"资源级别代码\" >",ResourceSlotcode);
-            sb.AppendFormat("<displayName value = \"{0}\"/>",ResourceSlotcodedisplayName);
+            sb.AppendFormat("<code code = \"{0}\" codeSystem = \"2.16.156.10011.2.5.1.21\" codeSystemName = \"资源级别代码\" >",Esc(ResourceSlotcode));
+            sb.AppendFormat("<displayName value = \"{0}\"/>",Esc(ResourceSlotcodedisplayName));
             sb.Append("</code>");
             sb.Append("<statusCode/>");
             sb.Append("<effectiveTime/>");
@@ -148,21 +153,21 @@ namespace HISWebService.ServiceforHLHT.DTO
             sb.Append("<IdentifiedEntity classCode = \"CONS\">");
             sb.Append("<!--出诊医生医护人员标识-->");
             sb.Append("<id>");
-            sb.AppendFormat("<item root = \"2.16.156.10011.1.4\" extension = \"{0}\"/>",IdentifiedEntityid);
+            sb.AppendFormat("<item root = \"2.16.156.10011.1.4\" extension = \"{0}\"/>",Esc(IdentifiedEntityid));
             sb.Append("</id>");
             sb.Append("<!--专业职务类别-->");
-            sb.AppendFormat("<code code = \"{0}\" codeSystem = \"2.16.156.10011.2.3.1.209\" codeSystemName = \"专业技术职务类别代码表\">",IdentifiedEntitycode);
-            sb.AppendFormat("<displayName value = \"{0}\"/>",IdentifiedEntitycodedisplayName);
+            sb.AppendFormat("<code code = \"{0}\" codeSystem = \"2.16.156.10011.2.3.1.209\" codeSystemName = \"专业技术职务类别代码表\">",Esc(IdentifiedEntitycode));
+            sb.AppendFormat("<displayName value = \"{0}\"/>",Esc(IdentifiedEntitycodedisplayName));
             sb.Append("</code>");
             sb.Append("<Person classCode = \"PSN\" determinerCode = \"INSTANCE\">");
             sb.Append("<!--身份证号-->");
             sb.Append("<id>");
-            sb.AppendFormat("<item root = \"2.16.156.10011.1.3\" extension = \"{0}\"/>",IdentifiedEntityPersonid);
+            sb.AppendFormat("<item root = \"2.16.156.10011.1.3\" extension = \"{0}\"/>",Esc(IdentifiedEntityPersonid));
             sb.Append("</id>");
             sb.Append("<!--出诊医生姓名-->");
             sb.Append("<name>");
             sb.Append("<item>");
-            sb.AppendFormat("<part value = \"{0}\"/>",IdentifiedEntityPersonname);
+            sb.AppendFormat("<part value = \"{0}\"/>",Esc(IdentifiedEntityPersonname));
             sb.Append("</item>");
             sb.Append("</name>");
             sb.Append("</Person>");
@@ -171,18 +176,18 @@ namespace HISWebService.ServiceforHLHT.DTO
             sb.Append("<!--分时段信息 1..* -->");
             sb.Append("<timeFrame>");
             sb.Append("<!--分时段资源类型-->");
-            sb.AppendFormat("<code code = \"{0}\" codeSystem = \"2.16.156.10011.2.5.1.22\" codeSystemName = \"排班资源类型代码\">",ResourceSlottimeFramecode);
-            sb.AppendFormat("<displayName value = \"{0}\"/>",ResourceSlottimeFramecodeoriginalText);
+            sb.AppendFormat("<code code = \"{0}\" codeSystem = \"2.16.156.10011.2.5.1.22\" codeSystemName = \"排班资源类型代码\">",Esc(ResourceSlottimeFramecode));
+            sb.AppendFormat("<displayName value = \"{0}\"/>",Esc(ResourceSlottimeFramecodeoriginalText));
             sb.Append("</code>");
             sb.Append("<!--分时段资源总数-->");
-            sb.AppendFormat("<totalFrameNumber value = \"{0}\"/>",ResourceSlottimeFrametotalFrameNumber);
+            sb.AppendFormat("<totalFrameNumber value = \"{0}\"/>",Esc(ResourceSlottimeFrametotalFrameNumber));
             sb.Append("<!--排班开始、结束日期时间-->");
             sb.Append("<effectiveTime>");
-            sb.AppendFormat("<low value = \"{0}\"/>",ResourceSlottimeFrameeffectiveTimelow);
-            sb.AppendFormat("<high value = \"{0}\"/>",ResourceSlottimeFrameeffectiveTimehigh);
+            sb.AppendFormat("<low value = \"{0}\"/>",Esc(ResourceSlottimeFrameeffectiveTimelow));
+            sb.AppendFormat("<high value = \"{0}\"/>",Esc(ResourceSlottimeFrameeffectiveTimehigh));
             sb.Append("</effectiveTime>");
             sb.Append("<!--剩余号数-->");
-            sb.AppendFormat("<remainNumber value = \"{0}\"/>",ResourceSlottimeFrameremainNumber);
+            sb.AppendFormat("<remainNumber value = \"{0}\"/>",Esc(ResourceSlottimeFrameremainNumber));
             sb.Append("</timeFrame>");
             sb.Append("</resourceSlot>");
             sb.Append("</schedule>");
