@@ -382,7 +382,7 @@ namespace HISWebService.LabInterface
                     {
                         MainOrderId = createSerial.GetNewSerial("OUT_ORDER_ID");
                         MainOrderNo = (decimal)mainOrder.SelectMaxMainOrderNo(OutPatId, CardId);
-                        MainOrderNo = MainOrderNo + 1;
+                        MainOrderNo = MainOrderNo + 1 + MainOrdersList.Count;
                     }
                     temp.MainOrderId = MainOrderId;
                     temp.MainOrderNo = MainOrderNo;

@@ -609,7 +609,7 @@ namespace HISWebService.LabInterface
                     {
                         MaxMainorderId = iSerial.GetNewSerial("OUT_ORDER_ID");
                         prescriptionNo = Convert.ToDecimal(mainOrderDAL.SelectMaxMainOrderNo(OutPatId, CardId));
-                        prescriptionNo = prescriptionNo + 1;
+                        prescriptionNo = prescriptionNo + 1 + MainList.Count;
                     }
                     model.MainOrderId = MaxMainorderId;//自增序列 传入的ID作为医嘱序列生成的标识
                     model.MainOrderNo = prescriptionNo;//每次开，都从1开始序列自增
