@@ -33,7 +33,7 @@ namespace HISWebService.ServiceforHLHT.DTO
             sb.AppendFormat("<effectiveTime value=\"{0}\"/>",Patient.EffectiveTime); //创建当前 ID 时间
             sb.Append("<patientPerson>");
             sb.AppendFormat("<id root=\"2.16.156.10011.1.3\" extension=\"{0}\"/>", Patient.PatientPerson.Id); //公民身份号码
-            sb.AppendFormat("<name use=\"L\">{0}</name>", Patient.PatientPerson.Name); //姓名
+            sb.AppendFormat("<name use=\"L\">{0}</name>", System.Security.SecurityElement.Escape(Patient.PatientPerson.Name)); //姓名
             sb.AppendFormat("<telecom value=\"{0}\" use=\"H\"/>", Patient.PatientPerson.Telecom); //电话号码
             sb.AppendFormat("<administrativeGenderCode code=\"{0}\" codeSystem=\"2.16.156.10011.2.3.3.4\" codeSystemName=\"{2}\" displayName=\"{1}\"/>", Patient.PatientPerson.AdministrativeGender.Code, Patient.PatientPerson.AdministrativeGender.Name, Patient.PatientPerson.AdministrativeGender.CodeSystemName); //GB/T2261.1
             sb.AppendFormat("<birthTime value=\"{0}\"/>", Patient.PatientPerson.BirthTime);
@@ -77,7 +77,7 @@ namespace HISWebService.ServiceforHLHT.DTO
             sb.Append("</patient></subject1>");
             sb.Append("<author typeCode=\"AUT\"><assignedEntity classCode=\"ASSIGNED\">"); //创建者
             sb.AppendFormat("<id root=\"2.16.156.10011.0.3.2\" extension=\"{0}\"/>", Patient.PatientPerson.assignedEntity.Code); //指定者的 ID
-            sb.AppendFormat("<assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name use=\"L\">{0}</name> </assignedPerson>", Patient.PatientPerson.assignedEntity.Name); //姓名
+            sb.AppendFormat("<assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name use=\"L\">{0}</name> </assignedPerson>", System.Security.SecurityElement.Escape(Patient.PatientPerson.assignedEntity.Name)); //姓名
             sb.Append("</assignedEntity> </author> </registrationRequest> </subject> </controlActProcess> </PRPA_IN201311UV02>");
             return sb.ToString();
         }

@@ -71,7 +71,7 @@ namespace HISWebService.ServiceforHLHT.DTO
             sb.Append(
                 @"<patient classCode=""PSN"" determinerCode=""INSTANCE"">");
             sb.AppendFormat(@"<id root=""2.16.156.10011.1.3"" extension=""{0}""/>", IdCardNo);
-            sb.AppendFormat(@"<name>{0}</name>", OutPatName);
+            sb.AppendFormat(@"<name>{0}</name>", System.Security.SecurityElement.Escape(OutPatName));
             sb.AppendFormat(@"<administrativeGenderCode code=""{0}"" codeSystem=""{1}"" codeSystemName=""{2}"" displayName=""{3}"" /> ",
                 Sex.code, Sex.syscode, Sex.sysname, Sex.name);
             sb.AppendFormat("<age unit=\"岁\" value=\"{0}\"/>", Age);
@@ -111,7 +111,7 @@ namespace HISWebService.ServiceforHLHT.DTO
             sb.Append("<relatedDocument typeCode=\"RPLC\"><parentDocument><id/><setId/><versionNumber/></parentDocument></relatedDocument>");
             sb.Append("\t<component> <structuredBody> ");
             sb.AppendFormat("<component> <section> <code code=\"29548-5\" displayName=\"Diagnosis\"  codeSystem=\"2.16.840.1.113883.6.1\" codeSystemName=\"LOINC\"/> <text/> <entry> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE05.01.024.00\"  displayName=\"西医诊断编码\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\"/> <value xsi:type=\"CD\" code=\"{0}\" codeSystem=\"2.16.156.10011.2.3.3.11\" codeSystemName=\"ICD-10\" displayName=\"{1}\" /> </observation> </entry>  <entry> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE05.10.130.00\"  codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\" displayName=\"中医诊断病名代码\"><qualifier><name displayName=\"中医诊断病名代码\"></name></qualifier></code> <value xsi:type=\"CD\" code=\"{2}\" codeSystem=\"{4}\" codeSystemName=\"{5}\" displayName=\"{3}\" /> </observation> </entry>  <entry> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE05.10.130.00\"  codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\" displayName=\"中医证候代码\"><qualifier><name displayName=\"中医证候代码\"></name></qualifier></code> <value xsi:type=\"CD\" code=\"{6}\" displayName=\"{7}\"  codeSystem=\"{8}\" codeSystemName=\"{9}\"/> </observation> </entry>  </section> </component>",
-                WestDiagnosisCode, WestDiagnosisName, CnDiagnosis.code, CnDiagnosis.name, CnDiagnosis.syscode, CnDiagnosis.sysname, TcmSyndrome.code, TcmSyndrome.name, TcmSyndrome.syscode, TcmSyndrome.sysname);
+                WestDiagnosisCode, System.Security.SecurityElement.Escape(WestDiagnosisName), CnDiagnosis.code, CnDiagnosis.name, CnDiagnosis.syscode, CnDiagnosis.sysname, TcmSyndrome.code, TcmSyndrome.name, TcmSyndrome.syscode, TcmSyndrome.sysname);
            
             sb.Append("<component> <section> <code code=\"10160-0\" displayName=\"HISTORY OF MEDICATION USE\" codeSystem=\"2.16.840.1.113883.6.1\" codeSystemName=\"LOINC\"/> <text/><entry> <substanceAdministration classCode=\"SBADM\" moodCode=\"EVN\"> <text/> ");
             sb.AppendFormat("<routeCode code=\"{0}\"  displayName=\"{1}\" codeSystem=\"{2}\" codeSystemName=\"{3}\"/> ", MedicationUse.code, MedicationUse.name, MedicationUse.syscode, MedicationUse.sysname);
@@ -138,7 +138,7 @@ namespace HISWebService.ServiceforHLHT.DTO
 
             sb.AppendFormat(
                 "<component> <section> <code code=\"18776-5\" displayName=\"TREATMENT PLAN\" codeSystem=\"2.16.840.1.113883.6.1\" codeSystemName=\"LOINC\"/> <text/> <entry> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE06.00.179.00\" displayName=\"处方备注信息\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\"/> <value xsi:type=\"ST\">{0}</value> </observation> </entry> <entry> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE06.00.300.00\" displayName=\"治则治法\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\"/> <value xsi:type=\"ST\"></value> </observation> </entry> </section> </component> ",
-                Memo);
+                System.Security.SecurityElement.Escape(Memo));
             sb.Append("</structuredBody> </component> </ClinicalDocument> ");
             return sb.ToString();
         }
