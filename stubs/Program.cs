@@ -53,11 +53,19 @@ namespace Stubs
                     {
                         return;
                     }
-                    string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                    byte[] answer = Encoding.UTF8.GetBytes(handle(context.Request, body));
-                    context.Response.ContentType = "application/json; charset=utf-8";
-                    context.Response.OutputStream.Write(answer, 0, answer.Length);
-                    context.Response.Close();
+                    try
+                    {
+                        string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                        byte[] answer = Encoding.UTF8.GetBytes(handle(context.Request, body));
+                        context.Response.ContentType = "application/json; charset=utf-8";
+                        context.Response.OutputStream.Write(answer, 0, answer.Length);
+                        context.Response.Close();
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine(e);
+                        context.Response.Abort();
+                    }
                 }
             }) { IsBackground = true }.Start();
             return listener;
