@@ -194,5 +194,16 @@ namespace HISWebService.Tests.BankHos
             Assert.Equal("该患者没有费用信息！", (string)Call("401", Query("2024-03-02")).Element("ErrMsg"));
             Assert.Equal("该就诊卡当前不可用或未签约！", (string)Call("401", Query("2024-03-31").Replace("6222", "6999")).Element("ErrMsg"));
         }
+
+        [Fact]
+        public void SelectPatInfoAnswersWellFormedXmlForAnUnknownCardInARequestWithAnXmlDeclaration()
+        {
+            string returnStr;
+            string answer = new BHService().BankHosCommService("101", "<?xml version=\"1.0\" encoding=\"utf-8\"?><data><BankCardNo>6999</BankCardNo><HisCardNo></HisCardNo></data>", out returnStr);
+
+            XElement output = XElement.Parse(answer);
+            Assert.Equal("0", (string)output.Element("ReturnValue"));
+            Assert.StartsWith("未能读取患者信息！6999,<?xml", (string)output.Element("ErrMsg"));
+        }
     }
 }

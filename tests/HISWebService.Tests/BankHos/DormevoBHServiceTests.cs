@@ -487,5 +487,15 @@ namespace HISWebService.Tests.BankHos
             Assert.Equal(new object[] { 9L, "6222000011112222", 15m, "T01", "P01", "5", 2L }, settle.ItemArray);
             Assert.Contains("卡类型不正确", service.ExecRegister(Register("1", "15").Replace("<CardType>0", "<CardType>1")));
         }
+
+        [Fact]
+        public void ExecCardRechargeOfAnotherWayBooksTheAmountWithTheGivenPayType()
+        {
+            Assert.Equal("1", Status(service.ExecCardRecharge(Recharge("3", "40", "B006", "3"))));
+
+            Assert.Equal(90m, Scalar("SELECT BALANCE FROM PAT_ACCOUNT WHERE PAT_ACCOUNT_ID = 9"));
+            Assert.Equal(new object[] { 40m, 3L, 40m }, Rows("SELECT R.AMOUNT, Y.PAY_TYPE_ID, Y.AMOUNT FROM OUT_PREPAY_RECORD R"
+                + " JOIN OUT_PREPAY_PAYMENT_RECORD Y ON Y.OUT_PREPAY_ID = R.OUT_PREPAY_ID WHERE Y.BUSINESS_NO = 'B006'")[0].ItemArray);
+        }
     }
 }

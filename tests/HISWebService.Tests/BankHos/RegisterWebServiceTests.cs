@@ -213,5 +213,16 @@ namespace HISWebService.Tests.BankHos
             Assert.Equal(0, Rows("SELECT * FROM REGISTER WHERE FLAG_INVALID = 1").Count);
             Assert.Equal(0, Rows("SELECT * FROM OUT_CHARGE_MAIN WHERE INVOICE_STATUS <> 0").Count);
         }
+
+        [Fact]
+        public void ExecAppointmentRegisterOfAClassWithoutChargesWhenChargeIsZeroIsProduceInvoice()
+        {
+            SetConfig("RegisterSet", "ChargeIsZeroIsProduceInvoice", "1");
+
+            XElement free = Register(registerClassId: 4, amount: "0");
+
+            Assert.Equal("10001", (string)free.Element("flagSuc"));
+            Assert.Equal(1, Rows("SELECT * FROM REGISTER WHERE REGISTER_CLASS_ID = 4").Count);
+        }
     }
 }

@@ -161,5 +161,15 @@ namespace HISWebService.Tests.BankHos
             Assert.Equal("-20000", (string)refused.Element("RespCode"));
             Assert.Equal("输入参数不正确:医院ID不能为空", (string)refused.Element("RespMessage"));
         }
+
+        [Fact]
+        public void QueryDoctorGivesOnlyTheAskedDoctor()
+        {
+            string request = Req("1002", "<HosID>H1</HosID><Type>0</Type><DeptCode>K1</DeptCode><DoctorCode>D2</DoctorCode><DoctorName></DoctorName>");
+
+            XElement answer = XElement.Parse(new SelderaYYService().QueryDoctor(request));
+
+            Assert.Equal("D2", (string)Assert.Single(answer.Elements("Doctor")).Element("DocCode"));
+        }
     }
 }

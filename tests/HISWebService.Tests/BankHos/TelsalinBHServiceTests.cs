@@ -336,5 +336,16 @@ namespace HISWebService.Tests.BankHos
                 new[] { "ReceiptNo", "ItemName", "ItemSpecs", "ItemQty", "ItemUnit", "Cost" }.Select(n => (string)record.Element(n)));
             Assert.Equal("没有费用记录", (string)Answer(service.QueryFeeDetailRecord(Request("<PatientID>9</PatientID><BeginDate>2020-01-01</BeginDate><EndDate>2020-12-31</EndDate>"))).Element("ErrorMsg"));
         }
+
+        [Fact]
+        public void QueryFeeDetailRecordTakesAPlainEndDateAsTheWholeDay()
+        {
+            PendingCharges();
+            Pay("F005", "40");
+
+            XElement answer = Answer(service.QueryFeeDetailRecord(Request("<PatientID>9</PatientID><BeginDate>" + Today + "</BeginDate><EndDate>" + Today + "</EndDate>")));
+
+            Assert.Equal("血常规", (string)Assert.Single(answer.Descendants("RecordInfo")).Element("ItemName"));
+        }
     }
 }

@@ -523,5 +523,21 @@ namespace HISWebService.Tests.BankHos
             Assert.Equal("无银行收费记录", Value(Query("ZY000099"), "errorMsg"));
             Assert.Equal("参数错误：住院号不能为空！", Value(Query(""), "errorMsg"));
         }
+
+        [Fact]
+        public void QueryUnpayCostByPatientIdRoundsAFractionAboveThreeQuartersUpToTheWholeUnitWithRoundType5()
+        {
+            string saved = ZYHISBLLComm.ConfigMZSK.GetConfigValueForValue("RoundType", "RoundType");
+            ZYHISBLLComm.ConfigFile.WriteSection("ConfigMZSK", "RoundType", new System.Collections.Generic.Dictionary<string, string> { ["RoundType"] = "5" });
+            try
+            {
+                ChargeTmp(40.8m);
+                Assert.Equal("41", Value(service.QueryUnpayCostByPatientId(Row("<PatientID>9</PatientID>")), "TotalAmount"));
+            }
+            finally
+            {
+                ZYHISBLLComm.ConfigFile.WriteSection("ConfigMZSK", "RoundType", new System.Collections.Generic.Dictionary<string, string> { ["RoundType"] = saved });
+            }
+        }
     }
 }

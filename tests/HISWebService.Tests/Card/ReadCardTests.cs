@@ -117,5 +117,13 @@ namespace HISWebService.Tests.Card
             Assert.Equal(card[0], Rows("SELECT OUT_CARD_ID FROM OUT_PAT WHERE OUT_PAT_ID = 9")[0][0]);
             Assert.Equal("本地数据不存在该卡号信息", (string)Answer(Change("D004")).Element("ErrMsg"));
         }
+
+        [Fact]
+        public void CardChangeAnswersAnErrorForARequestWithoutTheIdCardNo()
+        {
+            XElement answer = Answer(service.CardChange("<root><oldCardNo>A001</oldCardNo><newCardNo>C003</newCardNo></root>"));
+
+            Assert.Equal(new[] { "0", "输入参数不正确，请确认！" }, new[] { (string)answer.Element("IsSuccess"), (string)answer.Element("ErrMsg") });
+        }
     }
 }

@@ -120,6 +120,19 @@ namespace HISWebService.Tests.Charge
         }
 
         [Fact]
+        public void GetChargePriceByContentAnswersWellFormedForNamesWithAnAmpersand()
+        {
+            Exec("UPDATE CHARGE_PRICE SET CHARGE_NAME = '血常规&CRP' WHERE CHARGE_ID = 1");
+            Exec("UPDATE DEPARTMENT SET DEPT_NAME = '体检<一>' WHERE DEPT_ID = 'D1'");
+
+            XElement price = Answer(new Service().GetChargePriceByContent("<root><inputCode>XCG</inputCode><hospitalId>H1</hospitalId><isAll>0</isAll></root>"))
+                .Element("ChargePrice").Element("ChargePriceInfo");
+
+            Assert.Equal("血常规&CRP", (string)price.Element("ChargeName"));
+            Assert.Equal("体检<一>", (string)price.Element("ExeDeptName"));
+        }
+
+        [Fact]
         public void AddOutChargeTempWithoutPayingSavesTheChargesWithThePatientTypesPreference()
         {
             Exec("INSERT INTO PREFERENTIAL_RULE (PREFER_TYPE, PAT_TYPE_ID, CHARGE_ID, PREFER_RATIO) VALUES (1, 2, -1, 10), (1, 2, 2, 50)");
@@ -153,6 +166,22 @@ namespace HISWebService.Tests.Charge
             Assert.Equal(20m, Convert.ToDecimal(row["AMOUNT"]));
             Assert.Equal(4m, Convert.ToDecimal(row["PREFERENTIAL_AMOUNT"]));
             Assert.Equal(16m, Convert.ToDecimal(row["GET_AMOUNT"]));
+        }
+
+        [Fact]
+        public void AddOutChargeTempCountsTheCallersPreferenceOncePerUnit()
+        {
+            XElement xml = XElement.Parse(TempXml("0", 1, 2, 16, "101"));
+            xml.Element("charges").Element("charge").SetElementValue("preferAmount", "4");
+            xml.Element("charges").Element("charge").SetElementValue("isUseHisPrefer", "0");
+
+            Assert.Equal("1", (string)Answer(new Service().AddOutChargeTemp(xml.ToString())).Element("saveChargeTmpStatus"));
+
+            var row = Rows("SELECT * FROM OUT_ORDER_CHARGE_TMP")[0];
+            Assert.Equal(20m, Convert.ToDecimal(row["PRICE"]));
+            Assert.Equal(40m, Convert.ToDecimal(row["AMOUNT"]));
+            Assert.Equal(8m, Convert.ToDecimal(row["PREFERENTIAL_AMOUNT"]));
+            Assert.Equal(32m, Convert.ToDecimal(row["GET_AMOUNT"]));
         }
 
         [Fact]

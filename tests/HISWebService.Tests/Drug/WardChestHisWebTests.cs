@@ -98,6 +98,16 @@ namespace HISWebService.Tests.Drug
         }
 
         [Fact]
+        public void WardChestApplyAddDrugBillsEachWardSeparately()
+        {
+            XElement[] items = null;
+            WithConfigDrug("<WardChestSet><OutStockDeptID>W01|S01,P01;W02|S01</OutStockDeptID></WardChestSet>", () => items = Apply(Drug(100, 2), Drug(100, 3, "W02")));
+
+            Assert.Equal(new[] { "0", "0" }, items.Select(i => (string)i.Element("SUCCESS_FLAG")));
+            Assert.Equal(3m, Scalar("SELECT D.QUANTITY FROM OUT_STORAGE_DETAIL D JOIN OUT_STORAGE_MAIN M ON M.OUT_STORAGE_MAIN_ID = D.OUT_STORAGE_MAIN_ID WHERE M.DEPT_IN = 'W02'"));
+        }
+
+        [Fact]
         public void WardChestApplyAddDrugNamesWhatIsShortAndNeedsTheDeptSetting()
         {
             XElement item = Apply(Drug(200, 6)).Single();

@@ -140,9 +140,9 @@ namespace HISWebService.Tests.EMR
             Assert.Equal(new object[] { false, 2L }, Rows("SELECT FLAGE_SHELVE, NURSING_CLASS FROM PAT_IN_HOS_EXTENDED")[0].ItemArray);
             Assert.Equal(new object[] { 3L, 0L, 30L, "W1", 1L, "201" },
                 Rows("SELECT BED_ID, BED_ID_SOURCE, BED_PAT_IN_ID, DEPT_ID, OPERATE_TYPE_ID, OPERATOR_ID FROM BED_USE_RECORD")[0].ItemArray);
-            //住院医师取入参，未给时为空
-            Assert.Equal(new object[] { "302", "", "401" }, Rows("SELECT PAT_IN_CHARGE_DOC_ID, IN_HOS_DOC_ID, MANAGE_BED_NURSE_ID FROM PAT_CLINICAN")[0].ItemArray);
-            Assert.Equal(new object[] { "302", "", 2L, 3L, "备注", "139", 2L },
+            //住院医师取入参，未给时取床位指派的住院医师
+            Assert.Equal(new object[] { "302", "301", "401" }, Rows("SELECT PAT_IN_CHARGE_DOC_ID, IN_HOS_DOC_ID, MANAGE_BED_NURSE_ID FROM PAT_CLINICAN")[0].ItemArray);
+            Assert.Equal(new object[] { "302", "301", 2L, 3L, "备注", "139", 2L },
                 Rows("SELECT PAT_IN_CHARGE_DOC_ID, IN_HOS_DOC_ID, NURSING_CLASS, PAT_CONDITION, PAT_IN_DEMO1, TELPHONE, DATA_SOURCE FROM PAT_CLINIC_INFO_LOG")[0].ItemArray);
             Assert.Equal("3", Rows("SELECT MESSAGE_STATUS FROM MESSAGE_RECORD")[0][0]);
         }

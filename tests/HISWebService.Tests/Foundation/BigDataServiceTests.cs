@@ -51,6 +51,20 @@ namespace HISWebService.Tests.Foundation
         }
 
         [Fact]
+        public void GetOrderLimitAnswersWellFormedForNamesWithAnAmpersand()
+        {
+            Exec("INSERT INTO DRUG (DRUG_ID, DRUG_NAME) VALUES (5, '维生素B&C')");
+            Exec("INSERT INTO DEPARTMENT (DEPT_ID, DEPT_NAME) VALUES ('D01', '内科<一>')");
+            service.AddOrderLimitDict("<root><orderProp>1</orderProp><drugIdOrOrderId>5</drugIdOrOrderId><limitType>2</limitType><limitItemId>D01</limitItemId></root>");
+
+            XElement limit = Answer(service.GetOrderLimit("<root><orderProp>1</orderProp><drugIdOrOrderId>5</drugIdOrOrderId><limitType>2</limitType><limitItemId>D01</limitItemId><IsInvaild>0</IsInvaild></root>"))
+                .Element("ReturnValue").Element("OrderLimitDict");
+
+            Assert.Equal("维生素B&C", (string)limit.Element("ItemName"));
+            Assert.Equal("内科<一>", (string)limit.Element("DeptName"));
+        }
+
+        [Fact]
         public void ModifyOrderLimitInvalidHidesTheLimitsFromTheValidQuery()
         {
             service.AddOrderLimitDict("<root><orderProp>1</orderProp><drugIdOrOrderId>5</drugIdOrOrderId><limitType>1</limitType><limitItemId>U1</limitItemId></root>");

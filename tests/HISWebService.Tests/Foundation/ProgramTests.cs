@@ -3,7 +3,9 @@ using System.Linq;
 using System.Net;
 using System.ServiceModel;
 using System.Threading;
+using Mono.Data.Sqlite;
 using Xunit;
+using ZYUtilTools;
 
 namespace HISWebService.Tests.Foundation
 {
@@ -33,6 +35,28 @@ namespace HISWebService.Tests.Foundation
             if (failure != null)
             {
                 throw failure;
+            }
+        }
+
+        /// <summary>
+        /// 提交失败（此处为延迟检查的外键）的事务仍开在连接上：调用结束时回滚，此后的写入照常提交
+        /// </summary>
+        [Fact]
+        public void ACommitThatFailsIsRolledBackAtTheEndOfTheCall()
+        {
+            Exec("CREATE TABLE P (ID INTEGER PRIMARY KEY)");
+            Exec("CREATE TABLE C (P_ID INTEGER REFERENCES P (ID) DEFERRABLE INITIALLY DEFERRED)");
+            Exec("PRAGMA foreign_keys = ON");
+            Transfer tran = new Transfer();
+            tran.ExecuteNonQuery("INSERT INTO C (P_ID) VALUES (1)");
+            Assert.False(tran.TryCommitTran());
+            Transfer.RollbackAbandoned();
+            Exec("INSERT INTO P (ID) VALUES (2)");
+            using (SqliteConnection other = new SqliteConnection(Transfer.ConnectionString))
+            {
+                other.Open();
+                Assert.Equal(1L, new SqliteCommand("SELECT COUNT(*) FROM P", other).ExecuteScalar());
+                Assert.Equal(0L, new SqliteCommand("SELECT COUNT(*) FROM C", other).ExecuteScalar());
             }
         }
 

@@ -142,6 +142,22 @@ namespace HISWebService.Tests.HLHT
         }
 
         [Fact]
+        public void PatientRegistryAddRequestSendsEveryCardOfThePatient()
+        {
+            XElement data = new XElement("data", new XElement("userSysId", "101"), new XElement("uId", id + "-cards"),
+                new XElement("asOtherIDs", new XElement("card", new XElement("Code", "K" + id)), new XElement("card", new XElement("Code", "L" + id))));
+            foreach (string name in Fields.Split(' '))
+            {
+                data.Add(new XElement(name, ""));
+            }
+            data.Element("outPatId").Value = "P" + id;
+            service.HIPMessageServer("PatientRegistryAddRequest", data.ToString());
+
+            XElement patient = Found(Call("PatientRegistryFindCandidatesQuery", "outPatId", "P" + id)).Single();
+            Assert.Equal(new[] { "K" + id, "L" + id }, patient.Descendants(V3 + "asOtherIDs").Select(a => (string)a.Element(V3 + "id").Attribute("extension")));
+        }
+
+        [Fact]
         public void PatientRegistryRevisingAndMergingNeedThePatientsTheSystemRegistered()
         {
             Assert.Equal("患者P" + id + "不存在", Error(Call("PatientRegistryReviseRequest", "outPatId", "P" + id)));
@@ -182,6 +198,17 @@ namespace HISWebService.Tests.HLHT
         }
 
         [Fact]
+        public void OrganizationMessagesCarryADepartmentNameWithAnAmpersand()
+        {
+            Assert.Equal("科室O" + id + "已登记", AckText(Call("AddOrganizationRequest", "deptId", "O" + id, "deptName", "耳鼻喉&头颈外科")));
+            Assert.Equal("科室O" + id + "已修改", AckText(Call("UpdateOrganizationRequest", "deptId", "O" + id, "deptName", "妇产科&产房")));
+
+            XElement dept = Found(Call("OrganizationDetailQuery", "queryDeptId", "O" + id)).Single();
+            Assert.Equal("PRPM_IN403010UV01", dept.Name.LocalName);
+            Assert.Equal("妇产科&产房", (string)Code(dept, "subject1").Descendants(V3 + "name").First());
+        }
+
+        [Fact]
         public void AddActOrderNamesTheOrderingDoctorAndAnInpatientQueryFindsIt()
         {
             Call("AddActOrder", "OrderId", "M" + id, "OrderType", "1", "OrderName", "阿莫西林", "MedicationUse", "2", "OrderDocId", "101");
@@ -201,6 +228,13 @@ namespace HISWebService.Tests.HLHT
             Assert.Equal("门诊", (string)Code(encounter, "encounterEvent").Element(V3 + "code").Attribute("displayName"));
             Assert.Equal("外科", (string)Code(encounter, "location").Descendants(V3 + "name").First());
             Assert.Equal("A01", (string)Code(encounter, "serviceProviderOrganization").Element(V3 + "id").Attribute("extension"));
+        }
+
+        [Fact]
+        public void AmbulatoryEncounterStartedWithoutTheOperatorsHospitalAnswersTheError()
+        {
+            Exec("UPDATE USERS_SYS SET HOSPITAL_ID = 'H9'");
+            Assert.Equal("无法获取医院相关信息！", Error(Call("AmbulatoryEncounterStarted", "RegisterId", "R" + id, "RegisterDeptId", "D2")));
         }
 
         [Fact]

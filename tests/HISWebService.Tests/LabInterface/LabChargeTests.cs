@@ -352,6 +352,14 @@ namespace HISWebService.Tests.LabInterface
         }
 
         [Fact]
+        public void AddInBillRecordNotInOrders_AnswersAnUnknownPatientOrItem()
+        {
+            Assert.Equal("获取住院病人信息失败！", Fail(new LabBll().AddInBillRecordNotInOrders(300, 99, 2, 3.5m, "3003", "3001")));
+            Assert.Equal("获取收费项目信息失败！", Fail(new LabBll().AddInBillRecordNotInOrders(399, 50, 2, 3.5m, "3003", "3001")));
+            Assert.Empty(Rows("SELECT * FROM IN_BILL_RECORD"));
+        }
+
+        [Fact]
         public void SaveChargePrice_AddsThenChangesAChargeItem()
         {
             string data = "<data><ChargeId>{0}</ChargeId><ChargeCode>C901</ChargeCode><ChargeName>{1}</ChargeName><InputCode>NGN</InputCode><ChargeType>3001</ChargeType>"

@@ -183,6 +183,13 @@ namespace HISWebService.Tests.LabInterface
         }
 
         [Fact]
+        public void DrugInDocOrder_TakesTheContinuedFlagAsOne()
+        {
+            Ok(new LabBll().DrugInDocOrder(50, "1001", "D1", 1, DrugOrder().Replace("</data>", "<FlagContinued>1</FlagContinued></data>")));
+            Assert.True(Convert.ToBoolean(Rows("SELECT FLAG_CONTINUED FROM DOC_ORDER")[0][0]));
+        }
+
+        [Fact]
         public void LabInDocOrdersForGroup_WritesEachItemAsItsOwnGroup()
         {
             XElement output = Ok(new LabBll().LabInDocOrdersForGroup(50, "1001", "D1", 9, Root(LabItem(), LabItem())));
@@ -331,6 +338,27 @@ namespace HISWebService.Tests.LabInterface
             Assert.Contains("Price:'20'", value);
             Assert.Contains("FrequencyName:'bid'", value);
             Assert.Equal("未获取到医嘱信息，复制失败！", Fail(new LabBll().LABInOrdersCopy("912", 50, "1001", "")));
+        }
+
+        [Fact]
+        public void LABInOrdersCopy_ListIsReadableWithAQuoteInTheNameAndNoFirstExecutionTime()
+        {
+            DocOrder(901, 911);
+            Exec("UPDATE DOC_ORDER SET ORDER_NAME = '5''-核苷酸酶'");
+            string value = (string)Ok(new LabBll().LABInOrdersCopy("911", 50, "1001", "")).Element("ReturnValue");
+            Assert.Equal("5’-核苷酸酶", (string)Newtonsoft.Json.Linq.JArray.Parse(value)[0]["OrderName"]);
+        }
+
+        [Fact]
+        public void LABInOrdersPaste_TakesTheSpeedOfTheValidRow()
+        {
+            Exec("INSERT INTO SPEED_UNIT (SPEED_UNIT_NAME, PARAM_VALUE) VALUES ('滴/分', 1)");
+            DocOrder(901, 911);
+            DocOrder(902, 911);
+            Exec("UPDATE DOC_ORDER SET FLAG_INVALID = 1 WHERE DOC_ORDER_ID = 901");
+            Exec("UPDATE DOC_ORDER SET SPEED = 40, SPEED_TEXT = '40滴/分' WHERE DOC_ORDER_ID = 902");
+            Ok(new LabBll().LABInOrdersPaste("911", "1001", 50, 51, "0", "<data><OldBabyId>-1</OldBabyId><NewBabyId>-1</NewBabyId></data>"));
+            Assert.Equal(40m, Convert.ToDecimal(Rows("SELECT SPEED FROM DOC_ORDER WHERE PAT_IN_HOS_ID = 51")[0][0]));
         }
 
         [Fact]

@@ -267,6 +267,15 @@ namespace HISWebService.Tests.LabInterface
         }
 
         [Fact]
+        public void LabOutOrderForDrugOrder_NumbersEachOrderOfTheCall()
+        {
+            string drugs = Root(DrugItem("FrequencyId", 2, "UsageId", 1, "GroupNo", 1), DrugItem("FrequencyId", 2, "UsageId", 1, "GroupNo", 1));
+            string presCode = (string)Ok(new LabBll().LabOutOrderForDrugOrder(5, 7, 40, "2001", 1, drugs)).Element("ReturnValue");
+            Assert.Equal("1,2", string.Join(",", Rows("SELECT MAIN_ORDER_NO FROM MAIN_ORDERS WHERE PRES_CODE = @p0 ORDER BY MAIN_ORDER_ID", presCode)
+                .Cast<System.Data.DataRow>().Select(r => r[0])));
+        }
+
+        [Fact]
         public void LabOutOrderForDrugOrder_ShortStockLeavesThePrescriptionUnsignedAndRecipeNeedsAnAgent()
         {
             Exec("INSERT INTO RECIPE (RECIPE_ID, RECIPE_NAME, IS_MUST_INPUT_AGENT) VALUES (3, '麻醉处方', 1)");

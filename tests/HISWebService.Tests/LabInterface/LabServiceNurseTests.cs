@@ -145,6 +145,20 @@ namespace HISWebService.Tests.LabInterface
         }
 
         [Fact]
+        public void ExecInsertDispenseInfo_MakesTheDispenseListOfEachPatient()
+        {
+            Exec("INSERT INTO IN_PATS (IN_PAT_ID, IN_PAT_NAME) VALUES (9, '李强')");
+            Exec("INSERT INTO PAT_IN_HOSPITAL (PAT_IN_HOS_ID, IN_PAT_ID, HOSPITAL_ID, PAT_WARD_ID, BED_ID, CHARGE_CLASS_ID, PAT_IN_STATUS, TOTAL_PREPAY, TOTAL_COSTS)"
+                + " VALUES (51, 9, 'H1', 'WD1', 4, 1, 1, 100, 0)");
+            Exec("UPDATE IN_ORDER SET ORDER_STATUS = 3, ORDER_PROP = 1, EXE_DEPT_ID = 'PH', CHARGE_PRICE = 411 WHERE IN_ORDER_ID = 702");
+            Exec("INSERT INTO IN_ORDER (IN_ORDER_ID, PAT_IN_HOS_ID, IN_PAT_ID, HOSPITAL_ID, ORDER_MAIN_ID, ORDER_PROP, ORDER_TYPE, CHARGE_PRICE, ORDER_NAME, PRICE,"
+                + " GET_QUANTITY, GET_UNIT, SPEC, ORDER_STATUS, EXE_DEPT_ID, ORDER_DOC_ID, NURSE_DEPT_ID, DOC_ORDER_ID) VALUES"
+                + " (703, 51, 9, 'H1', 63, 1, 2, 411, '血糖', 8, 1, '次', '项', 3, 'PH', '3003', 'W1', 603)");
+            Assert.Equal("True", (string)Root(new LABService().ExecInsertDispenseInfo("1", "50,51", "702,703", "3001", "")).Element("IsSucce"));
+            Assert.Equal(2, Rows("SELECT * FROM DISPENSE_MAIN").Count);
+        }
+
+        [Fact]
         public void ExecRefundRecord_RefundsTheAppliedRecordsAndTracksTheOrders()
         {
             Exec("INSERT INTO IN_REFUND_RECORD (REFUND_ID, PAT_IN_HOS_ID, IN_PAT_ID, IN_BILL_ID, QUANTITY, PRICE, REFUND_STATUS, NURSE_ID) VALUES"

@@ -95,6 +95,12 @@ namespace HISWebService.Tests.LabInterface
         }
 
         [Fact]
+        public void CheckRegisterStatusByRegisterId_AnUnknownCardIsAnswered()
+        {
+            Assert.Equal("0", (string)Root(new LABService().CheckRegisterStatusByRegisterId(40, 5, "K999", 1)).Element("IsSuccess"));
+        }
+
+        [Fact]
         public void AppointmentClinicAddRegisters_WritesTheRegisterAndTheDoctorsVisit()
         {
             string inValue = "<root><docId>2001</docId><registerClassId>2</registerClassId><outpatId>5</outpatId><regTime>2026-01-05 09:30:00</regTime></root>";
@@ -153,6 +159,15 @@ namespace HISWebService.Tests.LabInterface
             Assert.Equal("医疗医嘱", Scalar("SELECT PRESCRIPTION_TYPE FROM OUT_PRESCRIPTION_INFO WHERE PRES_CODE = @p0", copy["PRES_CODE"]));
             Assert.Equal("没有要复制的医嘱！", (string)Root(new LABService().LABOutOrdersCopy("99", "5", "7", "40", "60", "2001")).Element("ErrMsg"));
             Assert.Equal("未传入的医嘱", (string)Root(new LABService().LABOutOrdersCopy("", "5", "7", "40", "60", "2001")).Element("ErrMsg"));
+        }
+
+        [Fact]
+        public void LABOutOrdersCopy_AnswersTheNewPrescriptionCode()
+        {
+            decimal mainOrderId = LabPrescription(1);
+            Exec("INSERT INTO DOC_REGISTER (DOC_REGISTER_ID, OUT_PAT_ID, REGISTER_ID, DOC_ID) VALUES (60, 5, 40, '2001')");
+            string presCode = (string)Root(new LABService().LABOutOrdersCopy(mainOrderId.ToString(), "5", "7", "40", "60", "2001")).Element("ReturnValue");
+            Assert.Equal(Scalar("SELECT PRES_CODE FROM MAIN_ORDERS WHERE MAIN_ORDER_ID <> @p0", mainOrderId), presCode);
         }
 
         [Fact]

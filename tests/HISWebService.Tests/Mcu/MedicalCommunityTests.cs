@@ -192,6 +192,17 @@ namespace HISWebService.Tests.Mcu
         }
 
         [Fact]
+        public void AutoInStorageTalliesABillWithoutControlCodesAfterOneWithThem()
+        {
+            object[] bills = { ((object[])InStorage("M4", "70", InDetail("D4", "9420", "2", new[] { "C1", "C1a", "C1b" })))[0], ((object[])InStorage("M5", "70", InDetail("D5", "9420", "3")))[0] };
+
+            JObject answer = Ok("AutoInStorage", bills);
+
+            Assert.Equal("M5", (string)answer["Result"]["mainid"].Single());
+            Assert.Equal(3m, Number("SELECT QUANTITY FROM PHARMACY_DRUG_STOCK WHERE BATCH_NO = 'B9'"));
+        }
+
+        [Fact]
         public void GetCanRefundStorageNumFindsTheBatchOfTheComparedDrug()
         {
             JObject answer = Ok("GetCanRefundStorageNum", new { DrugSpecId = "9420", FirmId = "70", ProducId = "80", DeptId = "S01", BatchNo = "B1", PurchasePrice = "2.5" });
@@ -236,6 +247,14 @@ namespace HISWebService.Tests.Mcu
             Assert.Equal(50m, (decimal)Ok("QueryDrugStockWaringInfo", new { DeptId = "S01" })["Result"].Single()["STOCK_LOWER_LIMIT"]);
             Assert.Equal(16m, (decimal)Ok("GetPurchasePlan", new { DeptId = "S01" })["Result"].Single()["PLAN_QUANTITY"]);
             Assert.Equal(34m, (decimal)Ok("QueryDrugSelInfo", new { InputCode = "AMXL", DeptId = "S01" })["Result"].Single()["STOCK_AMOUNT"]);
+        }
+
+        [Fact]
+        public void QueryDurgStockBatchnfoAnswersTheStockOfEarlierRowsWhenTheLastHasNone()
+        {
+            JObject batches = Ok("QueryDurgStockBatchnfo", new[] { new { DrugSpecId = "420", DrugId = "", FirmId = "7", ProducId = "8" }, new { DrugSpecId = "420", DrugId = "", FirmId = "99", ProducId = "" } });
+
+            Assert.Equal("石家庄", (string)batches["Result"].Single()["producAreaName"]);
         }
 
         [Fact]

@@ -309,7 +309,7 @@ namespace HISWebService.Tests.Message
         public void MsgManagerRecordsTheEmrMessageForTheDepartment()
         {
             Assert.True(new Service().MsgManager("{\"type\":\"EMRMessage\",\"title\":\"病历质控\",\"content\":\"首程未完成\",\"deptId\":\"D1\"}"));
-            Assert.True(new Service().MsgManager("{\"type\":\"EMRMessage\",\"title\":\"病历质控\",\"content\":\"首程未完成\"}"));
+            Assert.False(new Service().MsgManager("{\"type\":\"EMRMessage\",\"title\":\"病历质控\",\"content\":\"首程未完成\"}"));
             Assert.False(new Service().MsgManager("{\"type\":\"HisMessage\",\"title\":\"病历质控\",\"content\":\"x\",\"deptId\":\"D1\"}"));
 
             DataRow message = Rows("SELECT * FROM MESSAGE_RECORD")[0];

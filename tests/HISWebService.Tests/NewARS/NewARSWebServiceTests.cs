@@ -412,6 +412,14 @@ namespace HISWebService.Tests.NewARS
         }
 
         [Fact]
+        public void QueryAllDeptInfoFlagsFoundDepartmentsAsSuccess()
+        {
+            XElement answer = XElement.Parse(Service().QueryAllDeptInfo("<root><hospitalId>H1</hospitalId><deptClassIds>1</deptClassIds><inputCode></inputCode></root>"));
+
+            Assert.Equal("1", (string)answer.Element("IsSuccess"));
+        }
+
+        [Fact]
         public void QueryAllDeptInfoListsTheRegistrationDepartments()
         {
             Exec("INSERT INTO DEPARTMENT (DEPT_ID, DEPT_CODE, DEPT_NAME, INPUT_CODE, DEPT_CLASS_ID, FLAG_REGISTER, HOSPITAL_ID) VALUES ('0201', 'WK', '外科', 'WK', 1, 1, 'H1'), ('0901', 'YK', '药库', 'YK', 5, 0, 'H1')");

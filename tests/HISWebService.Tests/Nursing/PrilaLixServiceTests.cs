@@ -361,6 +361,15 @@ namespace HISWebService.Tests.Nursing
         }
 
         [Fact]
+        public void DoReqOutHospitalRefusesANucleicAcidTestOlderThan24Hours()
+        {
+            Exec("INSERT INTO WARD_SPECIAL (WARD_ID, OPEN_NUCLEIC_ACID_DETECTION) VALUES ('1', '2')");
+            Exec("INSERT INTO NUCLEIC_ACID_DETECTION_ZY (PAT_IN_HOS_ID, CAREGIVERS_ID, DETECTION_RESULT, RESULT_TIME) VALUES (30, -1, '阴性', datetime('now', 'localtime', '-30 hours'))");
+
+            Assert.StartsWith("住院患者出院前24小时内，需要再进行1次核酸检测", ReqOutError());
+        }
+
+        [Fact]
         public void DoReqOutHospitalSyncsThePatientToLisAndAsksForTheLocalRecordWhenConfigured()
         {
             Pushable();
@@ -426,6 +435,18 @@ namespace HISWebService.Tests.Nursing
             BedChargeXml("3", "<autoId>" + added[0] + "</autoId><bedId>5</bedId>");
             Assert.Empty(Rows("SELECT * FROM BED_CHARGE_CONFIG"));
             Assert.Equal("删除床位费用设置表失败！", ErrMsg(BedChargeXml("3", "<autoId>" + added[0] + "</autoId><bedId>5</bedId>")));
+        }
+
+        [Fact]
+        public void SaveOrModifyOrDelBedChargeInfoAnswersOnceForSeveralEntries()
+        {
+            Exec("INSERT INTO CHARGE_PRICE (CHARGE_ID, CHARGE_NAME, PRICE, FLAG_INVALID) VALUES (1, '床位费', 30, 0)");
+            string data = "<data><bedId>5</bedId><flagIn>1</flagIn><flagContract>0</flagContract><flagChargeBegin>1</flagChargeBegin><price>30</price><chargePriceId>1</chargePriceId></data>";
+
+            XElement answer = XElement.Parse(new Service().SaveOrModifyOrDelBedChargeInfo("1", "<root>" + data + data.Replace("<bedId>5", "<bedId>6") + "</root>"));
+
+            Assert.Equal("1", (string)answer.Element("IsSuccess"));
+            Assert.Equal(2, Rows("SELECT * FROM BED_CHARGE_CONFIG").Count);
         }
 
         private static string CaregiverXml(string type, object caregiversId, string name = "李四", string idCard = "440101199001011234", decimal patInHosId = 30)

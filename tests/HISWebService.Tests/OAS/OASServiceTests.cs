@@ -111,6 +111,17 @@ namespace HISWebService.Tests.OAS
         }
 
         [Fact]
+        public void GetInBillRecordsByInOrderIdAnswersWellFormedForANameWithAnAmpersand()
+        {
+            Exec("INSERT INTO CHARGE_PRICE (CHARGE_ID, CHARGE_NAME, PRICE) VALUES (1, '清创&缝合', 80)");
+            Exec("INSERT INTO IN_BILL_RECORD (IN_BILL_ID, PAT_IN_HOS_ID, IN_ORDER_ID, CHARGE_PRICE_ID, PRICE, QUANTITY, AMOUNT, GET_AMOUNT) VALUES (1, 30, 41, 1, 80, 1, 80, 80)");
+
+            XElement answer = Answer(new Service().GetInBillRecordsByInOrderId("41"));
+
+            Assert.Equal("清创&缝合", (string)answer.Element("InBillRecors").Element("InBillRecord").Element("ChargePriceName"));
+        }
+
+        [Fact]
         public void GetInBillRecordsByInOrderIdListsTheOrdersRecordsAndTheirTotal()
         {
             Exec("INSERT INTO CHARGE_PRICE (CHARGE_ID, CHARGE_NAME, PRICE) VALUES (1, '手术费', 800), (2, '麻醉费', 300)");

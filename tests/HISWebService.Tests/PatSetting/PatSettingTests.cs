@@ -181,6 +181,14 @@ namespace HISWebService.Tests.PatSetting
         }
 
         [Fact]
+        public void CreatOutPatInfoWithIdentityNeedsNoSpecialCardFlag()
+        {
+            string id = Ok(Call(new Service().CreatOutPatInfoWithIdentity(PatXml("I2", "1", "-1", "IsCreateSpecialCard", null), "")));
+
+            Assert.Equal(long.Parse(id), Rows("SELECT OUT_PAT_ID FROM OUT_CARDS WHERE OUT_CARD_NO = 'I2'")[0][0]);
+        }
+
+        [Fact]
         public void ModiOutPatInfoChangesOnlyInternalOrMobileCardPatients()
         {
             Patient(5, "L0000000001");
@@ -271,6 +279,19 @@ namespace HISWebService.Tests.PatSetting
             Assert.Equal("获取病人信息失败!", (string)otherStatus.Element("ErrMsg"));
         }
 
+        [Fact]
+        public void GetInPatInfoQueryAnswersWellFormedForANameWithAnAmpersand()
+        {
+            InPatient();
+            Exec("UPDATE IN_PATS SET IN_PAT_NAME = '王&芳'");
+
+            XElement byId = Call(new Service().GetInPatInfoQuery("1", "<data><PatInHosId>30</PatInHosId><PatInStatus>1</PatInStatus></data>"));
+            XElement byCodes = Call(new Service().GetInPatInfoQuery("2", "<data><PatInHosCode>Z0030</PatInHosCode><PatInStatus>1</PatInStatus></data>"));
+
+            Assert.Equal("王&芳", (string)byId.Element("ReturnValue").Element("PatInfo").Element("InPatName"));
+            Assert.Equal("王&芳", (string)byCodes.Element("ReturnValue").Element("PatInfo").Element("IN_PAT_NAME"));
+        }
+
         private static string ApplicationXml(string prepay)
         {
             return "<root><OutPatId>5</OutPatId><PatientName>王芳</PatientName><Sex>女</Sex><AGE>39</AGE><MZ_DEPT_ID>K1</MZ_DEPT_ID><IC_CARD_NO>440101198501020028</IC_CARD_NO>"
@@ -349,6 +370,18 @@ namespace HISWebService.Tests.PatSetting
 
             Assert.Equal("1", (string)Call(new Service().MedicalRecordOutPatInfo(string.Format(xml, "2"))).Element("IsSuccess"));
             Assert.Equal("王父", Rows("SELECT LINKMAN FROM PAT_OUT_HOSPITAL")[0][0]);
+        }
+
+        [Fact]
+        public void MedicalRecordOutPatInfoOfAnInPatientNeedsNoDischargeId()
+        {
+            InPatient();
+
+            XElement answer = Call(new Service().MedicalRecordOutPatInfo("<root><UserSysId>U1</UserSysId><InPatId>8</InPatId><OutPatId>5</OutPatId><InHosCode>Z0030</InHosCode>"
+                + "<InHosId></InHosId><isInHospital>1</isInHospital><PatContacts>王父</PatContacts></root>"));
+
+            Assert.Equal("1", (string)answer.Element("IsSuccess"));
+            Assert.Equal("王父", Rows("SELECT LINKMAN FROM PAT_IN_HOSPITAL")[0][0]);
         }
 
         [Fact]

@@ -328,5 +328,19 @@ namespace HISWebService.Tests.ReimOnline
             Assert.Equal("订单已取消", (string)Root(new Service().CancelTradeOrderForExecDepts(trades[0])).Element("ErrMsg"));
             Assert.Equal("取消订单失败：订单" + trades[1] + "已结算，不能取消", (string)Root(new Service().CancelTradeOrderForExecDepts(trades[1])).Element("ErrMsg"));
         }
+
+        [Fact]
+        public void CancelTradeOrderForExecDeptsAnswersFailureWhenTheTradeIsSettled()
+        {
+            Tmp(1, "DOC1", 1, 201, 1, 20, invoiceId: 1);
+            string trade = Create("1")[0];
+            Paid(trade, 6, 11, 20);
+            new Service().TradeSettleForExecDepts(trade, "0", "0");
+
+            XElement answer = Root(new Service().CancelTradeOrderForExecDepts(trade));
+
+            Assert.Equal("0", (string)answer.Element("IsSuc"));
+            Assert.Equal("取消订单失败：订单" + trade + "已结算，不能取消", (string)answer.Element("ErrMsg"));
+        }
     }
 }

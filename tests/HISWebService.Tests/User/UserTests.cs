@@ -288,6 +288,14 @@ namespace HISWebService.Tests.User
         }
 
         [Fact]
+        public void WriteInUserInfoKeepsTheGivenIdCard()
+        {
+            service.WriteInUserInfo(Staff("2001", "李明", "0"));
+
+            Assert.Equal("440101", Rows("SELECT USER_IDCARD FROM USERS WHERE USER_CODE = '2001'")[0][0]);
+        }
+
+        [Fact]
         public void WriteInUserInfoUpdatesOrInvalidatesAKnownUser()
         {
             XElement update = XElement.Parse(service.WriteInUserInfo(Staff("1001", "张珊", "0")));
