@@ -81,17 +81,17 @@ namespace ZYHISBLLComm
                 {
                     return message;
                 }
-                string patIds = StringHelper.GetStrJoinFromList(orders.Select(o => o.InOrderId), ",");
+                string inOrderIds = StringHelper.GetStrJoinFromList(orders.Select(o => o.InOrderId), ",");
                 string errCode = "";
                 if (!faceCharge.AddInBillRecord(inOrderBL.CreateInBillRecordForExecCureOrder(orders, ref errCode, "0")))
                 {
                     return "写入费用记录失败！";
                 }
-                if (!inOrderBL.ModiInOrderStatusForNurseExec(patInHosId, patIds, 7, -1, decimal.MinusOne, 0, ""))
+                if (!inOrderBL.ModiInOrderStatusForNurseExec(patInHosId, inOrderIds, 7, -1, decimal.MinusOne, 0, ""))
                 {
                     return "更新医嘱状态失败！";
                 }
-                if (!GetDALInstance<IOrderTrackDAL>(tf).InsertOrderTrackByInOrderIdStr(patIds, 111, ""))
+                if (!GetDALInstance<IOrderTrackDAL>(tf).InsertOrderTrackByInOrderIdStr(inOrderIds, 111, ""))
                 {
                     return "写入医嘱跟踪记录失败！";
                 }
@@ -248,7 +248,7 @@ namespace ZYHISBLLComm
             if (param.IsOpenAutoExec)
             {
                 foreach (IGrouping<decimal, InOrder> patOrders in param.InOrderList.Where(o => o.OrderProp == (int)InOrder.OrderPropType.Charge
-                    && (o.OrderType == 1 ? param.IsLongAutoExec : param.IsTempAutoExec)).GroupBy(o => o.PatInHosId))
+                    && (o.OrderType == (int)OrderTypeEnum.LONG ? param.IsLongAutoExec : param.IsTempAutoExec)).GroupBy(o => o.PatInHosId))
                 {
                     ParamOrderExec exec = new ParamOrderExec();
                     exec.DeptId = hisDataObj.DeptId;

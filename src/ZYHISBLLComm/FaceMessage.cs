@@ -104,8 +104,8 @@ namespace ZYHISBLLComm
         public bool ModifyMessageRecordById(string handleWay, string idListToProcess, string idListToRead, string processStausOld, string processStausNew,
             string readStatusOld, string readStatusNew)
         {
-            int toRead = Ids(idListToRead);
-            int toProcess = Ids(idListToProcess);
+            int toRead = IdCount(idListToRead);
+            int toProcess = IdCount(idListToProcess);
             if (toProcess > 0 && handleWay != "PROCESS_MESSAGE" && handleWay != "IGNORE_MESSAGE")
             {
                 return false;
@@ -125,7 +125,7 @@ namespace ZYHISBLLComm
         /// <summary>
         /// 逗号分隔的消息ID个数；ID 须为数字
         /// </summary>
-        private static int Ids(string idList)
+        private static int IdCount(string idList)
         {
             return (idList ?? "").Split(',').Where(v => v.Trim() != "").Select(v => decimal.Parse(v.Trim())).Distinct().Count();
         }

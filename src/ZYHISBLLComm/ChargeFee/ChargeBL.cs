@@ -107,7 +107,7 @@ namespace ZYHISBLLComm.ChargeFee
         {
             IChargeDAL chargeDAL = GetDALInstance<IChargeDAL>();
             IBackChargeDAL backChargeDAL = GetDALInstance<IBackChargeDAL>();
-            if (refundStatus == 7)
+            if (refundStatus == (int)InRefundRecord.RefundStatusEnum.PharmacyPass)
             {
                 foreach (InBillRecord bill in inBillRecords)
                 {
