@@ -1,4 +1,4 @@
-// 首次提交的 using 行所指、却不含任何类型的命名空间
+// 别处 using 行所指、却不含任何类型的命名空间
 namespace ZYHISBLL
 {
 }

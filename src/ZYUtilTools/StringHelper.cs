@@ -33,9 +33,6 @@ namespace ZYUtilTools
         }
 
         /// <summary>
-        /// "a,b" → "'a','b'"
-        /// </summary>
-        /// <summary>
         /// 把列表各项用分隔符连成串
         /// </summary>
         public static string GetStrJoinFromList<T>(this IEnumerable<T> list, string separator = ",")
@@ -51,6 +48,9 @@ namespace ZYUtilTools
             return isAddSingleQuotes ? string.Join(separator, list.Select(v => "'" + v + "'")) : GetStrJoinFromList(list, separator);
         }
 
+        /// <summary>
+        /// "a,b" → "'a','b'"
+        /// </summary>
         public static string GetStrJoinSingleQuotesFromStr(string str, char separator)
         {
             return string.Join(",", str.Split(separator).Where(s => s.Trim() != "").Select(s => "'" + s.Trim() + "'"));
