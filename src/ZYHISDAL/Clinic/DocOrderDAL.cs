@@ -30,8 +30,7 @@ namespace ZYHISDAL.Clinic
             Dictionary<string, string> dict = new Dictionary<string, string>();
             foreach (DataColumn column in ds.Tables[0].Columns)
             {
-                object value = row[column];
-                dict[column.ColumnName] = Convert.ToString(value);
+                dict[column.ColumnName] = Convert.ToString(row[column]);
             }
             return dict;
         }

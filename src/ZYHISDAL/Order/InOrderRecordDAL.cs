@@ -28,7 +28,7 @@ namespace ZYHISDAL.Order
             + " LEFT JOIN USAGE_CLASS C ON C.USAGE_CLASS_ID = U.USAGE_CLASS_ID"
             + " LEFT JOIN PAT_IN_HOS_EXTENDED E ON E.PAT_IN_HOS_ID = P.PAT_IN_HOS_ID WHERE 1 = 1";
 
-        private const string OrderSql = " ORDER BY B.BED_ORDER_NO, B.BED_NO, R.PAT_IN_HOS_ID, R.FREQUENCY_TIME, O.ORDER_MAIN_ID, O.IN_ORDER_ID";
+        private const string OrderBySql = " ORDER BY B.BED_ORDER_NO, B.BED_NO, R.PAT_IN_HOS_ID, R.FREQUENCY_TIME, O.ORDER_MAIN_ID, O.IN_ORDER_ID";
 
         public InOrderRecordDAL(ITransfer transfer)
             : base(transfer)
@@ -74,7 +74,7 @@ namespace ZYHISDAL.Order
             {
                 sql += " AND O.ORDER_TYPE = " + Arg(args, orderType);
             }
-            return Query(sql + OrderSql, args.ToArray());
+            return Query(sql + OrderBySql, args.ToArray());
         }
 
         public DataSet SelectExecRecordsForRate(string wardId, string usageClassId, string isLis, string isPacs, string startDate, string endDate,
@@ -91,7 +91,7 @@ namespace ZYHISDAL.Order
             {
                 sql += " AND (CASE R.MOBILE_EXEC_STATUS WHEN 1 THEN 25 WHEN 2 THEN 26 ELSE 0 END) IN (" + IdList(execStatus) + ")";
             }
-            return Query(sql + OrderSql, args.ToArray());
+            return Query(sql + OrderBySql, args.ToArray());
         }
 
         public int UpdateExecStatus(string autoIds, decimal patInHosId, string inOrderIds, string day, string frequencyTime,
