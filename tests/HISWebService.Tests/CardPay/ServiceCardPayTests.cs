@@ -176,7 +176,7 @@ namespace HISWebService.Tests.CardPay
             Assert.Equal("SUC", Call(s => s.PayForOutChargeByExeDept("9", "D2", "U1")));
 
             Assert.Equal(0m, Balance());
-            Assert.Equal(12L, (long)Rows("SELECT AUTO_ID FROM OUT_ORDER_CHARGE_TMP")[0][0]);
+            Assert.Equal(12L, Rows("SELECT AUTO_ID FROM OUT_ORDER_CHARGE_TMP")[0][0]);
             Assert.Equal(5L, Rows("SELECT ORDER_STATUS FROM OUT_ORDERS WHERE OUT_ORDER_ID = 11")[0][0]);
             Assert.Equal("H1", Rows("SELECT HOSPITAL_ID FROM OUT_CHARGE_MAIN")[0][0]);
             AssertBooksAddUp();

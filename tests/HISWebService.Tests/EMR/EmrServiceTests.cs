@@ -157,7 +157,7 @@ namespace HISWebService.Tests.EMR
             Flag(Out(AnnBed("9")), "0", "目标床位不是本病区的床位！");
             Flag(Out(AnnBed("3", ward: "W2")), "0", "此患者已修改病区，不是本病区患者，不能安床！！");
             Flag(Out(AnnBed("3", "102")), "0", "工作人员系统账号信息已经作废！");
-            Assert.Equal(-1, (int)(long)Rows("SELECT IFNULL(BED_ID, -1) FROM PAT_IN_HOSPITAL")[0][0]);
+            Assert.Equal(-1L, Rows("SELECT IFNULL(BED_ID, -1) FROM PAT_IN_HOSPITAL")[0][0]);
             Assert.Empty(Rows("SELECT * FROM BED_USE_RECORD"));
             Assert.Equal("1", Rows("SELECT MESSAGE_STATUS FROM MESSAGE_RECORD")[0][0]);
             Exec("UPDATE PAT_IN_HOSPITAL SET PAT_IN_BED_STATUS = 2");

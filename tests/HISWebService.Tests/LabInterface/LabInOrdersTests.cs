@@ -67,7 +67,7 @@ namespace HISWebService.Tests.LabInterface
             return Data("OrderId", 200, "Quantity", 1, "Memo", "空腹", "ExeDeptId", "", "BabyId", -1);
         }
 
-        private static string Drug(string root = "")
+        private static string Drug()
         {
             return Data("ChargeId", 410, "Quantity", 2, "Price", 12.5, "ExeUserSysId", "1002", "DrugChargeType", 1, "Dosage", 0.5, "DosageUnit", "g",
                 "DrugSpecId", 420, "Spec", "0.25g*24", "FrequencyId", 2, "UsageId", 1, "ExeDeptId", "PH");

@@ -279,9 +279,9 @@ namespace HISWebService.Tests.LabInterface
         public void LabOutOrderForDrugOrder_ShortStockLeavesThePrescriptionUnsignedAndRecipeNeedsAnAgent()
         {
             Exec("INSERT INTO RECIPE (RECIPE_ID, RECIPE_NAME, IS_MUST_INPUT_AGENT) VALUES (3, '麻醉处方', 1)");
-            string presCode = XElement.Parse(new LabBll().LabOutOrderForDrugOrder(5, 7, 40, "2001", 1, Root(DrugItem("FrequencyId", 2, "UsageId", 1, "GroupNo", 1)
+            string error = XElement.Parse(new LabBll().LabOutOrderForDrugOrder(5, 7, 40, "2001", 1, Root(DrugItem("FrequencyId", 2, "UsageId", 1, "GroupNo", 1)
                 .Replace("<Quantity>2", "<Quantity>20")))).Element("ErrMsg").Value;
-            Assert.Equal("药品[阿莫西林]库存不足，请更换药品后再进行操作！", presCode);
+            Assert.Equal("药品[阿莫西林]库存不足，请更换药品后再进行操作！", error);
             Assert.Equal(-1L, Scalar("SELECT PRESCRIPTION_STATUS FROM MAIN_ORDERS"));
             Assert.Empty(Rows("SELECT * FROM OUT_ORDER_CHARGE_TMP"));
             Assert.Equal("麻醉处方必须录入代办人姓名与身份证号！", Fail(new LabBll().LabOutOrderForDrugOrder(5, 7, 40, "2001", 0,
