@@ -128,7 +128,7 @@ namespace HISWebService.Dict
             IsPromptDrugStockLess = IsPromptDrugStockLess == "" ? "0" : IsPromptDrugStockLess;
             paramDocOrderSelect.IsPromptDrugStockLess = (IsPromptDrugStockLess == "1");
             DataSet ds = orderChargeSelectBL.GetOrdersInfoForMzysz(paramDocOrderSelect);
-            System.Data.DataTable Dtursult = ds.Tables[0].Clone(); //返回的内容，根据业务不同进行修改
+            System.Data.DataTable dtResult = ds.Tables[0].Clone(); //返回的内容，根据业务不同进行修改
             DataRow[] drs = ds.Tables[0].Select();
             if (IsOpenMXPrescribe == "1" && paramDocOrderSelect.EndChargeType > 10 && paramDocOrderSelect.EndChargeType <= 100)
             {
@@ -176,45 +176,45 @@ namespace HISWebService.Dict
             }
             foreach (DataRow dr in drs)
             {
-                Dtursult.ImportRow(dr);
+                dtResult.ImportRow(dr);
             }
             string filterConf = ZYHISBLLComm.ConfigMZYSZ.GetConfigValueForValue("OrderItemSelectConfig", "IsDrugSelByAntiCancerLev");
             filterConf = filterConf == "" ? "0" : filterConf;
             if (filterConf == "1")
             {
-                drs = Dtursult.Select(" ANTICANCER_LEVEL<=" + hisDataObj.SystemUser.AntiCancerLevel.ToString() + "  OR ANTICANCER_LEVEL=-1 ");
-                System.Data.DataTable filtered = Dtursult.Clone();
+                drs = dtResult.Select(" ANTICANCER_LEVEL<=" + hisDataObj.SystemUser.AntiCancerLevel.ToString() + "  OR ANTICANCER_LEVEL=-1 ");
+                System.Data.DataTable filtered = dtResult.Clone();
                 foreach (DataRow dr in drs)
                 {
                     filtered.ImportRow(dr);
                 }
-                Dtursult = filtered;
+                dtResult = filtered;
             }
             //患者权限过滤指定相关设置
             ZYHISBLLComm.FaceDrugInfo faceDrugInfo = new ZYHISBLLComm.FaceDrugInfo(hisDataObj);
-            Dtursult.Columns.Add(new System.Data.DataColumn("ColorCol", System.Type.GetType("System.String")));//给每个DataTable加行列，此在js中使用
-            for (int i = 0; i < Dtursult.Rows.Count; i++)
+            dtResult.Columns.Add(new System.Data.DataColumn("ColorCol", System.Type.GetType("System.String")));//给每个DataTable加行列，此在js中使用
+            for (int i = 0; i < dtResult.Rows.Count; i++)
             {
                 decimal drugId = 0;
-                if (!string.IsNullOrEmpty(Dtursult.Rows[i]["DRUG_ID"].ToString()) && Dtursult.Rows[i]["DRUG_ID"].ToString() != "" && Dtursult.Rows[i]["DRUG_ID"].ToString() != "-1")
+                if (!string.IsNullOrEmpty(dtResult.Rows[i]["DRUG_ID"].ToString()) && dtResult.Rows[i]["DRUG_ID"].ToString() != "" && dtResult.Rows[i]["DRUG_ID"].ToString() != "-1")
                 {
-                    drugId = Convert.ToDecimal(Dtursult.Rows[i]["DRUG_ID"].ToString());
-                    Dtursult.Rows[i]["CUSTOM_CLASSIFICATION_ID"] = faceDrugInfo.getDrugPermissionAndCustomClassIficationSimpleCall(drugId.ToString());
+                    drugId = Convert.ToDecimal(dtResult.Rows[i]["DRUG_ID"].ToString());
+                    dtResult.Rows[i]["CUSTOM_CLASSIFICATION_ID"] = faceDrugInfo.getDrugPermissionAndCustomClassIficationSimpleCall(drugId.ToString());
                 }
                 //库存小于0
                 decimal stockVirtual = decimal.One;
-                if (!string.IsNullOrEmpty(Dtursult.Rows[i]["STOCK_VIRTUAL"].ToString()) && Dtursult.Rows[i]["STOCK_VIRTUAL"].ToString() != "" && Dtursult.Rows[i]["STOCK_VIRTUAL"].ToString() != "-1")
+                if (!string.IsNullOrEmpty(dtResult.Rows[i]["STOCK_VIRTUAL"].ToString()) && dtResult.Rows[i]["STOCK_VIRTUAL"].ToString() != "" && dtResult.Rows[i]["STOCK_VIRTUAL"].ToString() != "-1")
                 {
-                    stockVirtual = Convert.ToDecimal(Dtursult.Rows[i]["STOCK_VIRTUAL"].ToString());
+                    stockVirtual = Convert.ToDecimal(dtResult.Rows[i]["STOCK_VIRTUAL"].ToString());
                 }
                 if (stockVirtual <= decimal.Zero && drugId > decimal.Zero)
                 {
-                    Dtursult.Rows[i]["ColorCol"] = "#FF0000";
+                    dtResult.Rows[i]["ColorCol"] = "#FF0000";
                 }
                 //开启了库存不足的配置
-                if (paramDocOrderSelect.IsPromptDrugStockLess && drugId > decimal.Zero && Convert.ToBoolean(Dtursult.Rows[i]["FLAG_WARNING"]))
+                if (paramDocOrderSelect.IsPromptDrugStockLess && drugId > decimal.Zero && Convert.ToBoolean(dtResult.Rows[i]["FLAG_WARNING"]))
                 {//库存不足          
-                    Dtursult.Rows[i]["NAME"] = "<img style=\"width:15px;display:inline;\"  src=\"../images/warn.png\" title=\"该药品存在库存不足的风险\" />" + Dtursult.Rows[i]["NAME"]?.ToString();
+                    dtResult.Rows[i]["NAME"] = "<img style=\"width:15px;display:inline;\"  src=\"../images/warn.png\" title=\"该药品存在库存不足的风险\" />" + dtResult.Rows[i]["NAME"]?.ToString();
                 }
                 //找到门诊患者对应的医保收费类型成分
                 ZYHISDAL.DICT.IChargeClassDAL chargeClassDAL = ZYHISDAL.ClassBuilder.GetInstance().GetClass<ZYHISDAL.DICT.IChargeClassDAL>();
@@ -230,30 +230,30 @@ namespace HISWebService.Dict
                             int nov = networkingpatclassModel.NetworkingCashType;
                             if (nov >= 0)
                             {
-                                ZYHISModel.Order.OrderNetWorkingItemInfo Monwii = orderChargeSelectBL.SplitNetWorkingItenInfo(netWorkingPatClassId, Dtursult.Rows[i]["NETWORKING_PAT_CLASS_ID_STR"].ToString().Trim(), Dtursult.Rows[i]["NETWORKING_ITEM_MEMO"].ToString().Trim());
-                                if (Monwii.SelfBurdenRatio != "")
+                                ZYHISModel.Order.OrderNetWorkingItemInfo netWorkingItemInfo = orderChargeSelectBL.SplitNetWorkingItenInfo(netWorkingPatClassId, dtResult.Rows[i]["NETWORKING_PAT_CLASS_ID_STR"].ToString().Trim(), dtResult.Rows[i]["NETWORKING_ITEM_MEMO"].ToString().Trim());
+                                if (netWorkingItemInfo.SelfBurdenRatio != "")
                                 {
-                                    Dtursult.Rows[i]["ZFBL"] = Monwii.TypeMemo + "|" + Monwii.SelfBurdenRatio;//自负比例
-                                    if (Monwii.Memo != "")
+                                    dtResult.Rows[i]["ZFBL"] = netWorkingItemInfo.TypeMemo + "|" + netWorkingItemInfo.SelfBurdenRatio;//自负比例
+                                    if (netWorkingItemInfo.Memo != "")
                                     {
-                                        Dtursult.Rows[i]["ZFBL"] = Dtursult.Rows[i]["ZFBL"]?.ToString() + "|" + Monwii.Memo;
+                                        dtResult.Rows[i]["ZFBL"] = dtResult.Rows[i]["ZFBL"]?.ToString() + "|" + netWorkingItemInfo.Memo;
                                     }
-                                    Dtursult.Rows[i]["IsNetItem"] = "是";//特殊医保
-                                    Dtursult.Rows[i]["LIMIT_MEMO"] = Monwii.Memo;//医保限制条件提示
-                                    String strBl = Monwii.SelfBurdenRatio;
+                                    dtResult.Rows[i]["IsNetItem"] = "是";//特殊医保
+                                    dtResult.Rows[i]["LIMIT_MEMO"] = netWorkingItemInfo.Memo;//医保限制条件提示
+                                    String strBl = netWorkingItemInfo.SelfBurdenRatio;
                                     int nBl = 0;
                                     int.TryParse(strBl, out nBl);
                                     if (nBl > 0 && nBl < 100)//项目设置了非0，小于100
                                     {
-                                        Dtursult.Rows[i]["ColorCol"] = "#0000CC";
+                                        dtResult.Rows[i]["ColorCol"] = "#0000CC";
                                     }
                                     if (nBl == 0)//项目设置了0
                                     {
-                                        Dtursult.Rows[i]["ColorCol"] = "#006600";
+                                        dtResult.Rows[i]["ColorCol"] = "#006600";
                                     }
                                     if (nBl == 100)//项目设置了100
                                     {
-                                        Dtursult.Rows[i]["ColorCol"] = "#FF0000";
+                                        dtResult.Rows[i]["ColorCol"] = "#FF0000";
                                     }
                                 }
                             }
@@ -262,7 +262,7 @@ namespace HISWebService.Dict
                 }
             }
             ds.Tables.RemoveAt(0);
-            ds.Tables.Add(Dtursult);
+            ds.Tables.Add(dtResult);
             //根据收费项目编码翻译出项目类型
             int chargeType1 = 0;
             //去得医嘱类型字典

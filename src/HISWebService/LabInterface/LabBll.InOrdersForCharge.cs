@@ -420,7 +420,7 @@ namespace HISWebService.LabInterface
                         //得到ORDER_TRACK实例
                         IOrderTrackDAL inOrderTrackInfoDAL = this.GetDALInstance<IOrderTrackDAL>(transfer);
                         //获取HISModel执行医嘱的对象
-                        AbstractOrderExecBL oddBasedBLL = OrderClassFactoryBL.GetInstanceOfAbstractOrderExecBL(transfer, hisDataObj);
+                        AbstractOrderExecBL orderExecBll = OrderClassFactoryBL.GetInstanceOfAbstractOrderExecBL(transfer, hisDataObj);
                         //获取公共对象
                         FaceChargeComm faceCharge = new FaceChargeComm(transfer, hisDataObj);
                         FaceDept faceDept = new FaceDept(transfer, hisDataObj);
@@ -514,7 +514,7 @@ namespace HISWebService.LabInterface
                         paramModel2.PatInHosId = PatInHosId;   //住院标识
                         paramModel2.IdList = inOrdIds;   //医嘱Id集合
                         paramModel2.StandardDate = this.hisDataObj.DateTimeNow.Date;
-                        isLab = oddBasedBLL.AddOrderPreExecByInOrderFrequency(paramModel2);
+                        isLab = orderExecBll.AddOrderPreExecByInOrderFrequency(paramModel2);
                         if (!isLab)
                         {
                             transfer.LastOperationSuccess = false; //记录失败是防止后面操作成功再把事物提交

@@ -1859,8 +1859,8 @@ namespace HISWebService.ServiceforHLHT
                 ZYHISModel.SystemUser userinfo = GetSystemUserForCache(item.DocSysId, ref cachedUserDict);
 
                 porder.AuthorName = ((ZYHISModel.User)userinfo).UserName; //拟制者名	
-                Department read = departmentbll.GetDepartmentById(item.ExeDeptId);  
-                porder.AuthorInstitution = read.DeptName;//拟制者单位	
+                Department exeDept = departmentbll.GetDepartmentById(item.ExeDeptId);  
+                porder.AuthorInstitution = exeDept.DeptName;//拟制者单位	
                 porder.AuthorRole = userinfo.roleName ?? string.Empty;//拟制者角色	
                 porder.AuthorSpecialty = string.Empty;//拟制者专业
                 porder.DocOrderId = item.MainOrderId.ToString();//就诊申请单编码

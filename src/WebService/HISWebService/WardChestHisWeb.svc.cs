@@ -33,7 +33,7 @@ namespace HISWebService.Drug
             string hospitalId = doc.SelectSingleNode("/root/HospitalId").InnerText;
             string OperatorID = doc.SelectSingleNode("/root/OperatorID").InnerText;
 
-            Dictionary<decimal, List<string>> dicIdAndPharmacyId = new Dictionary<decimal, List<string>>();
+            Dictionary<decimal, List<string>> dicIdAndInOrderId = new Dictionary<decimal, List<string>>();
             Dictionary<string, string> dicInidAndPharmacyId = new Dictionary<string, string>();
             List<decimal> lsInIds = new List<decimal>();
             XmlNodeList nodeList = doc.SelectNodes("/root/item");
@@ -62,9 +62,9 @@ namespace HISWebService.Drug
                             break;
                     }
                 }
-                if (!dicIdAndPharmacyId.ContainsKey(patInHosId))
-                    dicIdAndPharmacyId.Add(patInHosId, new List<string>());
-                dicIdAndPharmacyId[patInHosId].Add(inOrderId);
+                if (!dicIdAndInOrderId.ContainsKey(patInHosId))
+                    dicIdAndInOrderId.Add(patInHosId, new List<string>());
+                dicIdAndInOrderId[patInHosId].Add(inOrderId);
                 if (!dicInidAndPharmacyId.ContainsKey(inOrderId))
                     dicInidAndPharmacyId.Add(inOrderId, pharmacyId);
                 lsInIds.Add(Convert.ToDecimal(inOrderId));
@@ -89,9 +89,9 @@ namespace HISWebService.Drug
             List<string> lsReqInOrderIds = new List<string>();
 
             IDispenseDAL dispenseDAL = ClassBuilder.GetInstance().GetClass<IDispenseDAL>();
-            foreach (decimal key in dicIdAndPharmacyId.Keys)
+            foreach (decimal key in dicIdAndInOrderId.Keys)
             {
-                string inids = string.Join(",", dicIdAndPharmacyId[key]);
+                string inids = string.Join(",", dicIdAndInOrderId[key]);
                 string outPharmacyId = "";
 
                 ///查询HIS请求
@@ -801,7 +801,7 @@ namespace HISWebService.Drug
             hisDataObj.UserSysId = OperatorID;
             hisDataObj.WardId = "";
 
-            Dictionary<decimal, string> dicIdAndPharmacyId = new Dictionary<decimal, string>();
+            Dictionary<decimal, string> dicIdAndBillType = new Dictionary<decimal, string>();
             FaceStockRemoval SRBL = new FaceStockRemoval(hisDataObj);
 
             XmlNodeList nodeList = doc.SelectNodes("/root/item");
@@ -810,7 +810,7 @@ namespace HISWebService.Drug
             {
                 XmlNode node = nodeList[i];
                 decimal outMainId = 0;
-                string phixam = "";
+                string billType = "";
                 for (int j = 0; j < node.ChildNodes.Count; j++)//每一个子节点
                 {
                     string nodeName = node.ChildNodes[j].Name;
@@ -821,21 +821,21 @@ namespace HISWebService.Drug
                             outMainId = Convert.ToDecimal(nodeValue);
                             break;
                         case "BillType":
-                            phixam = nodeValue;
+                            billType = nodeValue;
                             break;
                         default:        //其他参数不用处理
                             break;
                     }
                 }
-                if (!dicIdAndPharmacyId.ContainsKey(outMainId))
-                    dicIdAndPharmacyId.Add(outMainId, phixam);
+                if (!dicIdAndBillType.ContainsKey(outMainId))
+                    dicIdAndBillType.Add(outMainId, billType);
             }
 
-            foreach (decimal key in dicIdAndPharmacyId.Keys)
+            foreach (decimal key in dicIdAndBillType.Keys)
             {
-                string phixam = dicIdAndPharmacyId[key];
-                DepartmentType d = phixam == "0" ? DepartmentType.Pharmacy : DepartmentType.Storage;
-                int type = phixam == "0" ? 0 : 10;
+                string billType = dicIdAndBillType[key];
+                DepartmentType d = billType == "0" ? DepartmentType.Pharmacy : DepartmentType.Storage;
+                int type = billType == "0" ? 0 : 10;
                 string failMes = SRBL.DeleteOutBill(key, d, type);
             }
 

@@ -60,17 +60,17 @@ namespace HISWebService
                 decimal dSumUndergraduate = 0;
                 dUnPayAmount = standarEntity.GetUnPayAmount(xmlForm);
 
-                DataSet unepfySet = standarEntity.GetUndergraduateGetAmountSet(xmlForm);
-                if (unepfySet != null && unepfySet.Tables[0].Rows.Count > 0)
+                DataSet undergraduateSet = standarEntity.GetUndergraduateGetAmountSet(xmlForm);
+                if (undergraduateSet != null && undergraduateSet.Tables[0].Rows.Count > 0)
                 {
-                    DataTable unepfyTable = unepfySet.Tables[0];
+                    DataTable undergraduateTable = undergraduateSet.Tables[0];
                     sbUndergraduateMessage.Append("您需要缴以下科室未记账的本科室费用：");
-                    for (int i = 0; i < unepfyTable.Rows.Count; i++)
+                    for (int i = 0; i < undergraduateTable.Rows.Count; i++)
                     {
-                        sbUndergraduateMessage.Append("\n科室:" + unepfyTable.Rows[i]["DEPT_NAME"].ToString() + "" +
-                            "  医生：" + unepfyTable.Rows[i]["UESR_NAME"].ToString() + "" +
-                            "  费用：" + Convert.ToDecimal(unepfyTable.Rows[i]["GET_AMOUNT"]).ToString("G0") + "\n");
-                        dSumUndergraduate += Convert.ToDecimal(unepfyTable.Rows[i]["GET_AMOUNT"]);
+                        sbUndergraduateMessage.Append("\n科室:" + undergraduateTable.Rows[i]["DEPT_NAME"].ToString() + "" +
+                            "  医生：" + undergraduateTable.Rows[i]["UESR_NAME"].ToString() + "" +
+                            "  费用：" + Convert.ToDecimal(undergraduateTable.Rows[i]["GET_AMOUNT"]).ToString("G0") + "\n");
+                        dSumUndergraduate += Convert.ToDecimal(undergraduateTable.Rows[i]["GET_AMOUNT"]);
                     }
                 }
 

@@ -1265,7 +1265,7 @@ namespace HISWebService.BankHos
             StringBuilder xmlStr = new StringBuilder();
             XmlDocument xmlDoc_in = new XmlDocument();
             IBankHisFactoryInterFace IBankHis = new BankHisFactoryInterFace();
-            StandardInterfaceEntity IBankHisExports = new StandardInterfaceEntity();
+            StandardInterfaceEntity standardEntity = new StandardInterfaceEntity();
             WebServiceXmlFormEntity inModel = new WebServiceXmlFormEntity();
             try
             {
@@ -1301,7 +1301,7 @@ namespace HISWebService.BankHos
                 {
                     inModel.patInHosId = Convert.ToDecimal(patInHos.Tables[0].Rows[0]["PAT_IN_HOS_ID"]);
                     //直接将patInHosId 作为了Main数据集的过滤筛选条件 保证了患者的安全性  筛选条件传变量不能传外来参数 否则数据库支持不了
-                    DataSet inMain = IBankHisExports.QueryInPatSettleMainByWhere(inModel);
+                    DataSet inMain = standardEntity.QueryInPatSettleMainByWhere(inModel);
                     if (inMain != null && inMain.Tables[0].Rows.Count > 0)
                     {
                         xmlStr.Append(GetBackXmlHeader("1", "") + "<resultlist>");
