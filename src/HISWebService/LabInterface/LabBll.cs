@@ -252,7 +252,7 @@ namespace HISWebService.LabInterface
                         docOrder.IsInvalid = false;
 
                         int orderSpecial = Int32.Parse(itemDataRow["ORDER_TYPE"]);
-                        //2012.2 BUG-0000003 管理专干-医嘱录入-添加医嘱(非药品)-中药类查询出来的医嘱执行单中显示的是“执行摆药”    原因是之前非药品的医嘱类别sql写的有点问题
+                        //2012.2 管理专干-医嘱录入-添加医嘱(非药品)-中药类查询出来的医嘱执行单中显示的是“执行摆药”    原因是之前非药品的医嘱类别sql写的有点问题
                         if (orderSpecial > 8000 && orderSpecial < 20000)
                         {
                             docOrder.IsNoncom = true;
