@@ -157,41 +157,41 @@ namespace HISWebService.LabInterface
 
                     foreach (DataRow row in InBillsTable.Tables[0].Rows)
                     {
-                        ZYHISModel.InRefundRecord reunitM = new InRefundRecord();
-                        reunitM.InPatId = PatIn.InPatId;
-                        reunitM.PatInHosId = PatIn.PatInHosId;
-                        reunitM.WardId = PatIn.PatWardId;
-                        reunitM.Quantity = Convert.ToDecimal(row["QUANTITY"]);
-                        reunitM.ChargePriceId = Convert.ToDecimal(row["CHARGE_PRICE_ID"]);
-                        reunitM.RefundType = 1;         //医嘱退费  
+                        ZYHISModel.InRefundRecord refundRecord = new InRefundRecord();
+                        refundRecord.InPatId = PatIn.InPatId;
+                        refundRecord.PatInHosId = PatIn.PatInHosId;
+                        refundRecord.WardId = PatIn.PatWardId;
+                        refundRecord.Quantity = Convert.ToDecimal(row["QUANTITY"]);
+                        refundRecord.ChargePriceId = Convert.ToDecimal(row["CHARGE_PRICE_ID"]);
+                        refundRecord.RefundType = 1;         //医嘱退费  
                         //退费方式
-                        reunitM.RefundSureType = 2;//退费第一步置为退费申请类型
+                        refundRecord.RefundSureType = 2;//退费第一步置为退费申请类型
 
-                        reunitM.RefundExecdeptsure = 1;//执行科室确认
-                        reunitM.RefundStatus = RefundStatus;
-                        reunitM.ChargeUnit = Convert.ToInt32(row["CHARGE_UNIT"]);
-                        reunitM.ExecDeptId = row["EXEC_DEPT_ID"].ToString();
-                        reunitM.InBillId = Convert.ToDecimal(row["IN_BILL_ID"]);
-                        reunitM.DocId = row["ORDER_DOC_ID"].ToString();
-                        reunitM.NurseDeptId = row["NURSE_DEPT_ID"].ToString();
-                        reunitM.NurseId = UserSysId;
-                        reunitM.ApplyTime = hisDataObj.DateTimeNow.Date;
-                        reunitM.Price = Convert.ToDecimal(row["PRICE"]);
-                        reunitM.Amount = Convert.ToDecimal(row["AMOUNT"]);
-                        reunitM.GetAmount = Convert.ToDecimal(row["GET_AMOUNT"]);
-                        reunitM.PreferAmount = Convert.ToDecimal(row["PREFER_AMOUNT"]);
-                        reunitM.HospitalId = this.hisDataObj.HospitalId;
-                        reunitM.AffirmId = "";
-                        reunitM.AffirmTime = hisDataObj.DateTimeNow.Date;
-                        reunitM.ExecAffirmId = "";
-                        reunitM.ExecAffirmTime = hisDataObj.DateTimeNow.Date;
-                        reunitM.ChargePriceName = row["CHARGE_PRICE_NAME"].ToString();
-                        reunitM.ChargeUnitName = "";
-                        reunitM.Spec = row["SPEC"].ToString();
-                        reunitM.DispenseDetailId = 0;
-                        reunitM.FlagVerify = IsVerifyCure;
+                        refundRecord.RefundExecdeptsure = 1;//执行科室确认
+                        refundRecord.RefundStatus = RefundStatus;
+                        refundRecord.ChargeUnit = Convert.ToInt32(row["CHARGE_UNIT"]);
+                        refundRecord.ExecDeptId = row["EXEC_DEPT_ID"].ToString();
+                        refundRecord.InBillId = Convert.ToDecimal(row["IN_BILL_ID"]);
+                        refundRecord.DocId = row["ORDER_DOC_ID"].ToString();
+                        refundRecord.NurseDeptId = row["NURSE_DEPT_ID"].ToString();
+                        refundRecord.NurseId = UserSysId;
+                        refundRecord.ApplyTime = hisDataObj.DateTimeNow.Date;
+                        refundRecord.Price = Convert.ToDecimal(row["PRICE"]);
+                        refundRecord.Amount = Convert.ToDecimal(row["AMOUNT"]);
+                        refundRecord.GetAmount = Convert.ToDecimal(row["GET_AMOUNT"]);
+                        refundRecord.PreferAmount = Convert.ToDecimal(row["PREFER_AMOUNT"]);
+                        refundRecord.HospitalId = this.hisDataObj.HospitalId;
+                        refundRecord.AffirmId = "";
+                        refundRecord.AffirmTime = hisDataObj.DateTimeNow.Date;
+                        refundRecord.ExecAffirmId = "";
+                        refundRecord.ExecAffirmTime = hisDataObj.DateTimeNow.Date;
+                        refundRecord.ChargePriceName = row["CHARGE_PRICE_NAME"].ToString();
+                        refundRecord.ChargeUnitName = "";
+                        refundRecord.Spec = row["SPEC"].ToString();
+                        refundRecord.DispenseDetailId = 0;
+                        refundRecord.FlagVerify = IsVerifyCure;
 
-                        InRefundRecordList.Add(reunitM);
+                        InRefundRecordList.Add(refundRecord);
                     }
 
                     //----执行插入操作-----------------------------------------------------------------------------
@@ -207,16 +207,16 @@ namespace HISWebService.LabInterface
                         }
                     }
 
-                    foreach (InRefundRecord ReunitM in InRefundRecordList)
+                    foreach (InRefundRecord refundRecord in InRefundRecordList)
                     {
 
                         decimal refunId = creObj.GetNewSerial("IN_REFUND_RECORD");
-                        ReunitM.RefundId = refunId;
-                        decimal amount = ReunitM.Amount;
-                        decimal quntity = ReunitM.Quantity;
-                        decimal getAmount = ReunitM.GetAmount;
-                        decimal preferAmount = ReunitM.PreferAmount;
-                        isSuccess = dalInBackCharge.InsertInRefundRecord(ReunitM);
+                        refundRecord.RefundId = refunId;
+                        decimal amount = refundRecord.Amount;
+                        decimal quntity = refundRecord.Quantity;
+                        decimal getAmount = refundRecord.GetAmount;
+                        decimal preferAmount = refundRecord.PreferAmount;
+                        isSuccess = dalInBackCharge.InsertInRefundRecord(refundRecord);
                         if (!isSuccess)
                         {
                             transfer.LastOperationSuccess = false;

@@ -279,9 +279,9 @@ namespace HISWebService.LabInterface
                         //读取医嘱单确认状态，患者一样的时候，只需要同时一个确认状态，确认一次所有医嘱就可以了。
                         string orderMainId = "";
                         FaceDocOrders face_doc = new FaceDocOrders(hisDataObj);
-                        for (int titi = 0; titi < xmlnl.Count; titi++)
+                        for (int nodeIndex = 0; nodeIndex < xmlnl.Count; nodeIndex++)
                         {
-                            XmlNode node = xmlnl.Item(titi);
+                            XmlNode node = xmlnl.Item(nodeIndex);
                             if (Convert.ToInt32(node.SelectSingleNode("orderStatu").InnerText) == 18)
                             {
                                 continue;
@@ -368,9 +368,9 @@ namespace HISWebService.LabInterface
 
                                     wangYiModel.RequestParam.Add(rp);
 
-                                    ZYHISBLLComm.WebServiceForMobileDoctor wsdl = new ZYHISBLLComm.WebServiceForMobileDoctor(hisDataObj);
-                                    wsdl.info = wangYiModel;
-                                    wsdl.SendDataToYxForOutHos();
+                                    ZYHISBLLComm.WebServiceForMobileDoctor mobileDoctor = new ZYHISBLLComm.WebServiceForMobileDoctor(hisDataObj);
+                                    mobileDoctor.info = wangYiModel;
+                                    mobileDoctor.SendDataToYxForOutHos();
                                 }
                             }
                             catch (Exception ex)
@@ -387,9 +387,9 @@ namespace HISWebService.LabInterface
                     {
                         string orderMainId = "";
                         DocOrderBLL docOrderBll = new DocOrderBLL(hisDataObj);
-                        for (int titi = 0; titi < xmlnl.Count; titi++)
+                        for (int nodeIndex = 0; nodeIndex < xmlnl.Count; nodeIndex++)
                         {
-                            XmlNode node = xmlnl.Item(titi);
+                            XmlNode node = xmlnl.Item(nodeIndex);
                             Int32 signType = 1;//1已执行复制 2 未执行复制
                             if (Convert.ToInt32(node.SelectSingleNode("orderStatu").InnerText) == 18)
                             {

@@ -2166,7 +2166,7 @@ namespace HISWebService.MedicalCommunity
                     // 2.2发送记账状态  
                     String config = ConfigDrug.GetConfigValueForValue
                               ("MedicalCommunity", "McuOrgCode");
-                    String localhost = ConfigDrug.GetConfigValueForValue("MedicalCommunity", "McuServerIp");
+                    String mcuServerIp = ConfigDrug.GetConfigValueForValue("MedicalCommunity", "McuServerIp");
 
                     //供应机构表示：
                     //SYS_IDENT_ID: 'orgCode',    //供应机构代码，由院区提供
@@ -2183,7 +2183,7 @@ namespace HISWebService.MedicalCommunity
                                 + "\", \"USER_ID\":\"" + hisDataObj.UserSysId
                                 + "\", \"params\":{\"applyMainId\":\"" + applyMianId
                                 + "\"},\"listData\" :[] }";
-                        String result = webService.doHttpPost(localhost, param);
+                        String result = webService.doHttpPost(mcuServerIp, param);
                         McuOutParam2 tempOut =
                        JsonConvert.DeserializeObject<McuOutParam2>(result);
                         if (tempOut == null || !tempOut.success)

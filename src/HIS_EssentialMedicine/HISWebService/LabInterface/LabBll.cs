@@ -107,8 +107,8 @@ namespace HISWebService.LabInterface
                     }
                 }
 
-                IEnumerable<XElement> studentEle = doc.Element("root").Elements("data");
-                foreach (XElement ele in studentEle)
+                IEnumerable<XElement> dataEles = doc.Element("root").Elements("data");
+                foreach (XElement ele in dataEles)
                 {
                     decimal orderId = 0;
                     decimal quantity = 0;

@@ -86,7 +86,7 @@ namespace HISWebService.LabInterface
                     orderTime = labBll.hisDataObj.DateTimeNow;
                     DateTime orderInsertTime = orderTime;
                     labBll.transfer = new Transfer();
-                    IDocOrderDAL persistent = labBll.GetDALInstance<IDocOrderDAL>(labBll.transfer);
+                    IDocOrderDAL docOrderDAL = labBll.GetDALInstance<IDocOrderDAL>(labBll.transfer);
                     FaceDrugInfo drug = new FaceDrugInfo(labBll.hisDataObj);
                     DocOrder docOrder = new DocOrder();
                     InPatsBL inPatsBL = new InPatsBL(labBll.hisDataObj);
@@ -234,7 +234,7 @@ namespace HISWebService.LabInterface
                                 throw new Exception("病人已" + str4 + "，不能进行操作！");
                             }
                         }
-                        int num1 = persistent.SelectMaxOrderNo(PatInHosId, patInHospital.InPatId);
+                        int num1 = docOrderDAL.SelectMaxOrderNo(PatInHosId, patInHospital.InPatId);
                         docOrderId = createSerial.GetNewSerial("IN_ORDER_ID");
                         if (orderMainId == decimal.MinusOne)
                         {

@@ -332,7 +332,7 @@ namespace HISWebService.NetPay
                 outCfmModel.OutPatId = outPatId;
                 outCfmModel.NetBillNo = gatheringBuyer;
                 outCfmModel.IsNeedCardRecharge = 0;
-                ICollectFeeBuilderBL dispatcher = MZSKChargeFactoryBL.GetICollectFeeBuilderBL(hisDataObj);
+                ICollectFeeBuilderBL collectFeeBuilderBL = MZSKChargeFactoryBL.GetICollectFeeBuilderBL(hisDataObj);
                 decimal[] invoiceIds = new decimal[] { };
                 IList<IOutInvoiceBL> invoiceModels = null;
                 string warningText = "";
@@ -373,7 +373,7 @@ namespace HISWebService.NetPay
                 record.TradeTime = mobileRsp.TradeTime;
                 record.TransactionId = mobileRsp.TransactionId;
                 mobileBL.UpdateMobilePaymentRecord(record);
-                cashSuc = dispatcher.CreateCollectFee(out invoiceIds, outCfmModel, outPayments, currentWorkStation, operatorId,
+                cashSuc = collectFeeBuilderBL.CreateCollectFee(out invoiceIds, outCfmModel, outPayments, currentWorkStation, operatorId,
                                                                             gatheringBuyer, out invoiceModels, out warningText);
                 if (cashSuc)
                 {
