@@ -847,6 +847,15 @@ namespace HISWebService
         }
 
         /// <summary>
+        /// 查询的结束时间：只给日期时取到当天最后一秒
+        /// </summary>
+        public static DateTime EndOfEndDate(string endDate)
+        {
+            DateTime end = DateTime.Parse(endDate);
+            return end.TimeOfDay == TimeSpan.Zero ? end.AddDays(1).AddSeconds(-1) : end;
+        }
+
+        /// <summary>
         /// 获取发票主表信息
         /// </summary>
         /// <param name="xmlForm"></param>
@@ -856,12 +865,7 @@ namespace HISWebService
             GetHisDataObj(xmlForm);
            
             InvoiceCodeSetOperatorBL invoiceMainOperatorBl = new InvoiceCodeSetOperatorBL(hisDataObj);
-            DateTime endDate = DateTime.Parse(xmlForm.endDate);
-            if (endDate.TimeOfDay == TimeSpan.Zero)
-            {
-                endDate = endDate.AddDays(1).AddSeconds(-1);
-            }
-            return invoiceMainOperatorBl.GetInvoiceMainByConditions(xmlForm.outPatId, "", xmlForm.OutPatCode, 0, "", DateTime.Parse(xmlForm.beginDate), endDate, 1, "0", "", false, -1, 8, "", "", "", 0, -1, -1, "", 0, 0, 0, 0, 1, false, "-1", "", "0", "-1", -1, "");
+            return invoiceMainOperatorBl.GetInvoiceMainByConditions(xmlForm.outPatId, "", xmlForm.OutPatCode, 0, "", DateTime.Parse(xmlForm.beginDate), EndOfEndDate(xmlForm.endDate), 1, "0", "", false, -1, 8, "", "", "", 0, -1, -1, "", 0, 0, 0, 0, 1, false, "-1", "", "0", "-1", -1, "");
 
         }
 

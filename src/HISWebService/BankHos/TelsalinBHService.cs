@@ -194,9 +194,7 @@ namespace HISWebService.BankHos
                             if (Convert.ToDateTime(ds.Tables[0].Rows[i]["CREATE_TIME"]) >=
                                 Convert.ToDateTime(xmlFormEntity.beginDate) &&
                                 Convert.ToDateTime(ds.Tables[0].Rows[i]["CREATE_TIME"])
-                                <= (Convert.ToDateTime(xmlFormEntity.endDate).TimeOfDay == TimeSpan.Zero
-                                    ? Convert.ToDateTime(xmlFormEntity.endDate).AddDays(1).AddTicks(-1)
-                                    : Convert.ToDateTime(xmlFormEntity.endDate)))
+                                <= StandardInterfaceEntity.EndOfEndDate(xmlFormEntity.endDate))
                             {
                                 xmlFormEntity.invoiceMainIds = new decimal[1];
                                 xmlFormEntity.invoiceMainIds[0] = decimal.Parse(ds.Tables[0].Rows[i]["INVOICE_ID"].ToString());
