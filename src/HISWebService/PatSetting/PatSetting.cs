@@ -854,6 +854,10 @@ namespace HISWebService.PatSetting
                         {
                             cardNo = bll.GetSpecialOutPatCodeJM(1);
                         }
+                        else
+                        {
+                            cardNo = bll.GetSpecialOutPatCode(1);
+                        }
                     }
                 }
                 else

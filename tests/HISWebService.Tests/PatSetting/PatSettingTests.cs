@@ -181,11 +181,13 @@ namespace HISWebService.Tests.PatSetting
         }
 
         [Fact]
-        public void CreatOutPatInfoWithIdentityNeedsNoSpecialCardFlag()
+        public void CreatOutPatInfoWithIdentityNeedsNoSpecialCardFlagAndNumbersASpecialCard()
         {
             string id = Ok(Call(new Service().CreatOutPatInfoWithIdentity(PatXml("I2", "1", "-1", "IsCreateSpecialCard", null), "")));
 
             Assert.Equal(long.Parse(id), Rows("SELECT OUT_PAT_ID FROM OUT_CARDS WHERE OUT_CARD_NO = 'I2'")[0][0]);
+            string special = Ok(Call(new Service().CreatOutPatInfoWithIdentity(PatXml("", "1", "-1", "IsCreateSpecialCard", "1", "IdCardNo", "440101199005060029"), "")));
+            Assert.NotEqual("", Rows("SELECT OUT_CARD_NO FROM OUT_CARDS WHERE OUT_PAT_ID = @p0", long.Parse(special))[0][0]);
         }
 
         [Fact]
