@@ -627,7 +627,7 @@ namespace HISWebService.LabInterface
                             bool IsSaveSuccess = faceOutFee.SaveOutOrderChargeTmp(chargeTmpModel);
                             if (!IsSaveSuccess)
                             {
-                                msg += "写入挂号费失败！";
+                                throw new Exception("写入挂号费失败！");
                             }
                             else
                             {
