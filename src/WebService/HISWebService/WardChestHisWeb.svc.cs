@@ -831,15 +831,20 @@ namespace HISWebService.Drug
                     dicIdAndBillType.Add(outMainId, billType);
             }
 
+            string failMessages = "";
             foreach (decimal key in dicIdAndBillType.Keys)
             {
                 string billType = dicIdAndBillType[key];
                 DepartmentType d = billType == "0" ? DepartmentType.Pharmacy : DepartmentType.Storage;
                 int type = billType == "0" ? 0 : 10;
                 string failMes = SRBL.DeleteOutBill(key, d, type);
+                if (failMes != "删除成功")
+                {
+                    failMessages += failMes;
+                }
             }
 
-            return "";
+            return failMessages;
         }
     }
 }

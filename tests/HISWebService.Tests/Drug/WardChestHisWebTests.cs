@@ -157,7 +157,7 @@ namespace HISWebService.Tests.Drug
                 + string.Concat(items.Select(i => "<item><BILL_MAIN_ID>" + (string)i.Element("BILL_MAIN_ID") + "</BILL_MAIN_ID><StorageDeptId>"
                 + (string)i.Element("StorageDeptId") + "</StorageDeptId></item>")) + "</root>");
 
-            Assert.Equal("", answer);
+            Assert.Equal("出库单 " + Rows("SELECT OUT_STORAGE_MAIN_ID FROM OUT_STORAGE_MAIN")[0][0] + " 已记账，不能删除！", answer);
             Assert.Equal("S01", Rows("SELECT DEPT_OUT FROM OUT_STORAGE_MAIN")[0][0]);
             Assert.Equal(1, Rows("SELECT * FROM OUT_STORAGE_DETAIL").Count);
         }
