@@ -693,7 +693,7 @@ namespace HISWebService.BankHos
                         sb.Append("<ItemSpecs>" + ds.Tables[0].Rows[i]["SPEC"].ToString() + "</ItemSpecs>");
                         sb.Append("<ItemUnits>" + ds.Tables[0].Rows[i]["UNIT"].ToString() + "</ItemUnits>");
                         sb.Append("<ItemQty>" + ds.Tables[0].Rows[i]["QUANTITY"].ToString() + "</ItemQty>");
-                        sb.Append("<ItemPrice>" + ds.Tables[0].Rows[i]["QUANTITY"].ToString() + "</ItemPrice>");
+                        sb.Append("<ItemPrice>" + ds.Tables[0].Rows[i]["PRICE"].ToString() + "</ItemPrice>");
                         sb.Append("<Cost>" + Convert.ToDecimal(ds.Tables[0].Rows[i]["AMOUNT"]).ToString("G0") + "</Cost>");
                         sb.Append("</RecordInfo>");
                     }

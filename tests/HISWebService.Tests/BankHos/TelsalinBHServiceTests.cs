@@ -210,7 +210,7 @@ namespace HISWebService.Tests.BankHos
             XElement summary = Assert.Single(Answer(service.QueryCostSummary(Request("<PatientID>9</PatientID>"))).Descendants("RecordInfo"));
             Assert.Equal(new[] { "内科", "李医生", "化验费", "40" }, new[] { "DeptName", "DoctorName", "OrderClass", "OrderFee" }.Select(n => (string)summary.Element(n)));
             XElement detail = Assert.Single(Answer(service.QueryCostDetail(Request("<PatientID>9</PatientID>"))).Descendants("RecordInfo"));
-            Assert.Equal(new[] { "血常规", "项", "项", "2", "40" }, new[] { "ItemName", "ItemSpecs", "ItemUnits", "ItemQty", "Cost" }.Select(n => (string)detail.Element(n)));
+            Assert.Equal(new[] { "血常规", "项", "项", "2", "20", "40" }, new[] { "ItemName", "ItemSpecs", "ItemUnits", "ItemQty", "ItemPrice", "Cost" }.Select(n => (string)detail.Element(n)));
 
             Exec("DELETE FROM OUT_ORDER_CHARGE_TMP");
             Assert.Equal("未能执行：没有要计费的费用", (string)Answer(service.QueryCostSummary(Request("<PatientID>9</PatientID>"))).Element("ErrorMsg"));
