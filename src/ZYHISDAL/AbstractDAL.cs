@@ -90,7 +90,7 @@ namespace ZYHISDAL
             return model;
         }
 
-        protected static IList<T> ToList<T>(DataSet ds) where T : new()
+        public static IList<T> ToList<T>(DataSet ds) where T : new()
         {
             return ds.Tables[0].Rows.Cast<DataRow>().Select(ToModel<T>).ToList();
         }

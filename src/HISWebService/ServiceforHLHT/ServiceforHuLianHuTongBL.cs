@@ -1493,7 +1493,7 @@ namespace HISWebService.ServiceforHLHT
 
                 if (!cachedInorder.ContainsKey((item.OrderMainId)))
                 {
-                    cachedInorder.Add(item.OrderMainId, (object)inOrderDAL.SelectInOrdersDsByOrderMainId(item.OrderMainId.ToString()) as List<InOrder>);
+                    cachedInorder.Add(item.OrderMainId, ZYHISDAL.AbstractDAL.ToList<InOrder>(inOrderDAL.SelectInOrdersDsByOrderMainId(item.OrderMainId.ToString())).ToList());
                 }
                 List<InOrder> inorders = cachedInorder[item.OrderMainId];
                 InOrder inorder = null;
@@ -1640,6 +1640,7 @@ namespace HISWebService.ServiceforHLHT
                     pocd.OrderClass.syscode = "2.16.156.10011.2.3.1.268";
                     pocd.OrderClass.sysname = "医嘱项目类型代码表";
                 }
+                pocd.OrderContent = item.OrderName;//医嘱项目内容
                 pocd.BeginTime = inorder.StartTime.ToString("yyyyMMdd");
                 pocd.EndTime = inorder.EndTime.ToString("yyyyMMdd");
 
@@ -1938,6 +1939,7 @@ namespace HISWebService.ServiceforHLHT
                     presc.PresGroupId = item.PresCode;//处方组	
                     presc.PresPrice = item.Price * item.Quantity;//医嘱金额	
                     presc.Memo = item.Memo;//医嘱备注	
+                    presc.WestDiagnosisCode = GetICD10Diagnose(outpresvo.DiagnoseIdWestMed)[0];//西医诊断编码
                     presc.WestDiagnosisName = outpresvo.DiagnoseNameWestMed;//西医诊断名
 
                     yaoji = presc.ToString();
@@ -2040,7 +2042,7 @@ namespace HISWebService.ServiceforHLHT
 
                     presc.PresPrice = item.Price * item.Quantity;//医嘱金额	
                     presc.Memo = item.Memo;//医嘱备注	
-                    presc.WestDiagnosisCode = outpresvo.DiagnoseIdWestMed;//西医诊断编码		
+                    presc.WestDiagnosisCode = GetICD10Diagnose(outpresvo.DiagnoseIdWestMed)[0];//西医诊断编码		
                     presc.WestDiagnosisName = outpresvo.DiagnoseNameSymptom;//西医诊断名	
                     string[] diag = GetICD10Diagnose(outpresvo.DiagnoseIdChinMed);
                     presc.CnDiagnosis.code = diag[0];//中医病名编码

@@ -4,6 +4,7 @@ using System.Text;
 using System.Xml.Linq;
 using Xunit;
 using HISWebService.ServiceforHLHT;
+using HISWebService.ServiceforHLHT.DTO;
 
 namespace HISWebService.Tests.HLHT
 {
@@ -127,7 +128,7 @@ namespace HISWebService.Tests.HLHT
         public void PatientRegistryAddRequestSendsThePatientInNationalStandardCodesAndLogsTheAnswer()
         {
             string answer = Call("PatientRegistryAddRequest", "outPatId", "P" + id, "PatName", "王五", "IdCard", "440101199001011234",
-                "Sex", "1", "Marital", "1", "ethnicGroup", "1", "occupation", "1", "classId", "1");
+                "Sex", "1", "Marital", "1", "ethnicGroup", "1", "occupation", "1", "classId", "1", "Address", "天河路1号<A&B座>");
 
             Assert.Equal("患者P" + id + "已登记", AckText(answer));
             Assert.Contains("AA", (string)Rows("SELECT LOG_TEXT FROM HL_HT_LOG WHERE LOG_SOURCE = 'PatientRegistryAddRequest-ServiceforHuLianHuTong'")[0][0]);
@@ -139,6 +140,7 @@ namespace HISWebService.Tests.HLHT
             Assert.Equal("K" + id, (string)Code(patient, "asOtherIDs").Element(V3 + "id").Attribute("extension"));
             Assert.Equal("一院", (string)Code(patient, "providerOrganization").Element(V3 + "name"));
             Assert.Equal("张三", (string)Code(patient, "assignedPerson").Element(V3 + "name"));
+            Assert.Equal("天河路1号<A&B座>", (string)Code(patient, "streetAddressLine"));
         }
 
         [Fact]
@@ -211,12 +213,13 @@ namespace HISWebService.Tests.HLHT
         [Fact]
         public void AddActOrderNamesTheOrderingDoctorAndAnInpatientQueryFindsIt()
         {
-            Call("AddActOrder", "OrderId", "M" + id, "OrderType", "1", "OrderName", "阿莫西林", "MedicationUse", "2", "OrderDocId", "101");
+            Call("AddActOrder", "OrderId", "M" + id, "OrderType", "1", "OrderName", "阿莫西林", "MedicationUse", "2", "OrderDocId", "101", "ReceiverId", "LIS", "SenderId", "HIS");
 
             XElement order = Found(Call("ActOrderQuery", "OrderId", "M" + id, "OrderType", "2")).Single();
             Assert.Equal("张三", (string)Code(order, "assignedPerson").Element(V3 + "name"));
             Assert.Equal("口服", (string)Code(order, "routeCode").Attribute("displayName"));
             Assert.Equal("药品类医嘱", (string)Code(order, "substanceAdministrationRequest").Element(V3 + "code").Attribute("displayName"));
+            Assert.Equal(new[] { "LIS", "HIS" }, new[] { "receiver", "sender" }.Select(n => (string)Code(order, n).Descendants(V3 + "id").Single().Attribute("extension")));
         }
 
         [Fact]
@@ -334,6 +337,30 @@ namespace HISWebService.Tests.HLHT
             Assert.Equal("工作人员系统账号信息已经作废！", Error(Call("AddActOrder")));
             Exec("UPDATE USERS_SYS SET FLAG_INVALID = 0, HOSPITAL_ID = 'H9'");
             Assert.Contains("无法获取医院相关信息！", Call("AddOrganizationRequest", "deptId", "O" + id));
+        }
+
+        /// <summary>
+        /// 文档内容：诊断编码、剂量单位、医嘱项目内容照给的写，名称可带 &amp; 与 &lt;，签名与身份证号各一个
+        /// </summary>
+        [Fact]
+        public void ClinicalDocumentsCarryTheirOwnDiagnosisDoseUnitAndOrderContent()
+        {
+            XElement herbal = XElement.Parse(new ClinicalDocument { WestDiagnosisCode = "J18.9", DosageUnit = "g", DrugName = "当归&川芎", PresDocName = "<张三>" }.ToString());
+            XElement west = XElement.Parse(new ClinicalDocumentW { WestDiagnosisCode = "J18.9", DosageUnit = "g", DrugName = "阿莫西林<胶囊>" }.ToString());
+            foreach (XElement document in new[] { herbal, west })
+            {
+                Assert.Equal("J18.9", (string)document.Descendants(V3 + "value").First(v => (string)v.Attribute("codeSystemName") == "ICD-10").Attribute("code"));
+                Assert.Equal("g", (string)document.Descendants(V3 + "doseQuantity").Single().Attribute("unit"));
+            }
+            Assert.Equal("当归&川芎", (string)herbal.Descendants(V3 + "manufacturedLabeledDrug").Single().Element(V3 + "name"));
+            Assert.Single(herbal.Element(V3 + "legalAuthenticator").Elements(V3 + "signatureCode"));
+
+            string[] four = { "", "", "", "" };
+            XElement order = XElement.Parse(new POCD_MT000040 { OrderContent = "血常规", Age = four, Author = four, Participant = four, OrderCheck = four,
+                OrderStop = four, OrderCancel = four, OrderExec = four }.ToString());
+            Assert.Contains(order.Descendants(V3 + "value"), v => v.Value == "血常规");
+            XElement request = XElement.Parse(new ProvideAndRegisterDocumentSetRequest { IdentityId = "440101199001011234", Comments = new string[0], HospAddress = new string[6] }.ToString());
+            Assert.Equal("440101199001011234", (string)request.Elements(V3 + "IdentityId").Single());
         }
     }
 }

@@ -105,6 +105,11 @@ namespace HISWebService.ServiceforHLHT.DTO
         public P_Code OrderClass;
 
         /// <summary>
+        /// 医嘱项目内容
+        /// </summary>
+        public string OrderContent { get; set; }
+
+        /// <summary>
         /// 医嘱开始时间
         /// </summary>
         public string BeginTime { get; set; }
@@ -189,7 +194,7 @@ namespace HISWebService.ServiceforHLHT.DTO
             str.Append(@"</observation> </entry> <entry> <organizer classCode=""CLUSTER"" moodCode=""EVN""> <statusCode/> <component> <observation classCode=""OBS"" moodCode=""EVN""> <code code=""DE06.00.289.00"" displayName=""医嘱项目类型"" codeSystem=""2.16.156.10011.2.2.1"" codeSystemName=""卫生信息数据元目录""/>");
             str.AppendFormat(@"<value xsi:type=""CD"" code=""{0}"" displayName=""{1}"" codeSystem=""{2}"" codeSystemName=""{3}""/>",OrderClass.code,OrderClass.name,OrderClass.syscode,OrderClass.sysname);
             str.Append(@"</observation> </component> <component> <observation classCode=""OBS"" moodCode=""EVN""> <code code=""DE06.00.288.00"" displayName=""医嘱项目内容"" codeSystem=""2.16.156.10011.2.2.1"" codeSystemName=""卫生信息数据元目录""/>");
-            str.AppendFormat(@"<effectiveTime> <low value=""{0}""/> <high value=""{1}""/> </effectiveTime><value xsi:type=""ST"">院内会诊</value>",BeginTime,EndTime);
+            str.AppendFormat(@"<effectiveTime> <low value=""{0}""/> <high value=""{1}""/> </effectiveTime><value xsi:type=""ST"">{2}</value>",BeginTime,EndTime,System.Security.SecurityElement.Escape(OrderContent));
             str.AppendFormat(@"<author> <time value=""{0}""/> <assignedAuthor> <id root=""2.16.156.10011.1.4"" extension=""{1}""/> <code displayName=""医嘱开立者""/> <assignedPerson> <name>{2}</name> </assignedPerson> <representedOrganization> <name>{3}</name> </representedOrganization> </assignedAuthor> </author>",Author);
             str.AppendFormat(@"<participant typeCode=""ATND""> <time value=""{0}""/><participantRole classCode=""ASSIGNED""><id root=""2.16.156.10011.1.4"" extension=""{1}""/><code displayName=""医嘱审核人""/><playingEntity classCode=""PSN"" determinerCode=""INSTANCE""><name>{2}</name></playingEntity></participantRole></participant>",Participant);
             str.AppendFormat(@"<participant typeCode=""ATND""> <time value=""{0}""/> <participantRole classCode=""ASSIGNED""> <id root=""2.16.156.10011.1.4"" extension=""{1}""/> <code displayName=""医嘱核对人""/> <playingEntity classCode=""PSN"" determinerCode=""INSTANCE""> <name>{2}</name> </playingEntity> </participantRole> </participant>",OrderCheck);

@@ -137,8 +137,6 @@ namespace HISWebService.ServiceforHLHT.DTO
                 sb.AppendFormat("<HealthCardId>{0}</HealthCardId>", SecurityElement.Escape(HealthCardId));
            
                 sb.AppendFormat("<IdentityId>{0}</IdentityId>", SecurityElement.Escape(IdentityId));
-            
-            sb.AppendFormat("<IdentityId>{0}</IdentityId>", SecurityElement.Escape(IdentityId));
 
             sb.AppendFormat("<Organization id=\"{0}\">", SecurityElement.Escape(organization));
            

@@ -44,7 +44,7 @@ namespace HISWebService.ServiceforHLHT.DTO
         public string UsageMethod { get; set; }
         public decimal PresPrice { get; set; }
         public string Memo { get; set; }
-        public decimal WestDiagnosisCode { get; set; }
+        public string WestDiagnosisCode { get; set; }
         public string WestDiagnosisName { get; set; }
         public PCode CnDiagnosis; //代码定义：中医诊断
         public PCode TcmSyndrome; //代码定义：中医诊断证型
@@ -76,35 +76,35 @@ namespace HISWebService.ServiceforHLHT.DTO
                 Sex.code, Sex.syscode, Sex.sysname, Sex.name);
             sb.AppendFormat("<age unit=\"岁\" value=\"{0}\"/>", Age);
             sb.Append("</patient><providerOrganization> <id root=\"2.16.156.10011.1.26\"/> ");
-            sb.AppendFormat(@"<name>{0}</name>", DeptName);
+            sb.AppendFormat(@"<name>{0}</name>", System.Security.SecurityElement.Escape(DeptName));
             sb.AppendFormat(
                 @"<asOrganizationPartOf> <wholeOrganization> <id root=""2.16.156.10011.1.5"" extension=""{0}""/> <name>{1}</name> </wholeOrganization> </asOrganizationPartOf> ",
-                 HospId , HospName);
+                 HospId , System.Security.SecurityElement.Escape(HospName));
             sb.Append("</providerOrganization>  </patientRole> </recordTarget> <author typeCode=\"AUT\" contextControlCode=\"OP\"> ");
             sb.AppendFormat("<time value=\"{0}\"/>",
                  PresCreateTime);
             sb.Append("<assignedAuthor classCode=\"ASSIGNED\">");
             sb.AppendFormat(
                 "<id root=\"2.16.156.10011.1.7\" extension=\"{0}\"/>",  PresDocId);
-            sb.AppendFormat("<assignedPerson> <name>{0}</name> </assignedPerson> ", PresDocName);
+            sb.AppendFormat("<assignedPerson> <name>{0}</name> </assignedPerson> ", System.Security.SecurityElement.Escape(PresDocName));
             sb.Append("</assignedAuthor> </author>" +
                     "<custodian typeCode=\"CST\"> <assignedCustodian classCode=\"ASSIGNED\"> <representedCustodianOrganization classCode=\"ORG\" determinerCode=\"INSTANCE\"> ");
-            sb.AppendFormat("<id root=\"2.16.156.10011.1.5\" extension=\"{0}\"/> <name>{1}</name> ", HospId,HospName);
+            sb.AppendFormat("<id root=\"2.16.156.10011.1.5\" extension=\"{0}\"/> <name>{1}</name> ", HospId,System.Security.SecurityElement.Escape(HospName));
             sb.Append(
                 "</representedCustodianOrganization> </assignedCustodian> </custodian> <legalAuthenticator> ");
 
             sb.AppendFormat("<time value=\"{0}\"/> <signatureCode/> ",
                 SignTime);
-            sb.AppendFormat("<signatureCode/> <assignedEntity> <id root=\"2.16.156.10011.1.4\" extension=\"{0}\"/> <code displayName=\"处方开立医师\"></code> <assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{1}</name> </assignedPerson> </assignedEntity> </legalAuthenticator> ",
-              PresDocId, PresDocName);
+            sb.AppendFormat("<assignedEntity> <id root=\"2.16.156.10011.1.4\" extension=\"{0}\"/> <code displayName=\"处方开立医师\"></code> <assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{1}</name> </assignedPerson> </assignedEntity> </legalAuthenticator> ",
+              PresDocId, System.Security.SecurityElement.Escape(PresDocName));
             sb.AppendFormat("<authenticator> <time/> <signatureCode/> <assignedEntity> <id root=\"2.16.156.10011.1.4\" extension=\"{0}\"/> <code displayName=\"处方审核药剂师\"></code> <assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{1}</name> </assignedPerson> </assignedEntity> </authenticator> ",
-         PresAuditDocId, PresAuidtDocName);
+         PresAuditDocId, System.Security.SecurityElement.Escape(PresAuidtDocName));
             sb.AppendFormat("<authenticator> <time/> <signatureCode/> <assignedEntity> <id root=\"2.16.156.10011.1.4\" extension=\"{0}\"/> <code displayName=\"处方调配药剂师\"></code> <assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{1}</name> </assignedPerson> </assignedEntity> </authenticator> ",
-            PresDeployDocId, PresDeployDocName);
+            PresDeployDocId, System.Security.SecurityElement.Escape(PresDeployDocName));
             sb.AppendFormat("<authenticator> <time/> <signatureCode/> <assignedEntity> <id root=\"2.16.156.10011.1.4\" extension=\"{0}\"/> <code displayName=\"处方核对药剂师\"></code> <assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{1}</name> </assignedPerson> </assignedEntity> </authenticator> ",
-            PresCheckDocId, PresCheckDocName);
+            PresCheckDocId, System.Security.SecurityElement.Escape(PresCheckDocName));
             sb.AppendFormat("<authenticator> <time/> <signatureCode/> <assignedEntity> <id root=\"2.16.156.10011.1.4\" extension=\"{0}\"/> <code displayName=\"处方发药药剂师\"></code> <assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{1}</name> </assignedPerson> </assignedEntity> </authenticator> ",
-            PresSendDocId, PresSendDocName);
+            PresSendDocId, System.Security.SecurityElement.Escape(PresSendDocName));
 
 
 
@@ -115,20 +115,20 @@ namespace HISWebService.ServiceforHLHT.DTO
            
             sb.Append("<component> <section> <code code=\"10160-0\" displayName=\"HISTORY OF MEDICATION USE\" codeSystem=\"2.16.840.1.113883.6.1\" codeSystemName=\"LOINC\"/> <text/><entry> <substanceAdministration classCode=\"SBADM\" moodCode=\"EVN\"> <text/> ");
             sb.AppendFormat("<routeCode code=\"{0}\"  displayName=\"{1}\" codeSystem=\"{2}\" codeSystemName=\"{3}\"/> ", MedicationUse.code, MedicationUse.name, MedicationUse.syscode, MedicationUse.sysname);
-            sb.AppendFormat("<doseQuantity value=\"{0}\" unit=\"mg\"/>",Dosage);
+            sb.AppendFormat("<doseQuantity value=\"{0}\" unit=\"{1}\"/>",Dosage, System.Security.SecurityElement.Escape(DosageUnit));
             sb.Append("<rateQuantity  unit=\"次/日\"/>");
             sb.AppendFormat("<administrationUnitCode code=\"{0}\" displayName=\"{1}\" codeSystem=\"{2}\" codeSystemName=\"{3}\"/> ", DosageForm.code, DosageForm.name, DosageForm.syscode, DosageForm.sysname);
-            sb.AppendFormat("<consumable> <manufacturedProduct> <manufacturedLabeledDrug> <code/> <name>{0}</name> </manufacturedLabeledDrug> </manufacturedProduct> </consumable> ",DrugName);
-            sb.AppendFormat("<entryRelationship typeCode=\"COMP\"> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE08.50.043.00\" displayName=\"药物规格\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\"/> <value xsi:type=\"ST\">{0}</value> </observation> </entryRelationship> ",DrugSpec);
-            sb.AppendFormat("<entryRelationship typeCode=\"COMP\"> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE06.00.135.00\" displayName=\"药物使用总剂量\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\"/> <value xsi:type=\"PQ\" value=\"{0}\" unit=\"mg\"></value> </observation> </entryRelationship> ",DrugSumDosage);
+            sb.AppendFormat("<consumable> <manufacturedProduct> <manufacturedLabeledDrug> <code/> <name>{0}</name> </manufacturedLabeledDrug> </manufacturedProduct> </consumable> ",System.Security.SecurityElement.Escape(DrugName));
+            sb.AppendFormat("<entryRelationship typeCode=\"COMP\"> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE08.50.043.00\" displayName=\"药物规格\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\"/> <value xsi:type=\"ST\">{0}</value> </observation> </entryRelationship> ",System.Security.SecurityElement.Escape(DrugSpec));
+            sb.AppendFormat("<entryRelationship typeCode=\"COMP\"> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE06.00.135.00\" displayName=\"药物使用总剂量\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\"/> <value xsi:type=\"PQ\" value=\"{0}\" unit=\"{1}\"></value> </observation> </entryRelationship> ",DrugSumDosage, System.Security.SecurityElement.Escape(DosageUnit));
             sb.AppendFormat(
                 "</substanceAdministration> </entry> <entry> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE06.00.294.00\" displayName=\"处方有效天数\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\"/><value xsi:type=\"PQ\" value=\"{0}\" unit=\"天\"></value></observation></entry>  ",PresDay);
             sb.AppendFormat(
                 "<entry> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE08.50.056.00\" displayName=\"处方药品组号\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\"/> <value xsi:type=\"INT\" value=\"{0}\"></value> </observation> </entry> ",PresGroupId);
-            sb.AppendFormat("<entry> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE08.50.049.00\" displayName=\"中药饮片处方\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\"/> <value xsi:type=\"ST\">{0}</value> ",RecipelTablet);
+            sb.AppendFormat("<entry> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE08.50.049.00\" displayName=\"中药饮片处方\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\"/> <value xsi:type=\"ST\">{0}</value> ",System.Security.SecurityElement.Escape(RecipelTablet));
             sb.AppendFormat("<entryRelationship typeCode=\"COMP\"> <observation classCode=\"OBS\" moodCode=\"EVN\" > <code code=\"DE08.50.050.00\" displayName=\"中药饮片剂数\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\"/> <value  xsi:type=\"PQ\" value=\"{0}\" unit=\"剂\"/> </observation> </entryRelationship> ", RecipelTabletCount);
             sb.Append("<entryRelationship typeCode=\"COMP\"> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE08.50.047.00\" displayName=\"中药煎煮法\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\" /> <value xsi:type=\"ST\"></value> </observation> </entryRelationship> ");
-            sb.AppendFormat("<entryRelationship typeCode=\"COMP\"> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE06.00.136.00\" displayName=\"中药用药法\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\" /> <value xsi:type=\"ST\">{0}</value> </observation> </entryRelationship> ",UsageMethod);
+            sb.AppendFormat("<entryRelationship typeCode=\"COMP\"> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE06.00.136.00\" displayName=\"中药用药法\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\" /> <value xsi:type=\"ST\">{0}</value> </observation> </entryRelationship> ",System.Security.SecurityElement.Escape(UsageMethod));
             sb.Append("</observation> </entry> <entry><observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE08.50.032.00\" displayName=\"处方类别代码\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\"/> ");
             sb.AppendFormat("<value xsi:type=\"CD\" code=\"{0}\" codeSystem=\"{2}\" codeSystemName=\"{3}\" displayName=\"{1}\"></value> ", PresType.code, PresType.name, PresType.syscode, PresType.sysname);
             sb.Append("</observation> </entry> </section> </component> ");

@@ -28,6 +28,7 @@ namespace HISWebService.ServiceforHLHT.DTO
         public string PresCheckDocName { get; set; }
         public string PresSendDocId { get; set; }
         public string PresSendDocName { get; set; }
+        public string WestDiagnosisCode { get; set; }
         public string WestDiagnosisName { get; set; }
         public PCode MedicationUse;//药物使用途径
         public string Dosage { get; set; }
@@ -55,34 +56,34 @@ namespace HISWebService.ServiceforHLHT.DTO
             sb.AppendFormat("<id root=\"2.16.156.10011.1.20\" extension=\"{0}\"/> <patient classCode=\"PSN\" determinerCode=\"INSTANCE\"> <id root=\"2.16.156.10011.1.3\" extension=\"{1}\"/> <name>{2}</name> <administrativeGenderCode code=\"{3}\" displayName=\"{4}\" codeSystem=\"{5}\" codeSystemName=\"{6}\"/> <age unit=\"岁\" value=\"{7}\"></age> </patient> ", PresCode, IdCardNo, SecurityElement.Escape(OutPatName), Sex.code, Sex.name, Sex.syscode, Sex.sysname, Age);
             sb.AppendFormat(
                 @"<providerOrganization> <id root=""2.16.156.10011.1.26""/> <name>{0}</name> <asOrganizationPartOf> <wholeOrganization> <id root=""2.16.156.10011.1.5"" extension=""{1}""/> <name>{2}</name> </wholeOrganization> </asOrganizationPartOf> </providerOrganization></patientRole></recordTarget>",
-                DeptName,HospId ,HospName);
+                SecurityElement.Escape(DeptName),HospId ,SecurityElement.Escape(HospName));
             sb.AppendFormat(@"<author typeCode=""AUT"" contextControlCode=""OP""> <time value=""{0}""/> <assignedAuthor classCode=""ASSIGNED""> <id root=""2.16.156.10011.1.7"" extension=""{1}""/> <assignedPerson> <name>{2}</name> </assignedPerson> </assignedAuthor> </author> ",
 
-                    PresCreateTime, PresDocId, PresDocName);
+                    PresCreateTime, PresDocId, SecurityElement.Escape(PresDocName));
             sb.AppendFormat(
                 "\t<custodian typeCode=\"CST\"> <assignedCustodian classCode=\"ASSIGNED\"> <representedCustodianOrganization classCode=\"ORG\" determinerCode=\"INSTANCE\"> <id root=\"2.16.156.10011.1.5\" extension=\"{0}\"/> <name>{1}</name> </representedCustodianOrganization> </assignedCustodian> </custodian> ",
-                HospId,HospName);
+                HospId,SecurityElement.Escape(HospName));
             sb.AppendFormat("<legalAuthenticator> <time/> <signatureCode/> <assignedEntity> <id root=\"2.16.156.10011.1.4\" extension=\"{0}\"/> <code displayName=\"处方审核药剂师\"></code> <assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{1}</name> </assignedPerson> </assignedEntity> </legalAuthenticator> ",
-                PresAuditDocId , PresAuidtDocName);
-            sb.AppendFormat("\t<authenticator> <time/> <signatureCode/> <assignedEntity> <id root=\"2.16.156.10011.1.4\" extension=\"{0}\"/> <code displayName=\"处方调配药剂师\"></code>  <assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{1}</name> </assignedPerson> </assignedEntity> </authenticator> ", PresDeployDocId, PresDeployDocName);
-            sb.AppendFormat("\t<authenticator> <time/> <signatureCode/> <assignedEntity> <id root=\"2.16.156.10011.1.4\" extension=\"{0}\"/> <code displayName=\"处方核对药剂师\"></code>  <assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{1}</name> </assignedPerson> </assignedEntity> </authenticator> ", PresCheckDocId, PresCheckDocName);
-            sb.AppendFormat("\t<authenticator> <time/> <signatureCode/> <assignedEntity> <id root=\"2.16.156.10011.1.4\" extension=\"{0}\"/> <code displayName=\"处方发药药剂师\"></code>  <assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{1}</name> </assignedPerson> </assignedEntity> </authenticator> ", PresSendDocId, PresSendDocName);
+                PresAuditDocId , SecurityElement.Escape(PresAuidtDocName));
+            sb.AppendFormat("\t<authenticator> <time/> <signatureCode/> <assignedEntity> <id root=\"2.16.156.10011.1.4\" extension=\"{0}\"/> <code displayName=\"处方调配药剂师\"></code>  <assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{1}</name> </assignedPerson> </assignedEntity> </authenticator> ", PresDeployDocId, SecurityElement.Escape(PresDeployDocName));
+            sb.AppendFormat("\t<authenticator> <time/> <signatureCode/> <assignedEntity> <id root=\"2.16.156.10011.1.4\" extension=\"{0}\"/> <code displayName=\"处方核对药剂师\"></code>  <assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{1}</name> </assignedPerson> </assignedEntity> </authenticator> ", PresCheckDocId, SecurityElement.Escape(PresCheckDocName));
+            sb.AppendFormat("\t<authenticator> <time/> <signatureCode/> <assignedEntity> <id root=\"2.16.156.10011.1.4\" extension=\"{0}\"/> <code displayName=\"处方发药药剂师\"></code>  <assignedPerson classCode=\"PSN\" determinerCode=\"INSTANCE\"> <name>{1}</name> </assignedPerson> </assignedEntity> </authenticator> ", PresSendDocId, SecurityElement.Escape(PresSendDocName));
             sb.Append("\t<relatedDocument typeCode=\"RPLC\"> <parentDocument> <id/> <setId/> <versionNumber/> </parentDocument> </relatedDocument>"
                     +
                     "\t<component> <structuredBody> ");
             sb.AppendFormat(
-                "<component> <section> <code code=\"29548-5\" displayName=\"Diagnosis\" codeSystem=\"2.16.840.1.113883.6.1\" codeSystemName=\"LOINC\"/> <text/> <entry> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE05.01.024.00\" displayName=\"{0}\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\"/> <value xsi:type=\"CD\" code=\"K75.901\" displayName=\"{0}\" codeSystem=\"2.16.156.10011.2.3.3.11\" codeSystemName=\"ICD-10\"></value> </observation> </entry> </section> </component>",
-                SecurityElement.Escape(WestDiagnosisName));
+                "<component> <section> <code code=\"29548-5\" displayName=\"Diagnosis\" codeSystem=\"2.16.840.1.113883.6.1\" codeSystemName=\"LOINC\"/> <text/> <entry> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE05.01.024.00\" displayName=\"{0}\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\"/> <value xsi:type=\"CD\" code=\"{1}\" displayName=\"{0}\" codeSystem=\"2.16.156.10011.2.3.3.11\" codeSystemName=\"ICD-10\"></value> </observation> </entry> </section> </component>",
+                SecurityElement.Escape(WestDiagnosisName), SecurityElement.Escape(WestDiagnosisCode));
             sb.Append(
                 "<component> <section> <code code=\"10160-0\" codeSystem=\"2.16.840.1.113883.6.1\" displayName=\"HISTORY OF MEDICATION USE\" codeSystemName=\"LOINC\"/> <text/> ");
             sb.AppendFormat("<entry> <substanceAdministration classCode=\"SBADM\" moodCode=\"EVN\"> <text/> <routeCode code=\"{0}\" displayName=\"{1}\" codeSystem=\"{2}\" codeSystemName=\"{3}\"/> ", MedicationUse.code,MedicationUse.name,MedicationUse.syscode,MedicationUse.sysname);
             sb.AppendFormat("<doseQuantity value=\"{0}\" unit=\"{1}\"/> <rateQuantity  unit=\"{2}\"/> ",
-                Dosage,DosageUnit,Frequency);
+                Dosage,SecurityElement.Escape(DosageUnit),SecurityElement.Escape(Frequency));
             sb.AppendFormat(@"<administrationUnitCode code=""{0}"" displayName=""{1}"" codeSystem=""{2}""  codeSystemName=""{3}""></administrationUnitCode>",DosageForm.code,DosageForm.name,DosageForm.syscode,DosageForm.sysname);
             sb.AppendFormat(@"<consumable> <manufacturedProduct> <manufacturedLabeledDrug> <code/> <name>{0}</name> </manufacturedLabeledDrug> </manufacturedProduct> </consumable> ",
-                DrugName);
+                SecurityElement.Escape(DrugName));
             sb.AppendFormat(@"<entryRelationship typeCode=""COMP""> <observation classCode=""OBS"" moodCode=""EVN""> <code code=""DE08.50.043.00"" codeSystem=""2.16.156.10011.2.2.1"" codeSystemName=""卫生信息数据元目录"" displayName=""药物规格""/> <value xsi:type=""ST"">{0}</value> </observation> </entryRelationship> ",
-                DrugSpec);
+                SecurityElement.Escape(DrugSpec));
             sb.AppendFormat("<entryRelationship typeCode=\"COMP\"> <observation classCode=\"OBS\" moodCode=\"EVN\"> <code code=\"DE06.00.135.00\" codeSystem=\"2.16.156.10011.2.2.1\" codeSystemName=\"卫生信息数据元目录\" displayName=\"药物使用总剂量\"/> <value xsi:type=\"PQ\" value=\"{0}\"></value> </observation> </entryRelationship> ",
                 DrugSumDosage);
             sb.Append("</substanceAdministration> </entry> ");
