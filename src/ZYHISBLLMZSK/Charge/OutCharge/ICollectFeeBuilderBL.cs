@@ -11,7 +11,7 @@ namespace ZYHISBLLMZSK.Charge.OutCharge
         HISDataObj HisDataObj { get; set; }
 
         /// <summary>
-        /// 收款：支付合计（收款减找零）须等于应收；成功时给出发票ID、发票BL与单据号
+        /// 收款：支付合计（收款减找零）须等于应收；成功时给出发票ID与单据号，发票BL列表为空
         /// </summary>
         bool CreateCollectFee(out decimal[] invoiceIds, OutCollectFeeModelBL collectFeeModel, IList<OutPayment> payments, WorkStation workStation,
             string operatorId, string memo, out IList<IOutInvoiceBL> outInvoiceBLs, out string billNo);
