@@ -1194,10 +1194,10 @@ namespace HISWebService.ServiceforHLHT
 
             ConvertDictMoel condict = ConvertDict(ZYHISModel.CommonEnumData.DataType.PatType, xmldoc.SelectSingleNode("//data//InPatType").InnerText);
             //病人类型编码
-            porder.PatTypeCode.code = "";
-            porder.PatTypeCode.name = "";//病人类型名称
-            porder.PatTypeCode.syscode = "";//病人类型编码系统
-            porder.PatTypeCode.sysname = "";//病人类型编码名称
+            porder.PatTypeCode.code = condict.ConId;
+            porder.PatTypeCode.name = condict.ConName;//病人类型名称
+            porder.PatTypeCode.syscode = condict.ConCodeId;//病人类型编码系统
+            porder.PatTypeCode.sysname = condict.ConCode;//病人类型编码名称
 
             porder.PatInHosDate = xmldoc.SelectSingleNode("//data//PatInHosDate").InnerText;
             porder.PatInHosMemo = xmldoc.SelectSingleNode("//data//PatInHosMemo").InnerText;
@@ -1208,7 +1208,7 @@ namespace HISWebService.ServiceforHLHT
             SystemUserBL systembll = new SystemUserBL(hisDataObj);
             SystemUser systemvo = systembll.GetSystemUserById(porder.PatInChargeDocId);
 
-            porder.PatInChargeDocName = "";//住院主治医生名称
+            porder.PatInChargeDocName = systemvo == null ? "" : systemvo.UserName;//住院主治医生名称
             porder.PatInHosDeptId = xmldoc.SelectSingleNode("//data//PatInHosDeptId").InnerText;//住院科室ID
             IDepartmentDAL departmentdal = GetDALInstance<IDepartmentDAL>(transfer);
             Department department = departmentdal.SelectDepartmentById(porder.PatInHosDeptId, true);
@@ -1256,8 +1256,8 @@ namespace HISWebService.ServiceforHLHT
             }
 
             porder.CreationTime = this.HisDataObj.DateTimeNow.ToString("yyyyMMddHHmmss");
-            porder.InPatCardCode = xmldoc.SelectSingleNode("//data//PatInHosId").InnerText;
-            porder.RegisterId = xmldoc.SelectSingleNode("//data//CardCode").InnerText;
+            porder.RegisterId = xmldoc.SelectSingleNode("//data//PatInHosId").InnerText;
+            porder.InPatCardCode = xmldoc.SelectSingleNode("//data//CardCode").InnerText;
 
             ConvertDictMoel condict = ConvertDict(ZYHISModel.CommonEnumData.DataType.PatType, xmldoc.SelectSingleNode("//data//InPatType").InnerText);
             porder.PatTypeCode.code = condict.ConId;//病人类型编码
@@ -1367,8 +1367,8 @@ namespace HISWebService.ServiceforHLHT
             }
 
             porder.CreationTime = this.HisDataObj.DateTimeNow.ToString("yyyyMMddHHmmss");
-            porder.InPatCardCode = xmldoc.SelectSingleNode("//data//patInHosId").InnerText;
-            porder.RegisterId = xmldoc.SelectSingleNode("//data//InPatId").InnerText;
+            porder.RegisterId = xmldoc.SelectSingleNode("//data//patInHosId").InnerText;
+            porder.InPatCardCode = xmldoc.SelectSingleNode("//data//InPatId").InnerText;
 
             ConvertDictMoel condict = ConvertDict(ZYHISModel.CommonEnumData.DataType.PatType, xmldoc.SelectSingleNode("//data//InPatType").InnerText);
             porder.PatTypeCode.code = condict.ConId;//病人类型编码

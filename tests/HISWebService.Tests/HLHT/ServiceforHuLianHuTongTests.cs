@@ -264,10 +264,14 @@ namespace HISWebService.Tests.HLHT
         [Fact]
         public void InpatientEncounterStartedNamesTheWardDepartmentAndAFinishedOneCannotStartAgain()
         {
-            Call("InpatientEncounterStarted", "PatInHosCode", "Y" + id, "InPatName", "孙八", "PatInHosDeptId", "D1");
+            Call("InpatientEncounterStarted", "PatInHosCode", "Y" + id, "InPatName", "孙八", "PatInHosDeptId", "D1", "InPatType", "1", "PatInChargeDocId", "101");
 
-            XElement encounter = Found(Call("FindEncountersStartedQuery", "PatInHosId", "Y" + id)).Single();
+            string answer = Call("FindEncountersStartedQuery", "PatInHosId", "Y" + id);
+            Assert.Equal("Y" + id, (string)Code(Ack(answer), "encounterId").Element(V3 + "value").Attribute("extension"));
+            XElement encounter = Found(answer).Single();
             Assert.Equal("内科", (string)Code(encounter, "location").Descendants(V3 + "name").First());
+            Assert.Equal("门诊", (string)Code(encounter, "encounterEvent").Element(V3 + "code").Attribute("displayName"));
+            Assert.Equal("张三", (string)Code(encounter, "attender").Descendants(V3 + "name").First());
             Assert.Equal("就诊Y" + id + "已存在", Error(Call("InpatientEncounterStarted", "PatInHosCode", "Y" + id)));
         }
 
