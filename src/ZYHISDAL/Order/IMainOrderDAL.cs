@@ -27,7 +27,7 @@ namespace ZYHISDAL.Order
         IList<decimal> SelectMainOrderIdListForPrescriptionStatus(decimal patId, string presCode, int prescriptionStatus);
 
         /// <summary>
-        /// 患者某处方中有效的主医嘱ID
+        /// 患者某处方（可为逗号分隔的几张）中有效的主医嘱ID
         /// </summary>
         IList<decimal> SelectMainOrderIdListByPresCode(decimal patId, string presCode);
 

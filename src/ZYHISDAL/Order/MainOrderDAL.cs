@@ -34,8 +34,9 @@ namespace ZYHISDAL.Order
 
         public IList<decimal> SelectMainOrderIdListByPresCode(decimal patId, string presCode)
         {
-            return Query("SELECT MAIN_ORDER_ID FROM MAIN_ORDERS WHERE PAT_ID = @p0 AND PRES_CODE = @p1 AND FLAG_INVALID = 0 ORDER BY MAIN_ORDER_ID",
-                patId, presCode).Tables[0].Rows.Cast<DataRow>().Select(r => Convert.ToDecimal(r[0])).ToList();
+            string[] codes = presCode.Split(',');
+            return Query("SELECT MAIN_ORDER_ID FROM MAIN_ORDERS WHERE PAT_ID = @p0 AND PRES_CODE IN (" + string.Join(",", codes.Select((c, i) => "@p" + (i + 1)))
+                + ") AND FLAG_INVALID = 0 ORDER BY MAIN_ORDER_ID", new object[] { patId }.Concat(codes).ToArray()).Tables[0].Rows.Cast<DataRow>().Select(r => Convert.ToDecimal(r[0])).ToList();
         }
 
         public DataSet SelectMainOrdersDsByMainOrderid(decimal patId, string mainOrderIds)
@@ -133,7 +134,8 @@ namespace ZYHISDAL.Order
 
         public bool InvalidPrescription(string presCode)
         {
-            return Execute("UPDATE OUT_PRESCRIPTION_INFO SET FLAG_INVALID = 1 WHERE PRES_CODE = @p0", presCode) > 0;
+            string[] codes = presCode.Split(',');
+            return Execute("UPDATE OUT_PRESCRIPTION_INFO SET FLAG_INVALID = 1 WHERE PRES_CODE IN (" + string.Join(",", codes.Select((c, i) => "@p" + i)) + ")", codes) > 0;
         }
 
         public bool InvalidMainOrders(string mainOrderIds, string stopDocId, string stopDeptId, DateTime stopTime)

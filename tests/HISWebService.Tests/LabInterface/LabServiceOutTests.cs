@@ -119,10 +119,11 @@ namespace HISWebService.Tests.LabInterface
         [Fact]
         public void CancelOutHospitalPresInfo_CancelsOnlyUnchargedPrescriptions()
         {
-            string presCode = PresCodeOf(LabPrescription(1));
-            Assert.Equal("1", (string)Root(new LABService().CancelOutHospitalPresInfo("<root><ExtendedPrescriptionCode>" + presCode + "</ExtendedPrescriptionCode></root>", "2001"))
+            string presCode = PresCodeOf(LabPrescription(1)), second = PresCodeOf(LabPrescription(1));
+            Assert.Equal("1", (string)Root(new LABService().CancelOutHospitalPresInfo("<root><ExtendedPrescriptionCode>" + presCode + "," + second + "</ExtendedPrescriptionCode></root>", "2001"))
                 .Element("IsSuccess"));
             Assert.True(Convert.ToBoolean(Scalar("SELECT FLAG_INVALID FROM OUT_PRESCRIPTION_INFO WHERE PRES_CODE = @p0", presCode)));
+            Assert.True(Convert.ToBoolean(Scalar("SELECT FLAG_INVALID FROM OUT_PRESCRIPTION_INFO WHERE PRES_CODE = @p0", second)));
             string charged = PresCodeOf(LabPrescription(1));
             Exec("UPDATE MAIN_ORDERS SET ORDER_STATUS = 9 WHERE PRES_CODE = @p0", charged);
             Assert.Equal("处方号：" + charged + "已取消，请检查", (string)Root(new LABService().CancelOutHospitalPresInfo("<root><ExtendedPrescriptionCode>" + charged
