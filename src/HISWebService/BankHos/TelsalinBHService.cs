@@ -760,6 +760,7 @@ namespace HISWebService.BankHos
                         }
                         break;
                     default:
+                        flowNo = xmlFormEntity.UserSysId + System.DateTime.Now.ToString("yyyyMMddHHmmssfff");
                         break;
                 };
                 xmlFormEntity.outPayMentModel.Add(ExchangeOutPay(RegInfoPayMode, payBankNo, chargeMoney));
@@ -870,6 +871,7 @@ namespace HISWebService.BankHos
                         flowNo = xmldoc.SelectSingleNode("/Request/FlowNo").InnerText;
                         break;
                     default:
+                        flowNo = xmlFormEntity.UserSysId + System.DateTime.Now.ToString("yyyyMMddHHmmssfff");
                         break;
                 };
                 bOutParam = objFactory.GetPatInHosModelbyPatInHosCode(xmlFormEntity);

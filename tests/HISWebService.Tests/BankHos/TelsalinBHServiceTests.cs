@@ -244,6 +244,12 @@ namespace HISWebService.Tests.BankHos
             answer = Answer(Pay("F001", "40"));
             Assert.Equal("该患者已存在对应的交易记录，请查对！", (string)answer.Element("ErrorMsg"));
             Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM OUT_CHARGE_MAIN"));
+            foreach (int paid in new[] { 2, 3 })
+            {
+                PendingCharges();
+                service.OpPay(Request("<PatientID>9</PatientID><PayMode>0</PayMode><Amt>40</Amt>"));
+                Assert.Equal((long)paid, Scalar("SELECT COUNT(*) FROM OUT_CHARGE_MAIN"));
+            }
         }
 
         [Fact]
@@ -282,6 +288,11 @@ namespace HISWebService.Tests.BankHos
             Assert.Equal("2", Code(answer));
             Assert.Equal((string)prepay[1], (string)answer.Element("ResultData").Element("ReceiptNo"));
             Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM PREPAY_RECORD"));
+            foreach (string total in new[] { "1600", "1700" })
+            {
+                answer = Answer(service.ZYAddDeposit(Request("<HosNo>ZY000007</HosNo><PayMode>0</PayMode><Amt>100</Amt>")));
+                Assert.Equal(total, (string)answer.Element("ResultData").Element("CardYuE"));
+            }
         }
 
         [Fact]
