@@ -171,14 +171,14 @@ namespace HISWebService.Tests.User
         [Fact]
         public void UserTransferMovesTheRolesToTheNewDepartment()
         {
-            Exec("INSERT INTO USERS_SYS (USER_SYS_ID, USER_ID, DEPT_ID, HOSPITAL_ID, ROLE_ID, FLAG_INVALID) VALUES ('102', 'U1', 'D1', 'H1', 3, 0), ('103', 'U1', 'D2', 'H1', 3, 1)");
+            Exec("INSERT INTO USERS_SYS (USER_SYS_ID, USER_ID, DEPT_ID, HOSPITAL_ID, ROLE_ID, FLAG_INVALID) VALUES ('102', 'U1', 'D1', 'H1', 3, 0), ('103', 'U1', 'D2', 'H1', 3, 1), ('1', 'U2', 'D3', 'H1', 2, 0)");
 
             XElement answer = XElement.Parse(service.UserTransfer("<root><UserId>U1</UserId><OldDeptId>D1</OldDeptId><NewDeptId>D2</NewDeptId></root>"));
 
             Assert.Equal("1", (string)answer.Element("IsSuccess"));
-            var rows = Rows("SELECT USER_SYS_ID, DEPT_ID, ROLE_ID, FLAG_INVALID, FLAG_PRESCRIBE FROM USERS_SYS ORDER BY DEPT_ID, ROLE_ID").Cast<System.Data.DataRow>()
+            var rows = Rows("SELECT USER_SYS_ID, DEPT_ID, ROLE_ID, FLAG_INVALID, FLAG_PRESCRIBE FROM USERS_SYS WHERE USER_ID = 'U1' ORDER BY DEPT_ID, ROLE_ID").Cast<System.Data.DataRow>()
                 .Select(r => r["USER_SYS_ID"] + "," + r["DEPT_ID"] + "," + r["ROLE_ID"] + "," + r["FLAG_INVALID"] + "," + r["FLAG_PRESCRIBE"]).ToArray();
-            Assert.Equal(new[] { "101,D1,2,True,True", "102,D1,3,True,False", "1,D2,2,False,True", "103,D2,3,False,False" }, rows);
+            Assert.Equal(new[] { "101,D1,2,True,True", "102,D1,3,True,False", "104,D2,2,False,True", "103,D2,3,False,False" }, rows);
         }
 
         [Fact]
